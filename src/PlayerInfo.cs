@@ -1,0 +1,23 @@
+using UnityEngine;
+
+public class PlayerInfo
+{
+
+	public GameObject playerObject;
+	public MultiplayerPlayer multiplayerPlayer;
+	public int localPlayerIndex;
+	public bool isLocal = true;
+
+	public string name
+	{ 
+		get 
+		{
+			if(Multiplayer.connectionState != Multiplayer.eConnectionState.OFFLINE && multiplayerPlayer != null)
+			{
+				return multiplayerPlayer.name;
+			}
+			return isLocal ? "Player " + (localPlayerIndex + 1)
+				: "Player " + (localPlayerIndex + 1) + " (bot)";
+		}
+	}
+}
