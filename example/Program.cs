@@ -1,0 +1,83 @@
+/*
+ * Plays the engine's part: registers the scenes, starts at the boot scene, runs frames and reads
+ * typed commands from standard input, printing what the game logs and each level that loads.
+ */
+using System;
+using System.Globalization;
+using UnityEngine;
+
+public static class Program
+{
+	static string lastLevel;
+
+	public static void Main()
+	{
+		Scenes.Register();
+		Engine.Boot(Scenes.Boot);
+		ReportLevel();
+		Frames(3);
+		string line;
+		while (!Engine.hasQuit && (line = Console.ReadLine()) != null)
+			if (!Command(line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)))
+				break;
+	}
+
+	static void Frames(int count)
+	{
+		for (int i = 0; i < count && !Engine.hasQuit; i++)
+		{
+			Engine.Step();
+			ReportLevel();
+		}
+	}
+
+	static void ReportLevel()
+	{
+		if (Application.loadedLevelName != lastLevel)
+			Console.WriteLine("Level \"" + (lastLevel = Application.loadedLevelName) + "\" loaded");
+	}
+
+	// Carries out one command; false to quit.
+	static bool Command(string[] words)
+	{
+		if (words.Length == 0)
+			return true;
+		try
+		{
+			switch (words[0])
+			{
+			case "quit":
+				return false;
+			case "frames":
+				Frames(int.Parse(words[1], CultureInfo.InvariantCulture));
+				break;
+			case "key":
+				Key((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true), words[2]);
+				break;
+			case "list":
+				foreach (UnityEngine.Object o in UnityEngine.Object.FindObjectsOfType(typeof(Transform)))
+					Console.WriteLine(((Transform)o).name + " " + ((Transform)o).position);
+				break;
+			default:
+				Console.WriteLine("Commands: frames N | key <KeyCode> down|up|tap | list | quit");
+				break;
+			}
+		}
+		catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+		{
+			Console.WriteLine("Bad command: " + string.Join(" ", words));
+		}
+		return true;
+	}
+
+	static void Key(KeyCode key, string action)
+	{
+		if (action != "up")
+			Engine.SetKey(key, true);
+		if (action == "tap")
+			Frames(1);
+		if (action != "down")
+			Engine.SetKey(key, false);
+		Frames(1);
+	}
+}

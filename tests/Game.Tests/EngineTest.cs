@@ -1,0 +1,29 @@
+/*
+ * Base of the tests: a fresh engine with the example's scenes and a temporary data folder for each
+ * test. Engine state is static, so tests run one at a time.
+ */
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public abstract class EngineTest : IDisposable
+{
+	protected readonly string dataDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+	protected EngineTest()
+	{
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
+		Engine.Reset();
+		Scenes.Register();
+	}
+
+	public virtual void Dispose()
+	{
+		Engine.Reset();
+		if (Directory.Exists(dataDir))
+			Directory.Delete(dataDir, true);
+	}
+}
