@@ -54,12 +54,15 @@ public static class Program
 			case "key":
 				Key((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true), words[2]);
 				break;
+			case "send":
+				Send(words);
+				break;
 			case "list":
 				foreach (UnityEngine.Object o in UnityEngine.Object.FindObjectsOfType(typeof(Transform)))
 					Console.WriteLine(((Transform)o).name + " " + ((Transform)o).position);
 				break;
 			default:
-				Console.WriteLine("Commands: frames N | key <KeyCode> down|up|tap | list | quit");
+				Console.WriteLine("Commands: frames N | key <KeyCode> down|up|tap | send <object> <method> [arg] | list | quit");
 				break;
 			}
 		}
@@ -68,6 +71,19 @@ public static class Program
 			Console.WriteLine("Bad command: " + string.Join(" ", words));
 		}
 		return true;
+	}
+
+	// What a GUI button wired to a method does: the message goes to the named object's scripts.
+	static void Send(string[] words)
+	{
+		GameObject target = GameObject.Find(words[1]);
+		if (target == null)
+			Console.WriteLine("No active object named " + words[1]);
+		else if (words.Length > 3)
+			target.SendMessage(words[2], words[3]);
+		else
+			target.SendMessage(words[2]);
+		Frames(1);
 	}
 
 	static void Key(KeyCode key, string action)
