@@ -1,7 +1,248 @@
-// Stand-in for the Unity engine: Animation, plays animation clips on an object.
+// Stand-in for the Unity engine: Animation, plays animation clips on an object, with one
+// AnimationState for each of its clips. Clips are blank (no curves), so nothing moves, but each
+// state keeps its time, speed, weight and layer as Unity does: time advances with the frames, fades
+// move the weights, and a clip that does not loop stops at its end.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
-	public class Animation : Behaviour
+	public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+
+	public enum AnimationBlendMode { Blend = 0, Additive = 1 }
+
+	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+
+	public class TrackedReference { }
+
+	// A clip with no curves; the host gives it its length.
+	public class AnimationClip : Object
 	{
+		public float length { get; set; }
+		public float frameRate = 30f;
+		public WrapMode wrapMode;
+	}
+
+	public sealed class AnimationState : TrackedReference
+	{
+		internal Animation owner;
+		internal float targetWeight, fadeSpeed;
+		internal bool fading, stopWhenFaded;
+
+		public string name;
+		public AnimationClip clip;
+		public bool enabled;
+		public float weight;
+		public float time;
+		public float speed = 1f;
+		public int layer;
+		public WrapMode wrapMode;
+		public AnimationBlendMode blendMode;
+
+		public float length { get { return clip.length; } }
+
+		public float normalizedTime
+		{
+			get { return length > 0f ? time / length : 0f; }
+			set { time = value * length; }
+		}
+
+		internal WrapMode effectiveWrapMode { get { return wrapMode != WrapMode.Default ? wrapMode : owner.wrapMode; } }
+
+		internal void Stop()
+		{
+			enabled = fading = false;
+			weight = 0f;
+			time = 0f;
+		}
+
+		internal void FadeTo(float target, float fadeLength, bool stop)
+		{
+			targetWeight = target;
+			stopWhenFaded = stop;
+			fading = true;
+			fadeSpeed = fadeLength > 0f ? Mathf.Abs(target - weight) / fadeLength : float.PositiveInfinity;
+		}
+
+		internal void Advance(float deltaTime)
+		{
+			if (fading)
+			{
+				weight = Mathf.MoveTowards(weight, targetWeight, fadeSpeed * deltaTime);
+				if (weight == targetWeight)
+				{
+					fading = false;
+					if (stopWhenFaded && weight == 0f)
+					{
+						Stop();
+						return;
+					}
+				}
+			}
+			time += deltaTime * speed;
+			WrapMode mode = effectiveWrapMode;
+			if ((mode == WrapMode.Once || mode == WrapMode.Default) && (speed >= 0f ? time >= length : time <= 0f))
+				Stop();
+		}
+	}
+
+	public class Animation : Behaviour, IEnumerable
+	{
+		[SerializeField] AnimationClip m_Animation;
+		[SerializeField] List<AnimationClip> m_Animations = new List<AnimationClip>();
+		[SerializeField] bool m_PlayAutomatically = true;
+		[SerializeField] WrapMode m_WrapMode;
+		[NonSerialized] List<AnimationState> stateList;
+		[NonSerialized] bool started;
+
+		public AnimationClip clip { get { return m_Animation; } set { m_Animation = value; } }
+		public bool playAutomatically { get { return m_PlayAutomatically; } set { m_PlayAutomatically = value; } }
+		public WrapMode wrapMode { get { return m_WrapMode; } set { m_WrapMode = value; } }
+
+		List<AnimationState> states
+		{
+			get
+			{
+				if (stateList == null)
+				{
+					stateList = new List<AnimationState>();
+					foreach (AnimationClip c in m_Animations)
+						if (c != null)
+							stateList.Add(NewState(c));
+				}
+				return stateList;
+			}
+		}
+
+		AnimationState NewState(AnimationClip c)
+		{
+			return new AnimationState { owner = this, clip = c, name = c.name, wrapMode = c.wrapMode };
+		}
+
+		public AnimationState this[string name] { get { return states.Find(s => s.name == name); } }
+
+		public IEnumerator GetEnumerator() { return states.ToArray().GetEnumerator(); }
+
+		public int GetClipCount() { return states.Count; }
+
+		// Under another name the state gets its own copy of the clip, as in Unity.
+		public void AddClip(AnimationClip clip, string newName)
+		{
+			if (clip.name != newName)
+				clip = new AnimationClip { name = newName, length = clip.length, frameRate = clip.frameRate, wrapMode = clip.wrapMode };
+			states.RemoveAll(s => s.name == newName);
+			m_Animations.RemoveAll(c => c == null || c.name == newName);
+			m_Animations.Add(clip);
+			states.Add(NewState(clip));
+		}
+
+		public AnimationClip GetClip(string name)
+		{
+			AnimationState state = this[name];
+			return state != null ? state.clip : null;
+		}
+
+		public bool isPlaying { get { return states.Exists(s => s.enabled); } }
+
+		public bool IsPlaying(string name)
+		{
+			AnimationState state = this[name];
+			return state != null && state.enabled;
+		}
+
+		public bool Play() { return Play(PlayMode.StopSameLayer); }
+
+		public bool Play(PlayMode mode) { return m_Animation != null && Play(m_Animation.name, mode); }
+
+		public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
+
+		// Starts the state at full weight at once; one already playing goes on from where it is.
+		public bool Play(string animation, PlayMode mode)
+		{
+			AnimationState state = this[animation];
+			if (state == null)
+				return false;
+			foreach (AnimationState other in states)
+				if (other != state && (mode == PlayMode.StopAll || other.layer == state.layer))
+					other.Stop();
+			state.enabled = true;
+			state.fading = false;
+			state.weight = 1f;
+			return true;
+		}
+
+		public void CrossFade(string animation) { CrossFade(animation, 0.3f, PlayMode.StopSameLayer); }
+
+		public void CrossFade(string animation, float fadeLength) { CrossFade(animation, fadeLength, PlayMode.StopSameLayer); }
+
+		// Fades the state in and the others of its layer (or all) out, stopping each when it is out.
+		public void CrossFade(string animation, float fadeLength, PlayMode mode)
+		{
+			AnimationState state = this[animation];
+			if (state == null)
+				return;
+			foreach (AnimationState other in states)
+				if (other != state && other.enabled && (mode == PlayMode.StopAll || other.layer == state.layer))
+					other.FadeTo(0f, fadeLength, true);
+			state.enabled = true;
+			state.FadeTo(1f, fadeLength, false);
+		}
+
+		public void Blend(string animation) { Blend(animation, 1f, 0.3f); }
+
+		public void Blend(string animation, float targetWeight) { Blend(animation, targetWeight, 0.3f); }
+
+		public void Blend(string animation, float targetWeight, float fadeLength)
+		{
+			AnimationState state = this[animation];
+			if (state == null)
+				return;
+			state.enabled = true;
+			state.FadeTo(targetWeight, fadeLength, false);
+		}
+
+		public void Stop()
+		{
+			foreach (AnimationState state in states)
+				state.Stop();
+		}
+
+		public void Stop(string name)
+		{
+			AnimationState state = this[name];
+			if (state != null)
+				state.Stop();
+		}
+
+		public void Rewind()
+		{
+			foreach (AnimationState state in states)
+				state.time = 0f;
+		}
+
+		// The clips have no curves: there is nothing to apply.
+		public void Sample() { }
+
+		// Once a frame: the default clip starts when the component is first seen running, then the
+		// playing states advance.
+		internal static void Tick(float deltaTime)
+		{
+			foreach (Animation anim in Object.FindObjectsOfType<Animation>())
+			{
+				if (!anim.enabled)
+					continue;
+				if (!anim.started)
+				{
+					anim.started = true;
+					if (anim.m_PlayAutomatically)
+						anim.Play();
+					continue;
+				}
+				foreach (AnimationState state in anim.states.ToArray())
+					if (state.enabled)
+						state.Advance(deltaTime);
+			}
+		}
 	}
 }

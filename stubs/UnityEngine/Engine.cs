@@ -66,6 +66,12 @@ namespace UnityEngine
 		public static void SetAxis(string axisName, float value) { Input.axes[axisName] = value; }
 		public static void SetJoystickNames(params string[] names) { Input.joystickNames = names; }
 
+		// Presses the GUI button with this text in the next frame's OnGUI.
+		public static void ClickGui(string text) { GUI.clickPending = text; }
+
+		// The texts of the GUI labels, boxes, buttons and fields drawn in the last frame.
+		public static string[] GuiTexts() { return GUI.shown.ToArray(); }
+
 		public static void Run(int frames)
 		{
 			for (int i = 0; i < frames; i++)
@@ -88,7 +94,10 @@ namespace UnityEngine
 			ForEachRunning(mb => Messages.Call(mb, "Update", null, false));
 			Scheduler.RunInvokes();
 			Scheduler.Resume(Scheduler.Phase.Update);
+			Media.Tick();
 			ForEachRunning(mb => Messages.Call(mb, "LateUpdate", null, false));
+			Media.Render();
+			ForEachRunning(mb => Messages.Call(mb, "OnGUI", null, false));
 			Scheduler.Resume(Scheduler.Phase.EndOfFrame);
 			ProcessDestroyQueue();
 			if (pendingLevel != null)
@@ -119,6 +128,7 @@ namespace UnityEngine
 			Screen.Reset();
 			PlayerPrefs.Reload();
 			Application.Reset();
+			Media.Reset();
 		}
 
 		// ---- the engine's own bookkeeping ----

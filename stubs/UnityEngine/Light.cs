@@ -1,7 +1,64 @@
-// Stand-in for the Unity engine: Light, a light in the scene (nothing is drawn here).
+// Stand-in for the Unity engine: lights and baked lighting. Nothing is lit here: a Light keeps its
+// settings, the scene's lightmaps, light probes and ambient light are what the host sets, and a
+// light probe sample gives the coefficients of the nearest probe.
 namespace UnityEngine
 {
+	public enum LightType { Spot = 0, Directional = 1, Point = 2 }
+
 	public class Light : Behaviour
 	{
+		public LightType type = LightType.Point;
+		public Color color = Color.white;
+		public float intensity = 1f;
+		public float range = 10f;
+		public float spotAngle = 30f;
+	}
+
+	public class LightmapData
+	{
+		public Texture2D lightmapFar, lightmapNear;
+	}
+
+	public sealed class LightmapSettings : Object
+	{
+		public static LightmapData[] lightmaps = new LightmapData[0];
+		public static LightProbes lightProbes;
+
+		internal static void Reset()
+		{
+			lightmaps = new LightmapData[0];
+			lightProbes = null;
+		}
+	}
+
+	// Baked probes: 27 spherical-harmonics coefficients (9 for each of r, g, b) per position.
+	public sealed class LightProbes : Object
+	{
+		public Vector3[] positions = new Vector3[0];
+		public float[] coefficients = new float[0];
+
+		public int count { get { return positions.Length; } }
+
+		public void GetInterpolatedLightProbe(Vector3 position, Renderer renderer, float[] coefficients)
+		{
+			int nearest = -1;
+			for (int i = 0; i < positions.Length; i++)
+				if (nearest < 0 || (positions[i] - position).sqrMagnitude < (positions[nearest] - position).sqrMagnitude)
+					nearest = i;
+			for (int i = 0; i < 27 && i < coefficients.Length; i++)
+				coefficients[i] = nearest >= 0 ? this.coefficients[nearest * 27 + i] : 0f;
+		}
+	}
+
+	public class LightProbeGroup : Component
+	{
+		public Vector3[] probePositions = new Vector3[0];
+	}
+
+	public sealed class RenderSettings : Object
+	{
+		public static Color ambientLight = new Color(0.2f, 0.2f, 0.2f, 1f);
+
+		internal static void Reset() { ambientLight = new Color(0.2f, 0.2f, 0.2f, 1f); }
 	}
 }
