@@ -104,6 +104,7 @@ namespace UnityEngine
 		{
 			get
 			{
+				Wake();
 				if (stateList == null)
 				{
 					stateList = new List<AnimationState>();
@@ -113,6 +114,16 @@ namespace UnityEngine
 				}
 				return stateList;
 			}
+		}
+
+		// The default clip starts when the component first runs, as at Awake in Unity.
+		void Wake()
+		{
+			if (started || gameObject == null || gameObject.isAsset || !gameObject.activeInHierarchy)
+				return;
+			started = true;
+			if (m_PlayAutomatically)
+				Play();
 		}
 
 		AnimationState NewState(AnimationClip c)
@@ -224,25 +235,13 @@ namespace UnityEngine
 		// The clips have no curves: there is nothing to apply.
 		public void Sample() { }
 
-		// Once a frame: the default clip starts when the component is first seen running, then the
-		// playing states advance.
 		internal static void Tick(float deltaTime)
 		{
 			foreach (Animation anim in Object.FindObjectsOfType<Animation>())
-			{
-				if (!anim.enabled)
-					continue;
-				if (!anim.started)
-				{
-					anim.started = true;
-					if (anim.m_PlayAutomatically)
-						anim.Play();
-					continue;
-				}
-				foreach (AnimationState state in anim.states.ToArray())
-					if (state.enabled)
-						state.Advance(deltaTime);
-			}
+				if (anim.enabled)
+					foreach (AnimationState state in anim.states.ToArray())
+						if (state.enabled)
+							state.Advance(deltaTime);
 		}
 	}
 }
