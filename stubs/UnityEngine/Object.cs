@@ -79,7 +79,10 @@ namespace UnityEngine
 					if (type.IsInstanceOfType(c) && !c.destroyed)
 						found.Add(c);
 			}
-			return found.ToArray();
+			// an array of the type asked for, as Unity gives, so `as Renderer[]` works
+			Object[] result = (Object[])Array.CreateInstance(type, found.Count);
+			found.CopyTo(result);
+			return result;
 		}
 
 		public static Object FindObjectOfType(Type type)
