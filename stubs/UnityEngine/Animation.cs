@@ -135,8 +135,6 @@ namespace UnityEngine
 
 		public IEnumerator GetEnumerator() { return states.ToArray().GetEnumerator(); }
 
-		public int GetClipCount() { return states.Count; }
-
 		// Under another name the state gets its own copy of the clip, as in Unity.
 		public void AddClip(AnimationClip clip, string newName)
 		{
@@ -224,12 +222,6 @@ namespace UnityEngine
 			AnimationState state = this[name];
 			if (state != null)
 				state.Stop();
-		}
-
-		public void Rewind()
-		{
-			foreach (AnimationState state in states)
-				state.time = 0f;
 		}
 
 		// The clips have no curves: there is nothing to apply.

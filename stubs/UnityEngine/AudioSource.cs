@@ -29,12 +29,10 @@ namespace UnityEngine
 		public AudioClip clip;
 		public bool playOnAwake = true;
 		public bool loop;
-		public bool mute;
 		public float volume = 1f;
 		public float pitch = 1f;
 		public float minDistance = 1f;
 		public float maxDistance = 500f;
-		public int priority = 128;
 		[NonSerialized] bool awoken, playing, paused;
 		[NonSerialized] float playTime;
 		[NonSerialized] List<float> oneShots = new List<float>();

@@ -12,16 +12,11 @@ namespace UnityEngine
 		public bool loop = true;
 		public bool playOnAwake = true;
 		public float startSize = 1f;
-		public float startLifetime = 5f;
-		public float startSpeed = 5f;
-		public Color startColor = Color.white;
 		[NonSerialized] bool awoken, playing;
 		[NonSerialized] float playTime;
 		[NonSerialized] int particles;
 
 		public bool isPlaying { get { Wake(); return playing; } }
-		public bool isStopped { get { return !isPlaying; } }
-		public float time { get { return playTime; } set { playTime = value; } }
 		public int particleCount { get { return particles; } }
 
 		void Wake()

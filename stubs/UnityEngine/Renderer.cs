@@ -75,8 +75,6 @@ namespace UnityEngine
 
 		public void SetVertexCount(int count) { Array.Resize(ref m_Positions, count); }
 		public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
-		public Vector3 GetPosition(int index) { return m_Positions[index]; }
-		public int positionCount { get { return m_Positions.Length; } }
 
 		public void SetColors(Color start, Color end)
 		{
