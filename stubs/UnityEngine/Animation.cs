@@ -105,15 +105,20 @@ namespace UnityEngine
 			get
 			{
 				Wake();
-				if (stateList == null)
-				{
-					stateList = new List<AnimationState>();
-					foreach (AnimationClip c in m_Animations)
-						if (c != null)
-							stateList.Add(NewState(c));
-				}
-				return stateList;
+				return Built();
 			}
+		}
+
+		List<AnimationState> Built()
+		{
+			if (stateList == null)
+			{
+				stateList = new List<AnimationState>();
+				foreach (AnimationClip c in m_Animations)
+					if (c != null)
+						stateList.Add(NewState(c));
+			}
+			return stateList;
 		}
 
 		// The default clip starts when the component first runs, as at Awake in Unity.
@@ -135,15 +140,16 @@ namespace UnityEngine
 
 		public IEnumerator GetEnumerator() { return states.ToArray().GetEnumerator(); }
 
-		// Under another name the state gets its own copy of the clip, as in Unity.
+		// Under another name the state gets its own copy of the clip, as in Unity. Adding a clip
+		// does not start the default one, so the host can set it afterwards.
 		public void AddClip(AnimationClip clip, string newName)
 		{
 			if (clip.name != newName)
 				clip = new AnimationClip { name = newName, length = clip.length, frameRate = clip.frameRate, wrapMode = clip.wrapMode };
-			states.RemoveAll(s => s.name == newName);
+			Built().RemoveAll(s => s.name == newName);
 			m_Animations.RemoveAll(c => c == null || c.name == newName);
 			m_Animations.Add(clip);
-			states.Add(NewState(clip));
+			Built().Add(NewState(clip));
 		}
 
 		public AnimationClip GetClip(string name)
