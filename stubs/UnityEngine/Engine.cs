@@ -78,6 +78,7 @@ namespace UnityEngine
 		{
 			Time.BeginFrame(deltaTime);
 			Input.BeginFrame();
+			Network.Pump();
 			CallStarts();
 			while (Time.NextFixedStep())
 			{
@@ -98,6 +99,7 @@ namespace UnityEngine
 		// Clears every object, script, scene, asset, input and time, for a test to start afresh.
 		public static void Reset()
 		{
+			Network.Reset();
 			foreach (GameObject go in scene)
 				go.destroyed = true;
 			scene.Clear();
