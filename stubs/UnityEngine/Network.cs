@@ -96,10 +96,13 @@ namespace UnityEngine
 				catch (Exception e) when (e is IOException || e is ObjectDisposedException) { }
 			}
 
+			// Stops sending; the reading thread closes the socket once the other side has closed too,
+			// so nothing sent before is lost.
 			public void Close()
 			{
 				closed = true;
-				client.Close();
+				try { client.Client?.Shutdown(SocketShutdown.Send); }
+				catch (Exception e) when (e is SocketException || e is ObjectDisposedException) { client.Close(); }
 			}
 		}
 
@@ -181,10 +184,9 @@ namespace UnityEngine
 
 		public static NetworkConnectionError Connect(HostData hostData) { return Connect(hostData.ip, hostData.port); }
 		public static NetworkConnectionError Connect(string[] IPs, int remotePort) { return IPs == null || IPs.Length == 0 ? NetworkConnectionError.EmptyConnectTarget : Connect(IPs[0], remotePort); }
-		public static NetworkConnectionError Connect(string IP, int remotePort) { return Connect(IP, remotePort, ""); }
 
 		// Any address is taken to be this machine.
-		public static NetworkConnectionError Connect(string IP, int remotePort, string password)
+		public static NetworkConnectionError Connect(string IP, int remotePort)
 		{
 			if (peer != NetworkPeerType.Disconnected)
 				return NetworkConnectionError.AlreadyConnectedToAnotherServer;
@@ -198,7 +200,7 @@ namespace UnityEngine
 			StartThread(() =>
 			{
 				try { c.Connect(IPAddress.Loopback, remotePort); }
-				catch (SocketException)
+				catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
 				{
 					Post(() => { if (link == server) ConnectFailed(NetworkConnectionError.ConnectionFailed); });
 					return;
@@ -208,9 +210,7 @@ namespace UnityEngine
 			return NetworkConnectionError.NoError;
 		}
 
-		public static void Disconnect() { Disconnect(200); }
-
-		public static void Disconnect(int timeout)
+		public static void Disconnect(int timeout = 200)
 		{
 			if (peer == NetworkPeerType.Disconnected)
 				return;
@@ -366,14 +366,24 @@ namespace UnityEngine
 				Debug.LogError("Can't send RPC function since no connection was started.");
 				return;
 			}
-			Send(Message(Call, myIndex, target, buffered, w =>
+			byte[] message;
+			try
 			{
-				WriteValue(w, view.viewID);
-				w.Write(name);
-				w.Write(args.Length);
-				foreach (object arg in args)
-					WriteValue(w, arg);
-			}), target, buffered, view.group);
+				message = Message(Call, myIndex, target, buffered, w =>
+				{
+					WriteValue(w, view.viewID);
+					w.Write(name);
+					w.Write(args.Length);
+					foreach (object arg in args)
+						WriteValue(w, arg);
+				});
+			}
+			catch (ArgumentException e)
+			{
+				Debug.LogError("Sending RPC '" + name + "' failed: " + e.Message);
+				return;
+			}
+			Send(message, target, buffered, view.group);
 		}
 
 		// ---- the engine's side: once a frame ----
@@ -430,11 +440,11 @@ namespace UnityEngine
 
 		static void Read(Link link)
 		{
-			link.stream = link.client.GetStream();
-			if (link.index == 0)
-				localPort = ((IPEndPoint)link.client.Client.LocalEndPoint).Port;
 			try
 			{
+				link.stream = link.client.GetStream();
+				if (link.index == 0)
+					localPort = ((IPEndPoint)link.client.Client.LocalEndPoint).Port;
 				BinaryReader reader = new BinaryReader(link.stream);
 				while (true)
 				{
@@ -442,7 +452,8 @@ namespace UnityEngine
 					Post(() => Received(link, message));
 				}
 			}
-			catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is EndOfStreamException) { }
+			catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException) { }
+			link.client.Close();
 			Post(() => Lost(link));
 		}
 
@@ -457,7 +468,7 @@ namespace UnityEngine
 			if (clients.Count >= maxConnections)
 			{
 				link.Send(new[] { Refused, (byte)NetworkConnectionError.TooManyConnectedPlayers });
-				link.Close();
+				c.Close();
 				return;
 			}
 			link.index = nextIndex++;

@@ -73,6 +73,7 @@ public class NetworkEngineTests : EngineTest
 		void OnPlayerDisconnected(NetworkPlayer player) { Note("left " + player); }
 		void OnConnectedToServer() { Note("connected as " + Network.player); }
 		void OnFailedToConnect(NetworkConnectionError error) { Note("failed " + error); }
+		void OnDisconnectedFromServer(NetworkDisconnection how) { Note("disconnected " + how); }
 		void OnMasterServerEvent(MasterServerEvent e) { Note(e.ToString()); }
 	}
 
@@ -144,6 +145,7 @@ public class NetworkEngineTests : EngineTest
 
 			// a later joiner gets the first client's object and call too, relayed by the host
 			Network.Disconnect();
+			Assert.Equal("disconnected Disconnected", events.Last());
 			foreach (Peer peer in Object.FindObjectsOfType<Peer>())
 				Object.Destroy(peer.gameObject);
 			Engine.Step();
@@ -154,6 +156,10 @@ public class NetworkEngineTests : EngineTest
 			Assert.Equal(new[] { 40, 41 }, Object.FindObjectsOfType<Peer>().Select(p => p.initValue).OrderBy(v => v));
 			Assert.Equal("connected as 2", events[0]);
 			Assert.DoesNotContain(Object.FindObjectsOfType<Peer>(), p => p.networkView.isMine);
+
+			host.Kill();
+			RunUntil(() => events.Contains("disconnected LostConnection"), "the lost host");
+			Assert.Equal(NetworkPeerType.Disconnected, Network.peerType);
 		}
 		finally
 		{
