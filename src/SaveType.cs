@@ -1,0 +1,7 @@
+/*
+ * Saved records kept apart from the numbered save slots.
+ */
+public enum SaveType
+{
+	Leaderboard
+}
