@@ -1,4 +1,3 @@
-using Bellenor;
 
 public class CrawlerAnimation : UnityEngine.MonoBehaviour
 {

@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using System.Collections.Generic;
 using Framework;
-using M31CodeCommon.Util;
 
 public class EnemyAI : AIBase
 {
