@@ -82,6 +82,7 @@ namespace UnityEngine
 			while (Time.NextFixedStep())
 			{
 				ForEachRunning(mb => Messages.Call(mb, "FixedUpdate", null, false));
+				Physics.Step();
 				Scheduler.Resume(Scheduler.Phase.FixedUpdate);
 			}
 			Time.EndFixedSteps();
@@ -119,6 +120,7 @@ namespace UnityEngine
 			Screen.Reset();
 			PlayerPrefs.Reload();
 			Application.Reset();
+			Physics.Reset();
 		}
 
 		// ---- the engine's own bookkeeping ----

@@ -1,0 +1,20 @@
+// Stand-in for the Unity engine: SphereCollider, a ball around its centre, scaled by the largest
+// axis of the object's scale.
+namespace UnityEngine
+{
+	public class SphereCollider : Collider
+	{
+		[SerializeField] Vector3 m_Center = Vector3.zero;
+		[SerializeField] float m_Radius = 0.5f;
+
+		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
+		public float radius { get { return m_Radius; } set { m_Radius = value; } }
+
+		internal override void GetSegment(out Vector3 a, out Vector3 b, out float radius)
+		{
+			Vector3 scale = transform.lossyScale;
+			a = b = transform.TransformPoint(m_Center);
+			radius = m_Radius * MaxAbs(MaxAbs(scale.x, scale.y), scale.z);
+		}
+	}
+}
