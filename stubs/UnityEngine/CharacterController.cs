@@ -27,8 +27,9 @@ namespace UnityEngine
 		}
 
 		// Moves in steps of at most half the radius; after each the capsule is pushed out of what it
-		// overlaps. A surface steeper than slopeLimit and higher than stepOffset above the feet
-		// only pushes sideways, so it cannot be climbed.
+		// overlaps: up off a walkable slope, so it does not slide down; sideways only off a surface
+		// steeper than slopeLimit, so it cannot be climbed, unless it is a ledge whose top lies within
+		// stepOffset of the feet.
 		public CollisionFlags Move(Vector3 motion)
 		{
 			Vector3 start = transform.position, a, b;
@@ -56,7 +57,11 @@ namespace UnityEngine
 							flags |= contact.y < a.y - 0.01f * r ? CollisionFlags.Below : contact.y > b.y + 0.01f * r ? CollisionFlags.Above : CollisionFlags.Sides;
 							if (depth <= 0f)
 								continue;
-							if (Vector3.Angle(n, Vector3.up) > m_SlopeLimit && contact.y - (a.y - r) > m_StepOffset && side.magnitude > 0.01f)
+							Vector3 ledge = new Vector3(contact.x, a.y - r + m_StepOffset, contact.z) - side.normalized * r, ignored;
+							float angle = Vector3.Angle(n, Vector3.up);
+							if (angle <= m_SlopeLimit && n.y > 0.1f)
+								transform.position += Vector3.up * (depth / n.y);
+							else if (angle > m_SlopeLimit && side.magnitude > 0.01f && other.Overlap(ledge, 0f, out ignored) > 0f)
 								transform.position += side.normalized * (depth / side.magnitude);
 							else
 								transform.position += n * depth;

@@ -117,7 +117,7 @@ namespace UnityEngine
 					}
 			}
 			foreach (Collider other in contacts)
-				if (!touching.Contains(other))
+				if (!touching.Contains(other) && !(other.attachedRigidbody != null && other.attachedRigidbody.touching.Contains(own[0])))
 					Physics.Notify(own[0], other, "OnCollisionEnter", false);
 			touching = contacts;
 		}
