@@ -21,4 +21,6 @@ public struct POINTER_INFO
 	public Vector3 origPos;
 	public Camera camera;
 	public int actionID;
+	// What the pointer's ray hit.
+	public RaycastHit hitInfo;
 }

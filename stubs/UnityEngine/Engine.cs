@@ -89,6 +89,7 @@ namespace UnityEngine
 			while (Time.NextFixedStep())
 			{
 				ForEachRunning(mb => Messages.Call(mb, "FixedUpdate", null, false));
+				Physics.Step();
 				Scheduler.Resume(Scheduler.Phase.FixedUpdate);
 			}
 			Time.EndFixedSteps();
@@ -131,6 +132,7 @@ namespace UnityEngine
 			PlayerPrefs.Reload();
 			Application.Reset();
 			Media.Reset();
+			Physics.Reset();
 		}
 
 		// ---- the engine's own bookkeeping ----
