@@ -46,7 +46,7 @@ namespace Stepped
 				if (!_entries.Contains(entry))
 					continue;
 				entry.framesUntilDue -= entry.useGameTime ? Time.timeScale : 1f;
-				if (entry.framesUntilDue > 0f)
+				if (entry.framesUntilDue >= 0f)
 					continue;
 				entry.framesUntilDue += entry.framesBetweenUpdates;
 				entry.function();

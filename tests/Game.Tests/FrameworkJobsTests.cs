@@ -1,0 +1,114 @@
+/*
+ * The jobs of the game's framework classes, through the src code that rests on them: stepped
+ * updates, the singletons, saved data across a restart, and the shipped text and build settings.
+ */
+using System.Collections.Generic;
+using Stepped;
+using UnityEngine;
+using Xunit;
+
+public class FrameworkJobsTests : EngineTest
+{
+	// Destroys the scene's objects as Unity would, so their singletons let go before the reset.
+	public override void Dispose()
+	{
+		foreach (GameObject go in Object.FindObjectsOfType<GameObject>())
+			if (go.transform.parent == null)
+				Object.DestroyImmediate(go);
+		base.Dispose();
+	}
+
+	static SteppedUpdateManager NewManager()
+	{
+		return new GameObject("SteppedUpdateManager", typeof(SteppedUpdateManager)).GetComponent<SteppedUpdateManager>();
+	}
+
+	[Fact]
+	public void SteppedUpdatesRunSpreadOverFramesWhenDueUntilUnregistered()
+	{
+		SteppedUpdateManager manager = NewManager();
+		List<string> log = new List<string>();
+		SteppedUpdateFunction a = () => log.Add("a" + Time.frameCount);
+		SteppedUpdateFunction b = () => log.Add("b" + Time.frameCount);
+		SteppedUpdateFunction late = () => log.Add("late" + Time.frameCount);
+		SteppedUpdateManager.instance.RegisterSteppedUpdate(typeof(PickupManager), a, 2);
+		SteppedUpdateManager.instance.RegisterSteppedUpdate(typeof(PickupManager), b, 2);
+		SteppedUpdateManager.instance.RegisterSteppedLateUpdate(typeof(Starter), late, 3);
+
+		Engine.Run(6);
+		Assert.Equal(new[] { "a1", "late1", "b2", "a3", "b4", "late4", "a5", "b6" }, log);
+
+		log.Clear();
+		manager.UnregisterSteppedUpdate(typeof(PickupManager), a);
+		manager.UnregisterSteppedUpdate(typeof(Starter), late);
+		Engine.Run(4);
+		Assert.Equal(new[] { "b8", "b10" }, log);
+	}
+
+	[Fact]
+	public void SteppedUpdatesOnGameTimeWaitWhileThePauseStopsTime()
+	{
+		NewManager();
+		int frames = 0, gameFrames = 0;
+		SteppedUpdateManager.instance.RegisterSteppedUpdate(typeof(PickupManager), () => frames++, 1);
+		SteppedUpdateManager.instance.RegisterSteppedUpdate(typeof(PickupManager), () => gameFrames++, 1, true);
+
+		Time.timeScale = 0f;
+		Engine.Run(3);
+		Time.timeScale = 1f;
+		Engine.Run(2);
+		Assert.Equal(5, frames);
+		Assert.Equal(2, gameFrames);
+	}
+
+	[Fact]
+	public void TheFirstManagerStaysTheInstanceUntilDestroyed()
+	{
+		SteppedUpdateManager first = NewManager();
+		NewManager();
+		Assert.Same(first, SteppedUpdateManager.instance);
+
+		Object.Destroy(first.gameObject);
+		Engine.Step();
+		Assert.False(SteppedUpdateManager.hasInstance);
+	}
+
+	public class TestSave
+	{
+		public string currentLevel = "";
+		public int[] ammo = new int[0];
+	}
+
+	[Fact]
+	public void SavedDataSurvivesARestartInItsOwnSlot()
+	{
+		Framework.SaveSystem.SaveGameData(60, new TestSave { currentLevel = "Level2", ammo = new[] { 5, 7 } });
+		Framework.SaveSystem.SaveGameData(SaveType.Leaderboard, new TestSave { currentLevel = "board" });
+		Framework.SaveSystem.SaveGameData(0, new TestSave { currentLevel = "zero" });
+		Framework.SaveSystem.SaveGameData(61, new[] { "not", "a", "save" });
+
+		Engine.Reset();
+		Assert.True(Framework.SaveSystem.SaveSlotUsed(60));
+		TestSave loaded = Framework.SaveSystem.LoadGameData<TestSave>(60);
+		Assert.Equal("Level2", loaded.currentLevel);
+		Assert.Equal(new[] { 5, 7 }, loaded.ammo);
+		Assert.Equal("board", Framework.SaveSystem.LoadGameData<TestSave>(SaveType.Leaderboard).currentLevel);
+		Assert.Equal("zero", Framework.SaveSystem.LoadGameData<TestSave>(0).currentLevel);
+		Assert.Null(Framework.SaveSystem.LoadGameData<TestSave>(61));
+		Assert.Null(Framework.SaveSystem.LoadGameData<TestSave>(62));
+
+		Framework.SaveSystem.ClearGameData(60);
+		Assert.False(Framework.SaveSystem.SaveSlotUsed(60));
+		Assert.Null(Framework.SaveSystem.LoadGameData<TestSave>(60));
+		Assert.Equal("board", Framework.SaveSystem.LoadGameData<TestSave>(SaveType.Leaderboard).currentLevel);
+	}
+
+	[Fact]
+	public void ShippedTextAndBuildSettingsAreRead()
+	{
+		Assert.Equal("Empty slot", Language.Get("UI_EMPTY_SLOT"));
+		Assert.Contains("<DIFFICULTY>", Language.Get("UI_SLOT"));
+		Assert.Equal("NO_SUCH_TAG", Language.Get("NO_SUCH_TAG"));
+		Assert.Equal("", BuildPrefs.GetString("publisher", ""));
+	}
+}
