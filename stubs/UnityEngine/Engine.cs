@@ -111,7 +111,11 @@ namespace UnityEngine
 		{
 			Network.Reset();
 			foreach (GameObject go in scene)
+			{
 				go.destroyed = true;
+				foreach (Component c in go.components)
+					c.destroyed = true;
+			}
 			scene.Clear();
 			behaviours.Clear();
 			pendingAwake.Clear();
