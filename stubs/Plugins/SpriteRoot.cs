@@ -1,5 +1,5 @@
 // Stands in for the GUI kit (SpriteManager 2): the base of every sprite, holding its size, colour
-// and hidden state (nothing is drawn here).
+// and hidden state; hiding turns its renderer off (nothing is drawn here).
 using UnityEngine;
 
 public abstract class SpriteRoot : MonoBehaviour
@@ -44,6 +44,8 @@ public abstract class SpriteRoot : MonoBehaviour
 	public void Hide(bool tf)
 	{
 		m_hidden = tf;
+		if (renderer != null)
+			renderer.enabled = !tf;
 	}
 
 	public bool IsHidden()

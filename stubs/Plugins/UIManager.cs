@@ -1,7 +1,7 @@
 // Stands in for the GUI kit (EZ GUI): the manager that turns the pointer into events for the
 // controls and its listeners, and keeps the UI cameras. The host's mouse (Engine.SetMouseButton /
-// SetMousePosition) reaches it each frame. For the host it also clicks a button by its text and
-// lists the texts on screen.
+// SetMousePosition) reaches it, and the control under it, each frame. For the host it also clicks
+// a button by its text and lists the texts on screen.
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
@@ -25,6 +25,7 @@ public class UIManager : MonoBehaviour
 	RAY_ACTIVE_STATE rayActive;
 	Vector3 lastPos;
 	Vector3 pressPos;
+	AutoSpriteControlBase pressed;
 
 	public static UIManager instance
 	{
@@ -68,9 +69,9 @@ public class UIManager : MonoBehaviour
 		mouseTouchListeners += del;
 	}
 
-	// The mouse as a pointer: PRESS, DRAG while held and moved, RELEASE, MOVE while up and moved.
-	// No control is found under it here (that needs a ray into the scene), so its events go to
-	// the listeners and the non-UI-hit delegates.
+	// The mouse as a pointer: PRESS, DRAG while held and moved, RELEASE (and TAP when released
+	// over the control it pressed), MOVE while up and moved. The control under it is the first
+	// that a ray from a UI camera hits; without one the event goes to the non-UI-hit delegates.
 	void Update()
 	{
 		Vector3 pos = Input.mousePosition;
@@ -89,7 +90,26 @@ public class UIManager : MonoBehaviour
 		lastPos = pos;
 		ptr.devicePos = pos;
 		ptr.origPos = pressPos;
-		Dispatch(ptr, null);
+		AutoSpriteControlBase hit = null;
+		foreach (KeyValuePair<Camera, int> cam in uiCameras)
+		{
+			RaycastHit hitInfo;
+			if (cam.Key != null && Physics.Raycast(cam.Key.ScreenPointToRay(pos), out hitInfo, cam.Key.farClipPlane, cam.Value))
+			{
+				ptr.camera = cam.Key;
+				ptr.hitInfo = hitInfo;
+				hit = hitInfo.collider.GetComponent<AutoSpriteControlBase>();
+				break;
+			}
+		}
+		Dispatch(ptr, hit);
+		if (ptr.evt == POINTER_INFO.INPUT_EVENT.PRESS)
+			pressed = hit;
+		else if (ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE && hit != null && hit == pressed)
+		{
+			ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
+			Dispatch(ptr, hit);
+		}
 	}
 
 	static void Dispatch(POINTER_INFO ptr, AutoSpriteControlBase hit)
@@ -97,7 +117,8 @@ public class UIManager : MonoBehaviour
 		UIManager manager = instance;
 		if (manager != null)
 		{
-			ptr.camera = manager.uiCameras.Count > 0 ? manager.uiCameras[0].Key : null;
+			if (ptr.camera == null && manager.uiCameras.Count > 0)
+				ptr.camera = manager.uiCameras[0].Key;
 			if (manager.mouseTouchListeners != null)
 				manager.mouseTouchListeners(ptr);
 			if (hit == null && manager.nonUIHitDelegate != null)

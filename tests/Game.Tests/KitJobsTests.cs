@@ -1,6 +1,7 @@
 /*
  * The jobs of the files that the GUI kit's stand-in brings in: action and web-link buttons pressed
- * by their text, the pulsing text popup and the blob shadow.
+ * by their text, the pulsing text popup, the blob shadow, the pointer log, the tick box and the
+ * splash screen that waits for its data.
  */
 using System;
 using System.IO;
@@ -179,5 +180,104 @@ public class KitJobsTests : EngineTest
 		Scenes.Set(shadow, "_samplePosition", sample.transform);
 		Scenes.Set(shadow, "_fallOff", 0.5f);
 		return go.GetComponent<Sprite>();
+	}
+
+	[Fact]
+	public void PointerEventsAreLoggedAndReachTheButtonUnderThePointer()
+	{
+		GameObject ui = new GameObject("UI", typeof(DebugUIManager));
+		Camera cam = new GameObject("UICamera", typeof(Camera)).GetComponent<Camera>();
+		ui.GetComponent<UIManager>().AddCamera(cam, ~0);
+		UIButton ok = Button<UIButton>("OK");
+		ok.transform.position = new Vector3(0f, 0f, 5f);
+		ok.gameObject.AddComponent<BoxCollider>();
+		Receiver receiver = ok.gameObject.AddComponent<Receiver>();
+		ok.scriptWithMethodToInvoke = receiver;
+		ok.methodToInvoke = "Pressed";
+		Engine.Step();
+
+		Engine.SetMousePosition(new Vector3(Screen.width / 2, Screen.height / 2, 0f));
+		Engine.SetMouseButton(0, true);
+		string pressed = Output(() => Engine.Step());
+		Assert.Contains("Registered hit", pressed);
+		Assert.Contains(":PRESS:", pressed);
+		Assert.Contains("OK (UnityEngine.BoxCollider)", pressed);
+		Assert.DoesNotContain("Non hit", pressed);
+		Engine.SetMouseButton(0, false);
+		Engine.Run(2);
+		Assert.Equal(1, receiver.presses);
+
+		Engine.SetMousePosition(new Vector3(2f, 2f, 0f));
+		Assert.Contains("Non hit (2.0, 2.0, 0.0):MOVE", Output(() => Engine.Step()));
+	}
+
+	[Fact]
+	public void TickBoxShowsItsTickAndFadesBothSpritesKeepingTheirColours()
+	{
+		PackedSprite frame = new GameObject("Frame", typeof(MeshRenderer), typeof(PackedSprite)).GetComponent<PackedSprite>();
+		PackedSprite inner = new GameObject("Tick", typeof(MeshRenderer), typeof(PackedSprite)).GetComponent<PackedSprite>();
+		frame.SetColor(Color.red);
+		PackedSpriteTickBox box = new GameObject("Box").AddComponent<PackedSpriteTickBox>();
+		Scenes.Set(box, "frame", frame);
+		Scenes.Set(box, "inner", inner);
+
+		box.SetSelected(false);
+		Assert.False(inner.renderer.enabled);
+		box.SetSelected(true);
+		Assert.True(inner.renderer.enabled);
+		box.SetAlpha(0.25f);
+		Assert.Equal(new Color(1f, 0f, 0f, 0.25f), frame.color);
+		Assert.Equal(new Color(1f, 1f, 1f, 0.25f), inner.color);
+	}
+
+	// The splash scene: the starter's camera and fields set before its Awake, as a scene holds them.
+	static GameObject Splash(int textureWidth, int textureHeight)
+	{
+		GameObject splash = null;
+		Engine.RegisterScene("Splash", () =>
+		{
+			splash = new GameObject("Splash", typeof(MeshRenderer), typeof(Sprite));
+			splash.renderer.sharedMaterial = new Material(Shader.Find("Diffuse")) { mainTexture = new Texture2D(textureWidth, textureHeight) };
+			GameObject starter = new GameObject("Starter", typeof(Camera));
+			starter.camera.orthographicSize = 5f;
+			GooglePlayStarter play = starter.AddComponent<GooglePlayStarter>();
+			Scenes.Set(play, "_splashImage", splash.GetComponent<Sprite>());
+			SpriteText message = new GameObject("Message", typeof(SpriteText)).GetComponent<SpriteText>();
+			message.Text = "Loading";
+			Scenes.Set(play, "_errorMessage", message);
+			Scenes.Set(play, "_firstSceneToLoad", "MainMenu");
+		});
+		Engine.Boot("Splash");
+		return splash;
+	}
+
+	[Fact]
+	public void SplashFitsTheScreenWaitsForItsDataThenLoadsTheFirstScene()
+	{
+		Engine.SetScreenSize(800, 300);
+		GameObject splash = Splash(1024, 512);
+		SpriteText message = GameObject.Find("Message").GetComponent<SpriteText>();
+
+		// 1024x512 on 800x300 is limited by the height: 600x300 pixels, 10 world units high
+		Assert.Equal(20f, splash.GetComponent<Sprite>().width, 3);
+		Assert.Equal(10f, splash.GetComponent<Sprite>().height, 3);
+		Engine.Run(60);
+		Assert.Equal("Splash", Application.loadedLevelName);
+		Assert.Equal("Loading", message.Text);
+
+		Engine.RegisterAsset("DownloadCheck", new TextAsset());
+		Engine.Run(30);
+		Assert.Equal("MainMenu", Application.loadedLevelName);
+		Assert.Equal("", message.Text);
+		Assert.Null(GameObject.Find("Message"));
+	}
+
+	[Fact]
+	public void EscapeOnTheSplashQuits()
+	{
+		Splash(4, 2);
+		Engine.SetKey(KeyCode.Escape, true);
+		Engine.Step();
+		Assert.True(Engine.hasQuit);
 	}
 }
