@@ -1,6 +1,7 @@
 /*
  * The jobs of the game's framework classes, through the src code that rests on them: stepped
- * updates, the singletons, saved data across a restart, and the shipped text and build settings.
+ * updates, the singletons, saved data across a restart, the shipped text and build settings, and
+ * text typed out over time.
  */
 using System.Collections.Generic;
 using Stepped;
@@ -9,15 +10,6 @@ using Xunit;
 
 public class FrameworkJobsTests : EngineTest
 {
-	// Destroys the scene's objects as Unity would, so their singletons let go before the reset.
-	public override void Dispose()
-	{
-		foreach (GameObject go in Object.FindObjectsOfType<GameObject>())
-			if (go.transform.parent == null)
-				Object.DestroyImmediate(go);
-		base.Dispose();
-	}
-
 	static SteppedUpdateManager NewManager()
 	{
 		return new GameObject("SteppedUpdateManager", typeof(SteppedUpdateManager)).GetComponent<SteppedUpdateManager>();
@@ -110,5 +102,29 @@ public class FrameworkJobsTests : EngineTest
 		Assert.Contains("<DIFFICULTY>", Language.Get("UI_SLOT"));
 		Assert.Equal("NO_SUCH_TAG", Language.Get("NO_SUCH_TAG"));
 		Assert.Equal("", BuildPrefs.GetString("publisher", ""));
+	}
+
+	[Fact]
+	public void TypingTextRevealsALineOverTimePausingAtPunctuationAndSkipShowsItAll()
+	{
+		TypingText typing = new GameObject("Line", typeof(SpriteText), typeof(TypingText)).GetComponent<TypingText>();
+		Engine.Step();
+		typing.Type("Hi, you there.");
+		System.Func<string> shown = () => string.Join("", UIManager.VisibleTexts());
+
+		Assert.Equal("", shown());
+		for (int frame = 0; frame < 30 && !shown().StartsWith("Hi,"); frame++)
+			Engine.Step();
+		string atComma = shown();
+		Assert.StartsWith("Hi,", atComma);
+		Engine.Run(3);
+		Assert.Equal(atComma, shown());
+		Engine.Run(10);
+		Assert.True(shown().Length > atComma.Length);
+		Assert.True(typing.isTyping);
+
+		typing.Skip();
+		Assert.False(typing.isTyping);
+		Assert.Equal("Hi, you there.", shown());
 	}
 }
