@@ -57,12 +57,21 @@ public static class Program
 			case "send":
 				Send(words);
 				break;
+			case "click":
+				Click(string.Join(" ", words, 1, words.Length - 1));
+				break;
+			case "screen":
+				foreach (string text in UIManager.VisibleTexts())
+					Console.WriteLine(text);
+				foreach (string text in Engine.GuiTexts())
+					Console.WriteLine(text);
+				break;
 			case "list":
 				foreach (UnityEngine.Object o in UnityEngine.Object.FindObjectsOfType(typeof(Transform)))
 					Console.WriteLine(((Transform)o).name + " " + ((Transform)o).position);
 				break;
 			default:
-				Console.WriteLine("Commands: frames N | key <KeyCode> down|up|tap | send <object> <method> [arg] | list | quit");
+				Console.WriteLine("Commands: frames N | key <KeyCode> down|up|tap | click <text> | screen | send <object> <method> [arg] | list | quit");
 				break;
 			}
 		}
@@ -71,6 +80,14 @@ public static class Program
 			Console.WriteLine("Bad command: " + string.Join(" ", words));
 		}
 		return true;
+	}
+
+	// A GUI button: the kit's button with that label, else an OnGUI button drawn with that text.
+	static void Click(string text)
+	{
+		if (!UIManager.ClickButton(text))
+			Engine.ClickGui(text);
+		Frames(2);
 	}
 
 	// What a GUI button wired to a method does: the message goes to the named object's scripts.
