@@ -111,7 +111,10 @@ namespace UnityEngine
 		{
 			Network.Reset();
 			foreach (GameObject go in scene)
+			{
 				go.destroyed = true;
+				go.components.ForEach(c => c.destroyed = true);
+			}
 			scene.Clear();
 			behaviours.Clear();
 			pendingAwake.Clear();
