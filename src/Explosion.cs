@@ -66,7 +66,7 @@ public class Explosion : MonoBehaviour
 				{
 					// Skip targets whose multiplayer view is owned by someone else
 					MultiplayerView mview = damageReceiver != null ? damageReceiver.GetComponent<MultiplayerView>() : null;
-					if (SingletonBehaviour<GameSession>.instance.connectivity != Connectivity.Offline && mview != null && !mview.isMine){ 
+					if (SingletonBehaviour<GameSession>.instance.connectivity != GameSession.Connectivity.Offline && mview != null && !mview.isMine){ 
 						continue;
 					}
 					

@@ -272,7 +272,7 @@ public class LevelManager : SingletonBehaviour<LevelManager> {
 			return _spawnPoints[0].transform;
 		}
 
-        int playerIndex = GameSession.instance.connectivity == GameSession.Connectivity.Multiplayer ?
+        int playerIndex = GameSession.instance.connectivity != GameSession.Connectivity.Offline ?
             playerInfo.multiplayerPlayer.playerIndex : playerInfo.localPlayerIndex;
 
         // Deathmatch - Return the nearest spawn point that isn't visible to

@@ -41,7 +41,7 @@ public class Pickup : MonoBehaviour {
 		{
 			if (GameSession.hasInstance
 			    && GameSession.instance.gameMode != GameSession.GameMode.Deathmatch
-			    && (GameSession.instance.difficulty == GameSession.Difficulty.Normal
+			    && (GameSession.instance.difficulty == GameSession.Difficulty.Medium
 					|| GameSession.instance.difficulty == GameSession.Difficulty.Nightmare))
 			{
 				return _rewardedAmmo * 2;

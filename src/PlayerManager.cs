@@ -92,7 +92,7 @@ public class PlayerManager : SingletonBehaviour<PlayerManager>
 
     private void CreateRemotePlayersInfo()
     {
-        if (GameSession.instance.connectivity != GameSession.NetworkStatus.None)
+        if (GameSession.instance.connectivity != GameSession.Connectivity.Offline)
         {
             foreach (MultiplayerPlayer player in Multiplayer.players)
             {
@@ -119,7 +119,7 @@ public class PlayerManager : SingletonBehaviour<PlayerManager>
             {
                 GameObject newPlayerObject = null;
 
-                if (GameSession.instance.connectivity != GameSession.NetworkStatus.None)
+                if (GameSession.instance.connectivity != GameSession.Connectivity.Offline)
                 {
                     newPlayerObject = Multiplayer.NetworkInstantiate(_playerPrefab, spawnPosition, spawnRotation);
                 }
@@ -270,7 +270,7 @@ public class PlayerManager : SingletonBehaviour<PlayerManager>
             if (info.playerObject != null)
             {
                 //We can't destroy a network player if we are not connected
-                if (GameSession.instance.connectivity != GameSession.NetworkStatus.None)
+                if (GameSession.instance.connectivity != GameSession.Connectivity.Offline)
                 {
                     Multiplayer.NetworkDestroy(info.playerObject);
                     info.playerObject = null;

@@ -190,7 +190,7 @@ public class Projectile : MonoBehaviour
 
     private void Detonate()
     {
-        if ( SingletonBehaviour<GameSession>.instance.connectivity != GameSession.Connectivity.Disconnected ) {
+        if ( SingletonBehaviour<GameSession>.instance.connectivity != GameSession.Connectivity.Offline ) {
             SingletonBehaviour<GameController>.instance.CreateNetworkedExplosion( _explosionPrefab, owner, transform.position, damage, weaponIndex );
         }
         CreateExplosion( transform.position );
@@ -253,7 +253,7 @@ public class Projectile : MonoBehaviour
                 if ( _decalPrefabs != null && _decalPrefabs.Length > 0 && hit.layer == LayerPresets.World ) {
                     SingletonBehaviour<DecalManager>.instance.CreateDecal( _decalPrefabs[UnityEngine.Random.Range( 0, _decalPrefabs.Length )], hitInfo );
 
-                    if(SingletonBehaviour<GameSession>.instance.connectivity != GameSession.Connectivity.Disconnected)
+                    if(SingletonBehaviour<GameSession>.instance.connectivity != GameSession.Connectivity.Offline)
                     {
                         _multiplayerView.RPC( "OnRemoteHitWall", RPCMode.Others, hitInfo.point, hitInfo.normal );
                     }
