@@ -75,10 +75,16 @@ public class SaveGameManager : SingletonBehaviour<SaveGameManager>
 		}
 	}
 
-	private void Start()
+	// Loads in Awake, so the saved settings are there for QualityController's Start.
+	public override void Awake()
 	{
+		base.Awake();
 		LoadSlots();
 		LoadGlobal();
+	}
+
+	private void Start()
+	{
 		_currentSingleplayerSlot = PlayerPrefs.GetInt("CURRENT_SAVE_SLOT", -1);
 		// If the remembered slot is unusable, selects the first valid single-player slot, or slot
 		// 0 when none is valid, and stores that choice in PlayerPrefs.
