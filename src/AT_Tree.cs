@@ -53,7 +53,7 @@ using UnityEngine;
 				transition.SendRequest(request);
 		}
 
-		void Update()
+		void LateUpdate()
 		{
 			UpdateTree(Time.deltaTime);
 		}

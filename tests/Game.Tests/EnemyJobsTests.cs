@@ -1,0 +1,80 @@
+/*
+ * Jobs of the enemies, their AI and the animation tree, through the game's own classes as the
+ * example's scenes build them.
+ */
+using UnityEngine;
+using Xunit;
+
+public class EnemyJobsTests : EngineTest
+{
+	[Fact]
+	public void AnimationTreeBlendsStatesOnRequestsTimersAndClipLoops()
+	{
+		GameObject model = new GameObject("Model", typeof(Animation));
+		Animation anim = model.animation;
+		anim.AddClip(new AnimationClip { name = "idle", length = 0.5f, wrapMode = WrapMode.Loop }, "idle");
+		anim.AddClip(new AnimationClip { name = "run", length = 2f, wrapMode = WrapMode.Loop }, "run");
+		AT_Tree tree = model.AddComponent<AT_Tree>();
+		AT_State idle = tree.AddState("Idle"), run = tree.AddState("Run"), rest = tree.AddState("Rest");
+		tree.AddAnimation(idle, "idle");
+		tree.AddAnimation(run, "run");
+		tree.AddTransition(idle, run, 0.2f).AddCondition(new AT_RequestCondition("go"));
+		AT_StateTransition back = tree.AddTransition(run, idle, 0.1f);
+		back.AddCondition(new AT_TimedCondition { m_targetTime = 1f });
+		back.AddCondition(new AT_AnimLoopCondition { animationName = "run" });
+		tree.AddTransition(run, rest, 0.1f).AddCondition(new AT_ProbabilityCondition { m_probability = 0f });
+
+		Engine.Run(3);
+		Assert.Same(idle, tree.CurrentState);
+		Assert.Equal(1f, anim["idle"].weight);
+		Assert.Equal(0f, anim["run"].weight);
+		Assert.NotEqual(anim["idle"].layer, anim["run"].layer);
+
+		tree.SendExternalRequest("stop");
+		Engine.Run(1);
+		Assert.Same(idle, tree.CurrentState);
+		tree.SendExternalRequest("go");
+		Engine.Step(0.1f);
+		Assert.Same(run, tree.CurrentState);
+		Engine.Step(0.1f);
+		Assert.Equal(0.5f, anim["run"].weight, 3);
+		Assert.Equal(0.5f, anim["idle"].weight, 3);
+		Engine.Step(0.1f);
+		Assert.Equal(1f, anim["run"].weight);
+		Assert.Equal(0f, anim["idle"].weight);
+
+		// back to idle once a second has passed and then the run clip wraps (at 2 s); never to rest
+		for (int i = 0; i < 15; i++)
+			Engine.Step(0.1f);
+		Assert.Same(run, tree.CurrentState);
+		Engine.Step(0.1f);
+		Engine.Step(0.1f);
+		Assert.Same(idle, tree.CurrentState);
+		Engine.Step(0.1f);
+		Assert.Equal(1f, anim["idle"].weight);
+	}
+
+	[Fact]
+	public void NodeMapBakesTheRoomAndAnswersSightAndPaths()
+	{
+		Transform room = EnemyScenes.Room("Room", 6, 5);
+		AINodeMap map = EnemyScenes.BakeNodeMap(room);
+		Engine.Run(1);
+
+		Assert.Same(map, AINodeMap.instance);
+		Assert.Equal(30, map._nodes.Count);
+		AINode corner = map.GetNode(0, 0), across = map.GetNode(5, 0), farSide = map.GetNode(5, 4);
+		Assert.Null(map.GetNode(6, 0));
+		Assert.Same(corner, map.GetClosestNode(new Vector3(-1f, 0f, 0.4f)));
+		Assert.Same(map.GetNode(0, 2), map.GetClosestNode(new Vector3(-4f, 0f, 6.5f)));
+		Assert.True(map.CanSee(corner, map.GetNode(0, 4)));
+		Assert.False(map.CanSee(corner, across));
+		Assert.True(map.HasSharedVisiblity(corner, across));
+		Assert.Equal(3, corner.neighbours.Length);
+
+		AINodePath path = new AINodePath(across, false);
+		AINode next = path.GetNextNode(corner);
+		Assert.Same(map.GetNode(1, 1), next);
+		Assert.Same(map.GetNode(3, 3), path.GetBestVisibleTargetNode(corner));
+	}
+}
