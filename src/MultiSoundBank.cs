@@ -1,0 +1,15 @@
+/*
+ * A bank of clips for one kind of sound (a door opening, a ricochet): each GetClip gives the next
+ * of its clips, in turn, as SoundBank deals them.
+ */
+using System;
+using UnityEngine;
+
+[Serializable]
+public class MultiSoundBank : SoundBank
+{
+	public AudioClip GetClip()
+	{
+		return GetRandomClip();
+	}
+}

@@ -1,0 +1,8 @@
+/*
+ * Marks a hidden door in a level; LevelManager counts them as the level's secrets.
+ */
+using UnityEngine;
+
+public class SecretDoor : MonoBehaviour
+{
+}
