@@ -1,0 +1,133 @@
+/*
+ * GameController's level flow: start, spawn points, end into the next level, restart, and
+ * explosions shared over the network.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public partial class GameController
+{
+	[SerializeField]
+	GameObject[] _networkedExplosionPrefabs = new GameObject[0];
+
+	bool _levelStarted;
+
+	void Start()
+	{
+		StartCoroutine(StartLevelRoutine(false));
+	}
+
+	void OnLevelWasLoaded(int level)
+	{
+		// Carried over from the last level: a scene with spawn points is the next level.
+		if (_levelStarted && GameObject.FindGameObjectWithTag("SpawnPoint") != null)
+			StartCoroutine(StartLevelRoutine(false));
+	}
+
+	IEnumerator StartLevelRoutine(bool isRestartingLevel)
+	{
+		_levelStarted = true;
+		stateMachine.state = State.Starting;
+		yield return null;
+		LevelManager.instance.Reset();
+		if (PlayerManager.instance.GetPlayerObjects().Count == 0)
+			PlayerManager.instance.SpawnLocalPlayers();
+		foreach (GameObject playerObject in PlayerManager.instance.GetPlayerObjects())
+			DontDestroyOnLoad(playerObject);
+		LevelManager.instance.StartEntranceSequence(isRestartingLevel);
+		MusicManager.instance.StartLevelMusic();
+		yield return null;
+		GameObject entrance = GameObject.FindWithTag("Entrance");
+		Door entranceDoor = entrance != null ? entrance.GetComponent<Door>() : null;
+		while (entranceDoor != null && !entranceDoor.isOpen)
+			yield return null;
+		stateMachine.state = State.Playing;
+	}
+
+	public void RequestSpawnPoint(PlayerInfo player, Action<Vector3, Quaternion> onSpawnPoint)
+	{
+		Transform spawnPoint = LevelManager.instance.GetSpawnPosition(player);
+		onSpawnPoint(spawnPoint.position, spawnPoint.rotation);
+	}
+
+	public void EndLevel()
+	{
+		if (stateMachine.state == State.Playing)
+			StartCoroutine(EndLevelRoutine());
+	}
+
+	IEnumerator EndLevelRoutine()
+	{
+		stateMachine.state = State.Ending;
+		MusicManager.instance.StartLevelEndMusic();
+		yield return LevelManager.instance.StartExitSequence();
+		LevelMetadata.LevelDetails next = GetNextLevel();
+		if (next != null)
+			SaveGameManager.instance.Save(next);
+		if (next == null || (next.fullversionLevel && !GameSession.isGameUnlocked))
+		{
+			MenuManagerFactory.instance.GetMenuManager().gameStarter.LoadTitleScreen(false);
+			yield break;
+		}
+		yield return Application.LoadLevelAsync(next.sceneName);
+	}
+
+	LevelMetadata.LevelDetails GetNextLevel()
+	{
+		int episode, level;
+		LevelMetadata.instance.GetLevelIndex(Application.loadedLevelName, out episode, out level);
+		if (episode < 0)
+			return null;
+		if (level + 1 < LevelMetadata.instance.episodes[episode].levels.Length)
+			return LevelMetadata.instance.episodes[episode].levels[level + 1];
+		if (episode + 1 < LevelMetadata.instance.episodes.Length)
+			return LevelMetadata.instance.episodes[episode + 1].levels[0];
+		return null;
+	}
+
+	public void RestartLevel()
+	{
+		if (stateMachine.state != State.Playing)
+			return;
+		stateMachine.state = State.Starting;
+		ObjectTracker.Reset();
+		foreach (Transform t in FindObjectsOfType(typeof(Transform)))
+		{
+			if (t.parent == null)
+				t.BroadcastMessage("OnRestartLevel", SendMessageOptions.DontRequireReceiver);
+		}
+		for (int i = 0; PlayerManager.instance.GetLocalPlayerInfo(i) != null; i++)
+		{
+			PlayerInfo info = PlayerManager.instance.GetLocalPlayerInfo(i);
+			GameObject playerObject = info.playerObject;
+			if (playerObject != null)
+				RequestSpawnPoint(info, delegate(Vector3 position, Quaternion rotation) {
+					playerObject.transform.position = position;
+					playerObject.transform.rotation = rotation;
+				});
+		}
+		StartCoroutine(StartLevelRoutine(true));
+	}
+
+	public void CreateNetworkedExplosion(GameObject prefab, Actor owner, Vector3 position, float damage, int weaponIndex)
+	{
+		int prefabIndex = Array.IndexOf(_networkedExplosionPrefabs, prefab);
+		MultiplayerView ownerView = owner != null ? owner.GetComponent<MultiplayerView>() : null;
+		if (prefabIndex >= 0)
+			GetComponent<MultiplayerView>().RPC("OnNetworkedExplosion", RPCMode.Others, prefabIndex, ownerView != null ? ownerView.viewID : -1, position, damage, weaponIndex);
+		else
+			Debug.LogWarning("GameController: " + prefab.name + " is not a networked explosion");
+	}
+
+	[RPC]
+	void OnNetworkedExplosion(int prefabIndex, int ownerViewId, Vector3 position, float damage, int weaponIndex)
+	{
+		MultiplayerView ownerView = MultiplayerView.Find(ownerViewId);
+		Explosion explosion = ObjectTracker.TrackedInstantiate(_networkedExplosionPrefabs[prefabIndex], position, Quaternion.identity).GetComponent<Explosion>();
+		explosion.damage = damage;
+		explosion.owner = ownerView != null ? ownerView.GetComponent<Actor>() : null;
+		explosion.weaponIndex = weaponIndex;
+	}
+}
