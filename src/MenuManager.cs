@@ -1,0 +1,267 @@
+/*
+ * The menus of one local player: which menu is current and open, bringing menus in and out (with
+ * the heading above them), the history of menus shown, the dialog, loading and buy-now screens, the
+ * selector, a blur behind open menus and a black fade over the player's camera. The back button
+ * (Escape for player 0, Circle on the player's pad) goes back from the current menu.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class MenuManager : MonoBehaviour
+{
+	public enum MenuChangeOption
+	{
+		None,
+		DoNotRecordHistory,
+		DoNotFadeOutBlur,
+		DoNotFadeInBlur
+	}
+
+	public static bool logMenuTransitionsForDebug;
+
+	[SerializeField]
+	private GameObject _selector;
+	[SerializeField]
+	private MenuHeading _heading;
+	[SerializeField]
+	private DialogController _dialogController;
+	// Shown when this player's manager starts or a level loads while the title screen is up.
+	[SerializeField]
+	private Menu _titleMenu;
+	[SerializeField]
+	private Menu _pauseMenu;
+	[SerializeField]
+	private Menu _scoreMenu;
+	[SerializeField]
+	private Menu _loadingScreen;
+	[SerializeField]
+	private Menu _buyNowScreen;
+	[SerializeField]
+	private GameObject _blur;
+	[SerializeField]
+	private SpriteRoot _blackFade;
+
+	private List<Menu> _history = new List<Menu>();
+
+	public Action menuDismissedTempAction;
+
+	public GameObject selector { get { return _selector; } }
+	public int playerIndex { get; set; }
+	public bool isOpen { get; private set; }
+	public Menu currentMenu { get; private set; }
+	public Menu beingBroughtInMenu { get; private set; }
+	public DialogController dialogController { get { return _dialogController; } }
+	public Menu pauseMenu { get { return _pauseMenu; } }
+	public Menu scoreMenu { get { return _scoreMenu; } }
+	public GameStarter gameStarter { get { return GetComponentInChildren<GameStarter>(); } }
+
+	// One frame late, so that every menu has dismissed itself in its Start first.
+	IEnumerator Start()
+	{
+		yield return null;
+		ShowTitleMenu();
+	}
+
+	void OnLevelWasLoaded(int level)
+	{
+		ShowTitleMenu();
+	}
+
+	private void ShowTitleMenu()
+	{
+		if (TitleMenu.hasInstance && playerIndex == 0 && _titleMenu != null)
+		{
+			ClearHistory(null);
+			Show(_titleMenu, MenuChangeOption.DoNotRecordHistory);
+		}
+	}
+
+	private static bool Has(MenuChangeOption[] options, MenuChangeOption option)
+	{
+		return Array.IndexOf(options, option) >= 0;
+	}
+
+	public void Show(Menu menu, params MenuChangeOption[] options)
+	{
+		BringInMenu(menu, null, options);
+	}
+
+	// Shows menu; onShown runs when it is in.
+	private void BringInMenu(Menu menu, Action onShown, MenuChangeOption[] options)
+	{
+		if (menu == null)
+		{
+			Hide(options);
+			return;
+		}
+		if (logMenuTransitionsForDebug)
+		{
+			DebugUtils.Log("MenuManager::Show ", menu.name);
+		}
+		if (currentMenu != null && currentMenu != menu && !Has(options, MenuChangeOption.DoNotRecordHistory))
+		{
+			_history.Add(currentMenu);
+		}
+		else if (_history.Count > 0 && _history[_history.Count - 1] == menu)
+		{
+			_history.RemoveAt(_history.Count - 1);
+		}
+
+		Menu previous = isOpen ? currentMenu : null;
+		isOpen = true;
+		currentMenu = menu;
+		beingBroughtInMenu = menu;
+		menu.Init(this);
+		if (_blur != null && !Has(options, MenuChangeOption.DoNotFadeInBlur))
+		{
+			_blur.SetActive(true);
+		}
+
+		Action bringIn = delegate
+		{
+			if (currentMenu != menu)
+			{
+				return;
+			}
+			if (_heading != null)
+			{
+				_heading.Init(this);
+				_heading.BringIn(null);
+			}
+			menu.BringIn(onShown);
+			BroadcastMessage("OnProxyMenuShown", menu, SendMessageOptions.DontRequireReceiver);
+		};
+		if (previous != null && previous != menu)
+		{
+			previous.Dismiss(delegate
+			{
+				BroadcastMessage("OnProxyMenuHidden", previous, SendMessageOptions.DontRequireReceiver);
+				bringIn();
+			});
+		}
+		else
+		{
+			bringIn();
+		}
+	}
+
+	public void Hide(params MenuChangeOption[] options)
+	{
+		Menu hidden = isOpen ? currentMenu : null;
+		isOpen = false;
+		currentMenu = null;
+		beingBroughtInMenu = null;
+		if (_blur != null && !Has(options, MenuChangeOption.DoNotFadeOutBlur))
+		{
+			_blur.SetActive(false);
+		}
+		if (_heading != null && _heading.isVisible)
+		{
+			_heading.Dismiss();
+		}
+
+		Action dismissed = delegate
+		{
+			if (hidden != null)
+			{
+				BroadcastMessage("OnProxyMenuHidden", hidden, SendMessageOptions.DontRequireReceiver);
+			}
+			Action action = menuDismissedTempAction;
+			menuDismissedTempAction = null;
+			if (action != null)
+			{
+				action();
+			}
+		};
+		if (hidden != null)
+		{
+			hidden.Dismiss(dismissed);
+		}
+		else
+		{
+			dismissed();
+		}
+	}
+
+	// Forgets the menus shown after m; null forgets them all.
+	public void ClearHistory(Menu m)
+	{
+		int keep = m == null ? 0 : _history.LastIndexOf(m) + 1;
+		_history.RemoveRange(keep, _history.Count - keep);
+	}
+
+	// The back button: the current menu's own way back, else the last menu in the history.
+	void Update()
+	{
+		if (!isOpen || currentMenu == null || currentMenu.isTransitioning)
+		{
+			return;
+		}
+		if ((playerIndex == 0 && Input.GetKeyDown(KeyCode.Escape)) || Gamepad.GetButtonDown(Gamepad.Button.Circle, playerIndex))
+		{
+			if (currentMenu.linkedFromMenu != null)
+			{
+				currentMenu.PerformBackAction();
+			}
+			else if (_history.Count > 0)
+			{
+				Show(_history[_history.Count - 1], MenuChangeOption.DoNotRecordHistory);
+			}
+		}
+	}
+
+	// Brings in the loading screen; onShown runs once, when it is in.
+	public void ShowLoadingScreen(Action onShown, bool fadeInBlur)
+	{
+		BringInMenu(_loadingScreen, onShown, new MenuChangeOption[] { MenuChangeOption.DoNotRecordHistory, fadeInBlur ? MenuChangeOption.None : MenuChangeOption.DoNotFadeInBlur });
+	}
+
+	// The offer of the full game. No store is registered here, so the screen says the purchase is
+	// unavailable and the game stays locked.
+	public void ShowBuyNowScreen()
+	{
+		if (_buyNowScreen != null)
+		{
+			_buyNowScreen.SetLinkedFromMenu(currentMenu);
+			Show(_buyNowScreen);
+		}
+	}
+
+	// Fades the player's view to black over t seconds.
+	public void FadeInBlack(float t)
+	{
+		Fade(1f, t);
+	}
+
+	// Fades the black away over t seconds.
+	public void FadeOutBlack(float t)
+	{
+		Fade(0f, t);
+	}
+
+	private void Fade(float alpha, float t)
+	{
+		if (_blackFade != null)
+		{
+			StopCoroutine("FadeRoutine");
+			StartCoroutine("FadeRoutine", new Vector2(alpha, t));
+		}
+	}
+
+	private IEnumerator FadeRoutine(Vector2 target)
+	{
+		float from = _blackFade.Color.a;
+		for (float time = 0f; time < target.y; time += Time.deltaTime)
+		{
+			Color c = _blackFade.Color;
+			c.a = Mathf.Lerp(from, target.x, time / target.y);
+			_blackFade.Color = c;
+			yield return null;
+		}
+		Color end = _blackFade.Color;
+		end.a = target.x;
+		_blackFade.Color = end;
+	}
+}
