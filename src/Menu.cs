@@ -21,7 +21,7 @@ public class Menu : MenuListLayout
 		Right
 	}
 	/// <summary>
-	/// AlongOrientataionAxis only slides the selector's world y. The other placements parent the
+	/// AlongOrientataionAxis only slides the selector along the layout's axis. The other placements parent the
 	/// selector to the selected item and offset it according to _selectorAnchor.
 	/// </summary>
 	public enum SelectorPlacement {
@@ -571,7 +571,7 @@ public class Menu : MenuListLayout
 
 			if (_orientaiton == Orientation.X)
 			{
-				selectorPosition.y = selectedItem.transform.position.x;
+				selectorPosition.x = selectedItem.transform.position.x;
 			}
 
 			if (_orientaiton == Orientation.Y)
@@ -581,7 +581,7 @@ public class Menu : MenuListLayout
 
 			if (_orientaiton == Orientation.Z)
 			{
-				selectorPosition.y = selectedItem.transform.position.z;
+				selectorPosition.z = selectedItem.transform.position.z;
 			}
 
 			selector.transform.position = selectorPosition;

@@ -239,7 +239,7 @@ public abstract class MenuElementBase : MonoBehaviour
 
 		if (doDeepSearchForParentContainer)
 		{
-			for (Transform parent = transform; parent != null; parent = parent.parent)
+			for (Transform parent = transform.parent; parent != null; parent = parent.parent)
 			{
 				menuContainer = parent.gameObject.GetComponent<MenuListLayout>();
 

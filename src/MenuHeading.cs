@@ -162,7 +162,7 @@ public class MenuHeading : Menu
 	{
 		if (_atStart)
 		{
-			DismissHeading(onFinish);
+			_headingElement.DismissImmediate();
 		}
 		_atStart = false;
 		DebugUtils.Log(new object[3] { "Setting heading to \"", newHeadingText, "\"" });
