@@ -90,7 +90,7 @@ public class DebugSessionMenu : MonoBehaviour {
 			currentMenu = LobbyMenu;
 		}
 		
-		if (Multiplayer.connectionState == MultiplayerBackend.ConnectionState.Disconnected) {
+		if (Multiplayer.connectionState == Multiplayer.ConnectionState.Disconnected) {
 			currentMenu = LobbyMenu;
 		}
 	}

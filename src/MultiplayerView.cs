@@ -39,7 +39,7 @@ public class MultiplayerView : MonoBehaviour
     {
         get
         {
-            return Multiplayer.connectionState == ConnectionState.Offline || owner == Multiplayer.player;
+            return Multiplayer.connectionState == Multiplayer.ConnectionState.Offline || owner == Multiplayer.player;
         }
     }
 	

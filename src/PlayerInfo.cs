@@ -12,7 +12,7 @@ public class PlayerInfo
 	{ 
 		get 
 		{
-			if(Multiplayer.connectionState != Multiplayer.eConnectionState.OFFLINE && multiplayerPlayer != null)
+			if(Multiplayer.connectionState != Multiplayer.ConnectionState.Offline && multiplayerPlayer != null)
 			{
 				return multiplayerPlayer.name;
 			}

@@ -177,7 +177,7 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker>
 
 	IPAddress GetBroadcastAddress ()
 	{
-		return IPAddress.Broadcast;
+		return IPAddress.Parse(Environment.GetEnvironmentVariable("GAME_LAN_BROADCAST_ADDRESS") ?? "127.0.0.1");
 	}
 	
 	IEnumerator SearchForHosts (string gameType)
@@ -242,7 +242,7 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker>
 						hostData.guid = details[8];
 	            		hostData.passwordProtected = bool.Parse(details[9]);
 
-						_foundHostData[_server.Address] = hostData;
+						_foundHostData[((IPEndPoint)_serverEndPoint).Address] = hostData;
 					}
 					else
 					{
