@@ -79,6 +79,12 @@ public class GameSession : SingletonBehaviour<GameSession>
 		get { return isGameUnlocked; }
 	}
 
+	// The players' colours alternate between the two default sets.
+	public LevelMetadata.PlayerColours GetMultiplayerColours(MultiplayerPlayer player)
+	{
+		return player.playerIndex % 2 == 0 ? LevelMetadata.instance.defaultPlayer1Colours : LevelMetadata.instance.defaultPlayer2Colours;
+	}
+
 	public void SetupSessionForSinglePlayer(Difficulty d)
 	{
 		SetupLocalSession(GameMode.SinglePlayer, 1, d);

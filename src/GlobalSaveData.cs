@@ -21,6 +21,8 @@ public class GlobalSaveData
 
 	public bool useStaticMoveStick;
 
+	public GamepadConfiguration gamepadConfiguration;
+
 	public float musicVolume = 1f;
 
 	public float soundVolume = 1f;

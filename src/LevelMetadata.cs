@@ -15,6 +15,7 @@ public class LevelMetadata : ScriptableObjectSingleton<LevelMetadata>
 		public bool fullversionLevel;
 		public string musicName = string.Empty;
 		public string levelIntroDialog = string.Empty;
+		public NSDialogSystem.Character dialogCharacter;
 	}
 
 	[Serializable]
