@@ -1,6 +1,7 @@
 /*
  * The game's persistent session object, as each scene that can start the game holds it: a "Game"
- * object kept across loads (EnforceUnique) that brings in the session. A scene builder calls
+ * object kept across loads (EnforceUnique) that brings in the session, the saves and the quality
+ * controller, with a draw distance and fog for each quality level. A scene builder calls
  * AddSession; a later scene's copy gives way to the first.
  */
 using UnityEngine;
@@ -11,7 +12,14 @@ public static class SessionScenes
 
 	public static void Register()
 	{
-		sessionPrefab = Engine.BuildAsset(() => new GameObject("Session", typeof(GameSession)));
+		sessionPrefab = Engine.BuildAsset(() => {
+			GameObject session = new GameObject("Session", typeof(GameSession), typeof(SaveGameManager), typeof(QualityController));
+			QualityController.CustomSettings[] custom = new QualityController.CustomSettings[QualitySettings.names.Length];
+			for (int i = 0; i < custom.Length; i++)
+				custom[i] = new QualityController.CustomSettings { drawDistance = 100f + 50f * i, enableFog = i > 0 };
+			Scenes.Set(session.GetComponent<QualityController>(), "_customSettings", custom);
+			return session;
+		});
 	}
 
 	public static GameObject AddSession()

@@ -26,7 +26,7 @@ public class GameStarter : MonoBehaviour {
 		}
 
 		SaveGameManager.instance.SelectSlot(false, saveSlot);
-		if( SaveGameManager.instance.currentSave != null ) {
+		if( SaveGameManager.instance.currentSingleplayerSave != null ) {
 			SaveGameManager.instance.Clear(false, saveSlot);
 		}
 		GameSession.instance.SetupSessionForSinglePlayer(difficulty);
@@ -41,7 +41,7 @@ public class GameStarter : MonoBehaviour {
 		}
 
 		SaveGameManager.instance.SelectSlot(false, saveSlot);
-		if( SaveGameManager.instance.currentSave != null ) {
+		if( SaveGameManager.instance.currentSingleplayerSave != null ) {
 			ContinueSinglePlayerGame();
 		} else {
 			DebugUtils.LogError("Trying to load a slot that doesn't exist!");
@@ -51,15 +51,15 @@ public class GameStarter : MonoBehaviour {
 	public void ContinueSinglePlayerGame() {
 		playingCoop = false;
 
-		GameSession.instance.SetupSessionForSinglePlayer(SaveGameManager.instance.currentSave.difficulty);
-		LoadLevel(SaveGameManager.instance.currentSave.currentLevel);
+		GameSession.instance.SetupSessionForSinglePlayer(SaveGameManager.instance.currentSingleplayerSave.difficulty);
+		LoadLevel(SaveGameManager.instance.currentSingleplayerSave.currentLevel);
 	}
 
 	public void StartNewCoopGame(int saveSlot, GameSession.Difficulty difficulty) {
 		playingCoop = true;
 
 		SaveGameManager.instance.SelectSlot(true, saveSlot);
-		if( SaveGameManager.instance.currentSave != null ) {
+		if( SaveGameManager.instance.currentMultiplayerSave != null ) {
 			SaveGameManager.instance.Clear(true, saveSlot);
 		}
 		GameSession.instance.SetupSessionForCoop(difficulty);
@@ -74,7 +74,7 @@ public class GameStarter : MonoBehaviour {
 		}
 
 		SaveGameManager.instance.SelectSlot(true, saveSlot);
-		if( SaveGameManager.instance.currentSave != null ) {
+		if( SaveGameManager.instance.currentMultiplayerSave != null ) {
 			ContinueCoopGame();
 		} else {
 			DebugUtils.LogError("Trying to load a slot that doesn't exist!");
@@ -84,8 +84,8 @@ public class GameStarter : MonoBehaviour {
 	public void ContinueCoopGame() {
 		playingCoop = true;
 
-		GameSession.instance.SetupSessionForCoop(SaveGameManager.instance.currentSave.difficulty);
-		LoadLevel(SaveGameManager.instance.currentSave.currentLevel);
+		GameSession.instance.SetupSessionForCoop(SaveGameManager.instance.currentMultiplayerSave.difficulty);
+		LoadLevel(SaveGameManager.instance.currentMultiplayerSave.currentLevel);
 	}
 
 	public void StartNewMultiplayerGame(GameSession.Connectivity connectivity, GameSession.GameMode gameMode, int numPlayers, int fragLimit = 0, LevelMetadata.MultiplayerLevelDetails multiplayLevelDetails = null) {

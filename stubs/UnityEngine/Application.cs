@@ -50,11 +50,11 @@ namespace UnityEngine
 
 		public static void LoadLevel(string name) { Engine.RequestLoad(name, false); }
 		public static void LoadLevel(int index) { LoadLevel(SceneName(index)); }
-		public static AsyncOperation LoadLevelAsync(string levelName) { return Engine.RequestLoad(levelName, false); }
+		public static AsyncOperation LoadLevelAsync(string levelName) { return Engine.RequestLoad(levelName, false, true); }
 		public static AsyncOperation LoadLevelAsync(int index) { return LoadLevelAsync(SceneName(index)); }
 		public static void LoadLevelAdditive(string name) { Engine.RequestLoad(name, true); }
 		public static void LoadLevelAdditive(int index) { LoadLevelAdditive(SceneName(index)); }
-		public static AsyncOperation LoadLevelAdditiveAsync(string levelName) { return Engine.RequestLoad(levelName, true); }
+		public static AsyncOperation LoadLevelAdditiveAsync(string levelName) { return Engine.RequestLoad(levelName, true, true); }
 
 		static string SceneName(int index)
 		{

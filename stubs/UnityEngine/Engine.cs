@@ -23,6 +23,8 @@ namespace UnityEngine
 
 		static List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
 		static string pendingLevel;
+		static bool pendingAsync;
+		static Action followingLoad;
 		static bool pendingAdditive;
 		static AsyncOperation pendingOperation;
 		internal static bool quitRequested;
@@ -102,8 +104,12 @@ namespace UnityEngine
 			ForEachRunning(mb => Messages.Call(mb, "OnGUI", null, false));
 			Scheduler.Resume(Scheduler.Phase.EndOfFrame);
 			ProcessDestroyQueue();
+			Action following = followingLoad;
+			followingLoad = null;
 			if (pendingLevel != null)
 				LoadNow(pendingLevel, pendingAdditive);
+			if (following != null)
+				following();
 		}
 
 		// Clears every object, script, scene, asset, input and time, for a test to start afresh.
@@ -127,6 +133,7 @@ namespace UnityEngine
 			destroyQueue.Clear();
 			pendingLevel = null;
 			pendingOperation = null;
+			followingLoad = null;
 			quitRequested = false;
 			Scheduler.Reset();
 			Time.Reset();
@@ -324,8 +331,16 @@ namespace UnityEngine
 			c.gameObject.components.Remove(c);
 		}
 
-		internal static AsyncOperation RequestLoad(string name, bool additive)
+		internal static AsyncOperation RequestLoad(string name, bool additive, bool async = false)
 		{
+			// A background load asked for in the frame of a LoadLevel finishes a frame after that level.
+			if (async && pendingLevel != null && !pendingAsync)
+			{
+				AsyncOperation later = new AsyncOperation();
+				followingLoad = () => { RequestLoad(name, additive, true); pendingOperation = later; };
+				return later;
+			}
+			pendingAsync = async;
 			pendingLevel = name;
 			pendingAdditive = additive;
 			pendingOperation = new AsyncOperation();

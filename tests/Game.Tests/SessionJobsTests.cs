@@ -15,6 +15,204 @@ public class SessionJobsTests : EngineTest
 		Engine.Step();
 	}
 
+	// A title scene as the menus hold it: the session, and a menu manager for each local player with
+	// the game starter, a camera and a loading screen inside it.
+	static GameStarter BootTitle()
+	{
+		GameObject prefab = Engine.BuildAsset(() => {
+			GameObject manager = new GameObject("MenuManager", typeof(Camera), typeof(MenuManager), typeof(GameStarter));
+			GameObject loading = new GameObject("LoadingScreen", typeof(Menu));
+			loading.transform.parent = manager.transform;
+			Scenes.Set(manager.GetComponent<MenuManager>(), "_loadingScreen", loading.GetComponent<Menu>());
+			Scenes.Set(manager.GetComponent<GameStarter>(), "menuManager", manager.GetComponent<MenuManager>());
+			return manager;
+		});
+		Engine.RegisterScene("Title", () => {
+			SessionScenes.AddSession();
+			GameObject menus = new GameObject("Menus", typeof(MenuManagerFactory));
+			Scenes.Set(menus.GetComponent<MenuManagerFactory>(), "_menuManagerPrefab", prefab.GetComponent<MenuManager>());
+		});
+		Engine.Boot("Title");
+		Engine.Run(2);
+		return (GameStarter)Object.FindObjectOfType(typeof(GameStarter));
+	}
+
+	// Runs frames and gives the scenes loaded meanwhile, in order.
+	static string Levels(int frames)
+	{
+		string levels = "", last = Application.loadedLevelName;
+		for (int i = 0; i < frames; i++)
+		{
+			Engine.Step();
+			if (Application.loadedLevelName != last)
+				levels += (levels == "" ? "" : " ") + (last = Application.loadedLevelName);
+		}
+		return levels;
+	}
+
+	static SaveGame Save(string level, GameSession.Difficulty difficulty, int players, float health = 80f, int inventory = 4)
+	{
+		SaveGame save = new SaveGame { currentLevel = level, difficulty = difficulty };
+		for (int i = 0; i < players; i++)
+			save.players[i] = new SaveGame.PlayerSave { playerHealth = health, inventoryDetails = new SaveGame.InventorySave[inventory] };
+		return save;
+	}
+
+	static GameSession session { get { return GameSession.instance; } }
+	static SaveGameManager saves { get { return SaveGameManager.instance; } }
+
+	[Fact]
+	public void NewSinglePlayerGameClearsItsSlotAndLoadsTransitionThenTheFirstLevel()
+	{
+		Framework.SaveSystem.SaveGameData(61, Save("Level3", GameSession.Difficulty.Easy, 1));
+		GameStarter starter = BootTitle();
+
+		starter.StartNewSinglePlayerGame(1, GameSession.Difficulty.Hard);
+
+		Assert.Equal("Transition Level1", Levels(10));
+		Assert.Equal(1, PlayerPrefs.GetInt("CURRENT_SAVE_SLOT"));
+		Assert.False(Framework.SaveSystem.SaveSlotUsed(61));
+		Assert.Equal(GameSession.GameMode.SinglePlayer, session.gameMode);
+		Assert.Equal(GameSession.Difficulty.Hard, session.difficulty);
+		Assert.Equal(1, session.numLocalPlayers);
+	}
+
+	[Fact]
+	public void NewCoopGameClearsTheCoopSlotAndLowersQualityForTwoPlayers()
+	{
+		Framework.SaveSystem.SaveGameData(63, Save("Level2", GameSession.Difficulty.Easy, 2));
+		GameStarter starter = BootTitle();
+		int quality = QualitySettings.GetQualityLevel();
+		saves.globalSaveData[0].quality = quality - 1;
+
+		starter.StartNewCoopGame(0, GameSession.Difficulty.Nightmare);
+
+		Assert.Equal("Transition Level1", Levels(10));
+		Assert.False(Framework.SaveSystem.SaveSlotUsed(63));
+		Assert.Equal(GameSession.GameMode.Coop, session.gameMode);
+		Assert.Equal(GameSession.Difficulty.Nightmare, session.difficulty);
+		Assert.Equal(2, session.numLocalPlayers);
+		Assert.Equal(quality - 1, QualitySettings.GetQualityLevel());
+	}
+
+	[Fact]
+	public void LoadingASavedGameTakesItsDifficultyAndLevelAndAnEmptySlotLoadsNothing()
+	{
+		Framework.SaveSystem.SaveGameData(62, Save("Level2", GameSession.Difficulty.Easy, 1));
+		Framework.SaveSystem.SaveGameData(64, Save("Level3", GameSession.Difficulty.Hard, 2));
+		GameStarter starter = BootTitle();
+
+		starter.LoadSinglePlayerGame(0);
+		Assert.Equal("", Levels(10));
+
+		starter.LoadSinglePlayerGame(2);
+		Assert.Equal("Transition Level2", Levels(10));
+		Assert.Equal(GameSession.Difficulty.Easy, session.difficulty);
+		Assert.Equal(GameSession.GameMode.SinglePlayer, session.gameMode);
+
+		starter.LoadCoopGame(1);
+		Assert.Equal("Transition Level3", Levels(10));
+		Assert.Equal(GameSession.Difficulty.Hard, session.difficulty);
+		Assert.Equal(2, session.numLocalPlayers);
+	}
+
+	[Fact]
+	public void SavesAndSettingsSurviveARestart()
+	{
+		Framework.SaveSystem.SaveGameData(61, Save("Level2", GameSession.Difficulty.Hard, 1));
+		BootTitle();
+		saves.SelectSlot(false, 1);
+		saves.PlayerName = "Ann";
+		saves.globalSaveData[0].invertAim = true;
+		saves.SaveGlobalData();
+
+		Engine.Reset();
+		Scenes.Register();
+		BootTitle();
+
+		Assert.Equal("Ann", saves.PlayerName);
+		Assert.True(saves.globalSaveData[0].invertAim);
+		Assert.Equal("Level2", saves.currentSave.currentLevel);
+		Assert.Equal(GameSession.Difficulty.Hard, saves.currentSave.difficulty);
+	}
+
+	[Fact]
+	public void OnlyValidSavesCount()
+	{
+		Framework.SaveSystem.SaveGameData(60, Save("Level1", GameSession.Difficulty.Easy, 1, health: 0f));
+		Framework.SaveSystem.SaveGameData(61, Save("Level1", GameSession.Difficulty.Easy, 1, health: 100f));
+		Framework.SaveSystem.SaveGameData(62, Save("Level1", GameSession.Difficulty.Easy, 1, inventory: 3));
+		Framework.SaveSystem.SaveGameData(63, Save("Level1", GameSession.Difficulty.Easy, 1));
+		Framework.SaveSystem.SaveGameData(64, Save("", GameSession.Difficulty.Easy, 2));
+		Framework.SaveSystem.SaveGameData(65, Save("Level1", GameSession.Difficulty.Easy, 2, health: 100.5f));
+		PlayerPrefs.SetInt("CURRENT_SAVE_SLOT", 0);
+		BootTitle();
+
+		Assert.Null(saves.GetSingleplayerSaveGame(0));
+		Assert.NotNull(saves.GetSingleplayerSaveGame(1));
+		Assert.Null(saves.GetSingleplayerSaveGame(2));
+		Assert.Null(saves.GetMultiplayerSaveGame(0));
+		Assert.Null(saves.GetMultiplayerSaveGame(1));
+		Assert.Null(saves.GetMultiplayerSaveGame(2));
+		// the remembered slot holds no valid save, so the first valid one is chosen
+		Assert.Equal(1, PlayerPrefs.GetInt("CURRENT_SAVE_SLOT"));
+	}
+
+	[Fact]
+	public void QualityFollowsTheSavedLevelAndItsChangesAreBroadcast()
+	{
+		Framework.SaveSystem.SaveGameData(59, new GlobalSaveData { quality = 0 });
+		GameStarter starter = BootTitle();
+		QualityListener listener = new GameObject("Listener", typeof(QualityListener)).GetComponent<QualityListener>();
+
+		Assert.Equal(1, QualitySettings.GetQualityLevel());
+		Assert.Equal(200, Shader.globalMaximumLOD);
+		Assert.Equal(1f / 30f, Time.fixedDeltaTime, 5);
+		Assert.Equal(150f, QualityController.instance.customSettings.drawDistance);
+
+		QualityController.instance.SetToDefaultQuality(-1);
+		Assert.Equal(0, QualitySettings.GetQualityLevel());
+		Assert.Equal(150, Shader.globalMaximumLOD);
+		Assert.Equal(1, listener.changes);
+
+		QualityController.instance.SetQuality(3);
+		Assert.Equal(300, Shader.globalMaximumLOD);
+		Assert.Equal(1f / 50f, Time.fixedDeltaTime, 5);
+		Assert.Equal(250f, QualityController.instance.customSettings.drawDistance);
+		Assert.Equal(2, listener.changes);
+
+		// without a saved preference the level stays
+		saves.globalSaveData[0].quality = -2;
+		QualityController.instance.SetToDefaultQuality();
+		Assert.Equal(3, QualitySettings.GetQualityLevel());
+	}
+
+	public class QualityListener : MonoBehaviour
+	{
+		public int changes;
+		void OnQualitySettingsChanged() { changes++; }
+	}
+
+	[Fact]
+	public void TitleScreenAndLevelSelectLoadTheirScenes()
+	{
+		GameStarter starter = BootTitle();
+		starter.StartNewCoopGame(0, GameSession.Difficulty.Easy);
+		Levels(10);
+
+		starter.LoadTitleScreen(false);
+		Assert.Equal("Transition MainMenu", Levels(10));
+		Assert.Equal(1, session.numLocalPlayers);
+
+		Menu levelSelect = MenuManagerFactory.instance.GetMenuManager(0).GetComponentInChildren<Menu>();
+		levelSelect.Init(MenuManagerFactory.instance.GetMenuManager(0));
+		GameObject selector = new GameObject("LevelSelect", typeof(LevelSelectController));
+		Scenes.Set(selector.GetComponent<LevelSelectController>(), "_levelSelectMenu", levelSelect);
+		selector.SendMessage("OnLevelSelected");
+		Assert.Equal("Level1", Levels(10));
+		Assert.Equal(0, PlayerPrefs.GetInt("CURRENT_SAVE_SLOT"));
+	}
+
 	[Fact]
 	public void ObjectsStripByQualityPlatformAndLightmaps()
 	{
