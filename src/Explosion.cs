@@ -66,7 +66,7 @@ public class Explosion : MonoBehaviour
 				{
 					// Skip targets whose multiplayer view is owned by someone else
 					MultiplayerView mview = damageReceiver != null ? damageReceiver.GetComponent<MultiplayerView>() : null;
-					if (SingletonBehaviour<GameSession>.instance.connectivity != Connectivity.Offline && mview != null && !mview.isMine){ 
+					if (SingletonBehaviour<GameSession>.instance.connectivity != GameSession.Connectivity.Offline && mview != null && !mview.isMine){ 
 						continue;
 					}
 					
@@ -98,7 +98,7 @@ public class Explosion : MonoBehaviour
 		}
 		
 		// Shake, for game feel
-		GameObject[] playerObjects = SingletonBehaviour<PlayerManager>.instance.GetPlayerObjects();
+		System.Collections.Generic.List<GameObject> playerObjects = SingletonBehaviour<PlayerManager>.instance.GetPlayerObjects();
 		foreach(GameObject playerObject in playerObjects){
 			playerObject.GetComponent<Player>().ShakeFromPosition(transform.position,1,0.5f,_splashRadius*5);
 		}
