@@ -87,6 +87,7 @@ public class DummyPurchaseSystem : PurchaseSystemBase
                 yield break;
             }
             response = PurchaseResponse.Successful;
+            if (productInfo.type == PurchaseDatabase.Product.Type.NonConsumable) PlayerPrefs.SetInt("DummyPurchaseSystem-NonConsumable-" + productInfo.id, 1);
         }
         responseDelegate(id, response);
     }

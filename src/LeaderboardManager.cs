@@ -15,14 +15,14 @@ public class LeaderboardManager : SingletonBehaviour<LeaderboardManager>
 
 	// types and definitions -------------
 	#region Definitions
-	[SerializeField]
+	[Serializable]
 	public class LeaderboardEntry
 	{
 		public string id = string.Empty;
 		public Int64  score = 0;
 	}
 
-	[SerializeField]
+	[Serializable]
 	public class LeaderboardStore
 	{
 		public LeaderboardEntry[] entries = new LeaderboardEntry[0];
@@ -46,7 +46,7 @@ public class LeaderboardManager : SingletonBehaviour<LeaderboardManager>
 			// directly.
 			DebugUtils.Log( "Loaded Score >> lStore.entries[0].score: " + lStore.entries[0].score );
 			DebugUtils.Log( "Score in _store,  PRIOR to 'overwrite' : " + _store.entries[0].score );
-			SetScore( "TotalScores", lStore.entries[0].score, false );
+			SetScore( "TotalScores", lStore.entries[0].score, true );
 			DebugUtils.Log( "Score in _store,  AFTER the 'overwrite': " + _store.entries[0].score );
 		}
 		else

@@ -56,8 +56,8 @@ public class ScoreTable : MonoBehaviour
                 playerColor = _localPlayerColor;
             }
             nameStr += playerColor + score.playerInfo.name + "\n";
-            killStr += playerColor + score.frags + "\n";
-            deathStr += playerColor + score.deaths + "\n";
+            killStr += playerColor.ToString() + score.frags + "\n";
+            deathStr += playerColor.ToString() + score.deaths + "\n";
         }
 
         _playerNames.Text = nameStr;

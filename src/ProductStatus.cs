@@ -1,0 +1,8 @@
+/*
+ * Whether the store offers a product now.
+ */
+public enum ProductStatus
+{
+	Available,
+	Unavailable
+}

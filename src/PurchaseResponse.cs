@@ -1,0 +1,8 @@
+/*
+ * How a store answered a purchase.
+ */
+public enum PurchaseResponse
+{
+	Successful,
+	Error
+}
