@@ -7,6 +7,14 @@ public static class StoreScenes
 {
 	public static void Register()
 	{
+		Engine.RegisterScene("DebugMenu", BuildDebugMenu);
+	}
+
+	// The debug scene launcher, listing the local scenes it may load.
+	static void BuildDebugMenu()
+	{
+		new GameObject("GameSession", typeof(GameSession));
+		Scenes.Set(new GameObject("DebugMenu").AddComponent<DebugMenu>(), "_sceneNames", new[] { "MainMenu" });
 	}
 
 	// The product database (which offers its platform's store) and the leaderboard keeper.

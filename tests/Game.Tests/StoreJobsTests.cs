@@ -3,8 +3,13 @@
  * the game's objects; then the rules they rest on: the store refusing an unknown product, the gate
  * for full-version levels, score sorting.
  */
+using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -43,6 +48,7 @@ public class StoreJobsTests : EngineTest
 
 		Assert.True(PurchaseDatabase.hasInstance);
 		Assert.False(PurchaseSystem.hasInstance);
+		Assert.False(GameSession.isGameUnlocked);
 	}
 
 	[Fact]
@@ -85,6 +91,79 @@ public class StoreJobsTests : EngineTest
 			LeaderboardManager.instance.ReportAllScores();
 			SocialNetworkManager.instance.LoadScores("TotalScores");
 			Assert.Equal(new long[] { 1500 }, answered);
+		}
+	}
+
+	// Serves the scene list and the scene bundles on this machine, as the scenes' server would.
+	static HttpListener ServeScenes()
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		HttpListener server = new HttpListener();
+		server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+		server.Start();
+		Environment.SetEnvironmentVariable("GAME_DEBUG_SCENES_URL", "http://127.0.0.1:" + port);
+		ThreadPool.QueueUserWorkItem(_ =>
+		{
+			try
+			{
+				while (true)
+				{
+					HttpListenerContext context = server.GetContext();
+					string path = context.Request.Url.PathAndQuery;
+					byte[] body = Encoding.UTF8.GetBytes(path == "/Projects/list.php" ? "Arena.unity;" : "bundle of " + path);
+					context.Response.StatusCode = path == "/Projects/list.php" || path == "/Projects/get.php?level=Arena.unity" ? 200 : 404;
+					context.Response.OutputStream.Write(body, 0, body.Length);
+					context.Response.Close();
+				}
+			}
+			catch (Exception) { }
+		});
+		return server;
+	}
+
+	static void StepUntil(Func<bool> done)
+	{
+		for (int i = 0; i < 300 && !done(); i++)
+		{
+			Engine.Step();
+			Thread.Sleep(10);
+		}
+	}
+
+	[Fact]
+	public void TheDebugLauncherSetsQualityAndPlayersAndLoadsLocalAndServedScenes()
+	{
+		using HttpListener server = ServeScenes();
+		try
+		{
+			Engine.RegisterScene("Arena", () => new GameObject("Arena floor"));
+			Engine.Boot("DebugMenu");
+			StepUntil(() => Array.IndexOf(Engine.GuiTexts(), "Arena") >= 0);
+
+			Engine.ClickGui("Medium");
+			Engine.Run(2);
+			Assert.Equal(2, QualitySettings.GetQualityLevel());
+			Engine.ClickGui("+");
+			Engine.Run(2);
+			Assert.Contains("Players: 2", Engine.GuiTexts());
+			Assert.Equal(GameSession.GameMode.Versus, GameSession.instance.gameMode);
+
+			Engine.ClickGui("Arena");
+			StepUntil(() => Application.loadedLevelName == "Arena");
+			Assert.NotNull(GameObject.Find("Arena floor"));
+
+			Engine.Boot("DebugMenu");
+			Engine.Run(2);
+			Engine.ClickGui("MainMenu");
+			StepUntil(() => Application.loadedLevelName == "MainMenu");
+			Assert.Equal("MainMenu", Application.loadedLevelName);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("GAME_DEBUG_SCENES_URL", null);
 		}
 	}
 
