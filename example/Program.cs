@@ -13,7 +13,7 @@ public static class Program
 	public static void Main()
 	{
 		Scenes.Register();
-		Engine.Boot(Scenes.Boot);
+		Engine.Boot(Environment.GetEnvironmentVariable("GAME_BOOT_SCENE") ?? Scenes.Boot);
 		ReportLevel();
 		Frames(3);
 		string line;
