@@ -94,6 +94,64 @@ public class StoreJobsTests : EngineTest
 		}
 	}
 
+	// The deathmatch scoreboard as the HUD holds it: three text columns under the table.
+	static ScoreTable BuildScoreTable(out SpriteText names, out SpriteText kills)
+	{
+		new GameObject("ScoreController", typeof(ScoreController));
+		ScoreTable table = new GameObject("ScoreTable").AddComponent<ScoreTable>();
+		SpriteText[] columns = new SpriteText[3];
+		string[] fields = { "_playerNames", "_playerKills", "_playerDeaths" };
+		for (int i = 0; i < 3; i++)
+		{
+			columns[i] = new GameObject(fields[i], typeof(SpriteText)).GetComponent<SpriteText>();
+			columns[i].transform.parent = table.transform;
+			Scenes.Set(table, fields[i], columns[i]);
+		}
+		names = columns[0];
+		kills = columns[1];
+		Engine.Step();
+		return table;
+	}
+
+	static PlayerInfo Join(int index, bool local)
+	{
+		PlayerInfo info = new PlayerInfo { localPlayerIndex = index, isLocal = local };
+		ScoreController.instance.PlayerJoined(info);
+		return info;
+	}
+
+	[Fact]
+	public void TheScoreboardListsPlayersSortedMarksTheLocalRowAndRefreshesOnAFrag()
+	{
+		ScoreTable table = BuildScoreTable(out SpriteText names, out SpriteText kills);
+		Assert.False(table.gameObject.activeSelf);
+		PlayerInfo me = Join(0, true), bot = Join(1, false);
+		ScoreController.instance.ScoreDeath(me, bot);
+		table.Show();
+		Assert.Equal("Name\nPlayer 2 (bot)\nPlayer 1\n", names.PlainText);
+		Assert.Equal("Kills\n1\n0\n", kills.PlainText);
+		int row = names.PlainText.IndexOf("Player 1");
+		Assert.Equal(Color.cyan, names.CharacterColors[row]);
+		Assert.Equal(Color.white, names.CharacterColors[names.PlainText.IndexOf("Player 2")]);
+		Assert.Equal(Color.red, names.CharacterColors[0]);
+
+		ScoreController.instance.ScoreDeath(bot, me);
+		ScoreController.instance.ScoreDeath(bot, me);
+		Assert.Equal("Name\nPlayer 1\nPlayer 2 (bot)\n", names.PlainText);
+		Assert.Equal("Kills\n2\n1\n", kills.PlainText);
+	}
+
+	[Fact]
+	public void AmongEqualFragsTheFewerDeathsComeFirst()
+	{
+		ScoreTable table = BuildScoreTable(out SpriteText names, out SpriteText kills);
+		PlayerInfo first = Join(0, true), second = Join(1, false), third = Join(2, false);
+		ScoreController.instance.ScoreDeath(first, second);
+		ScoreController.instance.ScoreDeath(second, third);
+		table.Show();
+		Assert.Equal("Name\nPlayer 3 (bot)\nPlayer 2 (bot)\nPlayer 1\n", names.PlainText);
+	}
+
 	// Serves the scene list and the scene bundles on this machine, as the scenes' server would.
 	static HttpListener ServeScenes()
 	{
