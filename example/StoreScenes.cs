@@ -1,0 +1,26 @@
+/*
+ * The store and score keepers as a scene holds them, and the debug scene launcher's scene.
+ */
+using UnityEngine;
+
+public static class StoreScenes
+{
+	public static void Register()
+	{
+		Engine.RegisterScene("DebugMenu", BuildDebugMenu);
+	}
+
+	// The debug scene launcher, listing the local scenes it may load.
+	static void BuildDebugMenu()
+	{
+		new GameObject("GameSession", typeof(GameSession));
+		Scenes.Set(new GameObject("DebugMenu").AddComponent<DebugMenu>(), "_sceneNames", new[] { "MainMenu" });
+	}
+
+	// The product database (which offers its platform's store) and the leaderboard keeper.
+	public static void AddStore()
+	{
+		new GameObject("PurchaseDatabase", typeof(PurchaseDatabase));
+		new GameObject("LeaderboardManager", typeof(LeaderboardManager));
+	}
+}

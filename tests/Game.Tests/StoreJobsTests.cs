@@ -1,0 +1,240 @@
+/*
+ * The store gate, the leaderboard, the deathmatch scoreboard and the debug scene launcher, through
+ * the game's objects; then the rules they rest on: the store refusing an unknown product, the gate
+ * for full-version levels, score sorting.
+ */
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+public class StoreJobsTests : EngineTest
+{
+	// The editor, where the dummy store sells: only a test makes a store that takes payment.
+	class EditorStore : DummyPurchaseSystem
+	{
+		public override bool isSupported { get { return true; } }
+	}
+
+	static void ForgetStore()
+	{
+		typeof(PurchaseSystem).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+	}
+
+	public override void Dispose()
+	{
+		ForgetStore();
+		base.Dispose();
+	}
+
+	static EditorStore OpenEditorStore()
+	{
+		EditorStore store = PurchaseDatabase.instance.gameObject.AddComponent<EditorStore>();
+		PurchaseSystem.RegisterSystem(store);
+		Engine.Step();
+		return store;
+	}
+
+	[Fact]
+	public void BuyingTheFullGameAnswersUnpaidHereAndTheGateHolds()
+	{
+		StoreScenes.AddStore();
+		Engine.Run(3);
+
+		Assert.True(PurchaseDatabase.hasInstance);
+		Assert.False(PurchaseSystem.hasInstance);
+		Assert.False(GameSession.isGameUnlocked);
+	}
+
+	[Fact]
+	public void RestoreListsWhatTheStoreOwnsAcrossARestart()
+	{
+		StoreScenes.AddStore();
+		EditorStore store = OpenEditorStore();
+		List<string> restored = new List<string>();
+		store.RestoreTransactions((ok, owned) => owned.ForEach(p => restored.Add(p.id)));
+		Assert.Empty(restored);
+
+		PurchaseResponse? answer = null;
+		store.PurchaseProduct(PurchaseDatabase.fullGameProduct, 1, (id, r) => answer = r);
+		Engine.Run(40);
+		Assert.Equal(PurchaseResponse.Successful, answer);
+
+		ForgetStore();
+		Engine.Reset();
+		StoreScenes.AddStore();
+		store = OpenEditorStore();
+		store.RestoreTransactions((ok, owned) => owned.ForEach(p => restored.Add(p.id)));
+		Assert.Equal(new[] { PurchaseDatabase.fullGameProduct }, restored);
+	}
+
+	[Fact]
+	public void TheLeaderboardEntrySurvivesARestartAndIsReported()
+	{
+		LeaderboardManager.LeaderboardStore earlier = new LeaderboardManager.LeaderboardStore();
+		earlier.entries = new[] { new LeaderboardManager.LeaderboardEntry { id = "TotalScores", score = 1500 } };
+		Framework.SaveSystem.SaveGameData(SaveType.Leaderboard, earlier);
+		long[] answered = null;
+		for (int run = 0; run < 2; run++)
+		{
+			Engine.Reset();
+			StoreScenes.AddStore();
+			Engine.Step();
+			SocialNetworkManager.instance.onScoresLoaded += (id, scores) => answered = scores;
+			SocialNetworkManager.instance.LoadScores("TotalScores");
+			Assert.Empty(answered);
+			LeaderboardManager.instance.ReportAllScores();
+			SocialNetworkManager.instance.LoadScores("TotalScores");
+			Assert.Equal(new long[] { 1500 }, answered);
+		}
+	}
+
+	// The deathmatch scoreboard as the HUD holds it: three text columns under the table.
+	static ScoreTable BuildScoreTable(out SpriteText names, out SpriteText kills)
+	{
+		new GameObject("ScoreController", typeof(ScoreController));
+		ScoreTable table = new GameObject("ScoreTable").AddComponent<ScoreTable>();
+		SpriteText[] columns = new SpriteText[3];
+		string[] fields = { "_playerNames", "_playerKills", "_playerDeaths" };
+		for (int i = 0; i < 3; i++)
+		{
+			columns[i] = new GameObject(fields[i], typeof(SpriteText)).GetComponent<SpriteText>();
+			columns[i].transform.parent = table.transform;
+			Scenes.Set(table, fields[i], columns[i]);
+		}
+		names = columns[0];
+		kills = columns[1];
+		Engine.Step();
+		return table;
+	}
+
+	static PlayerInfo Join(int index, bool local)
+	{
+		PlayerInfo info = new PlayerInfo { localPlayerIndex = index, isLocal = local };
+		ScoreController.instance.PlayerJoined(info);
+		return info;
+	}
+
+	[Fact]
+	public void TheScoreboardListsPlayersSortedMarksTheLocalRowAndRefreshesOnAFrag()
+	{
+		ScoreTable table = BuildScoreTable(out SpriteText names, out SpriteText kills);
+		Assert.False(table.gameObject.activeSelf);
+		PlayerInfo me = Join(0, true), bot = Join(1, false);
+		ScoreController.instance.ScoreDeath(me, bot);
+		table.Show();
+		Assert.Equal("Name\nPlayer 2 (bot)\nPlayer 1\n", names.PlainText);
+		Assert.Equal("Kills\n1\n0\n", kills.PlainText);
+		int row = names.PlainText.IndexOf("Player 1");
+		Assert.Equal(Color.cyan, names.CharacterColors[row]);
+		Assert.Equal(Color.white, names.CharacterColors[names.PlainText.IndexOf("Player 2")]);
+		Assert.Equal(Color.red, names.CharacterColors[0]);
+
+		ScoreController.instance.ScoreDeath(bot, me);
+		ScoreController.instance.ScoreDeath(bot, me);
+		Assert.Equal("Name\nPlayer 1\nPlayer 2 (bot)\n", names.PlainText);
+		Assert.Equal("Kills\n2\n1\n", kills.PlainText);
+	}
+
+	[Fact]
+	public void AmongEqualFragsTheFewerDeathsComeFirst()
+	{
+		ScoreTable table = BuildScoreTable(out SpriteText names, out SpriteText kills);
+		PlayerInfo first = Join(0, true), second = Join(1, false), third = Join(2, false);
+		ScoreController.instance.ScoreDeath(first, second);
+		ScoreController.instance.ScoreDeath(second, third);
+		table.Show();
+		Assert.Equal("Name\nPlayer 3 (bot)\nPlayer 2 (bot)\nPlayer 1\n", names.PlainText);
+	}
+
+	// Serves the scene list and the scene bundles on this machine, as the scenes' server would.
+	static HttpListener ServeScenes()
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		HttpListener server = new HttpListener();
+		server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+		server.Start();
+		Environment.SetEnvironmentVariable("GAME_DEBUG_SCENES_URL", "http://127.0.0.1:" + port);
+		ThreadPool.QueueUserWorkItem(_ =>
+		{
+			try
+			{
+				while (true)
+				{
+					HttpListenerContext context = server.GetContext();
+					string path = context.Request.Url.PathAndQuery;
+					byte[] body = Encoding.UTF8.GetBytes(path == "/Projects/list.php" ? "Arena.unity;" : "bundle of " + path);
+					context.Response.StatusCode = path == "/Projects/list.php" || path == "/Projects/get.php?level=Arena.unity" ? 200 : 404;
+					context.Response.OutputStream.Write(body, 0, body.Length);
+					context.Response.Close();
+				}
+			}
+			catch (Exception) { }
+		});
+		return server;
+	}
+
+	static void StepUntil(Func<bool> done)
+	{
+		for (int i = 0; i < 300 && !done(); i++)
+		{
+			Engine.Step();
+			Thread.Sleep(10);
+		}
+	}
+
+	[Fact]
+	public void TheDebugLauncherSetsQualityAndPlayersAndLoadsLocalAndServedScenes()
+	{
+		using HttpListener server = ServeScenes();
+		try
+		{
+			Engine.RegisterScene("Arena", () => new GameObject("Arena floor"));
+			Engine.Boot("DebugMenu");
+			StepUntil(() => Array.IndexOf(Engine.GuiTexts(), "Arena") >= 0);
+
+			Engine.ClickGui("Medium");
+			Engine.Run(2);
+			Assert.Equal(2, QualitySettings.GetQualityLevel());
+			Engine.ClickGui("+");
+			Engine.Run(2);
+			Assert.Contains("Players: 2", Engine.GuiTexts());
+			Assert.Equal(GameSession.GameMode.Versus, GameSession.instance.gameMode);
+
+			Engine.ClickGui("Arena");
+			StepUntil(() => Application.loadedLevelName == "Arena");
+			Assert.NotNull(GameObject.Find("Arena floor"));
+
+			Engine.Boot("DebugMenu");
+			Engine.Run(2);
+			Engine.ClickGui("MainMenu");
+			StepUntil(() => Application.loadedLevelName == "MainMenu");
+			Assert.Equal("MainMenu", Application.loadedLevelName);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("GAME_DEBUG_SCENES_URL", null);
+		}
+	}
+
+	[Fact]
+	public void TheStoreRefusesAnUnknownProductAtOnce()
+	{
+		StoreScenes.AddStore();
+		EditorStore store = OpenEditorStore();
+		Assert.Equal(ProductStatus.Unavailable, store.GetProductStatus("level_pack"));
+		Assert.Equal("$2.99", store.GetProductFormattedPrice(PurchaseDatabase.fullGameProduct));
+
+		PurchaseResponse? answer = null;
+		store.PurchaseProduct("level_pack", 1, (id, r) => answer = r);
+		Assert.Equal(PurchaseResponse.Error, answer);
+	}
+}
