@@ -54,6 +54,13 @@ public static class Program
 			case "key":
 				Key((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true), words[2]);
 				break;
+			case "pad":
+				Pad(int.Parse(words[1], CultureInfo.InvariantCulture) - 1, (Gamepad.Button)Enum.Parse(typeof(Gamepad.Button), words[2], true), words[3]);
+				break;
+			case "stick":
+				Stick(int.Parse(words[1], CultureInfo.InvariantCulture) - 1, words[2] == "right" ? Gamepad.AnalogStick.RightAnalog : Gamepad.AnalogStick.LeftAnalog,
+					float.Parse(words[3], CultureInfo.InvariantCulture), float.Parse(words[4], CultureInfo.InvariantCulture));
+				break;
 			case "send":
 				Send(words);
 				break;
@@ -62,7 +69,7 @@ public static class Program
 					Console.WriteLine(((Transform)o).name + " " + ((Transform)o).position);
 				break;
 			default:
-				Console.WriteLine("Commands: frames N | key <KeyCode> down|up|tap | send <object> <method> [arg] | list | quit");
+				Console.WriteLine("Commands: frames N | key <KeyCode> down|up|tap | pad <player> <button> down|up|tap | stick <player> left|right <x> <y> | send <object> <method> [arg] | list | quit");
 				break;
 			}
 		}
@@ -83,6 +90,34 @@ public static class Program
 			target.SendMessage(words[2], words[3]);
 		else
 			target.SendMessage(words[2]);
+		Frames(1);
+	}
+
+	// Player n's pad is plugged in when first used.
+	static void PlugPad(int player)
+	{
+		string[] names = Input.GetJoystickNames();
+		if (player >= names.Length)
+		{
+			Array.Resize(ref names, player + 1);
+			for (int i = 0; i < names.Length; i++)
+				names[i] = names[i] ?? "Gamepad " + (i + 1);
+			Engine.SetJoystickNames(names);
+		}
+	}
+
+	static void Pad(int player, Gamepad.Button button, string action)
+	{
+		PlugPad(player);
+		Key(JoystickGamepadBackend.GetKeyCode(button, player), action);
+	}
+
+	// The stick stays where it is put; y is positive when pushed down, as the pads report it.
+	static void Stick(int player, Gamepad.AnalogStick stick, float x, float y)
+	{
+		PlugPad(player);
+		Engine.SetAxis(JoystickGamepadBackend.GetAxisName(stick, player, false), x);
+		Engine.SetAxis(JoystickGamepadBackend.GetAxisName(stick, player, true), y);
 		Frames(1);
 	}
 

@@ -48,11 +48,6 @@ public class ActorHealth : DamageReceiver
     {
         get
         {
-            if(_actor is Player)
-            {
-                return 100.0f;
-            }
-
             return _health;
         }
         private set
@@ -153,7 +148,7 @@ public class ActorHealth : DamageReceiver
         health                  = _startingHealth;
         _lastActorHurtBy        = null;
         lastWeaponIndexHurtBy   = -1;
-        godModeEnabled          = true;
+        godModeEnabled          = false;
     }
 
     void ResurrectionReset(Vector3 position, Quaternion rotation)

@@ -311,7 +311,7 @@ public class CameraController : SingletonBehaviour<CameraController>
 
   void Update()
   {
-    if (_mainCamera.enabled)
+    if (_mainCamera.gameObject.activeSelf)
     {
       if (SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Deathmatch)
       {

@@ -80,7 +80,7 @@ public class Explosion : MonoBehaviour
 					{
 						if (damageReceiver != null) 
 						{
-							float damageAmount = GetDamage(transform.position);
+							float damageAmount = GetDamage(c.bounds.center);
 							if (owner != null && damageReceiver.gameObject == owner.gameObject)
 							{
 								damageAmount *= 0.2f;
@@ -98,7 +98,7 @@ public class Explosion : MonoBehaviour
 		}
 		
 		// Shake, for game feel
-		GameObject[] playerObjects = SingletonBehaviour<PlayerManager>.instance.GetPlayerObjects();
+		System.Collections.Generic.List<GameObject> playerObjects = SingletonBehaviour<PlayerManager>.instance.GetPlayerObjects();
 		foreach(GameObject playerObject in playerObjects){
 			playerObject.GetComponent<Player>().ShakeFromPosition(transform.position,1,0.5f,_splashRadius*5);
 		}

@@ -1,0 +1,180 @@
+/*
+ * The player's prefabs as the project holds them: the player (body, eye, controls, movement,
+ * inventory of three weapons, health, sound), its weapons (a recharging blaster firing bolts, a
+ * hitscan rifle with tracer and muzzle flash, a launcher whose rockets explode), the HUD with its
+ * camera, texts and damage indicators, and health, ammo and weapon pickups. A level builder adds the
+ * player's common objects with AddPlayerObjects and pickups with AddPickup.
+ */
+using UnityEngine;
+
+public static class PlayerScenes
+{
+	public static GameObject playerPrefab, hudPrefab, blasterPrefab, riflePrefab, launcherPrefab;
+
+	public static void Register()
+	{
+		blasterPrefab = Engine.BuildAsset(() => BuildWeapon("Blaster", BuildProjectile("Bolt", 40f, 10f, null), 0.3f, 20, true));
+		riflePrefab = Engine.BuildAsset(() => BuildWeapon("Rifle", null, 0.15f, 50, false));
+		GameObject explosion = Engine.BuildAsset(BuildExplosion);
+		launcherPrefab = Engine.BuildAsset(() => BuildWeapon("Launcher", BuildProjectile("Rocket", 20f, 60f, explosion), 1f, 10, false));
+		hudPrefab = Engine.BuildAsset(BuildHUD);
+		playerPrefab = Engine.BuildAsset(BuildPlayer);
+	}
+
+	static GameObject BuildPlayer()
+	{
+		GameObject player = new GameObject("Player");
+		player.tag = "Player";
+		player.layer = LayerMask.NameToLayer("Player");
+		CharacterController body = player.AddComponent<CharacterController>();
+		body.center = new Vector3(0f, 0.9f, 0f);
+		body.height = 1.8f;
+		body.radius = 0.4f;
+		Transform eye = new GameObject("Eye").transform;
+		eye.parent = player.transform;
+		eye.localPosition = new Vector3(0f, 1.6f, 0f);
+		player.AddComponent<ActorHealth>();
+		Player actor = player.AddComponent<Player>();
+		Scenes.Set(actor, "_eyePosition", eye);
+		actor.autoTargetPosition = eye;
+		actor.audioSource = player.AddComponent<MultiAudioSource>();
+		Scenes.Set(player.AddComponent<PlayerControls>(), "_targetMask", (LayerMask)LayerPresets.MonsterMask);
+		Scenes.Set(player.AddComponent<PlayerMovement>(), "_lookVector", eye);
+		Scenes.Set(player.AddComponent<PlayerInventory>(), "_selectableWeapons", new[] { blasterPrefab.GetComponent<Weapon>(), riflePrefab.GetComponent<Weapon>(), launcherPrefab.GetComponent<Weapon>() });
+		Scenes.Set(player.AddComponent<PlayerWeapon>(), "_weaponHolder", eye);
+		return player;
+	}
+
+	static GameObject BuildWeapon(string name, GameObject projectile, float rateOfFire, int maxAmmo, bool recharges)
+	{
+		GameObject weaponObject = new GameObject(name);
+		Weapon weapon = weaponObject.AddComponent<Weapon>();
+		weapon.rateOfFire = rateOfFire;
+		weapon.hasRechargeableAmmo = recharges;
+		weapon.rechargeAmmoRate = 0.5f;
+		weapon.ammoIconPrefab = Icon(name + "AmmoIcon");
+		weapon.weaponIconPrefab = Icon(name + "Icon");
+		Scenes.Set(weapon, "_projectilePrefab", projectile);
+		Scenes.Set(weapon, "_maxAmmo", maxAmmo);
+		Scenes.Set(weapon, "_range", 100f);
+		Scenes.Set(weapon, "_hitMask", (LayerMask)(LayerPresets.WorldMask | LayerPresets.MonsterMask | LayerPresets.PropMask | LayerPresets.DoorMask));
+		GameObject model = new GameObject(name + "Model");
+		model.transform.parent = weaponObject.transform;
+		WeaponModel weaponModel = model.AddComponent<WeaponModel>();
+		weaponModel.weaponMuzzle = new GameObject("Muzzle").transform;
+		weaponModel.weaponMuzzle.parent = model.transform;
+		weaponModel.weaponMuzzle.localPosition = new Vector3(0.2f, -0.2f, 0.5f);
+		weaponModel.muzzleFlash = new GameObject("MuzzleFlash", typeof(MeshRenderer));
+		weaponModel.muzzleFlash.transform.parent = weaponModel.weaponMuzzle;
+		if (projectile == null)
+		{
+			GameObject tracer = new GameObject("Tracer", typeof(LineRenderer), typeof(Tracer));
+			Scenes.Set(weapon, "_tracerPrefab", tracer);
+			Scenes.Set(weapon, "_damage", 20f);
+		}
+		return weaponObject;
+	}
+
+	static GameObject Icon(string name)
+	{
+		return new GameObject(name, typeof(PackedSprite));
+	}
+
+	static GameObject BuildProjectile(string name, float speed, float damage, GameObject explosion)
+	{
+		GameObject shot = new GameObject(name);
+		Projectile projectile = shot.AddComponent<Projectile>();
+		Scenes.Set(projectile, "_speed", speed);
+		Scenes.Set(projectile, "_minDamage", damage);
+		Scenes.Set(projectile, "_maxDamage", damage);
+		Scenes.Set(projectile, "_explosionPrefab", explosion);
+		Scenes.Set(projectile, "_ricochetProbability", 0f);
+		Scenes.Set(projectile, "_collisionMask", (LayerMask)(LayerPresets.WorldMask | LayerPresets.MonsterMask | LayerPresets.PropMask | LayerPresets.DoorMask | LayerPresets.PlayerMask));
+		return shot;
+	}
+
+	static GameObject BuildExplosion()
+	{
+		GameObject explosion = new GameObject("Explosion");
+		Explosion blast = explosion.AddComponent<Explosion>();
+		ParticleSystem effect = explosion.AddComponent<ParticleSystem>();
+		Scenes.Set(blast, "_effects", new[] { effect });
+		Scenes.Set(blast, "_splashRadius", 5f);
+		return explosion;
+	}
+
+	static GameObject BuildHUD()
+	{
+		GameObject hud = new GameObject("HUD", typeof(Camera));
+		HUD display = hud.AddComponent<HUD>();
+		Text(hud, "HealthLabel", "HEALTH", new Vector3(-4f, -3f, 5f));
+		Text(hud, "AmmoLabel", "AMMO", new Vector3(3f, -3f, 5f));
+		Scenes.Set(display, "_healthText", Text(hud, "Health", "", new Vector3(-3f, -3f, 5f)));
+		Scenes.Set(display, "_ammoText", Text(hud, "Ammo", "", new Vector3(4f, -3f, 5f)));
+		Scenes.Set(display, "_messageText", Text(hud, "Message", "", new Vector3(0f, 1f, 5f)));
+		Scenes.Set(display, "_instructionText", Text(hud, "Instruction", "", new Vector3(0f, 2f, 5f)));
+		GameObject bossBar = new GameObject("BossHealthBar");
+		bossBar.transform.parent = hud.transform;
+		GameObject fill = new GameObject("Fill", typeof(PackedSprite));
+		fill.transform.parent = bossBar.transform;
+		Scenes.Set(display, "_bossHealthBar", bossBar);
+		Scenes.Set(display, "_bossHealthFill", fill.transform);
+		Scenes.Set(display, "_healthIcon", Icon("HealthIcon").GetComponent<SpriteBase>());
+		GameObject indicators = new GameObject("DamageIndicator");
+		indicators.transform.parent = hud.transform;
+		DamageIndicator indicator = indicators.AddComponent<DamageIndicator>();
+		foreach (string side in new[] { "_topIndicator", "_bottomIndicator", "_leftIndicator", "_rightIndicator" })
+		{
+			GameObject sprite = new GameObject(side, typeof(MeshRenderer), typeof(PackedSprite));
+			sprite.transform.parent = indicators.transform;
+			Scenes.Set(indicator, side, sprite.GetComponent<PackedSprite>());
+		}
+		Scenes.Set(display, "_damageIndicator", indicator);
+		GameObject touch = new GameObject("TouchControls", typeof(TouchScreenInput));
+		touch.transform.parent = hud.transform;
+		Scenes.Set(display, "_touchScreenInput", touch.GetComponent<TouchScreenInput>());
+		return hud;
+	}
+
+	static SpriteText Text(GameObject hud, string name, string text, Vector3 position)
+	{
+		GameObject label = new GameObject(name, typeof(SpriteText));
+		label.transform.parent = hud.transform;
+		label.transform.localPosition = position;
+		label.GetComponent<SpriteText>().Text = text;
+		return label.GetComponent<SpriteText>();
+	}
+
+	// The player's part of a level's common objects: the roster, the scores and the cameras with
+	// their HUDs (mainCamera is the level's camera before the players are in).
+	public static void AddPlayerObjects(Transform levelRoot, Camera mainCamera)
+	{
+		GameObject players = new GameObject("Players", typeof(ScoreController));
+		players.transform.parent = levelRoot;
+		Scenes.Set(players.AddComponent<PlayerManager>(), "_playerPrefab", playerPrefab);
+		CameraController cameras = players.AddComponent<CameraController>();
+		if (mainCamera.GetComponent<CameraFOV>() == null)
+			mainCamera.gameObject.AddComponent<CameraFOV>();
+		Scenes.Set(cameras, "_mainCamera", mainCamera);
+		Scenes.Set(cameras, "_startingCameraTransform", mainCamera.transform);
+		Scenes.Set(cameras, "_HUDprefab", hudPrefab.GetComponent<HUD>());
+	}
+
+	// A pickup that gives health, ammo for a weapon, or the weapon (0 blaster, 1 rifle, 2 launcher).
+	public static GameObject AddPickup(Transform levelRoot, Pickup.RewardType type, int weaponSlot, Vector3 position)
+	{
+		GameObject pickupObject = new GameObject(type + "Pickup");
+		pickupObject.transform.parent = levelRoot;
+		pickupObject.transform.position = position;
+		SphereCollider trigger = pickupObject.AddComponent<SphereCollider>();
+		trigger.isTrigger = true;
+		trigger.radius = 1f;
+		Pickup pickup = pickupObject.AddComponent<Pickup>();
+		GameObject model = new GameObject("Model", typeof(MeshRenderer));
+		model.transform.parent = pickupObject.transform;
+		Scenes.Set(pickup, "_model", model);
+		Scenes.Set(pickup, "_rewardType", type);
+		Scenes.Set(pickup, "_rewardedWeapon", new[] { blasterPrefab, riflePrefab, launcherPrefab }[weaponSlot].GetComponent<Weapon>());
+		return pickupObject;
+	}
+}
