@@ -3,7 +3,9 @@
  * inventory of three weapons, health, sound), its weapons (a recharging blaster firing bolts, a
  * hitscan rifle with tracer and muzzle flash, a launcher whose rockets explode), the HUD with its
  * camera, texts and damage indicators, and health, ammo and weapon pickups. A level builder adds the
- * player's common objects with AddPlayerObjects and pickups with AddPickup.
+ * player's common objects with AddPlayerObjects and pickups with AddPickup. The "PlayerRange" scene
+ * is a small level of its own: a floor, a spawn point, a target ten metres ahead, and health, ammo
+ * and rifle pickups to the player's right.
  */
 using UnityEngine;
 
@@ -19,6 +21,29 @@ public static class PlayerScenes
 		launcherPrefab = Engine.BuildAsset(() => BuildWeapon("Launcher", BuildProjectile("Rocket", 20f, 60f, explosion), 1f, 10, false));
 		hudPrefab = Engine.BuildAsset(BuildHUD);
 		playerPrefab = Engine.BuildAsset(BuildPlayer);
+		Engine.RegisterScene("PlayerRange", BuildRange);
+	}
+
+	static void BuildRange()
+	{
+		SessionScenes.AddSession();
+		new GameObject("SaveGames", typeof(SaveGameManager));
+		Transform level = new GameObject("Level", typeof(GameController), typeof(LevelManager), typeof(MusicManager)).transform;
+		EnemyScenes.Box(level, "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(40f, 1f, 40f));
+		GameObject spawnPoint = new GameObject("SpawnPoint");
+		spawnPoint.tag = "SpawnPoint";
+		spawnPoint.transform.parent = level;
+		GameObject mainCamera = new GameObject("Main Camera", typeof(Camera));
+		mainCamera.tag = "MainCamera";
+		AddPlayerObjects(level, mainCamera.camera);
+		GameObject target = new GameObject("Target", typeof(BoxCollider), typeof(Actor), typeof(ActorHealth));
+		target.layer = LayerPresets.Monster;
+		target.transform.parent = level;
+		target.transform.position = new Vector3(0f, 1f, 10f);
+		target.GetComponent<BoxCollider>().size = new Vector3(2f, 2f, 1f);
+		AddPickup(level, Pickup.RewardType.Health, 0, new Vector3(4f, 0.5f, 0f));
+		AddPickup(level, Pickup.RewardType.Ammo, 0, new Vector3(8f, 0.5f, 0f));
+		AddPickup(level, Pickup.RewardType.Weapon, 1, new Vector3(12f, 0.5f, 0f));
 	}
 
 	static GameObject BuildPlayer()

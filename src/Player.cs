@@ -55,6 +55,10 @@ public class Player : Actor
 		int index = owner.localPlayerIndex;
 		if (owner.isLocal && !isNetworkClone)
 		{
+			if (CameraController.hasInstance && CameraController.instance.playerHUDs.Count == 0)
+			{
+				CameraController.instance.CreatePlayerCameras();
+			}
 			if (CameraController.hasInstance && index < CameraController.instance.playerHUDs.Count)
 			{
 				CameraController.instance.SetPlayerCamera(index, _eyePosition);
