@@ -1,7 +1,8 @@
 /*
  * The player's prefabs as the project holds them: the player (body, eye, controls, movement,
- * inventory of three weapons, health, sound), its weapons (a recharging blaster firing bolts, a
- * hitscan rifle with tracer and muzzle flash, a launcher whose rockets explode), the HUD with its
+ * inventory of four weapons, health, sound), its weapons (a recharging blaster firing bolts, a
+ * hitscan rifle with tracer and muzzle flash, a launcher whose rockets explode, a charger whose orbs
+ * grow with the charge), the HUD with its
  * camera, texts and damage indicators, and health, ammo and weapon pickups. A level builder adds the
  * player's common objects with AddPlayerObjects and pickups with AddPickup. The "PlayerRange" scene
  * is a small level of its own: a floor, a spawn point, a target ten metres ahead, and health, ammo
@@ -11,7 +12,7 @@ using UnityEngine;
 
 public static class PlayerScenes
 {
-	public static GameObject playerPrefab, hudPrefab, blasterPrefab, riflePrefab, launcherPrefab;
+	public static GameObject playerPrefab, hudPrefab, blasterPrefab, riflePrefab, launcherPrefab, chargerPrefab;
 
 	public static void Register()
 	{
@@ -19,6 +20,8 @@ public static class PlayerScenes
 		riflePrefab = Engine.BuildAsset(() => BuildWeapon("Rifle", null, 0.15f, 50, false));
 		GameObject explosion = Engine.BuildAsset(BuildExplosion);
 		launcherPrefab = Engine.BuildAsset(() => BuildWeapon("Launcher", BuildProjectile("Rocket", 20f, 60f, explosion), 1f, 10, false));
+		chargerPrefab = Engine.BuildAsset(() => BuildWeapon("Charger", BuildProjectile("Orb", 15f, 20f, null), 0.5f, 10, false));
+		Scenes.Set(chargerPrefab.GetComponent<Weapon>(), "_chargeTime", 1f);
 		hudPrefab = Engine.BuildAsset(BuildHUD);
 		playerPrefab = Engine.BuildAsset(BuildPlayer);
 		Engine.RegisterScene("PlayerRange", BuildRange);
@@ -28,7 +31,7 @@ public static class PlayerScenes
 	{
 		SessionScenes.AddSession();
 		new GameObject("SaveGames", typeof(SaveGameManager));
-		Transform level = new GameObject("Level", typeof(GameController), typeof(LevelManager), typeof(MusicManager)).transform;
+		Transform level = new GameObject("Level", typeof(GameController), typeof(LevelManager), typeof(MusicManager), typeof(MultiAudioManager)).transform;
 		EnemyScenes.Box(level, "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(40f, 1f, 40f));
 		GameObject spawnPoint = new GameObject("SpawnPoint");
 		spawnPoint.tag = "SpawnPoint";
@@ -65,7 +68,7 @@ public static class PlayerScenes
 		actor.audioSource = player.AddComponent<MultiAudioSource>();
 		Scenes.Set(player.AddComponent<PlayerControls>(), "_targetMask", (LayerMask)LayerPresets.MonsterMask);
 		Scenes.Set(player.AddComponent<PlayerMovement>(), "_lookVector", eye);
-		Scenes.Set(player.AddComponent<PlayerInventory>(), "_selectableWeapons", new[] { blasterPrefab.GetComponent<Weapon>(), riflePrefab.GetComponent<Weapon>(), launcherPrefab.GetComponent<Weapon>() });
+		Scenes.Set(player.AddComponent<PlayerInventory>(), "_selectableWeapons", new[] { blasterPrefab.GetComponent<Weapon>(), riflePrefab.GetComponent<Weapon>(), launcherPrefab.GetComponent<Weapon>(), chargerPrefab.GetComponent<Weapon>() });
 		Scenes.Set(player.AddComponent<PlayerWeapon>(), "_weaponHolder", eye);
 		return player;
 	}
@@ -185,7 +188,7 @@ public static class PlayerScenes
 		Scenes.Set(cameras, "_HUDprefab", hudPrefab.GetComponent<HUD>());
 	}
 
-	// A pickup that gives health, ammo for a weapon, or the weapon (0 blaster, 1 rifle, 2 launcher).
+	// A pickup that gives health, ammo for a weapon, or the weapon (0 blaster, 1 rifle, 2 launcher, 3 charger).
 	public static GameObject AddPickup(Transform levelRoot, Pickup.RewardType type, int weaponSlot, Vector3 position)
 	{
 		GameObject pickupObject = new GameObject(type + "Pickup");
@@ -199,7 +202,7 @@ public static class PlayerScenes
 		model.transform.parent = pickupObject.transform;
 		Scenes.Set(pickup, "_model", model);
 		Scenes.Set(pickup, "_rewardType", type);
-		Scenes.Set(pickup, "_rewardedWeapon", new[] { blasterPrefab, riflePrefab, launcherPrefab }[weaponSlot].GetComponent<Weapon>());
+		Scenes.Set(pickup, "_rewardedWeapon", new[] { blasterPrefab, riflePrefab, launcherPrefab, chargerPrefab }[weaponSlot].GetComponent<Weapon>());
 		return pickupObject;
 	}
 }
