@@ -180,4 +180,19 @@ public class PlayerJobsTests : EngineTest
 		Assert.Equal(7, player.inventory.GetAmmoCount(player.currentWeapon));
 		Assert.Equal(health, player.actorHealth.health);
 	}
+
+	[Fact]
+	public void InCoopAPlayerIsDownedNotKilledAndBleedsOutAfterFifteenSeconds()
+	{
+		StartRange();
+		GameSession.instance.gameMode = GameSession.GameMode.Coop;
+		for (int i = 0; i < 100 && !player.actorHealth.isDowned; i++)
+			Hurt(50f);
+		Assert.True(player.actorHealth.isDowned);
+		Assert.False(player.actorHealth.isDead);
+		Engine.Run(14 * 30);
+		Assert.False(player.actorHealth.isDead);
+		Engine.Run(2 * 30);
+		Assert.True(player.actorHealth.isDead);
+	}
 }
