@@ -80,7 +80,7 @@ public class Explosion : MonoBehaviour
 					{
 						if (damageReceiver != null) 
 						{
-							float damageAmount = GetDamage(transform.position);
+							float damageAmount = GetDamage(c.bounds.center);
 							if (owner != null && damageReceiver.gameObject == owner.gameObject)
 							{
 								damageAmount *= 0.2f;
