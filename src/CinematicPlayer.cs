@@ -35,7 +35,7 @@ public class CinematicPlayer : MonoBehaviour
 
 	public void SetWeapon(int index)
 	{
-		if(index < 0 || index > _weapons.Length) return;
+		if(index < 0 || index >= _weapons.Length) return;
 
 		for(int i = 0; i < _weapons.Length; i++)
 		{

@@ -147,7 +147,7 @@ public class CutsceneController : SingletonBehaviour<CutsceneController> {
 		SoundController.instance.RemoveLibrary(_cutsceneSoundLibrary);
 		if (_followingSceneIsTitle) {
 			SoundManager.instance.StopAllSounds(stopLoops: true);
-			MenuManagerFactory.instance.GetMenuManager().gameStarter.LoadTitleScreen(pushToHistory: false);
+			MenuManagerFactory.instance.GetMenuManager().gameStarter.LoadTitleScreen(shouldCheckForLostSaveProgress: false);
 		} else {
 			_currentShot.Destroy();
 			_currentShot = null;

@@ -92,6 +92,8 @@ public partial class GameController
 		if (stateMachine.state != State.Playing)
 			return;
 		stateMachine.state = State.Starting;
+		foreach (ScreenMelt melt in FindObjectsOfType(typeof(ScreenMelt)))
+			melt.PerformMelt();
 		ObjectTracker.Reset();
 		foreach (Transform t in FindObjectsOfType(typeof(Transform)))
 		{

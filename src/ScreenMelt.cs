@@ -55,6 +55,11 @@ public class ScreenMelt : MonoBehaviour
     
     #region Camera Image Editing
     
+    void OnPostRender()
+    {
+        RenderImageEffect();
+    }
+    
     /// <summary>
     /// Renders the image effect for a screen melt.
     /// </summary>

@@ -243,6 +243,7 @@ public class Tutorial : MonoBehaviour
     {
         DismissDialog   ();
         HideInstruction ();
-        StopAllCoroutines ();
+        if ( _routineBehaviour != null )
+            _routineBehaviour.StopAllCoroutines ();
     }
 }
