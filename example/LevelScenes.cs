@@ -1,0 +1,155 @@
+/*
+ * The level scenes: the Transition scene between levels, the campaign levels (a small complete
+ * level: common objects, spawn points, entrance elevator and door, doors, an end switch with sirens
+ * and locked doors, the exit, a breakable prop, trigger forwarders, the tutorial, music) and a
+ * cutscene of two shots that ends in the title screen.
+ */
+using UnityEngine;
+
+public static class LevelScenes
+{
+	public const string Cutscene = "Cutscene";
+	static readonly string[] shots = { "Shot1", "Shot2" };
+
+	public static void Register()
+	{
+		Engine.RegisterScene("Transition", () => new GameObject("TransitionCamera", typeof(Camera)));
+		foreach (string level in new[] { "Level1", "Level2", "Level3" })
+			Engine.RegisterScene(level, BuildLevel);
+		Engine.RegisterScene(Cutscene, BuildCutscene);
+		foreach (string shot in shots)
+			Engine.RegisterAsset("Cutscenes/" + shot, Engine.BuildAsset(() => new GameObject(shot, typeof(Cutscene))).GetComponent<Cutscene>());
+	}
+
+	static AudioClip Clip(string name, float length)
+	{
+		return new AudioClip { name = name, length = length };
+	}
+
+	static MultiSoundBank Bank(params AudioClip[] clips)
+	{
+		return new MultiSoundBank { _sounds = clips };
+	}
+
+	// The music and loops the game fires by name.
+	static SoundLibrary AddSounds(GameObject go)
+	{
+		SoundLibrary library = go.AddComponent<SoundLibrary>();
+		library.events = new[] {
+			new SoundLibrary.SoundEvent { name = "Music_Game_Start", sounds = Bank(Clip("GameMusic", 60f)), loop = true, isMusic = true },
+			new SoundLibrary.SoundEvent { name = "Music_Game_FadeOnAlarm", action = SoundLibrary.Action.Fade, sounds = Bank(Clip("AlarmMusic", 60f)), isMusic = true },
+			new SoundLibrary.SoundEvent { name = "Music_Level_End_Start", sounds = Bank(Clip("LevelEndMusic", 10f)), isMusic = true },
+			new SoundLibrary.SoundEvent { name = "Music_MainMenu_Start", sounds = Bank(Clip("MenuMusic", 60f)), loop = true, isMusic = true },
+			new SoundLibrary.SoundEvent { name = "Music_MainMenu_Stop", action = SoundLibrary.Action.Stop },
+			new SoundLibrary.SoundEvent { name = "Music_Stop", action = SoundLibrary.Action.Stop },
+			new SoundLibrary.SoundEvent { name = "Music_Stop_Slow", action = SoundLibrary.Action.Stop },
+			new SoundLibrary.SoundEvent { name = "Music_Stop_Fast", action = SoundLibrary.Action.Stop },
+		};
+		return library;
+	}
+
+	static GameObject Box(string name, Transform parent, Vector3 position, Vector3 size, bool trigger, string layer)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.parent = parent;
+		go.transform.position = position;
+		BoxCollider box = go.AddComponent<BoxCollider>();
+		box.size = size;
+		box.isTrigger = trigger;
+		go.layer = LayerMask.NameToLayer(layer);
+		return go;
+	}
+
+	public static Door AddDoor(Transform parent, string name, Vector3 position, bool locked)
+	{
+		GameObject go = Box(name, parent, position, new Vector3(4f, 4f, 4f), true, "Door");
+		go.AddComponent<MultiAudioSource>();
+		go.AddComponent<Animation>();
+		Door door = go.AddComponent<Door>();
+		door.isLocked = locked;
+		Scenes.Set(door, "_openSound", Bank(Clip("DoorOpen", 0.5f)));
+		Scenes.Set(door, "_closeSound", Bank(Clip("DoorClose", 0.5f)));
+		Scenes.Set(door, "_errorSound", Bank(Clip("DoorLocked", 0.3f)));
+		return door;
+	}
+
+	static void BuildLevel()
+	{
+		SessionScenes.AddSession();
+		Transform root = new GameObject("Level").transform;
+
+		// the common objects, carried from one level to the next
+		GameObject common = new GameObject("LevelCommon");
+		common.tag = "LevelCommon";
+		Scenes.Set(common.AddComponent<EnforceUnique>(), "_dontDestroyOnLoad", true);
+		Scenes.Set(common.GetComponent<EnforceUnique>(), "_prefabsToLoad", new GameObject[0]);
+		common.AddComponent<GameController>();
+		if (SaveGameManager.instance == null)
+			common.AddComponent<SaveGameManager>();
+		Scenes.Set(common.AddComponent<LevelManager>(), "_spawnPoints", new System.Collections.Generic.List<GameObject>());
+		common.AddComponent<MusicManager>();
+		Scenes.Set(common.AddComponent<SoundController>(), "_libraries", new System.Collections.Generic.List<SoundLibrary> { AddSounds(common) });
+		common.AddComponent<SoundManager>();
+		common.AddComponent<MultiAudioManager>();
+		Scenes.Set(common.AddComponent<AINodeMap>(), "_nodes", new System.Collections.Generic.List<AINode>());
+		Camera camera = new GameObject("LevelCamera", typeof(Camera)).GetComponent<Camera>();
+		camera.transform.parent = common.transform;
+		PlayerScenes.AddPlayerObjects(common.transform, camera);
+
+		// the floor, the entrance elevator with its door and the spawn point inside
+		Box("Floor", root, new Vector3(0f, -0.5f, 0f), new Vector3(200f, 1f, 200f), false, "World");
+		GameObject spawn = new GameObject("SpawnPoint");
+		spawn.tag = "SpawnPoint";
+		spawn.transform.parent = root;
+		AddDoor(root, "EntranceDoor", new Vector3(0f, 1f, 4f), false).gameObject.tag = "Entrance";
+
+		// a corridor door, the end switch and its locked doors and sirens, the exit
+		AddDoor(root, "Door", new Vector3(0f, 1f, 20f), false);
+		AddDoor(root, "LockedDoor", new Vector3(0f, 1f, 40f), true);
+		GameObject endSwitch = Box("EndSwitch", root, new Vector3(10f, 1f, 30f), new Vector3(2f, 2f, 2f), true, "Prop");
+		Scenes.Set(endSwitch.AddComponent<EndSwitch>(), "_audioSource", endSwitch.AddComponent<MultiAudioSource>());
+		Scenes.Set(endSwitch.GetComponent<EndSwitch>(), "_objectsToDisable", new GameObject[0]);
+		Scenes.Set(endSwitch.GetComponent<EndSwitch>(), "_renderersToRemoveIllum", new MeshRenderer[0]);
+		Scenes.Set(endSwitch.GetComponent<EndSwitch>(), "_explosionEffect", endSwitch.AddComponent<ParticleSystem>());
+		Scenes.Set(endSwitch.GetComponent<EndSwitch>(), "_powerDownSound", Clip("PowerDown", 1f));
+		Scenes.Set(endSwitch.GetComponent<EndSwitch>(), "_explosionSound", Clip("SwitchExplosion", 1f));
+		GameObject siren = new GameObject("AlarmSiren", typeof(Animation), typeof(MultiAudioSource));
+		siren.transform.parent = root;
+		siren.GetComponent<MultiAudioSource>().clip = Clip("Siren", 2f);
+		siren.GetComponent<MultiAudioSource>().loop = true;
+		AlarmSiren alarm = siren.AddComponent<AlarmSiren>();
+		Scenes.Set(alarm, "_effectObjects", new GameObject[0]);
+		Scenes.Set(alarm, "_popoutAnimation", siren.GetComponent<Animation>());
+		AddDoor(root, "ExitDoor", new Vector3(0f, 1f, 56f), false).gameObject.tag = "Exit";
+		Box("LevelExit", root, new Vector3(0f, 1f, 60f), new Vector3(4f, 4f, 4f), true, "Default").AddComponent<LevelExit>();
+
+		// a breakable prop
+		GameObject crate = Box("Crate", root, new Vector3(5f, 0.5f, 10f), Vector3.one, false, "Prop");
+		Scenes.Set(crate.AddComponent<DestructableProp>(), "_explosionPrefabs", new GameObject[0]);
+
+		// the tutorial and the triggers that forward to it
+		GameObject tutorial = new GameObject("Tutorial", typeof(Tutorial));
+		tutorial.transform.parent = root;
+		foreach (var step in new[] { ("LookRoomReached", 12f), ("PowerNodeReached", 28f), ("ElevatorReached", 58f) })
+		{
+			SendMessageOnTrigger forward = Box(step.Item1 + "Trigger", root, new Vector3(0f, 1f, step.Item2), new Vector3(6f, 4f, 2f), true, "Default").AddComponent<SendMessageOnTrigger>();
+			forward.targetObject = tutorial;
+			forward.message = step.Item1;
+		}
+
+		// Enemies: the lead adds EnemyScenes.AddEnemies(root) here.
+	}
+
+	static void BuildCutscene()
+	{
+		GameObject go = new GameObject("Cutscene", typeof(Camera));
+		CutsceneController cutscene = go.AddComponent<CutsceneController>();
+		CutsceneController.CutsceneShot[] list = new CutsceneController.CutsceneShot[shots.Length];
+		for (int i = 0; i < shots.Length; i++)
+			list[i] = new CutsceneController.CutsceneShot { name = shots[i], time = 3f };
+		cutscene._cutsceneShots = list;
+		Scenes.Set(cutscene, "_camera", go.GetComponent<Camera>());
+		Scenes.Set(cutscene, "_cutsceneSoundLibrary", AddSounds(go));
+		Scenes.Set(cutscene, "_followingSceneIsTitle", true);
+	}
+}
