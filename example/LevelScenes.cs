@@ -142,7 +142,7 @@ public static class LevelScenes
 
 	static void BuildCutscene()
 	{
-		GameObject go = new GameObject("Cutscene", typeof(Camera));
+		GameObject go = new GameObject("Cutscene", typeof(Camera), typeof(UIManager), typeof(SoundController), typeof(SoundManager));
 		CutsceneController cutscene = go.AddComponent<CutsceneController>();
 		CutsceneController.CutsceneShot[] list = new CutsceneController.CutsceneShot[shots.Length];
 		for (int i = 0; i < shots.Length; i++)

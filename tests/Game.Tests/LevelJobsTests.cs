@@ -112,4 +112,18 @@ public class LevelJobsTests : EngineTest
 		SoundManager.instance.StopAllSounds(stopLoops: true);
 		Assert.DoesNotContain(Object.FindObjectsOfType<AudioSource>(), s => s.name.StartsWith("Music_") && s.isPlaying);
 	}
+
+	[Fact]
+	public void TheCutscenePlaysItsShotsInTurnWithTheirSoundLoops()
+	{
+		Engine.Boot(LevelScenes.Cutscene);
+		Engine.Run(5);
+		Assert.Contains(Object.FindObjectsOfType<Cutscene>(), c => c.name.StartsWith("Shot1"));
+		CutsceneController.instance.StartSoundLoop("Music_Game");
+		Assert.Contains(Object.FindObjectsOfType<AudioSource>(), s => s.name == "Music_Game_Start" && s.isPlaying);
+
+		Engine.Run(90);
+		Assert.Contains(Object.FindObjectsOfType<Cutscene>(), c => c.name.StartsWith("Shot2") && c.gameObject.activeSelf);
+		Assert.DoesNotContain(Object.FindObjectsOfType<Cutscene>(), c => c.name.StartsWith("Shot1"));
+	}
 }
