@@ -2,7 +2,7 @@
  * The menus of one local player: which menu is current and open, bringing menus in and out (with
  * the heading above them), the history of menus shown, the dialog, loading and buy-now screens, the
  * selector, a blur behind open menus and a black fade over the player's camera. The back button
- * (Escape for player 0, Circle on the player's pad) goes back from the current menu.
+ * (GameSession.BackButton for player 0, Circle on the player's pad) goes back from the current menu.
  */
 using System;
 using System.Collections;
@@ -57,15 +57,19 @@ public class MenuManager : MonoBehaviour
 	public Menu scoreMenu { get { return _scoreMenu; } }
 	public GameStarter gameStarter { get { return GetComponentInChildren<GameStarter>(); } }
 
-	// One frame late, so that every menu has dismissed itself in its Start first.
-	IEnumerator Start()
+	void Awake()
 	{
-		yield return null;
-		ShowTitleMenu();
+		foreach (Menu menu in GetComponentsInChildren<Menu>(true))
+		{
+			menu.Init(this);
+		}
 	}
 
-	void OnLevelWasLoaded(int level)
+	// While the title screen is up, player 0's manager shows its title menu, one frame after the
+	// level loads, once every menu has dismissed itself in its Start.
+	IEnumerator OnLevelWasLoaded(int level)
 	{
+		yield return null;
 		ShowTitleMenu();
 	}
 
@@ -199,7 +203,7 @@ public class MenuManager : MonoBehaviour
 		{
 			return;
 		}
-		if ((playerIndex == 0 && Input.GetKeyDown(KeyCode.Escape)) || Gamepad.GetButtonDown(Gamepad.Button.Circle, playerIndex))
+		if ((playerIndex == 0 && Input.GetKeyDown(GameSession.BackButton)) || Gamepad.GetButtonDown(Gamepad.Button.Circle, playerIndex))
 		{
 			if (currentMenu.linkedFromMenu != null)
 			{
