@@ -38,13 +38,20 @@ public class MenuElement : MenuElementBase
 		{
 			if (_text == null)
 			{
-				_text = GetComponentInChildren<SpriteText>();
+				_text = FirstInChildren<SpriteText>();
 			}
 			return _text;
 		}
 	}
 
-	public SpriteRoot spriteRoot { get { return GetComponentInChildren<SpriteRoot>(); } }
+	public SpriteRoot spriteRoot { get { return FirstInChildren<SpriteRoot>(); } }
+
+	// Also while the element is hidden.
+	private T FirstInChildren<T>() where T : Component
+	{
+		T[] found = GetComponentsInChildren<T>(true);
+		return found.Length > 0 ? found[0] : null;
+	}
 
 	public bool IsSelectable { get { return _selectable && elementEnabled; } }
 
@@ -90,7 +97,7 @@ public class MenuElement : MenuElementBase
 		value = Mathf.Clamp(value, _valueHolder.minValue, _valueHolder.maxValue);
 		bool changed = value != _valueHolder.intValue;
 		_valueHolder.intValue = value;
-		foreach (MenuElementValueDisplay display in GetComponentsInChildren<MenuElementValueDisplay>())
+		foreach (MenuElementValueDisplay display in GetComponentsInChildren<MenuElementValueDisplay>(true))
 		{
 			display.OnDisplayValueChanged(this);
 		}
