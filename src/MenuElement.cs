@@ -83,14 +83,15 @@ public class MenuElement : MenuElementBase
 		intValue = _valueHolder.minValue + Mathf.RoundToInt(percentage * (_valueHolder.maxValue - _valueHolder.minValue));
 	}
 
-	// Keeps the value in range, shows it, and tells the listeners when the user changed it.
+	// Keeps the value in range (a user's step past an end wraps if set), shows it, and tells the
+	// listeners when the user changed it.
 	private void SetValue(int value, bool byUser)
 	{
-		if (_valueHolder.wrap && value > _valueHolder.maxValue)
+		if (byUser && _valueHolder.wrap && value > _valueHolder.maxValue)
 		{
 			value = _valueHolder.minValue;
 		}
-		else if (_valueHolder.wrap && value < _valueHolder.minValue)
+		else if (byUser && _valueHolder.wrap && value < _valueHolder.minValue)
 		{
 			value = _valueHolder.maxValue;
 		}
