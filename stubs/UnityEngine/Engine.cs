@@ -50,10 +50,10 @@ namespace UnityEngine
 			finally { buildingAsset = outer; }
 		}
 
-		// Loads the first scene at once, as the player does when it starts.
+		// Loads the first scene at once, as the player does when it starts (no OnLevelWasLoaded).
 		public static void Boot(string sceneName)
 		{
-			LoadNow(sceneName, false);
+			LoadNow(sceneName, false, false);
 		}
 
 		public static bool hasQuit { get { return quitRequested; } }
@@ -103,7 +103,7 @@ namespace UnityEngine
 			Scheduler.Resume(Scheduler.Phase.EndOfFrame);
 			ProcessDestroyQueue();
 			if (pendingLevel != null)
-				LoadNow(pendingLevel, pendingAdditive);
+				LoadNow(pendingLevel, pendingAdditive, true);
 		}
 
 		// Clears every object, script, scene, asset, input and time, for a test to start afresh.
@@ -332,7 +332,7 @@ namespace UnityEngine
 			return pendingOperation;
 		}
 
-		static void LoadNow(string name, bool additive)
+		static void LoadNow(string name, bool additive, bool sendLoaded)
 		{
 			AsyncOperation operation = pendingOperation;
 			pendingLevel = null;
@@ -358,9 +358,10 @@ namespace UnityEngine
 			}
 			if (operation != null)
 				operation.done = true;
-			foreach (MonoBehaviour mb in behaviours.ToArray())
-				if (IsRunning(mb))
-					Messages.Call(mb, "OnLevelWasLoaded", Application.loadedLevel, true);
+			if (sendLoaded)
+				foreach (MonoBehaviour mb in behaviours.ToArray())
+					if (IsRunning(mb))
+						Messages.Call(mb, "OnLevelWasLoaded", Application.loadedLevel, true);
 		}
 	}
 }

@@ -295,7 +295,7 @@ public class SceneHelperJobsTests : EngineTest
 		Assert.Equal(new[] { copy, floor, copy }, a.sharedMaterials);
 		Assert.Same(copy, b.sharedMaterial);
 
-		Engine.Run(28);
+		Engine.Run(29);
 		Vector2 offset = copy.GetTextureOffset("_MainTex");
 		Assert.Equal(0.5f, offset.x, 3);
 		Assert.Equal(0.25f, offset.y, 3);
