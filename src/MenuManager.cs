@@ -65,17 +65,22 @@ public class MenuManager : MonoBehaviour
 		}
 	}
 
-	// While the title screen is up, player 0's manager shows its title menu, one frame after the
-	// level loads, once every menu has dismissed itself in its Start.
-	IEnumerator OnLevelWasLoaded(int level)
+	// While the title screen is up, player 0's manager shows its title menu, one frame after it
+	// starts or the level loads, once every menu has dismissed itself in its Start.
+	IEnumerator Start()
 	{
 		yield return null;
 		ShowTitleMenu();
 	}
 
+	IEnumerator OnLevelWasLoaded(int level)
+	{
+		return Start();
+	}
+
 	private void ShowTitleMenu()
 	{
-		if (TitleMenu.hasInstance && playerIndex == 0 && _titleMenu != null)
+		if (TitleMenu.hasInstance && playerIndex == 0 && _titleMenu != null && currentMenu != _titleMenu)
 		{
 			ClearHistory(null);
 			Show(_titleMenu, MenuChangeOption.DoNotRecordHistory);
