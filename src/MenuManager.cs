@@ -56,6 +56,7 @@ public class MenuManager : MonoBehaviour
 	public Menu pauseMenu { get { return _pauseMenu; } }
 	public Menu scoreMenu { get { return _scoreMenu; } }
 	public GameStarter gameStarter { get { return GetComponentInChildren<GameStarter>(); } }
+	public MultiplayMenuController multiplayerMenuController { get { return GetComponentInChildren<MultiplayMenuController>(); } }
 
 	void Awake()
 	{
