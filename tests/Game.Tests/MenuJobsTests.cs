@@ -174,7 +174,7 @@ public class MenuJobsTests : EngineTest
 	{
 		Boot();
 		Assert.Equal("Anonymous", PlayerPrefs.GetString("Player_name"));
-		Assert.Equal("Anonymous", Find<MainMenuController>("MenuManager 0") == null ? null : PlayerManager.chosenPlayerName);
+		Assert.Equal("Anonymous", Find<UITextField>("Player name").Text);
 		Engine.Reset();
 		Scenes.Register();
 		PlayerPrefs.SetString("Player_name", "Zed");
