@@ -38,13 +38,20 @@ public class MenuElement : MenuElementBase
 		{
 			if (_text == null)
 			{
-				_text = GetComponentInChildren<SpriteText>();
+				_text = FirstInChildren<SpriteText>();
 			}
 			return _text;
 		}
 	}
 
-	public SpriteRoot spriteRoot { get { return GetComponentInChildren<SpriteRoot>(); } }
+	public SpriteRoot spriteRoot { get { return FirstInChildren<SpriteRoot>(); } }
+
+	// Also while the element is hidden.
+	private T FirstInChildren<T>() where T : Component
+	{
+		T[] found = GetComponentsInChildren<T>(true);
+		return found.Length > 0 ? found[0] : null;
+	}
 
 	public bool IsSelectable { get { return _selectable && elementEnabled; } }
 
@@ -76,21 +83,22 @@ public class MenuElement : MenuElementBase
 		intValue = _valueHolder.minValue + Mathf.RoundToInt(percentage * (_valueHolder.maxValue - _valueHolder.minValue));
 	}
 
-	// Keeps the value in range, shows it, and tells the listeners when the user changed it.
+	// Keeps the value in range (a user's step past an end wraps if set), shows it, and tells the
+	// listeners when the user changed it.
 	private void SetValue(int value, bool byUser)
 	{
-		if (_valueHolder.wrap && value > _valueHolder.maxValue)
+		if (byUser && _valueHolder.wrap && value > _valueHolder.maxValue)
 		{
 			value = _valueHolder.minValue;
 		}
-		else if (_valueHolder.wrap && value < _valueHolder.minValue)
+		else if (byUser && _valueHolder.wrap && value < _valueHolder.minValue)
 		{
 			value = _valueHolder.maxValue;
 		}
 		value = Mathf.Clamp(value, _valueHolder.minValue, _valueHolder.maxValue);
 		bool changed = value != _valueHolder.intValue;
 		_valueHolder.intValue = value;
-		foreach (MenuElementValueDisplay display in GetComponentsInChildren<MenuElementValueDisplay>())
+		foreach (MenuElementValueDisplay display in GetComponentsInChildren<MenuElementValueDisplay>(true))
 		{
 			display.OnDisplayValueChanged(this);
 		}
