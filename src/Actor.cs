@@ -21,7 +21,7 @@ public class Actor : MonoBehaviour {
 
     public AINode GetClosestNode() {
         Vector3 position = transform.position;
-        if (position != _lastPositionSampled) {
+        if (position != _lastPositionSampled || _lastAINodeSampled == null) {
             _lastPositionSampled = position;
             _lastAINodeSampled = AINodeMap.instance.GetClosestNode(position);
         }

@@ -98,7 +98,7 @@ public class Explosion : MonoBehaviour
 		}
 		
 		// Shake, for game feel
-		GameObject[] playerObjects = SingletonBehaviour<PlayerManager>.instance.GetPlayerObjects();
+		GameObject[] playerObjects = SingletonBehaviour<PlayerManager>.instance.GetPlayerObjects().ToArray();
 		foreach(GameObject playerObject in playerObjects){
 			playerObject.GetComponent<Player>().ShakeFromPosition(transform.position,1,0.5f,_splashRadius*5);
 		}

@@ -582,7 +582,7 @@ public class ServerBoss : DamageReceiver
 		
 		while(Mathf.Abs ((float)(_rotationSpeed - _targetRotationSpeed)) > 100)
 		{
-			yield break;
+			yield return null;
 		}
 
 		foreach(Player p in _players)
@@ -744,7 +744,7 @@ public class ServerBoss : DamageReceiver
 				_teleporters[enemy.spawnerIndex].SetEnemyPrefab(_tankPrefab);
 				_teleporters[enemy.spawnerIndex].Unlock();
 				SingletonBehaviour<MultiAudioManager>.instance.PlayOneShot(_teleportSound, _teleporters[enemy.spawnerIndex].transform.position, 30f, 1f, 30f, 0f);
-				ObjectTracker.TrackedInstantiate(_walkerTeleportParticles, _teleporters[enemy.spawnerIndex].transform.position + Vector3.up*_serverHeight*0.5f, _walkerTeleportParticles.transform.rotation);
+				ObjectTracker.TrackedInstantiate(_tankTeleportParticles, _teleporters[enemy.spawnerIndex].transform.position + Vector3.up*_serverHeight*0.5f, _tankTeleportParticles.transform.rotation);
 				break;
 			case EnemyType.Walker:
 				_teleporters[enemy.spawnerIndex].numToSpawn = enemy.numToSpawn;
@@ -891,7 +891,7 @@ public class ServerBoss : DamageReceiver
 			
 			float percentage = completedStageScore + currentStageScore;
 			
-			_healthBarPercentage = percentage;
+			_healthBarPercentage = Mathf.Max(0f, percentage);
 			ObjectTracker.TrackedInstantiate(_sucessfulHitElectricityPrefab, position, _sucessfulHitElectricityPrefab.transform.rotation);
 		}
 	}

@@ -497,7 +497,7 @@ public class Turret : MonoBehaviour
 		_removeOnDeath.SetActive(false);
 	}
 
-	void LevelWasLoaded(int level)
+	void OnLevelWasLoaded(int level)
 	{
 		ResetDifficultyVariables();
 	}
