@@ -80,8 +80,8 @@ public partial class GameController
 		LevelMetadata.instance.GetLevelIndex(Application.loadedLevelName, out episode, out level);
 		if (episode < 0)
 			return null;
-		if (level + 1 < LevelMetadata.instance.episodes[episode].levels.Length)
-			return LevelMetadata.instance.episodes[episode].levels[level + 1];
+		if (level < LevelMetadata.instance.episodes[episode].levels.Length)
+			return LevelMetadata.instance.episodes[episode].levels[level];
 		if (episode + 1 < LevelMetadata.instance.episodes.Length)
 			return LevelMetadata.instance.episodes[episode + 1].levels[0];
 		return null;
@@ -92,6 +92,8 @@ public partial class GameController
 		if (stateMachine.state != State.Playing)
 			return;
 		stateMachine.state = State.Starting;
+		foreach (ScreenMelt melt in FindObjectsOfType(typeof(ScreenMelt)))
+			melt.PerformMelt();
 		ObjectTracker.Reset();
 		foreach (Transform t in FindObjectsOfType(typeof(Transform)))
 		{
