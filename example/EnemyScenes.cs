@@ -7,8 +7,132 @@ using UnityEngine;
 
 public static class EnemyScenes
 {
+	public static GameObject gruntPrefab, crawlerPrefab, hoverPrefab, turretPrefab;
+
 	public static void Register()
 	{
+		gruntPrefab = Engine.BuildAsset(() => EnemyBody("Grunt", "idle", "active", "aim", "attack"));
+		crawlerPrefab = Engine.BuildAsset(() =>
+		{
+			GameObject crawler = EnemyBody("Crawler", "normalmode", "attackmode", "attack", "bankleft", "bankright");
+			CrawlerAnimation anim = crawler.AddComponent<CrawlerAnimation>();
+			GameObject tazer = new GameObject("Tazer", typeof(MeshRenderer));
+			tazer.transform.parent = crawler.transform;
+			Scenes.Set(anim, "_modelRoot", crawler.transform);
+			Scenes.Set(anim, "_animation", crawler.animation);
+			Scenes.Set(anim, "_tazerEffect", tazer.renderer);
+			return crawler;
+		});
+		hoverPrefab = Engine.BuildAsset(() =>
+		{
+			GameObject hover = EnemyBody("Hover");
+			Scenes.Set(hover.GetComponent<EnemyMovement>(), "_isGrounded", false);
+			HoverAnimation anim = hover.AddComponent<HoverAnimation>();
+			GameObject model = new GameObject("Model", typeof(MeshRenderer));
+			model.transform.parent = hover.transform;
+			Scenes.Set(anim, "_modelTransform", model.transform);
+			Scenes.Set(anim, "_visibilityCheck", model.renderer);
+			Scenes.Set(anim, "_lowQualityVisiblityCheck", model.renderer);
+			Scenes.Set(anim, "_directionalTransforms", new Transform[0]);
+			return hover;
+		});
+		turretPrefab = Engine.BuildAsset(Turret);
+	}
+
+	static Animation Clips(GameObject go, params string[] clips)
+	{
+		Animation anim = go.AddComponent<Animation>();
+		foreach (string clip in clips)
+			anim.AddClip(new AnimationClip { name = clip, length = 1f }, clip);
+		return anim;
+	}
+
+	// An enemy's body: a capsule on the Monster layer moved by its rigidbody, with health, a gun that
+	// shoots what it points at, and the AI that steers it over the node map.
+	static GameObject EnemyBody(string name, params string[] clips)
+	{
+		GameObject enemy = new GameObject(name, typeof(CapsuleCollider), typeof(Rigidbody), typeof(MultiAudioSource), typeof(ActorHealth));
+		enemy.layer = LayerPresets.Monster;
+		enemy.GetComponent<CapsuleCollider>().center = new Vector3(0f, 1f, 0f);
+		enemy.rigidbody.useGravity = false;
+		Enemy body = enemy.AddComponent<Enemy>();
+		body.audioSource = enemy.GetComponent<MultiAudioSource>();
+		Scenes.Set(body, "_explosionPrefabs", new GameObject[0]);
+		Scenes.Set(enemy.GetComponent<ActorHealth>(), "_startingHealth", 30);
+		enemy.AddComponent<EnemyMovement>();
+		GameObject gun = new GameObject("Gun", typeof(Weapon));
+		gun.transform.parent = enemy.transform;
+		gun.transform.localPosition = new Vector3(0f, 1.2f, 0.6f);
+		Scenes.Set(gun.GetComponent<Weapon>(), "_range", 40f);
+		Scenes.Set(gun.GetComponent<Weapon>(), "_hitMask", (LayerMask)(LayerPresets.PlayerMask | LayerPresets.WorldMask));
+		body.weapon = gun.GetComponent<Weapon>();
+		EnemyAI ai = enemy.AddComponent<EnemyAI>();
+		Scenes.Set(ai, "_timings", new EnemyAI.Timings());
+		Scenes.Set(ai, "_weights", new AIBase.BehaviourWeights());
+		if (clips.Length > 0)
+			Clips(enemy, clips);
+		if (clips.Length == 4)
+		{
+			EnemyAnimation anim = enemy.AddComponent<EnemyAnimation>();
+			Scenes.Set(anim, "_targetAnimation", enemy.animation);
+			Scenes.Set(anim, "_idleAnimation", clips[0]);
+			Scenes.Set(anim, "_activeAnimation", clips[1]);
+			Scenes.Set(anim, "_aimAnimation", clips[2]);
+			Scenes.Set(anim, "_attackAnimation", clips[3]);
+		}
+		return enemy;
+	}
+
+	// A ceiling turret: a bearing joint that carries the laser sight and the gun, opened and closed by
+	// its clips, with the health of an enemy.
+	static GameObject Turret()
+	{
+		GameObject turret = new GameObject("Turret", typeof(SphereCollider), typeof(MultiAudioSource), typeof(ActorHealth));
+		turret.layer = LayerPresets.Monster;
+		Enemy body = turret.AddComponent<Enemy>();
+		body.audioSource = turret.GetComponent<MultiAudioSource>();
+		body.usePathToFacePlayer = false;
+		Scenes.Set(body, "_explosionPrefabs", new GameObject[0]);
+		Animation anim = Clips(turret, "closed_to_open", "open_to_closed", "attack");
+		Transform bearing = new GameObject("Bearing").transform;
+		bearing.parent = turret.transform;
+		GameObject laser = new GameObject("Laser", typeof(LineRenderer));
+		laser.transform.parent = bearing;
+		GameObject gun = new GameObject("Gun", typeof(Weapon));
+		gun.transform.parent = bearing;
+		Scenes.Set(gun.GetComponent<Weapon>(), "_range", 40f);
+		Scenes.Set(gun.GetComponent<Weapon>(), "_hitMask", (LayerMask)(LayerPresets.PlayerMask | LayerPresets.WorldMask));
+		body.weapon = gun.GetComponent<Weapon>();
+		Turret t = turret.AddComponent<Turret>();
+		Scenes.Set(t, "_animation", anim);
+		Scenes.Set(t, "_bearingJoint", bearing);
+		Scenes.Set(t, "_lineOfSightSamplePosition", bearing);
+		Scenes.Set(t, "_laserSight", laser.GetComponent<LineRenderer>());
+		Scenes.Set(t, "_laserSightLayerMask", (LayerMask)(LayerPresets.PlayerMask | LayerPresets.WorldMask));
+		return turret;
+	}
+
+	public static GameObject Spawner(Transform parent, Vector3 position, GameObject prefab, int count)
+	{
+		GameObject spawner = new GameObject("EnemySpawner");
+		spawner.transform.parent = parent;
+		spawner.transform.position = position;
+		Animation door = Clips(spawner, "Door open", "Door close");
+		EnemySpawner s = spawner.AddComponent<EnemySpawner>();
+		Scenes.Set(s, "_enemyPrefab", prefab);
+		Scenes.Set(s, "_activationTransform", spawner.transform);
+		Scenes.Set(s, "_spawnPosition", spawner.transform);
+		Scenes.Set(s, "_doorAnimation", door);
+		Scenes.Set(s, "_numToSpawn", count);
+		return spawner;
+	}
+
+	public static GameObject Place(GameObject prefab, Transform parent, Vector3 position)
+	{
+		GameObject go = (GameObject)Object.Instantiate(prefab, position, Quaternion.identity);
+		go.name = prefab.name;
+		go.transform.parent = parent;
+		return go;
 	}
 
 	// A walled room of nx by nz node cells (3 m apart, the first at the world origin), with a
@@ -57,6 +181,16 @@ public static class EnemyScenes
 	// The enemies of a first level, placed on its baked node map.
 	public static void AddEnemies(Transform levelRoot)
 	{
-		BakeNodeMap(levelRoot);
+		AINodeMap map = BakeNodeMap(levelRoot);
+		List<AINode> nodes = new List<AINode>(map._nodes);
+		nodes.Sort((a, b) => a.position.sqrMagnitude.CompareTo(b.position.sqrMagnitude));
+		if (nodes.Count == 0)
+			return;
+		System.Func<float, Vector3> at = f => nodes[Mathf.Min(nodes.Count - 1, (int)(f * nodes.Count))].position;
+		Place(gruntPrefab, levelRoot, at(0.5f));
+		Spawner(levelRoot, at(0.7f), gruntPrefab, 3);
+		Place(turretPrefab, levelRoot, at(0.8f) + Vector3.up * 4f);
+		Place(crawlerPrefab, levelRoot, at(0.9f));
+		Place(hoverPrefab, levelRoot, at(0.95f));
 	}
 }
