@@ -84,6 +84,9 @@ namespace UnityEngine
 					Finish(co);
 					return;
 				}
+				// the step itself stopped this coroutine (its object went inactive)
+				if (co.stack.Count == 0)
+					return;
 				if (!moved)
 				{
 					co.stack.Pop();

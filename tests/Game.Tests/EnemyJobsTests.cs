@@ -54,6 +54,77 @@ public class EnemyJobsTests : EngineTest
 		Assert.Equal(1f, anim["idle"].weight);
 	}
 
+	// A room with the session, the player manager, a baked node map and these enemies; the first local
+	// player's body stands at playerAt.
+	static Player Arena(Vector3 playerAt, System.Action<Transform> enemies)
+	{
+		Engine.RegisterScene("Arena", () =>
+		{
+			SessionScenes.AddSession();
+			Transform room = EnemyScenes.Room("Room", 6, 5);
+			EnemyScenes.BakeNodeMap(room);
+			new GameObject("Players", typeof(PlayerManager), typeof(ScoreController), typeof(LevelManager));
+			enemies(room);
+		});
+		Engine.Boot("Arena");
+		Engine.Run(1);
+		GameObject body = new GameObject("Player", typeof(CapsuleCollider), typeof(ActorHealth), typeof(Player));
+		body.layer = LayerPresets.Player;
+		body.GetComponent<CapsuleCollider>().center = Vector3.up;
+		body.transform.position = playerAt;
+		Transform eye = new GameObject("Eye").transform;
+		eye.parent = body.transform;
+		eye.localPosition = Vector3.up * 1.6f;
+		Player player = body.GetComponent<Player>();
+		Scenes.Set(player, "_eyePosition", eye);
+		PlayerInfo info = PlayerManager.instance.GetLocalPlayerInfo(0);
+		info.playerObject = body;
+		typeof(Player).GetProperty("playerInfo").SetValue(player, info);
+		return player;
+	}
+
+	[Fact]
+	public void EnemyNoticesAPlayerChasesShootsIsHurtAndDiesForTheScore()
+	{
+		GameObject grunt = null;
+		Player player = Arena(new Vector3(0f, 0f, 12f), room => grunt = EnemyScenes.Place(EnemyScenes.gruntPrefab, room, new Vector3(15f, 0f, 12f)));
+		EnemyAI ai = grunt.GetComponent<EnemyAI>();
+		Engine.Run(20);
+		Assert.Same(player, ai.currentTarget);
+		Assert.NotEqual(EnemyAI.State.Idle, ai.stateMachine.state);
+
+		bool fired = false;
+		for (int i = 0; i < 300 && !fired; i++)
+		{
+			Engine.Step();
+			fired |= ai.stateMachine.state == EnemyAI.State.Attacking && grunt.GetComponent<Enemy>().weapon.isTriggerPulled;
+		}
+		Assert.True(fired);
+		Assert.True(grunt.transform.position.x < 15f);
+
+		grunt.GetComponent<ActorHealth>().InflictDamage(new DamageInfo(grunt.collider, player, 10f, player.transform.position, grunt.transform.position, Vector3.right, false));
+		Engine.Step();
+		Assert.Equal(EnemyAI.State.Injured, ai.stateMachine.state);
+		grunt.GetComponent<ActorHealth>().InflictDamage(new DamageInfo(grunt.collider, player, 100f, player.transform.position, grunt.transform.position, Vector3.right, false));
+		Engine.Run(2);
+		Assert.False(grunt.activeInHierarchy);
+		Assert.Equal(1, ScoreController.instance.GetSortedScores().Find(s => s.playerInfo == player.playerInfo).enemiesKilled);
+	}
+
+	[Fact]
+	public void TurretOpensAimsItsLaserAtThePlayerAndFires()
+	{
+		GameObject turret = null;
+		Player player = Arena(new Vector3(0f, 0f, 12f), room => turret = EnemyScenes.Place(EnemyScenes.turretPrefab, room, new Vector3(15f, 4f, 12f)));
+		Turret t = turret.GetComponent<Turret>();
+		Engine.Run(20);
+		Assert.Equal(Turret.State.Opening, t.stateMachine.state);
+		Assert.True(turret.collider.enabled);
+		Engine.Run(65);
+		Assert.Equal(Turret.State.Active, t.stateMachine.state);
+		Assert.Same(player, t.currentTarget);
+	}
+
 	[Fact]
 	public void NodeMapBakesTheRoomAndAnswersSightAndPaths()
 	{
