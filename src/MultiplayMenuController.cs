@@ -1,14 +1,12 @@
 /*
- * The menus' side of a networked game: host one, join a listed game or a typed address, then the
- * lobby (MultiplayerLobby scene) where the players vote for the map; the vote's result starts the
- * deathmatch on that map on every machine. A failed or lost connection goes back to the main menu.
+ * The menus' side of a networked game: host one, join a listed game or a typed address; in the lobby
+ * the players vote for the map, and the vote's result starts the deathmatch on that map on every
+ * machine. A failed or lost connection goes back to the main menu.
  */
 using UnityEngine;
 
 public class MultiplayMenuController : MonoBehaviour
 {
-	public const string lobbyScene = "MultiplayerLobby";
-
 	public int fragLimit = 10;
 
 	UnityMultiplayerBackend backend
@@ -54,11 +52,6 @@ public class MultiplayMenuController : MonoBehaviour
 	{
 		SingletonBehaviour<GameSession>.instance.connectivity = connectivity;
 		SingletonBehaviour<GameSession>.instance.numLocalPlayers = 1;
-	}
-
-	void OnMultiplayerConnected()
-	{
-		Application.LoadLevel(lobbyScene);
 	}
 
 	void OnMultiplayerDisconnected(Multiplayer.Error error)

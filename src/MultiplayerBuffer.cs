@@ -100,7 +100,7 @@ public class MultiplayerBuffer
 	{
 		bool present = v != null;
 		Serialize(ref present);
-		byte index = present ? (byte)v.playerIndex : (byte)0;
+		byte index = isWriting && present ? (byte)v.playerIndex : (byte)0;
 		Serialize(ref index);
 		if (isReading)
 			v = present ? Multiplayer.GetPlayerFromIndex(index) : null;

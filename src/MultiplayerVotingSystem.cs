@@ -34,9 +34,11 @@ public class MultiplayerVotingSystem : SingletonBehaviour<MultiplayerVotingSyste
 			SetOptions();
 	}
 
+	// A client waits for the host's options.
 	void OnMultiplayerConnected()
 	{
 		_votes.Clear();
+		_options.Clear();
 		_result = -1;
 		if (Multiplayer.isHost)
 			SetOptions();
@@ -106,6 +108,7 @@ public class MultiplayerVotingSystem : SingletonBehaviour<MultiplayerVotingSyste
 	{
 		if (player == null)
 			return;
+		DebugUtils.Log("Vote: ", player.name, " for ", vote);
 		_votes[player.playerIndex] = vote;
 		if (onVoteCasted != null)
 			onVoteCasted(player.playerIndex, vote);

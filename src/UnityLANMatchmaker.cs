@@ -52,6 +52,7 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker>
 		if (_hostRegistered)
 			return;
 		
+		UnityLANMatchmaker matchmaker = instance; // made first: its Awake clears the registration
 		_registeredHostData = new HostData();
 		_registeredHostData.gameName = gameName;
 		_registeredHostData.gameType = gameType;
