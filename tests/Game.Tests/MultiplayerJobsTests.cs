@@ -124,7 +124,7 @@ public class MultiplayerJobsTests : EngineTest
 	}
 
 	[Fact]
-	public void ACopyFindsALanGameAndJoinsItAnotherJoinsByAddressAndTheHostsOptionsComeOverItsChannel()
+	public void ACopyFindsALanGameAndJoinsItAnotherJoinsByAddressAndPacketsReachEveryPlayerThroughTheHost()
 	{
 		int serverPort = FreePort(), lanPort = FreePort();
 		UnityLANMatchmaker.broadcastPort = lanPort;
@@ -148,9 +148,14 @@ public class MultiplayerJobsTests : EngineTest
 		Assert.Equal(GameSession.Connectivity.LAN, SingletonBehaviour<GameSession>.instance.connectivity);
 		RunUntil(() => SingletonBehaviour<MultiplayerVotingSystem>.instance.GetVotingOptions().Count == 1, "the host's voting options", host, other);
 
-		// a third copy joins by address
+		// a third copy joins by address; a vote cast here reaches it through the host
 		other.Send("send MultiplayerSystems(Clone) JoinGame 127.0.0.1");
 		RunUntil(() => Multiplayer.players.Count(p => p.isConnected) == 3, "the third player", host, other);
+
+		SingletonBehaviour<MultiplayerVotingSystem>.instance.CastVote(0);
+		RunUntil(() => host.Said("Vote: Guest for 0") && other.Said("Vote: Guest for 0"), "the vote everywhere", host, other);
+		Assert.Equal(new Dictionary<int, int> { { 1, 0 } }, SingletonBehaviour<MultiplayerVotingSystem>.instance.GetVotes());
+		Assert.Equal("Votes: 1/3", SingletonBehaviour<MultiplayerVotingSystem>.instance.GetStatusString());
 
 		// losing the host ends the session and goes back to the main menu
 		host.Dispose();
