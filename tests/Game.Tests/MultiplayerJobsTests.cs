@@ -66,6 +66,15 @@ public class MultiplayerJobsTests : EngineTest
 		}
 	}
 
+	// Views leave the game's view registry as they are destroyed, as in a scene change.
+	public override void Dispose()
+	{
+		foreach (MultiplayerView view in Object.FindObjectsOfType<MultiplayerView>())
+			Object.Destroy(view.gameObject);
+		Engine.Step();
+		base.Dispose();
+	}
+
 	static int FreePort()
 	{
 		TcpListener socket = new TcpListener(IPAddress.Loopback, 0);
@@ -83,6 +92,115 @@ public class MultiplayerJobsTests : EngineTest
 			foreach (Copy copy in copies)
 				copy.Run();
 			Engine.Step();
+		}
+	}
+
+	// Seats players 0..n-1 (0 hosts) as a backend would and keeps what is sent.
+	public class RecordingBackend : MultiplayerBackend
+	{
+		public List<int> masks = new List<int>();
+		public List<byte[]> packets = new List<byte[]>();
+
+		public void Seat(int local, params MultiplayerPlayer.ConnectionState[] states)
+		{
+			for (int i = 0; i < states.Length; i++)
+				_players.Add(new MultiplayerPlayer(i, "P" + i, null) { state = states[i] });
+			hostPlayer = _players[0];
+			Sit(local);
+			connectionState = Multiplayer.ConnectionState.Connected;
+		}
+
+		public void Sit(int local) { localPlayer = _players[local]; }
+
+		public override void Send(int targetPlayerMask, byte[] data, bool reliable)
+		{
+			masks.Add(targetPlayerMask);
+			packets.Add(data);
+		}
+
+		public override void Disconnect() { }
+	}
+
+	public class Target : MonoBehaviour
+	{
+		public List<string> calls = new List<string>();
+
+		[RPC] void Hit(int damage, MultiplayerPlayer by) { calls.Add(damage + " by " + by.name); }
+	}
+
+	static RecordingBackend Seat(int local, params MultiplayerPlayer.ConnectionState[] states)
+	{
+		RecordingBackend backend = new GameObject("Backend").AddComponent<RecordingBackend>();
+		backend.Seat(local, states);
+		Multiplayer.SwitchBackend(backend);
+		return backend;
+	}
+
+	const MultiplayerPlayer.ConnectionState In = MultiplayerPlayer.ConnectionState.Connected, Joining = MultiplayerPlayer.ConnectionState.Connecting;
+
+	[Fact]
+	public void RpcModesAddressTheirPlayersAndTheReceiverRunsTheCall()
+	{
+		RecordingBackend backend = Seat(1, In, In, In, Joining);
+		GameObject go = new GameObject("Target", typeof(MultiplayerView), typeof(Target));
+		MultiplayerView view = go.GetComponent<MultiplayerView>();
+		view.observed = go.GetComponent<Target>();
+		view.viewID = 5;
+		MultiplayerPlayer shooter = Multiplayer.GetPlayerFromIndex(2);
+
+		view.RPC("Hit", RPCMode.Server, 10, shooter);
+		view.RPC("Hit", RPCMode.Others, 20, shooter);
+		view.RPC("Hit", RPCMode.All, 30, shooter);
+		view.RPC("Hit", Multiplayer.GetPlayerFromIndex(3), 40, shooter);
+		Assert.Equal(new[] { 0x1, 0x5, 0x7, 0x8 }, backend.masks);
+		Assert.Equal(new[] { "30 by P2" }, go.GetComponent<Target>().calls);
+
+		// on the receiving side the packet names the view and the call
+		MultiplayerBuffer packet = new MultiplayerBuffer(backend.packets[3]);
+		int viewID = 0;
+		packet.Serialize(ref viewID);
+		Assert.Equal(5, viewID);
+		MultiplayerView.Find(viewID).OnPacketReceived(packet);
+		Assert.Equal(new[] { "30 by P2", "40 by P2" }, go.GetComponent<Target>().calls);
+	}
+
+	[Fact]
+	public void TheHostAnnouncesTheMapWithMostVotesOnceEveryConnectedPlayerHasVoted()
+	{
+		LevelMetadata metadata = ScriptableObjectSingleton<LevelMetadata>.instance;
+		LevelMetadata.MultiplayerLevelDetails[] maps = metadata.multiplayerMaps;
+		metadata.multiplayerMaps = new[] { maps[0], maps[0], maps[0] };
+		try
+		{
+			RecordingBackend backend = Seat(0, In, In, In, Joining);
+			MultiplayerVotingSystem voting = new GameObject("Voting", typeof(MultiplayerView), typeof(MultiplayerVotingSystem)).GetComponent<MultiplayerVotingSystem>();
+			voting.GetComponent<MultiplayerView>().viewID = 1;
+			List<int> results = new List<int>();
+			voting.onVotingResults += results.Add;
+			Engine.Step();
+			Assert.Equal(new[] { 0, 1, 2 }, voting.GetVotingOptions());
+
+			voting.CastVote(1);
+			backend.Sit(1);
+			voting.CastVote(2);
+			backend.Sit(2);
+			voting.CastVote(1);
+			Assert.Equal("Votes: 3/3", voting.GetStatusString());
+			Assert.Empty(results);
+
+			// the host hears player 1's vote: everyone connected has voted, the middle map wins
+			backend.Sit(0);
+			MultiplayerBuffer packet = new MultiplayerBuffer(backend.packets[1]);
+			int viewID = 0;
+			packet.Serialize(ref viewID);
+			MultiplayerView.Find(viewID).OnPacketReceived(packet);
+			Assert.Equal(new[] { 1 }, results);
+			voting.CastVote(0);
+			Assert.Equal(new Dictionary<int, int> { { 0, 1 }, { 1, 2 }, { 2, 1 } }, voting.GetVotes());
+		}
+		finally
+		{
+			metadata.multiplayerMaps = maps;
 		}
 	}
 
