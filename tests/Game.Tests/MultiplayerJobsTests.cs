@@ -255,7 +255,13 @@ public class MultiplayerJobsTests : EngineTest
 
 		// the LAN list holds the host; joining it brings the roster and the lobby
 		backend.RequestHostList();
-		RunUntil(() => backend.PollHostList().Length > 0, "the LAN list", host, other);
+		RunUntil(() =>
+		{
+			if (backend.PollHostList().Length > 0)
+				return true;
+			backend.RequestHostList();
+			return false;
+		}, "the LAN list", host, other);
 		HostData game = backend.PollHostList().Single();
 		Assert.Equal(new object[] { "Player", serverPort, 1, 4 }, new object[] { game.gameName, game.port, game.connectedPlayers, game.playerLimit });
 		Object.FindObjectOfType<MultiplayMenuController>().JoinGame(game, GameSession.Connectivity.LAN);
