@@ -1,0 +1,289 @@
+/*
+ * The multiplayer jobs: a LAN game hosted by one copy of the example and joined by others on
+ * 127.0.0.1 (discovery, joining, the roster, packets over the players' channels relayed by the host,
+ * losing the host), and the rules they rest on: the packet buffer, the target masks of RPCs and the
+ * lobby's vote count.
+ */
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class MultiplayerJobsTests : EngineTest
+{
+	// A copy of the example in its own process, fed commands; everything it prints is kept.
+	sealed class Copy : IDisposable
+	{
+		public readonly ConcurrentQueue<string> said = new ConcurrentQueue<string>();
+		readonly Process process;
+		bool stopped;
+		readonly string dataDir = Path.Combine(Path.GetTempPath(), "game-mp-" + Guid.NewGuid().ToString("N"));
+
+		public Copy(int serverPort, int lanPort, params string[] commands)
+		{
+			ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(MultiplayerScenes).Assembly.Location + "\"")
+			{
+				RedirectStandardInput = true,
+				RedirectStandardOutput = true,
+				UseShellExecute = false
+			};
+			start.Environment["GAME_DATA_DIR"] = dataDir;
+			start.Environment["GAME_SERVER_PORT"] = serverPort.ToString();
+			start.Environment["GAME_LAN_PORT"] = lanPort.ToString();
+			process = Process.Start(start);
+			process.OutputDataReceived += (sender, e) => { if (e.Data != null) said.Enqueue(e.Data); };
+			process.BeginOutputReadLine();
+			foreach (string command in commands)
+				process.StandardInput.WriteLine(command);
+		}
+
+		public bool Said(string text) { return said.Any(line => line.Contains(text)); }
+
+		public void Send(string command) { process.StandardInput.WriteLine(command); }
+
+		// Lets the copy run as long as the test waits.
+		public void Run() { Send("frames 10"); }
+
+		public void Dispose()
+		{
+			if (stopped)
+				return;
+			stopped = true;
+			if (!process.HasExited)
+				process.Kill();
+			process.WaitForExit(5000);
+			process.Dispose();
+			if (Directory.Exists(dataDir))
+				Directory.Delete(dataDir, true);
+		}
+	}
+
+	// Views leave the game's view registry as they are destroyed, as in a scene change.
+	public override void Dispose()
+	{
+		foreach (MultiplayerView view in Object.FindObjectsOfType<MultiplayerView>())
+			Object.Destroy(view.gameObject);
+		Engine.Step();
+		base.Dispose();
+	}
+
+	static int FreePort()
+	{
+		TcpListener socket = new TcpListener(IPAddress.Loopback, 0);
+		socket.Start();
+		int port = ((IPEndPoint)socket.LocalEndpoint).Port;
+		socket.Stop();
+		return port;
+	}
+
+	static void RunUntil(Func<bool> done, string what, params Copy[] copies)
+	{
+		for (Stopwatch clock = Stopwatch.StartNew(); !done(); Thread.Sleep(10))
+		{
+			Assert.True(clock.Elapsed.TotalSeconds < 30, "timed out waiting for " + what);
+			foreach (Copy copy in copies)
+				copy.Run();
+			Engine.Step();
+		}
+	}
+
+	// Seats players 0..n-1 (0 hosts) as a backend would and keeps what is sent.
+	public class RecordingBackend : MultiplayerBackend
+	{
+		public List<int> masks = new List<int>();
+		public List<byte[]> packets = new List<byte[]>();
+
+		public void Seat(int local, params MultiplayerPlayer.ConnectionState[] states)
+		{
+			for (int i = 0; i < states.Length; i++)
+				_players.Add(new MultiplayerPlayer(i, "P" + i, null) { state = states[i] });
+			hostPlayer = _players[0];
+			Sit(local);
+			connectionState = Multiplayer.ConnectionState.Connected;
+		}
+
+		public void Sit(int local) { localPlayer = _players[local]; }
+
+		public override void Send(int targetPlayerMask, byte[] data, bool reliable)
+		{
+			masks.Add(targetPlayerMask);
+			packets.Add(data);
+		}
+
+		public override void Disconnect() { }
+	}
+
+	public class Target : MonoBehaviour
+	{
+		public List<string> calls = new List<string>();
+
+		[RPC] void Hit(int damage, MultiplayerPlayer by) { calls.Add(damage + " by " + by.name); }
+	}
+
+	static RecordingBackend Seat(int local, params MultiplayerPlayer.ConnectionState[] states)
+	{
+		RecordingBackend backend = new GameObject("Backend").AddComponent<RecordingBackend>();
+		backend.Seat(local, states);
+		Multiplayer.SwitchBackend(backend);
+		return backend;
+	}
+
+	const MultiplayerPlayer.ConnectionState In = MultiplayerPlayer.ConnectionState.Connected, Joining = MultiplayerPlayer.ConnectionState.Connecting;
+
+	[Fact]
+	public void RpcModesAddressTheirPlayersAndTheReceiverRunsTheCall()
+	{
+		RecordingBackend backend = Seat(1, In, In, In, Joining);
+		GameObject go = new GameObject("Target", typeof(MultiplayerView), typeof(Target));
+		MultiplayerView view = go.GetComponent<MultiplayerView>();
+		view.observed = go.GetComponent<Target>();
+		view.viewID = 5;
+		MultiplayerPlayer shooter = Multiplayer.GetPlayerFromIndex(2);
+
+		view.RPC("Hit", RPCMode.Server, 10, shooter);
+		view.RPC("Hit", RPCMode.Others, 20, shooter);
+		view.RPC("Hit", RPCMode.All, 30, shooter);
+		view.RPC("Hit", Multiplayer.GetPlayerFromIndex(3), 40, shooter);
+		Assert.Equal(new[] { 0x1, 0x5, 0x7, 0x8 }, backend.masks);
+		Assert.Equal(new[] { "30 by P2" }, go.GetComponent<Target>().calls);
+
+		// on the receiving side the packet names the view and the call
+		MultiplayerBuffer packet = new MultiplayerBuffer(backend.packets[3]);
+		int viewID = 0;
+		packet.Serialize(ref viewID);
+		Assert.Equal(5, viewID);
+		MultiplayerView.Find(viewID).OnPacketReceived(packet);
+		Assert.Equal(new[] { "30 by P2", "40 by P2" }, go.GetComponent<Target>().calls);
+	}
+
+	[Fact]
+	public void TheHostAnnouncesTheMapWithMostVotesOnceEveryConnectedPlayerHasVoted()
+	{
+		LevelMetadata metadata = ScriptableObjectSingleton<LevelMetadata>.instance;
+		LevelMetadata.MultiplayerLevelDetails[] maps = metadata.multiplayerMaps;
+		metadata.multiplayerMaps = new[] { maps[0], maps[0], maps[0] };
+		try
+		{
+			RecordingBackend backend = Seat(0, In, In, In, Joining);
+			MultiplayerVotingSystem voting = new GameObject("Voting", typeof(MultiplayerView), typeof(MultiplayerVotingSystem)).GetComponent<MultiplayerVotingSystem>();
+			voting.GetComponent<MultiplayerView>().viewID = 1;
+			List<int> results = new List<int>();
+			voting.onVotingResults += results.Add;
+			Engine.Step();
+			Assert.Equal(new[] { 0, 1, 2 }, voting.GetVotingOptions());
+
+			voting.CastVote(1);
+			backend.Sit(1);
+			voting.CastVote(2);
+			backend.Sit(2);
+			voting.CastVote(1);
+			Assert.Equal("Votes: 3/3", voting.GetStatusString());
+			Assert.Empty(results);
+
+			// the host hears player 1's vote: everyone connected has voted, the middle map wins
+			backend.Sit(0);
+			MultiplayerBuffer packet = new MultiplayerBuffer(backend.packets[1]);
+			int viewID = 0;
+			packet.Serialize(ref viewID);
+			MultiplayerView.Find(viewID).OnPacketReceived(packet);
+			Assert.Equal(new[] { 1 }, results);
+			voting.CastVote(0);
+			Assert.Equal(new Dictionary<int, int> { { 0, 1 }, { 1, 2 }, { 2, 1 } }, voting.GetVotes());
+		}
+		finally
+		{
+			metadata.multiplayerMaps = maps;
+		}
+	}
+
+	[Fact]
+	public void TheBufferGivesBackWhatWasWrittenInOrderPackedToTheBit()
+	{
+		MultiplayerBuffer written = new MultiplayerBuffer();
+		MultiplayerBuffer inner = new MultiplayerBuffer();
+		bool flag = true;
+		inner.Serialize(ref flag);
+		bool b = true; byte by = 200; char c = '\xff'; short sh = -12345; int i = int.MinValue; float f = -1.5f;
+		Vector3 v = new Vector3(1f, -2f, 3.25f); Quaternion q = new Quaternion(0.5f, -0.5f, 0.5f, -0.5f);
+		string s = "Zoë", none = null; MultiplayerPlayer me = Multiplayer.player, nobody = null;
+		written.Serialize(ref b); written.Serialize(ref by); written.Serialize(ref c); written.Serialize(ref sh); written.Serialize(ref i);
+		written.Serialize(ref f); written.Serialize(ref v); written.Serialize(ref q); written.Serialize(ref s); written.Serialize(ref none);
+		written.Serialize(ref me); written.Serialize(ref nobody); written.Serialize(ref inner);
+		Assert.True(written.isWriting);
+		Assert.NotSame(written.data, written.data);
+
+		MultiplayerBuffer read = new MultiplayerBuffer(written.data);
+		bool b2 = false; byte by2 = 0; char c2 = '\0'; short sh2 = 0; int i2 = 0; float f2 = 0f; Vector3 v2 = Vector3.zero; Quaternion q2 = Quaternion.identity;
+		string s2 = "", none2 = ""; MultiplayerPlayer me2 = null, nobody2 = me; MultiplayerBuffer inner2 = null;
+		read.Serialize(ref b2); read.Serialize(ref by2); read.Serialize(ref c2); read.Serialize(ref sh2); read.Serialize(ref i2);
+		read.Serialize(ref f2); read.Serialize(ref v2); read.Serialize(ref q2); read.Serialize(ref s2); read.Serialize(ref none2);
+		read.Serialize(ref me2); read.Serialize(ref nobody2); read.Serialize(ref inner2);
+		Assert.True(read.isReading);
+		Assert.Equal(new object[] { b, by, c, sh, i, f, v, q, s, null }, new object[] { b2, by2, c2, sh2, i2, f2, v2, q2, s2, none2 });
+		Assert.Same(me, me2);
+		Assert.Null(nobody2);
+		bool flag2 = false;
+		inner2.Serialize(ref flag2);
+		Assert.True(flag2);
+
+		// bits, not bytes: a bool and a byte take two bytes; Clear starts writing anew
+		written.Clear();
+		written.Serialize(ref b);
+		written.Serialize(ref by);
+		Assert.Equal(2, written.data.Length);
+	}
+
+	[Fact]
+	public void ACopyFindsALanGameAndJoinsItAnotherJoinsByAddressAndPacketsReachEveryPlayerThroughTheHost()
+	{
+		int serverPort = FreePort(), lanPort = FreePort();
+		UnityLANMatchmaker.broadcastPort = lanPort;
+		using Copy host = new Copy(serverPort, lanPort, "send MultiplayerSystems(Clone) HostGame");
+		using Copy other = new Copy(serverPort, lanPort);
+		PlayerPrefs.SetString("Player_name", "Guest");
+		Engine.Boot("MainMenu");
+		UnityMultiplayerBackend backend = Object.FindObjectOfType<UnityMultiplayerBackend>();
+		RunUntil(() => host.Said("Started searching for clients"), "the host", host, other);
+
+		// the LAN list holds the host; joining it brings the roster and the lobby
+		backend.RequestHostList();
+		RunUntil(() =>
+		{
+			if (backend.PollHostList().Length > 0)
+				return true;
+			backend.RequestHostList();
+			return false;
+		}, "the LAN list", host, other);
+		HostData game = backend.PollHostList().Single();
+		Assert.Equal(new object[] { "Player", serverPort, 1, 4 }, new object[] { game.gameName, game.port, game.connectedPlayers, game.playerLimit });
+		Object.FindObjectOfType<MultiplayMenuController>().JoinGame(game, GameSession.Connectivity.LAN);
+		RunUntil(() => Multiplayer.players.Count == 2 && Multiplayer.players.All(p => p.isConnected), "joining", host, other);
+		Assert.Equal(new[] { "0 Player", "1 Guest" }, Multiplayer.players.Select(p => p.playerIndex + " " + p.name));
+		Assert.Same(Multiplayer.players[1], Multiplayer.player);
+		Assert.False(Multiplayer.isHost);
+		Assert.Equal(GameSession.Connectivity.LAN, SingletonBehaviour<GameSession>.instance.connectivity);
+		RunUntil(() => SingletonBehaviour<MultiplayerVotingSystem>.instance.GetVotingOptions().Count == 1, "the host's voting options", host, other);
+
+		// a third copy joins by address; a vote cast here reaches it through the host
+		other.Send("send MultiplayerSystems(Clone) JoinGame 127.0.0.1");
+		RunUntil(() => Multiplayer.players.Count(p => p.isConnected) == 3, "the third player", host, other);
+
+		SingletonBehaviour<MultiplayerVotingSystem>.instance.CastVote(0);
+		RunUntil(() => host.Said("Vote: Guest for 0") && other.Said("Vote: Guest for 0"), "the vote everywhere", host, other);
+		Assert.Equal(new Dictionary<int, int> { { 1, 0 } }, SingletonBehaviour<MultiplayerVotingSystem>.instance.GetVotes());
+		Assert.Equal("Votes: 1/3", SingletonBehaviour<MultiplayerVotingSystem>.instance.GetStatusString());
+
+		// losing the host ends the session and goes back to the main menu
+		host.Dispose();
+		RunUntil(() => Multiplayer.connectionState == Multiplayer.ConnectionState.Disconnected, "the lost host");
+		Assert.Same(Multiplayer.player, Multiplayer.players.Single());
+	}
+}
