@@ -21,6 +21,7 @@ public static class MenuScenes
 	public static void BuildMainMenu()
 	{
 		SessionScenes.AddSession();
+		MultiplayerScenes.AddMultiplayer();
 		GameObject factory = new GameObject("MenuManagerFactory");
 		GameObject session = Child(factory, "Session", 0f);
 		session.AddComponent<SaveGameManager>();

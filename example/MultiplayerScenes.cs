@@ -27,7 +27,6 @@ public static class MultiplayerScenes
 			Scenes.Set(go.GetComponent<MultiplayerView>(), "_viewID", 1);
 			return go;
 		});
-		Engine.RegisterScene("MainMenu", AddMultiplayer);
 		Engine.RegisterScene("playertest", BuildSession);
 		Engine.RegisterScene(Deathmatch, BuildDeathmatch);
 	}

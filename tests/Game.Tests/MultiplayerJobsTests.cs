@@ -246,6 +246,7 @@ public class MultiplayerJobsTests : EngineTest
 	{
 		int serverPort = FreePort(), lanPort = FreePort();
 		UnityLANMatchmaker.broadcastPort = lanPort;
+		// the host has no saved name: its main menu names it Anonymous
 		using Copy host = new Copy(serverPort, lanPort, "send MultiplayerSystems(Clone) HostGame");
 		using Copy other = new Copy(serverPort, lanPort);
 		PlayerPrefs.SetString("Player_name", "Guest");
@@ -263,10 +264,10 @@ public class MultiplayerJobsTests : EngineTest
 			return false;
 		}, "the LAN list", host, other);
 		HostData game = backend.PollHostList().Single();
-		Assert.Equal(new object[] { "Player", serverPort, 1, 4 }, new object[] { game.gameName, game.port, game.connectedPlayers, game.playerLimit });
+		Assert.Equal(new object[] { "Anonymous", serverPort, 1, 4 }, new object[] { game.gameName, game.port, game.connectedPlayers, game.playerLimit });
 		Object.FindObjectOfType<MultiplayMenuController>().JoinGame(game, GameSession.Connectivity.LAN);
 		RunUntil(() => Multiplayer.players.Count == 2 && Multiplayer.players.All(p => p.isConnected), "joining", host, other);
-		Assert.Equal(new[] { "0 Player", "1 Guest" }, Multiplayer.players.Select(p => p.playerIndex + " " + p.name));
+		Assert.Equal(new[] { "0 Anonymous", "1 Guest" }, Multiplayer.players.Select(p => p.playerIndex + " " + p.name));
 		Assert.Same(Multiplayer.players[1], Multiplayer.player);
 		Assert.False(Multiplayer.isHost);
 		Assert.Equal(GameSession.Connectivity.LAN, SingletonBehaviour<GameSession>.instance.connectivity);
