@@ -395,4 +395,28 @@ public class SceneHelperJobsTests : EngineTest
 		model.SetMuzzleFlashEnabled(false);
 		Assert.False(flash.enabled || glow.enabled);
 	}
+
+	[Fact]
+	public void EnergyBallParticlesGrowWithTheirProjectilesScale()
+	{
+		Projectile ball = null;
+		ParticleSystem particles = null;
+		Scene(() =>
+		{
+			ball = new GameObject("Ball").AddComponent<Projectile>();
+			Scenes.Set(ball, "_scaleToDamage", true);
+			Scenes.Set(ball, "_minScale", 0.5f);
+			Scenes.Set(ball, "_minDamage", 0f);
+			Scenes.Set(ball, "_maxDamage", 20f);
+			GameObject glow = new GameObject("Glow", typeof(ParticleSystem));
+			glow.transform.parent = ball.transform;
+			particles = glow.particleSystem;
+			particles.startSize = 2f;
+			Scenes.Set(glow.AddComponent<EnergyBallDistortionEffect>(), "owner", ball);
+		});
+		// a half-charged shot: damage halfway between the limits gives three quarters of full size
+		ball.damage = 10f;
+		Engine.Step();
+		Assert.Equal(1.5f, particles.startSize, 3);
+	}
 }
