@@ -158,10 +158,36 @@ public static class PlayerScenes
 			Scenes.Set(indicator, side, sprite.GetComponent<PackedSprite>());
 		}
 		Scenes.Set(display, "_damageIndicator", indicator);
+		Scenes.Set(display, "_dialogSystem", Dialog(hud));
 		GameObject touch = new GameObject("TouchControls", typeof(TouchScreenInput));
 		touch.transform.parent = hud.transform;
 		Scenes.Set(display, "_touchScreenInput", touch.GetComponent<TouchScreenInput>());
 		return hud;
+	}
+
+	// The radio dialog: its panel, a typed line in a scrolling list, the speakers' faces and the
+	// noise of the radio.
+	static NSDialogSystem Dialog(GameObject hud)
+	{
+		GameObject panel = new GameObject("Dialog", typeof(UIPanel), typeof(NSDialogSystem), typeof(AudioSource));
+		panel.transform.parent = hud.transform;
+		NSDialogSystem dialog = panel.GetComponent<NSDialogSystem>();
+		Scenes.Set(dialog, "_panel", panel.GetComponent<UIPanel>());
+		GameObject list = new GameObject("Lines", typeof(UIScrollList));
+		list.transform.parent = panel.transform;
+		Scenes.Set(dialog, "_scrollList", list.GetComponent<UIScrollList>());
+		GameObject line = new GameObject("Line", typeof(SpriteText), typeof(TypingText));
+		line.transform.parent = list.transform;
+		Scenes.Set(dialog, "_text", line.GetComponent<TypingText>());
+		Scenes.Set(dialog, "_noiseSound", panel.GetComponent<AudioSource>());
+		UIPanel[] faces = new UIPanel[3];
+		for (int i = 0; i < faces.Length; i++)
+		{
+			faces[i] = new GameObject("Face " + (NSDialogSystem.Character)i, typeof(UIPanel), typeof(PackedSprite)).GetComponent<UIPanel>();
+			faces[i].transform.parent = panel.transform;
+		}
+		Scenes.Set(dialog, "_characterFaces", faces);
+		return dialog;
 	}
 
 	static SpriteText Text(GameObject hud, string name, string text, Vector3 position)
