@@ -448,7 +448,11 @@ namespace UnityEngine
 				BinaryReader reader = new BinaryReader(link.stream);
 				while (true)
 				{
-					byte[] message = reader.ReadBytes(reader.ReadInt32());
+					int length = reader.ReadInt32();
+					byte[] message = reader.ReadBytes(length);
+					// a frame cut off by the other end going away is a lost connection, not a message
+					if (message.Length < length)
+						break;
 					Post(() => Received(link, message));
 				}
 			}
