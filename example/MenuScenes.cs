@@ -177,6 +177,7 @@ public static class MenuScenes
 		Scenes.Set(manager, "_buyNowScreen", buyNow);
 		Scenes.Set(manager, "_blur", Child(root, "Blur", 0f));
 		Scenes.Set(manager, "_blackFade", black.GetComponent<PackedSprite>());
+		MultiplayerScenes.AddMenus(root, manager, network);
 		return root;
 	}
 
@@ -217,7 +218,7 @@ public static class MenuScenes
 		}
 	}
 
-	static GameObject Child(GameObject parent, string name, float y)
+	public static GameObject Child(GameObject parent, string name, float y)
 	{
 		GameObject go = new GameObject(name);
 		go.transform.parent = parent.transform;
@@ -225,7 +226,7 @@ public static class MenuScenes
 		return go;
 	}
 
-	static SpriteText Text(GameObject parent, string name, float y, string text)
+	public static SpriteText Text(GameObject parent, string name, float y, string text)
 	{
 		SpriteText spriteText = Child(parent, name, y).AddComponent<SpriteText>();
 		spriteText.Text = text;
@@ -234,7 +235,7 @@ public static class MenuScenes
 
 	// A menu with its panel's short bring-in and dismissal; a null heading takes the name of the
 	// element that opened it.
-	static Menu NewMenu(GameObject parent, string name, string heading)
+	public static Menu NewMenu(GameObject parent, string name, string heading)
 	{
 		GameObject go = Child(parent, name, 0f);
 		UIPanel panel = go.AddComponent<UIPanel>();
@@ -247,7 +248,7 @@ public static class MenuScenes
 	}
 
 	// An item with its label and button: it calls method on target and/or opens linked.
-	static MenuElement Element(GameObject parent, string name, float y, string label, MonoBehaviour target, string method, Menu linked = null)
+	public static MenuElement Element(GameObject parent, string name, float y, string label, MonoBehaviour target, string method, Menu linked = null)
 	{
 		GameObject go = Child(parent, name, y);
 		if (label != null)

@@ -1,7 +1,9 @@
 /*
  * The multiplayer scenes: the networking systems that every menu and map scene holds (kept once across
- * scenes by EnforceUnique), the network session scene that the main menu's host button loads (the
- * debug session menu) and the deathmatch map.
+ * scenes by EnforceUnique), the menus' side (a host button in the network menu and the lobby, where
+ * the players see who is there, vote for the map and can leave), the network session scene that the
+ * main menu's host button loads (the debug session menu) and the deathmatch maps: a floor with four
+ * spawn points, the level's common objects and the networked player.
  */
 using UnityEngine;
 
@@ -9,26 +11,42 @@ public static class MultiplayerScenes
 {
 	public const string Deathmatch = "DeathmatchMap";
 
-	// The prefab of the networking systems: backend, automatch, the lobby's vote and the menus' side.
+	// The prefab of the networking systems: backend, automatch and the lobby's vote.
 	static GameObject systems;
+	static GameObject networkPlayer;
 
 	public static void Register()
 	{
+		// a clone's predicted body passes through the players
+		Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Player"), LayerMask.NameToLayer("NetworkPrediction"));
 		GameObject reliable = Engine.BuildAsset(() => Channel("ReliableChannel", NetworkStateSynchronization.ReliableDeltaCompressed));
 		GameObject unreliable = Engine.BuildAsset(() => Channel("UnreliableChannel", NetworkStateSynchronization.Unreliable));
+		networkPlayer = Engine.BuildAsset(() =>
+		{
+			GameObject player = PlayerScenes.BuildPlayer();
+			player.name = "NetworkPlayer";
+			MultiplayerView view = player.AddComponent<MultiplayerView>();
+			view.observed = player.GetComponent<Player>();
+			view.stateSynchronization = NetworkStateSynchronization.Unreliable;
+			return player;
+		});
 		systems = Engine.BuildAsset(() =>
 		{
 			GameObject go = new GameObject("MultiplayerSystems", typeof(NetworkView), typeof(UnityMultiplayerBackend), typeof(UnityMatchmaker),
-				typeof(MultiplayerView), typeof(MultiplayerVotingSystem), typeof(MultiplayMenuController), typeof(GameSession));
+				typeof(MultiplayerView), typeof(MultiplayerVotingSystem), typeof(GameSession));
 			go.GetComponent<NetworkView>().stateSynchronization = NetworkStateSynchronization.Off;
 			UnityMultiplayerBackend backend = go.GetComponent<UnityMultiplayerBackend>();
 			backend.reliableChannelPrefab = reliable;
 			backend.unreliableChannelPrefab = unreliable;
+			backend.networkPrefabs = new[] { networkPlayer };
 			Scenes.Set(go.GetComponent<MultiplayerView>(), "_viewID", 1);
 			return go;
 		});
 		Engine.RegisterScene("playertest", BuildSession);
-		Engine.RegisterScene(Deathmatch, BuildDeathmatch);
+		foreach (LevelMetadata.MultiplayerLevelDetails map in ScriptableObjectSingleton<LevelMetadata>.instance.multiplayerMaps)
+			Engine.RegisterScene(map.sceneName, BuildDeathmatch);
+		// the debug session menu's own map
+		Engine.RegisterScene("D1M2", BuildDeathmatch);
 	}
 
 	static GameObject Channel(string name, NetworkStateSynchronization sync)
@@ -48,6 +66,47 @@ public static class MultiplayerScenes
 		holder.SetActive(true);
 	}
 
+	// A player's menus: a host button in the network menu and the lobby that connecting brings in.
+	public static void AddMenus(GameObject root, MenuManager manager, Menu network)
+	{
+		MultiplayMenuController controller = root.AddComponent<MultiplayMenuController>();
+		MenuScenes.Element(network.gameObject, "Host lobby", 0f, "Host lobby", controller, "HostPressed", null);
+		Menu lobby = MenuScenes.NewMenu(network.transform.parent.gameObject, "Lobby menu", "Lobby");
+		Scenes.Set(controller, "_lobbyMenu", lobby);
+		VotingMenuController voting = lobby.gameObject.AddComponent<VotingMenuController>();
+		Transform[] ticks = new Transform[3];
+		MeshRenderer[] images = new MeshRenderer[3];
+		SpriteText[] names = new SpriteText[3];
+		for (int i = 0; i < 3; i++)
+		{
+			MenuElement map = MenuScenes.Element(lobby.gameObject, "Map " + (i + 1), 6f - i, "", voting, "Map" + i + "Selected", null);
+			map.gameObject.AddComponent<MeshRenderer>();
+			names[i] = map.text;
+			images[i] = MenuScenes.Child(map.gameObject, "Image", 0f).AddComponent<MeshRenderer>();
+			ticks[i] = MenuScenes.Child(map.gameObject, "Ticks", 0f).transform;
+		}
+		MeshRenderer[] avatars = new MeshRenderer[4];
+		SpriteText[] players = new SpriteText[4];
+		for (int i = 0; i < 4; i++)
+		{
+			players[i] = MenuScenes.Text(lobby.gameObject, "Player " + (i + 1), 2.5f - 0.5f * i, "");
+			avatars[i] = MenuScenes.Child(players[i].gameObject, "Avatar", 0f).AddComponent<MeshRenderer>();
+			avatars[i].sharedMaterial = new Material((Shader)null);
+		}
+		MenuScenes.Element(lobby.gameObject, "Leave", 0f, "Leave", voting, "DisconnectPressed", null);
+		Scenes.Set(voting, "_playerTickPrefab", Engine.BuildAsset(() => new GameObject("Your vote")));
+		Scenes.Set(voting, "_tickPrefab", Engine.BuildAsset(() => new GameObject("Vote")));
+		Scenes.Set(voting, "_tickTransformsOnMap", ticks);
+		Scenes.Set(voting, "_mapImages", images);
+		Scenes.Set(voting, "_mapNames", names);
+		Scenes.Set(voting, "playerAvatars", avatars);
+		Scenes.Set(voting, "_playerNames", players);
+		Scenes.Set(voting, "_status", MenuScenes.Text(lobby.gameObject, "Status", 3f, ""));
+		Scenes.Set(voting, "_leftLockIcon", MenuScenes.Child(lobby.gameObject, "Left lock", 6f).AddComponent<MeshRenderer>());
+		Scenes.Set(voting, "_rightLockIcon", MenuScenes.Child(lobby.gameObject, "Right lock", 4f).AddComponent<MeshRenderer>());
+		Scenes.Set(voting, "_menuManager", manager);
+	}
+
 	static void BuildSession()
 	{
 		AddMultiplayer();
@@ -55,10 +114,13 @@ public static class MultiplayerScenes
 		menu.GetComponent<DebugSessionMenu>().debugScenes = new[] { Deathmatch };
 	}
 
-	// A floor with four spawn points facing its middle.
+	// A floor with four spawn points facing its middle, the level's common objects and the players'.
 	static void BuildDeathmatch()
 	{
+		SessionScenes.AddSession();
 		AddMultiplayer();
+		Transform level = new GameObject("Level", typeof(GameController), typeof(LevelManager), typeof(MusicManager), typeof(MultiAudioManager)).transform;
+		View(level.gameObject, level.GetComponent<GameController>(), 2);
 		GameObject floor = new GameObject("Floor", typeof(BoxCollider));
 		floor.layer = LayerMask.NameToLayer("World");
 		floor.transform.localScale = new Vector3(40f, 1f, 40f);
@@ -67,8 +129,22 @@ public static class MultiplayerScenes
 		{
 			GameObject spawn = new GameObject("SpawnPoint" + i);
 			spawn.tag = "SpawnPoint";
-			spawn.transform.position = Quaternion.AngleAxis(90f * i, Vector3.up) * new Vector3(0f, 1f, 15f);
+			spawn.transform.position = Quaternion.AngleAxis(90f * i, Vector3.up) * new Vector3(0f, 0f, 15f);
 			spawn.transform.rotation = Quaternion.LookRotation(-spawn.transform.position.normalized);
 		}
+		GameObject mainCamera = new GameObject("Main Camera", typeof(Camera));
+		mainCamera.tag = "MainCamera";
+		PlayerScenes.AddPlayerObjects(level, mainCamera.camera);
+		PlayerManager players = level.GetComponentInChildren<PlayerManager>();
+		Scenes.Set(players, "_playerPrefab", networkPlayer);
+		View(players.gameObject, players, 3);
+	}
+
+	// A scene object's view, its ID fixed in the scene.
+	static void View(GameObject go, MonoBehaviour observed, int viewID)
+	{
+		MultiplayerView view = go.AddComponent<MultiplayerView>();
+		view.observed = observed;
+		Scenes.Set(view, "_viewID", viewID);
 	}
 }

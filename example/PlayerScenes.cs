@@ -49,7 +49,7 @@ public static class PlayerScenes
 		AddPickup(level, Pickup.RewardType.Weapon, 1, new Vector3(12f, 0.5f, 0f));
 	}
 
-	static GameObject BuildPlayer()
+	public static GameObject BuildPlayer()
 	{
 		GameObject player = new GameObject("Player");
 		player.tag = "Player";

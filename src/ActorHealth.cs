@@ -438,20 +438,6 @@ public class ActorHealth : DamageReceiver
 
         if(!_actor.isNetworkClone)
         {
-            if(GameSession.instance.gameMode == GameSession.GameMode.Coop)
-            {
-                if(_actor is Player)
-                {
-                    if(attackingActor is Player)
-                    {
-                        if(_actor != attackingActor)
-                        {
-                            damageAmount *= _friendlyFireRatio;
-                        }
-                    }
-                }
-            }
-
             DamageInfo damageInfo = new DamageInfo( collider,
                                                                             attackingActor,
                                                                             damageAmount,

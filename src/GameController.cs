@@ -37,7 +37,7 @@ public class GameController : SingletonBehaviour<GameController>
 		stateMachine.state = State.Starting;
 		yield return null;
 		LevelManager.instance.Reset();
-		if (PlayerManager.instance.GetPlayerObjects().Count == 0)
+		if (PlayerManager.instance.GetLocalPlayer(0) == null)
 			PlayerManager.instance.SpawnLocalPlayers();
 		foreach (GameObject playerObject in PlayerManager.instance.GetPlayerObjects())
 			DontDestroyOnLoad(playerObject);

@@ -195,6 +195,7 @@ public class GameStarter : MonoBehaviour {
 
 		yield return Application.LoadLevelAsync(levelName);
 
+		MenuManagerFactory.instance.ForEachMenuManager(manager => manager.Hide());
 		isLoading = false;
 	}
 

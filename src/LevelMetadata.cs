@@ -62,7 +62,9 @@ public class LevelMetadata : ScriptableObjectSingleton<LevelMetadata>
 	};
 
 	public MultiplayerLevelDetails[] multiplayerMaps = {
-		new MultiplayerLevelDetails { sceneName = "DeathmatchMap", displayName = "Deathmatch", mapImage = new Material(Shader.Find("Diffuse")) }
+		new MultiplayerLevelDetails { sceneName = "DeathmatchFoundry", displayName = "Foundry", mapImage = new Material(Shader.Find("Diffuse")) },
+		new MultiplayerLevelDetails { sceneName = "DeathmatchMap", displayName = "Deathmatch", mapImage = new Material(Shader.Find("Diffuse")) },
+		new MultiplayerLevelDetails { sceneName = "DeathmatchReactor", displayName = "Reactor", mapImage = new Material(Shader.Find("Diffuse")) }
 	};
 
 	public PlayerColours defaultPlayer1Colours = new PlayerColours { primaryColour = new Color(0.2f, 0.4f, 0.8f), secondaryColour = new Color(0.8f, 0.8f, 0.8f), illuminationColour = Color.cyan };

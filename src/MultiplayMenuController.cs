@@ -1,13 +1,19 @@
 /*
- * The menus' side of a networked game: host one, join a listed game or a typed address; in the lobby
- * the players vote for the map, and the vote's result starts the deathmatch on that map on every
- * machine. A failed or lost connection goes back to the main menu.
+ * The menus' side of a networked game, beside each player's menus: host one, join a listed game or a
+ * typed address. Once connected the lobby shows, where the players vote for the map; the vote's result
+ * starts the deathmatch on that map on every machine through the GameStarter. A failed or lost
+ * connection goes back to the main menu.
  */
 using UnityEngine;
 
 public class MultiplayMenuController : MonoBehaviour
 {
 	public int fragLimit = 10;
+
+	[SerializeField]
+	Menu _lobbyMenu;
+
+	bool _inLobby;
 
 	UnityMultiplayerBackend backend
 	{
@@ -30,6 +36,12 @@ public class MultiplayMenuController : MonoBehaviour
 			SingletonBehaviour<MultiplayerVotingSystem>.instance.onVotingResults -= OnVotingResults;
 	}
 
+	// The host button: a game of the connectivity that the main menu chose.
+	void HostPressed()
+	{
+		HostGame(SingletonBehaviour<GameSession>.instance.connectivity);
+	}
+
 	public void HostGame(GameSession.Connectivity connectivity)
 	{
 		SetupSession(connectivity);
@@ -50,12 +62,20 @@ public class MultiplayMenuController : MonoBehaviour
 
 	void SetupSession(GameSession.Connectivity connectivity)
 	{
+		_inLobby = true;
 		SingletonBehaviour<GameSession>.instance.connectivity = connectivity;
 		SingletonBehaviour<GameSession>.instance.numLocalPlayers = 1;
 	}
 
+	void OnMultiplayerConnected()
+	{
+		if (_inLobby)
+			GetComponent<MenuManager>().Show(_lobbyMenu);
+	}
+
 	void OnMultiplayerDisconnected(Multiplayer.Error error)
 	{
+		_inLobby = false;
 		SingletonBehaviour<GameSession>.instance.connectivity = GameSession.Connectivity.Offline;
 		if (Application.loadedLevelName != "MainMenu")
 			Application.LoadLevel("MainMenu");
@@ -63,8 +83,10 @@ public class MultiplayMenuController : MonoBehaviour
 
 	void OnVotingResults(int result)
 	{
+		if (!_inLobby)
+			return;
+		_inLobby = false;
 		LevelMetadata.MultiplayerLevelDetails map = ScriptableObjectSingleton<LevelMetadata>.instance.multiplayerMaps[SingletonBehaviour<MultiplayerVotingSystem>.instance.GetVotingOptions()[result]];
-		SingletonBehaviour<GameSession>.instance.SetupSessionForMultiplayer(GameSession.GameMode.Deathmatch, SingletonBehaviour<GameSession>.instance.connectivity, Multiplayer.players.Count, fragLimit);
-		Application.LoadLevel(map.sceneName);
+		GetComponent<MenuManager>().gameStarter.StartNewMultiplayerGame(SingletonBehaviour<GameSession>.instance.connectivity, GameSession.GameMode.Deathmatch, Multiplayer.players.Count, fragLimit, map);
 	}
 }

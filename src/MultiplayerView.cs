@@ -118,8 +118,8 @@ public class MultiplayerView : MonoBehaviour
 
 	void OnEnable()
 	{
-		if (!viewDictionary.ContainsKey(_viewID))
-			viewDictionary.Add(_viewID, this);
+		if (!viewDictionary.ContainsKey(_viewID) || viewDictionary[_viewID] == null)
+			viewDictionary[_viewID] = this;
 	}
 
 	void OnDisable()

@@ -5,7 +5,7 @@
  * ammo), takes its weapon and sends OnPlayerInitialised. It revives a downed co-op buddy while the
  * revive button is held facing them, moves to where it is resurrected, shows hits on the HUD and is
  * knocked back by them, counts deaths and frags, shakes its camera, and writes its state into a save.
- * As the MultiplayerView's observed component it syncs movement, controls and health, in that order.
+ * As the MultiplayerView's observed component it syncs movement, controls, health and the weapon held, in that order.
  */
 using UnityEngine;
 
@@ -50,6 +50,7 @@ public class Player : Actor
 	protected override void OnObjectSpawned(PlayerInfo owner)
 	{
 		playerInfo = owner;
+		owner.playerObject = gameObject;
 		base.OnObjectSpawned(owner);
 
 		int index = owner.localPlayerIndex;
@@ -101,6 +102,10 @@ public class Player : Actor
 		_movement.SerializeMultiplayerView(stream);
 		_controls.SerializeMultiplayerView(stream);
 		actorHealth.SerializeMultiplayerView(stream);
+		int weapon = inventory.GetWeaponIndex(currentWeapon);
+		stream.Serialize(ref weapon);
+		if (stream.isReading && weapon != inventory.GetWeaponIndex(currentWeapon))
+			playerWeapon.SwitchToWeapon(inventory.GetWeaponFromIndex(weapon));
 	}
 
 	// The other player in a co-op game.

@@ -271,6 +271,7 @@ public class Projectile : MonoBehaviour
                     Detonate();
                 } else {
                     InflictDamage( hit );
+                    Multiplayer.NetworkDestroy( gameObject );
                 }
             }
         } else {

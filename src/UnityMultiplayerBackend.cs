@@ -4,6 +4,8 @@
  * player an index and shares the roster; every machine then makes its two channels (reliable and
  * unreliable, UnityMultiplayerChannel) through which game packets travel, the host relaying what
  * clients send to each other. A player counts as connected once its channels are known to the host.
+ * NetworkInstantiate makes an object on every machine, on the others once they are in the level where
+ * it was made.
  * Settings: GAME_SERVER_PORT (the game server's port, default 25000) and GAME_LAN_PORT (LAN discovery,
  * default 4321).
  */
@@ -32,7 +34,8 @@ public class UnityMultiplayerBackend : MultiplayerBackend
 	public static int serverPort = Setting("GAME_SERVER_PORT", 25000);
 
 	private Dictionary<int, UnityMultiplayerChannel>[] _channels = new Dictionary<int, UnityMultiplayerChannel>[8];
-	private List<Action> _waitingForRoster = new List<Action>();
+	// Objects made or removed elsewhere wait until this machine has its index and is in their level.
+	private List<KeyValuePair<string, Action>> _waiting = new List<KeyValuePair<string, Action>>();
 	private bool _leaving;
 	private int _lastViewNumber;
 
@@ -49,7 +52,18 @@ public class UnityMultiplayerBackend : MultiplayerBackend
 
 	string localName
 	{
-		get { return PlayerPrefs.GetString("Player_name", "Player"); }
+		get { return PlayerManager.chosenPlayerName; }
+	}
+
+	void Update()
+	{
+		for (int i = 0; i < _waiting.Count && localPlayer != null; i++)
+			if (_waiting[i].Key == Application.loadedLevelName)
+			{
+				Action waiting = _waiting[i].Value;
+				_waiting.RemoveAt(i--);
+				waiting();
+			}
 	}
 
 	// ---- finding, hosting and joining ----
@@ -151,7 +165,7 @@ public class UnityMultiplayerBackend : MultiplayerBackend
 	{
 		_players.Clear();
 		localPlayer = hostPlayer = null;
-		_waitingForRoster.Clear();
+		_waiting.Clear();
 		connectionState = Multiplayer.ConnectionState.Disconnected;
 		Multiplayer.SendToAll("OnMultiplayerDisconnected", _leaving ? Multiplayer.Error.None : Multiplayer.Error.LostConnection);
 	}
@@ -224,12 +238,7 @@ public class UnityMultiplayerBackend : MultiplayerBackend
 			if (gone != localPlayer)
 				Left(gone);
 		if (localPlayer == null && (localPlayer = _players.Find(p => p.guid == Network.player.guid)) != null)
-		{
 			Connected();
-			foreach (Action waiting in _waitingForRoster)
-				waiting();
-			_waitingForRoster.Clear();
-		}
 		foreach (MultiplayerPlayer player in joined)
 			Multiplayer.SendToAll("OnMultiplayerPlayerJoined", player);
 	}
@@ -289,7 +298,7 @@ public class UnityMultiplayerBackend : MultiplayerBackend
 		if (!Multiplayer.isConnected)
 			return base.NetworkInstantiate(prefab, position, rotation);
 		int firstViewID = (localPlayer.playerIndex + 1) * 10000000 + (_lastViewNumber += 100);
-		networkView.RPC("Spawn", RPCMode.OthersBuffered, prefab.name, firstViewID, localPlayer.playerIndex, position, rotation);
+		networkView.RPC("Spawn", RPCMode.OthersBuffered, prefab.name, firstViewID, localPlayer.playerIndex, position, rotation, Application.loadedLevelName);
 		return Spawn(prefab, firstViewID, localPlayer, position, rotation);
 	}
 
@@ -307,31 +316,29 @@ public class UnityMultiplayerBackend : MultiplayerBackend
 	}
 
 	[RPC]
-	void Spawn(string prefabName, int firstViewID, int ownerIndex, Vector3 position, Quaternion rotation)
+	void Spawn(string prefabName, int firstViewID, int ownerIndex, Vector3 position, Quaternion rotation, string level)
 	{
 		GameObject prefab = Array.Find(networkPrefabs, p => p != null && p.name == prefabName);
 		if (prefab == null)
 			DebugUtils.LogError("Multiplayer: no network prefab named " + prefabName);
-		else if (localPlayer == null)
-			_waitingForRoster.Add(() => Spawn(prefab, firstViewID, Multiplayer.GetPlayerFromIndex(ownerIndex), position, rotation));
 		else
-			Spawn(prefab, firstViewID, Multiplayer.GetPlayerFromIndex(ownerIndex), position, rotation);
+			_waiting.Add(new KeyValuePair<string, Action>(level, () => Spawn(prefab, firstViewID, Multiplayer.GetPlayerFromIndex(ownerIndex), position, rotation)));
 	}
 
 	public override void NetworkDestroy(GameObject go)
 	{
 		MultiplayerView view = go.GetComponent<MultiplayerView>();
 		if (Multiplayer.isConnected && view != null)
-			networkView.RPC("Despawn", RPCMode.OthersBuffered, view.viewID);
+			networkView.RPC("Despawn", RPCMode.OthersBuffered, view.viewID, Application.loadedLevelName);
 		Destroy(go);
 	}
 
 	[RPC]
-	void Despawn(int viewID)
+	void Despawn(int viewID, string level)
 	{
-		if (localPlayer == null)
-			_waitingForRoster.Add(() => Despawn(viewID));
-		else if (MultiplayerView.Find(viewID) != null)
-			Destroy(MultiplayerView.Find(viewID).gameObject);
+		_waiting.Add(new KeyValuePair<string, Action>(level, () => {
+			if (MultiplayerView.Find(viewID) != null)
+				Destroy(MultiplayerView.Find(viewID).gameObject);
+		}));
 	}
 }

@@ -112,10 +112,19 @@ namespace UnityEngine
 
 		// The solid colliders near reach that a body or controller on mover runs into: not triggers,
 		// not the mover's own object and children.
+		// The project's layer collision matrix: pairs of layers whose colliders pass through each other.
+		static readonly int[] ignoredLayers = new int[32];
+
+		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+		{
+			ignoredLayers[layer1] = ignore ? ignoredLayers[layer1] | 1 << layer2 : ignoredLayers[layer1] & ~(1 << layer2);
+			ignoredLayers[layer2] = ignore ? ignoredLayers[layer2] | 1 << layer1 : ignoredLayers[layer2] & ~(1 << layer1);
+		}
+
 		internal static List<Collider> Solids(GameObject mover, Bounds reach)
 		{
 			List<Collider> solids = new List<Collider>();
-			foreach (Collider c in Live(AllLayers))
+			foreach (Collider c in Live(~ignoredLayers[mover.layer]))
 				if (!c.isTrigger && !c.transform.IsChildOf(mover.transform) && c.bounds.Intersects(reach))
 					solids.Add(c);
 			return solids;
@@ -183,6 +192,7 @@ namespace UnityEngine
 		{
 			gravityValue = new Vector3(0f, -9.81f, 0f);
 			pairs.Clear();
+			System.Array.Clear(ignoredLayers, 0, 32);
 		}
 	}
 

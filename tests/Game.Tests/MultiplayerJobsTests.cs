@@ -1,8 +1,8 @@
 /*
  * The multiplayer jobs: a LAN game hosted by one copy of the example and joined by others on
- * 127.0.0.1 (discovery, joining, the roster, packets over the players' channels relayed by the host,
- * losing the host), and the rules they rest on: the packet buffer, the target masks of RPCs and the
- * lobby's vote count.
+ * 127.0.0.1 (discovery, joining, the lobby and its vote, packets over the players' channels relayed by
+ * the host, the deathmatch with its players, their sync and frags, losing the host), and the rules they
+ * rest on: the packet buffer, the target masks of RPCs and the lobby's vote count.
  */
 using System;
 using System.Collections.Concurrent;
@@ -64,15 +64,6 @@ public class MultiplayerJobsTests : EngineTest
 			if (Directory.Exists(dataDir))
 				Directory.Delete(dataDir, true);
 		}
-	}
-
-	// Views leave the game's view registry as they are destroyed, as in a scene change.
-	public override void Dispose()
-	{
-		foreach (MultiplayerView view in Object.FindObjectsOfType<MultiplayerView>())
-			Object.Destroy(view.gameObject);
-		Engine.Step();
-		base.Dispose();
 	}
 
 	static int FreePort()
@@ -167,41 +158,31 @@ public class MultiplayerJobsTests : EngineTest
 	[Fact]
 	public void TheHostAnnouncesTheMapWithMostVotesOnceEveryConnectedPlayerHasVoted()
 	{
-		LevelMetadata metadata = ScriptableObjectSingleton<LevelMetadata>.instance;
-		LevelMetadata.MultiplayerLevelDetails[] maps = metadata.multiplayerMaps;
-		metadata.multiplayerMaps = new[] { maps[0], maps[0], maps[0] };
-		try
-		{
-			RecordingBackend backend = Seat(0, In, In, In, Joining);
-			MultiplayerVotingSystem voting = new GameObject("Voting", typeof(MultiplayerView), typeof(MultiplayerVotingSystem)).GetComponent<MultiplayerVotingSystem>();
-			voting.GetComponent<MultiplayerView>().viewID = 1;
-			List<int> results = new List<int>();
-			voting.onVotingResults += results.Add;
-			Engine.Step();
-			Assert.Equal(new[] { 0, 1, 2 }, voting.GetVotingOptions());
+		RecordingBackend backend = Seat(0, In, In, In, Joining);
+		MultiplayerVotingSystem voting = new GameObject("Voting", typeof(MultiplayerView), typeof(MultiplayerVotingSystem)).GetComponent<MultiplayerVotingSystem>();
+		voting.GetComponent<MultiplayerView>().viewID = 1;
+		List<int> results = new List<int>();
+		voting.onVotingResults += results.Add;
+		Engine.Step();
+		Assert.Equal(new[] { 0, 1, 2 }, voting.GetVotingOptions());
 
-			voting.CastVote(1);
-			backend.Sit(1);
-			voting.CastVote(2);
-			backend.Sit(2);
-			voting.CastVote(1);
-			Assert.Equal("Votes: 3/3", voting.GetStatusString());
-			Assert.Empty(results);
+		voting.CastVote(1);
+		backend.Sit(1);
+		voting.CastVote(2);
+		backend.Sit(2);
+		voting.CastVote(1);
+		Assert.Equal("Votes: 3/3", voting.GetStatusString());
+		Assert.Empty(results);
 
-			// the host hears player 1's vote: everyone connected has voted, the middle map wins
-			backend.Sit(0);
-			MultiplayerBuffer packet = new MultiplayerBuffer(backend.packets[1]);
-			int viewID = 0;
-			packet.Serialize(ref viewID);
-			MultiplayerView.Find(viewID).OnPacketReceived(packet);
-			Assert.Equal(new[] { 1 }, results);
-			voting.CastVote(0);
-			Assert.Equal(new Dictionary<int, int> { { 0, 1 }, { 1, 2 }, { 2, 1 } }, voting.GetVotes());
-		}
-		finally
-		{
-			metadata.multiplayerMaps = maps;
-		}
+		// the host hears player 1's vote: everyone connected has voted, the middle map wins
+		backend.Sit(0);
+		MultiplayerBuffer packet = new MultiplayerBuffer(backend.packets[1]);
+		int viewID = 0;
+		packet.Serialize(ref viewID);
+		MultiplayerView.Find(viewID).OnPacketReceived(packet);
+		Assert.Equal(new[] { 1 }, results);
+		voting.CastVote(0);
+		Assert.Equal(new Dictionary<int, int> { { 0, 1 }, { 1, 2 }, { 2, 1 } }, voting.GetVotes());
 	}
 
 	[Fact]
@@ -242,12 +223,13 @@ public class MultiplayerJobsTests : EngineTest
 	}
 
 	[Fact]
-	public void ACopyFindsALanGameAndJoinsItAnotherJoinsByAddressAndPacketsReachEveryPlayerThroughTheHost()
+	public void CopiesMeetInTheLobbyVoteForTheFreeMapAndPlayADeathmatchWhereAFragCountsOnBoth()
 	{
 		int serverPort = FreePort(), lanPort = FreePort();
 		UnityLANMatchmaker.broadcastPort = lanPort;
+		UnityMultiplayerBackend.serverPort = serverPort;
 		// the host has no saved name: its main menu names it Anonymous
-		using Copy host = new Copy(serverPort, lanPort, "send MultiplayerSystems(Clone) HostGame");
+		using Copy host = new Copy(serverPort, lanPort, "frames 20", "click LAN", "frames 5", "click Host lobby");
 		using Copy other = new Copy(serverPort, lanPort);
 		PlayerPrefs.SetString("Player_name", "Guest");
 		Engine.Boot("MainMenu");
@@ -266,25 +248,55 @@ public class MultiplayerJobsTests : EngineTest
 		HostData game = backend.PollHostList().Single();
 		Assert.Equal(new object[] { "Anonymous", serverPort, 1, 4 }, new object[] { game.gameName, game.port, game.connectedPlayers, game.playerLimit });
 		Object.FindObjectOfType<MultiplayMenuController>().JoinGame(game, GameSession.Connectivity.LAN);
-		RunUntil(() => Multiplayer.players.Count == 2 && Multiplayer.players.All(p => p.isConnected), "joining", host, other);
+		RunUntil(() => UIManager.VisibleTexts().Contains("Anonymous") && UIManager.VisibleTexts().Contains("Votes: 0/2"), "the lobby", host, other);
 		Assert.Equal(new[] { "0 Anonymous", "1 Guest" }, Multiplayer.players.Select(p => p.playerIndex + " " + p.name));
 		Assert.Same(Multiplayer.players[1], Multiplayer.player);
 		Assert.False(Multiplayer.isHost);
 		Assert.Equal(GameSession.Connectivity.LAN, SingletonBehaviour<GameSession>.instance.connectivity);
-		RunUntil(() => SingletonBehaviour<MultiplayerVotingSystem>.instance.GetVotingOptions().Count == 1, "the host's voting options", host, other);
+		Assert.Contains("Guest", UIManager.VisibleTexts());
+		Assert.True(GameObject.Find("Left lock").GetComponent<MeshRenderer>().enabled);
 
-		// a third copy joins by address; a vote cast here reaches it through the host
-		other.Send("send MultiplayerSystems(Clone) JoinGame 127.0.0.1");
+		// a third copy joins by address from the debug session menu; a vote cast here reaches it through
+		// the host; the full game's maps take no vote while no one has bought it
+		other.Send("click LAN");
+		other.Send("frames 5");
+		other.Send("click Host game");
+		other.Send("click Advanced stuff");
+		other.Send("click Connect");
 		RunUntil(() => Multiplayer.players.Count(p => p.isConnected) == 3, "the third player", host, other);
+		UIManager.ClickButton("Foundry");
+		UIManager.ClickButton("Deathmatch");
+		RunUntil(() => host.Said("Vote: Guest for 1") && other.Said("Vote: Guest for 1"), "the vote everywhere", host, other);
+		Assert.Equal(new Dictionary<int, int> { { 1, 1 } }, SingletonBehaviour<MultiplayerVotingSystem>.instance.GetVotes());
+		RunUntil(() => UIManager.VisibleTexts().Contains("Votes: 1/3"), "the status", host, other);
 
-		SingletonBehaviour<MultiplayerVotingSystem>.instance.CastVote(0);
-		RunUntil(() => host.Said("Vote: Guest for 0") && other.Said("Vote: Guest for 0"), "the vote everywhere", host, other);
-		Assert.Equal(new Dictionary<int, int> { { 1, 0 } }, SingletonBehaviour<MultiplayerVotingSystem>.instance.GetVotes());
-		Assert.Equal("Votes: 1/3", SingletonBehaviour<MultiplayerVotingSystem>.instance.GetStatusString());
+		// once the third has gone and the host votes too, both play the deathmatch on the free map
+		other.Dispose();
+		RunUntil(() => Multiplayer.players.Count == 2, "the third to leave", host);
+		host.Send("click Deathmatch");
+		RunUntil(() => Application.loadedLevelName == MultiplayerScenes.Deathmatch && Object.FindObjectsOfType<Player>().Length == 2, "the deathmatch", host);
+		Player mine = Object.FindObjectsOfType<Player>().Single(p => !p.isNetworkClone);
+		Player theirs = Object.FindObjectsOfType<Player>().Single(p => p.isNetworkClone);
+		Assert.Equal(new[] { "Anonymous", "Guest" }, PlayerManager.instance.GetAllPlayerInfos().Select(i => i.name).OrderBy(n => n));
+		Assert.Equal(2, PlayerManager.instance.GetPlayerObjects().Count);
+		RunUntil(() => host.Said("NetworkPlayer(Clone) has been instantiated by Guest"), "the guest's player at the host", host);
+
+		// the host walks forward: its clone here follows, driven by the synced stick
+		Vector3 start = theirs.transform.position;
+		host.Send("stick 1 left 0 -1");
+		RunUntil(() => Vector3.Distance(theirs.transform.position, start) > 2f, "the host's player to move here", host);
+		Assert.True(theirs.GetComponent<PlayerControls>().movement.y > 0.5f);
+		host.Send("stick 1 left 0 0");
+
+		// a hit here on the host's clone is dealt by the host to its player; its death counts everywhere
+		theirs.actorHealth.InflictDamage(new DamageInfo(theirs.collider, mine, 1000f, mine.transform.position, theirs.transform.position, Vector3.forward, false));
+		RunUntil(() => ScoreController.instance.GetSortedScores()[0].frags == 1, "the frag", host);
+		Assert.Equal(new[] { "Guest 1 0", "Anonymous 0 1" }, ScoreController.instance.GetSortedScores().Select(s => s.playerInfo.name + " " + s.frags + " " + s.deaths));
+		RunUntil(() => theirs.actorHealth.health <= 0f, "the host's health here", host);
 
 		// losing the host ends the session and goes back to the main menu
 		host.Dispose();
-		RunUntil(() => Multiplayer.connectionState == Multiplayer.ConnectionState.Disconnected, "the lost host");
+		RunUntil(() => Multiplayer.connectionState == Multiplayer.ConnectionState.Disconnected && Application.loadedLevelName == MenuScenes.MainMenu, "the lost host");
 		Assert.Same(Multiplayer.player, Multiplayer.players.Single());
 	}
 }
