@@ -1,7 +1,8 @@
 /*
  * The multiplayer scenes: the networking systems that every menu and map scene holds (kept once across
- * scenes by EnforceUnique), the menus' side (a host button in the network menu and the lobby, where
- * the players see who is there, vote for the map and can leave), the network session scene that the
+ * scenes by EnforceUnique), the menus' side (a host button in the network menu, the join menu that
+ * lists the LAN's games and joins one or a typed address, and the lobby, where the players see who
+ * is there, vote for the map and can leave), the network session scene that the
  * main menu's host button loads (the debug session menu) and the deathmatch maps: a floor with four
  * spawn points, the level's common objects and the networked player.
  */
@@ -71,6 +72,24 @@ public static class MultiplayerScenes
 	{
 		MultiplayMenuController controller = root.AddComponent<MultiplayMenuController>();
 		MenuScenes.Element(network.gameObject, "Host lobby", 0f, "Host lobby", controller, "HostPressed", null);
+		Menu join = MenuScenes.NewMenu(network.transform.parent.gameObject, "Join menu", null);
+		Scenes.Set(network.transform.Find("Join game").GetComponent<MenuElement>(), "_linkedMenu", join);
+		JoinLanMenuController lan = join.gameObject.AddComponent<JoinLanMenuController>();
+		UIScrollList games = MenuScenes.Child(join.gameObject, "Games", 3f).AddComponent<UIScrollList>();
+		MenuElement row = MenuScenes.Element(games.gameObject, "Game", 0f, "", null, null, null);
+		MenuScenes.Text(row.gameObject, "Players", 0f, "");
+		Scenes.Set(lan, "_menuManager", manager);
+		Scenes.Set(lan, "_gameScrollList", games);
+		Scenes.Set(lan, "_buttonPrefab", row.gameObject);
+		Scenes.Set(lan, "_joinByIpPrefab", Engine.BuildAsset(() =>
+		{
+			GameObject byAddress = new GameObject("Join by address");
+			MenuElement button = MenuScenes.Element(byAddress, "Join", 0f, "Join address", null, "JoinByIP", null);
+			MenuScenes.Text(MenuScenes.Child(button.gameObject, "Address", 0f).AddComponent<UITextField>().gameObject, "Address text", 0f, "");
+			return byAddress;
+		}));
+		Scenes.Set(lan, "_loadingIcon", MenuScenes.Child(join.gameObject, "Searching", 4f).AddComponent<MenuListLayout>());
+		Scenes.Set(lan, "_refreshElement", MenuScenes.Element(join.gameObject, "Refresh", 0f, "Refresh", lan, "RefreshList", null));
 		Menu lobby = MenuScenes.NewMenu(network.transform.parent.gameObject, "Lobby menu", "Lobby");
 		Scenes.Set(controller, "_lobbyMenu", lobby);
 		VotingMenuController voting = lobby.gameObject.AddComponent<VotingMenuController>();

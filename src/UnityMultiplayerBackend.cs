@@ -110,6 +110,7 @@ public class UnityMultiplayerBackend : MultiplayerBackend
 	{
 		if (error == NetworkConnectionError.NoError)
 		{
+			Multiplayer.SwitchBackend(this);
 			_leaving = false;
 			connectionState = Multiplayer.ConnectionState.Connecting;
 			return;

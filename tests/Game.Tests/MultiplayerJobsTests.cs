@@ -38,6 +38,7 @@ public class MultiplayerJobsTests : EngineTest
 			start.Environment["GAME_DATA_DIR"] = dataDir;
 			start.Environment["GAME_SERVER_PORT"] = serverPort.ToString();
 			start.Environment["GAME_LAN_PORT"] = lanPort.ToString();
+			start.Environment["GAME_MASTER_SERVER_PORT"] = MasterServer.port.ToString();
 			process = Process.Start(start);
 			process.OutputDataReceived += (sender, e) => { if (e.Data != null) said.Enqueue(e.Data); };
 			process.BeginOutputReadLine();
@@ -228,6 +229,7 @@ public class MultiplayerJobsTests : EngineTest
 		int serverPort = FreePort(), lanPort = FreePort();
 		UnityLANMatchmaker.broadcastPort = lanPort;
 		UnityMultiplayerBackend.serverPort = serverPort;
+		MasterServer.port = FreePort();
 		// the host has no saved name: its main menu names it Anonymous
 		using Copy host = new Copy(serverPort, lanPort, "frames 20", "click LAN", "frames 5", "click Host lobby");
 		using Copy other = new Copy(serverPort, lanPort);
@@ -236,18 +238,15 @@ public class MultiplayerJobsTests : EngineTest
 		UnityMultiplayerBackend backend = Object.FindObjectOfType<UnityMultiplayerBackend>();
 		RunUntil(() => host.Said("Started searching for clients"), "the host", host, other);
 
-		// the LAN list holds the host; joining it brings the roster and the lobby
-		backend.RequestHostList();
-		RunUntil(() =>
-		{
-			if (backend.PollHostList().Length > 0)
-				return true;
-			backend.RequestHostList();
-			return false;
-		}, "the LAN list", host, other);
+		// the join menu lists the host; joining it brings the roster and the lobby
+		Engine.Run(20);
+		UIManager.ClickButton("LAN");
+		Engine.Run(5);
+		UIManager.ClickButton("Join game");
+		RunUntil(() => UIManager.VisibleTexts().Contains("Players: 1/4"), "the LAN list", host, other);
 		HostData game = backend.PollHostList().Single();
-		Assert.Equal(new object[] { "Anonymous", serverPort, 1, 4 }, new object[] { game.gameName, game.port, game.connectedPlayers, game.playerLimit });
-		Object.FindObjectOfType<MultiplayMenuController>().JoinGame(game, GameSession.Connectivity.LAN);
+		Assert.Equal(new object[] { "Anonymous", serverPort }, new object[] { game.gameName, game.port });
+		UIManager.ClickButton("127.0.0.1");
 		RunUntil(() => UIManager.VisibleTexts().Contains("Anonymous") && UIManager.VisibleTexts().Contains("Votes: 0/2"), "the lobby", host, other);
 		Assert.Equal(new[] { "0 Anonymous", "1 Guest" }, Multiplayer.players.Select(p => p.playerIndex + " " + p.name));
 		Assert.Same(Multiplayer.players[1], Multiplayer.player);
@@ -298,5 +297,26 @@ public class MultiplayerJobsTests : EngineTest
 		host.Dispose();
 		RunUntil(() => Multiplayer.connectionState == Multiplayer.ConnectionState.Disconnected && Application.loadedLevelName == MenuScenes.MainMenu, "the lost host");
 		Assert.Same(Multiplayer.player, Multiplayer.players.Single());
+	}
+
+	[Fact]
+	public void AutomatchHostsWhenNoGameIsFoundAndJoinsTheOneFoundTheDebugMenuConnectsByAddress()
+	{
+		int serverPort = FreePort(), lanPort = FreePort();
+		UnityLANMatchmaker.broadcastPort = lanPort;
+		UnityMultiplayerBackend.serverPort = serverPort;
+		MasterServer.port = FreePort();
+		using Copy host = new Copy(serverPort, lanPort, "send MultiplayerSystems(Clone) FindMatch");
+		RunUntil(() => host.Said("Started searching for clients"), "automatch to host", host);
+
+		// the debug session menu joins by the typed address and goes to its map; automatch here joins
+		using Copy debug = new Copy(serverPort, lanPort, "frames 20", "click LAN", "frames 5", "click Host game", "click Advanced stuff", "click Connect");
+		Engine.Boot("MainMenu");
+		Engine.Step();
+		UnityMatchmaker matchmaker = Object.FindObjectOfType<UnityMatchmaker>();
+		matchmaker.FindMatch();
+		RunUntil(() => Multiplayer.players.Count(p => p.isConnected) == 3 && debug.Said("Level \"D1M2\" loaded"), "both to join", host, debug);
+		Assert.False(matchmaker.isSearching || Multiplayer.isHost);
+		Assert.Equal(0, Multiplayer.hostPlayer.playerIndex);
 	}
 }
