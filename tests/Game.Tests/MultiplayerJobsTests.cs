@@ -255,13 +255,13 @@ public class MultiplayerJobsTests : EngineTest
 		Assert.Contains("Guest", UIManager.VisibleTexts());
 		Assert.True(GameObject.Find("Left lock").GetComponent<MeshRenderer>().enabled);
 
-		// a third copy joins by address from the debug session menu; a vote cast here reaches it through
-		// the host; the full game's maps take no vote while no one has bought it
+		// a third copy joins from its own join menu; a vote cast here reaches it through the host; the
+		// full game's maps take no vote while no one has bought it
 		other.Send("click LAN");
 		other.Send("frames 5");
-		other.Send("click Host game");
-		other.Send("click Advanced stuff");
-		other.Send("click Connect");
+		other.Send("click Join game");
+		RunUntil(() => { other.Send("screen"); return other.Said("Players: 2/4"); }, "the third's list", host, other);
+		other.Send("click 127.0.0.1");
 		RunUntil(() => Multiplayer.players.Count(p => p.isConnected) == 3, "the third player", host, other);
 		UIManager.ClickButton("Foundry");
 		UIManager.ClickButton("Deathmatch");
@@ -269,9 +269,11 @@ public class MultiplayerJobsTests : EngineTest
 		Assert.Equal(new Dictionary<int, int> { { 1, 1 } }, SingletonBehaviour<MultiplayerVotingSystem>.instance.GetVotes());
 		RunUntil(() => UIManager.VisibleTexts().Contains("Votes: 1/3"), "the status", host, other);
 
-		// once the third has gone and the host votes too, both play the deathmatch on the free map
-		other.Dispose();
-		RunUntil(() => Multiplayer.players.Count == 2, "the third to leave", host);
+		// once the third has left the lobby and the host votes too, both play the deathmatch on the free map
+		other.Send("click Leave");
+		other.Send("frames 10");
+		other.Send("click OK");
+		RunUntil(() => Multiplayer.players.Count == 2, "the third to leave", host, other);
 		host.Send("click Deathmatch");
 		RunUntil(() => Application.loadedLevelName == MultiplayerScenes.Deathmatch && Object.FindObjectsOfType<Player>().Length == 2, "the deathmatch", host);
 		Player mine = Object.FindObjectsOfType<Player>().Single(p => !p.isNetworkClone);
@@ -318,5 +320,30 @@ public class MultiplayerJobsTests : EngineTest
 		RunUntil(() => Multiplayer.players.Count(p => p.isConnected) == 3 && debug.Said("Level \"D1M2\" loaded"), "both to join", host, debug);
 		Assert.False(matchmaker.isSearching || Multiplayer.isHost);
 		Assert.Equal(0, Multiplayer.hostPlayer.playerIndex);
+	}
+
+	[Fact]
+	public void ANetworkedBoltIsGoneOnceItHitsAndAPlayersStateCarriesTheWeaponItHolds()
+	{
+		Engine.Boot("PlayerRange");
+		Engine.Run(5);
+		GameObject bolt = new GameObject("Bolt", typeof(MultiplayerView), typeof(Projectile));
+		Scenes.Set(bolt.GetComponent<Projectile>(), "_speed", 40f);
+		Scenes.Set(bolt.GetComponent<Projectile>(), "_collisionMask", (LayerMask)LayerPresets.MonsterMask);
+		bolt.transform.position = new Vector3(0f, 1f, 5f);
+		ActorHealth target = GameObject.Find("Target").GetComponent<ActorHealth>();
+		Engine.Run(10);
+		Assert.True(target.health < 100f);
+		Assert.True(bolt == null);
+
+		// the owner's state read into its clone switches the clone to the owner's weapon
+		Player owner = PlayerManager.instance.GetLocalPlayer(0);
+		owner.playerWeapon.SwitchToWeapon(owner.inventory.GetWeaponFromIndex(2));
+		Player clone = ((GameObject)Object.Instantiate(PlayerScenes.playerPrefab)).GetComponent<Player>();
+		clone.SendMessage("OnObjectSpawned", new PlayerInfo { isLocal = false });
+		MultiplayerBuffer state = new MultiplayerBuffer();
+		owner.OnSerializeMultiplayerView(state);
+		clone.OnSerializeMultiplayerView(new MultiplayerBuffer(state.data));
+		Assert.Equal("Launcher", clone.currentWeapon.name);
 	}
 }
