@@ -6,7 +6,8 @@
  * camera, texts and damage indicators, and health, ammo and weapon pickups. A level builder adds the
  * player's common objects with AddPlayerObjects and pickups with AddPickup. The "PlayerRange" scene
  * is a small level of its own: a floor, a spawn point, a target ten metres ahead, and health, ammo
- * and rifle pickups to the player's right.
+ * and rifle pickups to the player's right. The "PlayerCourse" scene is a walled room with its node
+ * map baked: a target ahead of the spawn point and the end switch behind a partition.
  */
 using UnityEngine;
 
@@ -25,25 +26,54 @@ public static class PlayerScenes
 		hudPrefab = Engine.BuildAsset(BuildHUD);
 		playerPrefab = Engine.BuildAsset(BuildPlayer);
 		Engine.RegisterScene("PlayerRange", BuildRange);
+		Engine.RegisterScene("PlayerCourse", BuildCourse);
 	}
 
-	static void BuildRange()
+	// The level's common objects, the player's among them, and a spawn point at spawnAt.
+	static Transform AddLevel(Vector3 spawnAt)
 	{
 		SessionScenes.AddSession();
 		new GameObject("SaveGames", typeof(SaveGameManager));
 		Transform level = new GameObject("Level", typeof(GameController), typeof(LevelManager), typeof(MusicManager), typeof(MultiAudioManager)).transform;
-		EnemyScenes.Box(level, "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(40f, 1f, 40f));
 		GameObject spawnPoint = new GameObject("SpawnPoint");
 		spawnPoint.tag = "SpawnPoint";
 		spawnPoint.transform.parent = level;
+		spawnPoint.transform.position = spawnAt;
 		GameObject mainCamera = new GameObject("Main Camera", typeof(Camera));
 		mainCamera.tag = "MainCamera";
 		AddPlayerObjects(level, mainCamera.camera);
+		return level;
+	}
+
+	static void AddTarget(Transform parent, Vector3 position)
+	{
 		GameObject target = new GameObject("Target", typeof(BoxCollider), typeof(Actor), typeof(ActorHealth));
 		target.layer = LayerPresets.Monster;
-		target.transform.parent = level;
-		target.transform.position = new Vector3(0f, 1f, 10f);
+		target.transform.parent = parent;
+		target.transform.position = position;
 		target.GetComponent<BoxCollider>().size = new Vector3(2f, 2f, 1f);
+		target.GetComponent<Actor>().autoTargetPosition = target.transform;
+	}
+
+	static void BuildCourse()
+	{
+		Transform room = EnemyScenes.Room("Course", 8, 6);
+		AddLevel(new Vector3(3f, 0f, 0f));
+		AddTarget(room, new Vector3(3f, 1f, 9f));
+		GameObject endSwitch = EnemyScenes.Box(room, "EndSwitch", new Vector3(18f, 1f, 3f), new Vector3(2f, 2f, 2f));
+		endSwitch.layer = LayerPresets.Prop;
+		EndSwitch switchComponent = endSwitch.AddComponent<EndSwitch>();
+		Scenes.Set(switchComponent, "_audioSource", endSwitch.AddComponent<MultiAudioSource>());
+		Scenes.Set(switchComponent, "_objectsToDisable", new GameObject[0]);
+		Scenes.Set(switchComponent, "_renderersToRemoveIllum", new MeshRenderer[0]);
+		EnemyScenes.BakeNodeMap(room);
+	}
+
+	static void BuildRange()
+	{
+		Transform level = AddLevel(Vector3.zero);
+		EnemyScenes.Box(level, "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(40f, 1f, 40f));
+		AddTarget(level, new Vector3(0f, 1f, 10f));
 		AddPickup(level, Pickup.RewardType.Health, 0, new Vector3(4f, 0.5f, 0f));
 		AddPickup(level, Pickup.RewardType.Ammo, 0, new Vector3(8f, 0.5f, 0f));
 		AddPickup(level, Pickup.RewardType.Weapon, 1, new Vector3(12f, 0.5f, 0f));
@@ -66,10 +96,11 @@ public static class PlayerScenes
 		Scenes.Set(actor, "_eyePosition", eye);
 		actor.autoTargetPosition = eye;
 		actor.audioSource = player.AddComponent<MultiAudioSource>();
-		Scenes.Set(player.AddComponent<PlayerControls>(), "_targetMask", (LayerMask)LayerPresets.MonsterMask);
+		Scenes.Set(player.AddComponent<PlayerControls>(), "_targetMask", (LayerMask)(LayerPresets.MonsterMask | LayerPresets.PlayerMask));
 		Scenes.Set(player.AddComponent<PlayerMovement>(), "_lookVector", eye);
 		Scenes.Set(player.AddComponent<PlayerInventory>(), "_selectableWeapons", new[] { blasterPrefab.GetComponent<Weapon>(), riflePrefab.GetComponent<Weapon>(), launcherPrefab.GetComponent<Weapon>(), chargerPrefab.GetComponent<Weapon>() });
 		Scenes.Set(player.AddComponent<PlayerWeapon>(), "_weaponHolder", eye);
+		player.AddComponent<PlayerBot>().enabled = false;
 		return player;
 	}
 
@@ -116,6 +147,8 @@ public static class PlayerScenes
 		Scenes.Set(projectile, "_minDamage", damage);
 		Scenes.Set(projectile, "_maxDamage", damage);
 		Scenes.Set(projectile, "_explosionPrefab", explosion);
+		Scenes.Set(projectile, "_detonateOnProximity", explosion != null);
+		Scenes.Set(projectile, "_proximityDetonationDistance", 1.5f);
 		Scenes.Set(projectile, "_ricochetProbability", 0f);
 		Scenes.Set(projectile, "_collisionMask", (LayerMask)(LayerPresets.WorldMask | LayerPresets.MonsterMask | LayerPresets.PropMask | LayerPresets.DoorMask | LayerPresets.PlayerMask));
 		return shot;
@@ -162,6 +195,15 @@ public static class PlayerScenes
 		GameObject touch = new GameObject("TouchControls", typeof(TouchScreenInput));
 		touch.transform.parent = hud.transform;
 		Scenes.Set(display, "_touchScreenInput", touch.GetComponent<TouchScreenInput>());
+		WeaponSwitcher switcher = touch.AddComponent<WeaponSwitcher>();
+		Scenes.Set(switcher, "_playerHUD", display);
+		Scenes.Set(switcher, "_leftButton", Button(touch, "<", new Vector3(-5f, -2f, 5f)));
+		Scenes.Set(switcher, "_rightButton", Button(touch, ">", new Vector3(5f, -2f, 5f)));
+		GameObject arrow = new GameObject("NavigationArrow", typeof(MeshRenderer));
+		arrow.transform.parent = hud.transform;
+		arrow.transform.localPosition = new Vector3(0f, 3f, 5f);
+		Scenes.Set(arrow.AddComponent<NavigationArrow>(), "_hud", display);
+		Scenes.Set(arrow.GetComponent<NavigationArrow>(), "_arrowRenderer", arrow.renderer);
 		return hud;
 	}
 
@@ -188,6 +230,13 @@ public static class PlayerScenes
 		}
 		Scenes.Set(dialog, "_characterFaces", faces);
 		return dialog;
+	}
+
+	static UIButton Button(GameObject parent, string label, Vector3 position)
+	{
+		UIButton button = Text(parent, label, label, position).gameObject.AddComponent<UIButton>();
+		button.SetSize(1f, 1f);
+		return button;
 	}
 
 	static SpriteText Text(GameObject hud, string name, string text, Vector3 position)

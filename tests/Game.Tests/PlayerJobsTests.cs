@@ -11,23 +11,25 @@ public class PlayerJobsTests : EngineTest
 {
 	Player player;
 
-	void StartRange()
+	void StartRange(string scene = "PlayerRange", int players = 1, params string[] pads)
 	{
-		Engine.Boot("PlayerRange");
+		Engine.Boot(scene);
+		if (players > 1)
+			GameSession.instance.SetupSessionForCoop(GameSession.Difficulty.Medium);
 		Engine.Run(5);
 		player = PlayerManager.instance.GetLocalPlayer(0);
-		Engine.SetJoystickNames("Pad 1");
+		Engine.SetJoystickNames(pads.Length > 0 ? pads : new[] { "Pad 1" });
 	}
 
-	void Stick(Gamepad.AnalogStick stick, float x, float y)
+	void Stick(Gamepad.AnalogStick stick, float x, float y, int pad = 0)
 	{
-		Engine.SetAxis(JoystickGamepadBackend.GetAxisName(stick, 0, false), x);
-		Engine.SetAxis(JoystickGamepadBackend.GetAxisName(stick, 0, true), y);
+		Engine.SetAxis(JoystickGamepadBackend.GetAxisName(stick, pad, false), x);
+		Engine.SetAxis(JoystickGamepadBackend.GetAxisName(stick, pad, true), y);
 	}
 
-	void Hold(Gamepad.Button button, bool down)
+	void Hold(Gamepad.Button button, bool down, int pad = 0)
 	{
-		Engine.SetKey(JoystickGamepadBackend.GetKeyCode(button, 0), down);
+		Engine.SetKey(JoystickGamepadBackend.GetKeyCode(button, pad), down);
 	}
 
 	List<string> Screen() { return UIManager.VisibleTexts(); }
@@ -65,10 +67,11 @@ public class PlayerJobsTests : EngineTest
 		Assert.True(target.health < 100f);
 	}
 
-	void Hurt(float damage)
+	void Hurt(float damage, Player victim = null)
 	{
+		victim = victim ?? player;
 		Actor target = GameObject.Find("Target").GetComponent<Actor>();
-		player.actorHealth.InflictDamage(new DamageInfo(player.collider, target, damage, target.transform.position, player.transform.position, Vector3.forward, false));
+		victim.actorHealth.InflictDamage(new DamageInfo(victim.collider, target, damage, target.transform.position, victim.transform.position, Vector3.forward, false));
 	}
 
 	[Fact]
@@ -194,5 +197,167 @@ public class PlayerJobsTests : EngineTest
 		Assert.False(player.actorHealth.isDead);
 		Engine.Run(2 * 30);
 		Assert.True(player.actorHealth.isDead);
+	}
+
+	[Fact]
+	public void AimAssistPullsTheViewOntoTheTargetWhileFiringOnlyWhenSwitchedOn()
+	{
+		foreach (bool autoAim in new[] { true, false })
+		{
+			StartRange();
+			SaveGameManager.instance.globalSaveData[0].autoAim = autoAim;
+			player.transform.rotation = Quaternion.Euler(0f, 6f, 0f);
+			Hold(Gamepad.Button.RightTrigger, true);
+			Engine.Run(30);
+			float yaw = Mathf.DeltaAngle(0f, player.transform.eulerAngles.y);
+			Assert.Equal(autoAim ? 0f : 6f, yaw, autoAim ? 2f : 0.01f);
+			Engine.Reset();
+			Scenes.Register();
+		}
+	}
+
+	[Fact]
+	public void TheOnScreenArrowsSwitchWeaponsWhenNoPadIsPlugged()
+	{
+		Engine.Boot("PlayerRange");
+		Engine.Run(5);
+		player = PlayerManager.instance.GetLocalPlayer(0);
+		player.inventory.UnlockWeapon(player.inventory.GetWeaponFromIndex(1));
+		player.inventory.GiveAmmo(player.inventory.GetWeaponFromIndex(1), 5);
+		Assert.True(UIManager.ClickButton(">"));
+		Engine.Run(1);
+		Assert.Equal("Rifle", player.currentWeapon.name);
+		Assert.True(UIManager.ClickButton("<"));
+		Engine.Run(1);
+		Assert.Equal("Blaster", player.currentWeapon.name);
+	}
+
+	[Fact]
+	public void ARocketsBlastHurtsWhatIsNearLessTheFartherItIs()
+	{
+		StartRange();
+		Weapon launcher = player.inventory.GetWeaponFromIndex(2);
+		player.inventory.UnlockWeapon(launcher);
+		player.inventory.GiveAmmo(launcher, 1);
+		player.playerWeapon.SwitchToWeapon(launcher);
+		Hold(Gamepad.Button.RightTrigger, true);
+		Engine.Run(2);
+		Hold(Gamepad.Button.RightTrigger, false);
+		// One physics step a frame: a rocket destroyed in a step must not get a second one.
+		for (int i = 0; i < 50; i++)
+			Engine.Step(0.02f);
+		// 60 at the centre, falling off over 5 m: the rocket goes off 1.5 m before the target's face,
+		// about 2 m from its centre.
+		float lost = 100f - GameObject.Find("Target").GetComponent<ActorHealth>().health;
+		Assert.InRange(lost, 33f, 42f);
+		Assert.Equal(100f, player.actorHealth.health);
+	}
+
+	[Fact]
+	public void ADownedBuddyIsRevivedByTheOtherHoldingCrossFacingThem()
+	{
+		StartRange("PlayerRange", 2, "Pad 1", "Pad 2");
+		Player buddy = PlayerManager.instance.GetLocalPlayer(1);
+		Stick(Gamepad.AnalogStick.LeftAnalog, 0f, -1f, 1);
+		Engine.Run(15);
+		Stick(Gamepad.AnalogStick.LeftAnalog, 0f, 0f, 1);
+		for (int i = 0; i < 100 && !buddy.actorHealth.isDowned; i++)
+			Hurt(50f, buddy);
+		Assert.True(buddy.actorHealth.isDowned);
+		// Three seconds of bleeding leave a fifth of the meter for the revive to refill, one second.
+		Engine.Run(3 * 30);
+		Hold(Gamepad.Button.Cross, true);
+		Engine.Run(20);
+		Assert.True(player.isReviving);
+		Assert.True(buddy.actorHealth.isDowned);
+		Engine.Run(20);
+		Assert.False(buddy.actorHealth.isDowned);
+		Assert.Equal(25f, buddy.actorHealth.health);
+		Assert.False(player.isReviving);
+	}
+
+	[Fact]
+	public void TwoPadsDriveTwoPlayersEachWithItsOwnCameraAndHUD()
+	{
+		StartRange("PlayerRange", 2, "Pad 1", "Pad 2");
+		Player second = PlayerManager.instance.GetLocalPlayer(1);
+		Assert.NotSame(player, second);
+		CameraController cameras = CameraController.instance;
+		Assert.Equal(2, cameras.playerHUDs.Count);
+		Assert.Same(player, cameras.playerHUDs[0].player);
+		Assert.Same(second, cameras.playerHUDs[1].player);
+		Assert.Equal(0.5f, cameras.GetPlayerCamera(0).rect.height, 3);
+		Assert.NotEqual(cameras.GetPlayerCamera(0).rect.y, cameras.GetPlayerCamera(1).rect.y);
+		Assert.Same(second.eyePosition, cameras.GetPlayerCamera(1).transform.parent);
+		Vector3 first = player.transform.position;
+		Stick(Gamepad.AnalogStick.LeftAnalog, 0f, -1f, 1);
+		Engine.Run(20);
+		Assert.True(second.transform.position.z > 2f);
+		Assert.Equal(first.x, player.transform.position.x);
+		Assert.Equal(first.z, player.transform.position.z);
+	}
+
+	[Fact]
+	public void ABotFightsTheTargetFollowsThePathAndPressesTheEndSwitch()
+	{
+		StartRange("PlayerCourse");
+		Engine.SetKey(KeyCode.Z, true);
+		Engine.Run(1);
+		Engine.SetKey(KeyCode.Z, false);
+		EndSwitch endSwitch = Object.FindObjectOfType<EndSwitch>();
+		ActorHealth target = GameObject.Find("Target").GetComponent<ActorHealth>();
+		for (int i = 0; i < 90 * 30 && !endSwitch.isPressed; i++)
+			Engine.Run(1);
+		Assert.True(target.isDead);
+		Assert.True(endSwitch.isPressed);
+	}
+
+	[Fact]
+	public void TheArrowPointsAlongThePathAndHidesWithoutOne()
+	{
+		StartRange("PlayerCourse");
+		NavigationArrow arrow = Object.FindObjectOfType<NavigationArrow>();
+		Engine.Run(10);
+		Assert.True(arrow.renderer.enabled);
+		AINode node = LevelManager.instance.GetCurrentPath().GetBestVisibleTargetNode(player.GetClosestNode());
+		Vector3 toNode = player.transform.InverseTransformDirection(node.position - player.transform.position);
+		toNode.y = 0f;
+		Assert.True(Vector3.Dot(arrow.transform.localRotation * Vector3.forward, toNode.normalized) > 0.95f);
+		Engine.Reset();
+		Scenes.Register();
+		StartRange();
+		Engine.Run(2);
+		Assert.False(Object.FindObjectOfType<NavigationArrow>().renderer.enabled);
+	}
+
+	[Fact]
+	public void PlayersSeeWhatNoWallHidesAndTheDeadSeeNothing()
+	{
+		StartRange("PlayerCourse");
+		Vector3 open = new Vector3(6f, 1f, 6f), behindPartition = new Vector3(18f, 1f, 6f);
+		Assert.True(PlayerUtils.IsVisibleToPlayers(open));
+		Assert.False(PlayerUtils.IsVisibleToPlayers(behindPartition));
+		Assert.Equal(Vector3.Distance(player.eyePosition.position, open), PlayerUtils.GetDistanceToClosestPlayer(open), 3);
+		player.actorHealth.KillImmediate();
+		Assert.False(PlayerUtils.IsVisibleToPlayers(open));
+		Assert.Equal(1000f, PlayerUtils.GetDistanceToClosestPlayer(open));
+	}
+
+	[Fact]
+	public void TheRifleFlashesItsMuzzleDrawsATracerAndHitsAtOnce()
+	{
+		StartRange();
+		Weapon rifle = player.inventory.GetWeaponFromIndex(1);
+		player.inventory.UnlockWeapon(rifle);
+		player.inventory.GiveAmmo(rifle, 5);
+		player.playerWeapon.SwitchToWeapon(rifle);
+		Hold(Gamepad.Button.RightTrigger, true);
+		Engine.Run(1);
+		Hold(Gamepad.Button.RightTrigger, false);
+		Assert.True(player.currentWeapon.GetComponentInChildren<WeaponModel>().muzzleFlash.renderer.enabled);
+		Assert.NotNull(Object.FindObjectOfType<Tracer>());
+		Assert.Equal(80f, GameObject.Find("Target").GetComponent<ActorHealth>().health);
+		Engine.Run(1);
+		Assert.False(player.currentWeapon.GetComponentInChildren<WeaponModel>().muzzleFlash.renderer.enabled);
 	}
 }
