@@ -7,7 +7,8 @@
  * player's common objects with AddPlayerObjects and pickups with AddPickup. The "PlayerRange" scene
  * is a small level of its own: a floor, a spawn point, a target ten metres ahead, and health, ammo
  * and rifle pickups to the player's right. The "PlayerCourse" scene is a walled room with its node
- * map baked: a target ahead of the spawn point and the end switch behind a partition.
+ * map baked: a target ahead of the spawn point and the end switch (its light goes out when it is
+ * pressed) behind a partition.
  */
 using UnityEngine;
 
@@ -64,7 +65,9 @@ public static class PlayerScenes
 		endSwitch.layer = LayerPresets.Prop;
 		EndSwitch switchComponent = endSwitch.AddComponent<EndSwitch>();
 		Scenes.Set(switchComponent, "_audioSource", endSwitch.AddComponent<MultiAudioSource>());
-		Scenes.Set(switchComponent, "_objectsToDisable", new GameObject[0]);
+		GameObject light = new GameObject("SwitchLight", typeof(MeshRenderer));
+		light.transform.parent = endSwitch.transform;
+		Scenes.Set(switchComponent, "_objectsToDisable", new[] { light });
 		Scenes.Set(switchComponent, "_renderersToRemoveIllum", new MeshRenderer[0]);
 		EnemyScenes.BakeNodeMap(room);
 	}

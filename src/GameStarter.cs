@@ -170,6 +170,7 @@ public class GameStarter : MonoBehaviour {
 	}
 
 	void LoadLevel(string levelName) {
+		MenuManagerFactory.instance.RegenerateMenuManagers(-1);
 		if( TitleMenu.hasInstance ) {
 			menuManager.Hide(MenuManager.MenuChangeOption.DoNotFadeInBlur, MenuManager.MenuChangeOption.DoNotFadeOutBlur);
 			TitleMenu.instance.PlayEnterElevatorAnimation(() => {

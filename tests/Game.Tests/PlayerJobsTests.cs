@@ -360,4 +360,26 @@ public class PlayerJobsTests : EngineTest
 		Engine.Run(1);
 		Assert.False(player.currentWeapon.GetComponentInChildren<WeaponModel>().muzzleFlash.renderer.enabled);
 	}
+
+	[Fact]
+	public void InCoopABuddysBoltsHurtALittleAndTheDifficultyScalesWhatPlayersTake()
+	{
+		StartRange("PlayerRange", 2, "Pad 1", "Pad 2");
+		GameSession.instance.difficulty = GameSession.Difficulty.Hard;
+		Player buddy = PlayerManager.instance.GetLocalPlayer(1);
+		Stick(Gamepad.AnalogStick.LeftAnalog, 0f, -1f, 1);
+		Engine.Run(15);
+		Stick(Gamepad.AnalogStick.LeftAnalog, 0f, 0f, 1);
+		Engine.Run(30);
+		Hold(Gamepad.Button.RightTrigger, true);
+		Engine.Run(4);
+		Hold(Gamepad.Button.RightTrigger, false);
+		Engine.Run(10);
+		// A bolt's 10, times 0.08 between buddies, times 1.5 received on Hard.
+		float lost = 100f - buddy.actorHealth.health;
+		Assert.InRange(lost, 1f, 5f);
+		Assert.Equal(0f, Mathf.Repeat(lost + 0.6f, 1.2f) - 0.6f, 3);
+		Hurt(10f, buddy);
+		Assert.Equal(lost + 15f, 100f - buddy.actorHealth.health, 3);
+	}
 }
