@@ -67,6 +67,7 @@ public static class PlayerScenes
 		Scenes.Set(switchComponent, "_audioSource", endSwitch.AddComponent<MultiAudioSource>());
 		GameObject light = new GameObject("SwitchLight", typeof(MeshRenderer));
 		light.transform.parent = endSwitch.transform;
+		light.transform.localPosition = Vector3.zero;
 		Scenes.Set(switchComponent, "_objectsToDisable", new[] { light });
 		Scenes.Set(switchComponent, "_renderersToRemoveIllum", new MeshRenderer[0]);
 		EnemyScenes.BakeNodeMap(room);

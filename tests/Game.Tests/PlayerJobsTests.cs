@@ -1,7 +1,9 @@
 /*
- * The player's jobs through the example's PlayerRange level: spawning through PlayerManager, the
- * pad's sticks and buttons, firing at the target, pickups, damage and death, switching weapons, the
- * HUD's numbers, and the player's part of a save.
+ * The player's jobs through the example's PlayerRange and PlayerCourse levels: spawning through
+ * PlayerManager, the pad's sticks and buttons, aim assist, firing at the target, splash damage,
+ * pickups, damage, death and revival, switching weapons with the pad or the on-screen arrows, the
+ * HUD's numbers, split screen, the bot, the navigation arrow, the visibility queries, and the
+ * player's part of a save.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -381,5 +383,27 @@ public class PlayerJobsTests : EngineTest
 		Assert.Equal(0f, Mathf.Repeat(lost + 0.6f, 1.2f) - 0.6f, 3);
 		Hurt(10f, buddy);
 		Assert.Equal(lost + 15f, 100f - buddy.actorHealth.health, 3);
+	}
+
+	[Fact]
+	public void InTheFirstLevelThePlayerWalksAndTheStartButtonPausesAndHoldsHim()
+	{
+		Engine.Boot("Boot");
+		Engine.Run(200);
+		MenuManagerFactory.instance.GetMenuManager(0).gameStarter.StartNewSinglePlayerGame(0, GameSession.Difficulty.Medium);
+		Engine.Run(300);
+		Engine.SetJoystickNames("Pad 1");
+		player = PlayerManager.instance.GetLocalPlayer(0);
+		Stick(Gamepad.AnalogStick.LeftAnalog, 0f, -1f);
+		Engine.Run(10);
+		Assert.True(player.transform.position.z > 1f);
+		Hold(Gamepad.Button.Start, true);
+		Engine.Run(1);
+		Hold(Gamepad.Button.Start, false);
+		Engine.Run(30);
+		Assert.Same(player.playerMenu.pauseMenu, player.playerMenu.currentMenu);
+		Vector3 paused = player.transform.position;
+		Engine.Run(10);
+		Assert.True(Vector3.Distance(paused, player.transform.position) < 0.01f);
 	}
 }
