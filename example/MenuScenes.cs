@@ -1,9 +1,10 @@
 /*
- * The MainMenu scene, as its scene file would hold it: the title backdrop, the game session, the
- * kit's UI manager and a MenuManagerFactory that lasts across levels, with the saves, quality, sound
- * and music objects in it and the menu manager prefab it makes one copy of for each local player. The prefab holds the camera, selector,
- * heading, the front-end menus (main, single player, split-screen, network, save slots, difficulty,
- * settings, pause), the dialog, loading and buy-now screens, their controllers and the GameStarter.
+ * The MainMenu scene, as its scene file would hold it: the title backdrop, the game session (with
+ * the saves and quality), the kit's UI manager and a MenuManagerFactory that lasts across levels,
+ * with the sound and music objects in it and the menu manager prefab it makes one copy of for each
+ * local player. The prefab holds the camera, selector, heading, the front-end menus (main, single
+ * player, level select, split-screen, network, save slots, difficulty, settings, pause), the dialog,
+ * loading and buy-now screens, their controllers and the GameStarter.
  */
 using System;
 using System.Linq;
@@ -24,9 +25,6 @@ public static class MenuScenes
 		MultiplayerScenes.AddMultiplayer();
 		GameObject factory = new GameObject("MenuManagerFactory");
 		GameObject session = Child(factory, "Session", 0f);
-		session.AddComponent<SaveGameManager>();
-		Scenes.Set(session.AddComponent<QualityController>(), "_customSettings", new[] { 100f, 150f, 200f, 300f }
-			.Select(d => new QualityController.CustomSettings { drawDistance = d, enableFog = d > 100f }).ToArray());
 		session.AddComponent<SoundManager>();
 		session.AddComponent<MusicManager>();
 		Child(factory, "UIManager", 0f).AddComponent<UIManager>();
@@ -68,6 +66,7 @@ public static class MenuScenes
 		GameObject menus = Child(root, "Menus", 0f);
 		Menu main = NewMenu(menus, "Main menu", "");
 		Menu single = NewMenu(menus, "Single player menu", null);
+		Menu levels = NewMenu(menus, "Level select menu", null);
 		Menu split = NewMenu(menus, "Split-screen menu", null);
 		Menu network = NewMenu(menus, "Network menu", null);
 		Menu slots = NewMenu(menus, "Slot menu", null);
@@ -89,6 +88,10 @@ public static class MenuScenes
 
 		MenuElement newGame = Element(single.gameObject, "New game", 1f, "New game", null, null, slots);
 		MenuElement load = Element(single.gameObject, "Load game", 0f, "Load game", null, null, slots);
+		Element(single.gameObject, "Level select", -1f, "Level select", null, null, levels);
+		LevelSelectController levelSelect = levels.gameObject.AddComponent<LevelSelectController>();
+		Scenes.Set(levelSelect, "_levelSelectMenu", levels);
+		Element(levels.gameObject, "Level 1", 0f, "Level 1", levelSelect, "OnLevelSelected", null);
 
 		MenuElement players = Value(split.gameObject, "Players", 3f, 2, 4, false, 0f, "2", "3", "4");
 		Element(split.gameObject, "Split-screen new game", 2f, "New game", null, null, slots);

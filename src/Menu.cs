@@ -563,8 +563,7 @@ public class Menu : MenuListLayout
 			height = selectorText.BaseHeight;
 		}
 
-		// The selector keeps its parent and its x and z. Only y takes the item's x, y or z,
-		// depending on _orientaiton.
+		// The selector keeps its parent; only its coordinate on _orientaiton's axis follows the item.
 		if (_selectorPlacement == SelectorPlacement.AlongOrientataionAxis)
 		{
 			Vector3 selectorPosition = selector.transform.position;

@@ -14,7 +14,7 @@ public class MenuJobsTests : EngineTest
 	static string Current { get { return Manager.currentMenu == null ? null : Manager.currentMenu.name; } }
 	static string Selected { get { return Manager.currentMenu.selectedItem.name; } }
 
-	static void Tap(params KeyCode[] keys)
+	internal static void Tap(params KeyCode[] keys)
 	{
 		foreach (KeyCode key in keys)
 		{
@@ -42,10 +42,11 @@ public class MenuJobsTests : EngineTest
 		return UIManager.VisibleTexts().Contains(text);
 	}
 
-	static void SaveSlot(int slot, string level, GameSession.Difficulty difficulty)
+	// A save of two players at a storage index: 60 + slot single-player, 63 + slot co-op.
+	static void SaveSlot(int index, string level, GameSession.Difficulty difficulty)
 	{
 		SaveGame.PlayerSave player = new SaveGame.PlayerSave { playerHealth = 50f, inventoryDetails = new SaveGame.InventorySave[4] };
-		Framework.SaveSystem.SaveGameData(60 + slot, new SaveGame { currentLevel = level, difficulty = difficulty, players = new[] { player, null } });
+		Framework.SaveSystem.SaveGameData(index, new SaveGame { currentLevel = level, difficulty = difficulty, players = new[] { player, player } });
 	}
 
 	[Fact]
@@ -181,6 +182,10 @@ public class MenuJobsTests : EngineTest
 		Boot();
 		Tap(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
 		Assert.True(Shows("Zed"));
+		Tap(KeyCode.Return);
+		Assert.Equal("Zed", PlayerManager.chosenPlayerName);
+		Assert.Equal(1, GameSession.instance.numLocalPlayers);
+		Assert.Equal("playertest", Application.loadedLevelName);
 	}
 
 	[Fact]
@@ -198,8 +203,8 @@ public class MenuJobsTests : EngineTest
 	[Fact]
 	public void TheSlotsShowTheirSavesAndLoadingALockedLevelOffersTheFullGame()
 	{
-		SaveSlot(1, "Level2", GameSession.Difficulty.Hard);
-		SaveSlot(2, "Level1", GameSession.Difficulty.Easy);
+		SaveSlot(61, "Level2", GameSession.Difficulty.Hard);
+		SaveSlot(62, "Level1", GameSession.Difficulty.Easy);
 		Boot();
 		Tap(KeyCode.Return, KeyCode.DownArrow, KeyCode.Return);
 		Assert.Equal("Empty slot", Find<SpriteText>("Slot 1").Text);
@@ -221,9 +226,38 @@ public class MenuJobsTests : EngineTest
 	}
 
 	[Fact]
+	public void SplitScreenGamesStartAndLoadInTheCoopSlots()
+	{
+		SaveSlot(60, "Level1", GameSession.Difficulty.Easy);
+		SaveSlot(63, "Level2", GameSession.Difficulty.Hard);
+		// the split-screen menus show the co-op slots and start and load co-op games
+		Boot();
+		Tap(KeyCode.DownArrow, KeyCode.Return, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
+		Assert.Equal("Slot menu", Current);
+		Assert.Equal("Slot 1\nHard\nEpisode 1, level 1", Find<SpriteText>("Slot 1").Text);
+		Tap(KeyCode.Return);
+		Engine.Run(90);
+		Assert.Equal("Level2", Application.loadedLevelName);
+		Assert.Equal(GameSession.GameMode.Coop, GameSession.instance.gameMode);
+		Assert.Equal(GameSession.Difficulty.Hard, GameSession.instance.difficulty);
+		Assert.Equal(2, GameSession.instance.numLocalPlayers);
+
+		Engine.Reset();
+		Scenes.Register();
+		Boot();
+		Tap(KeyCode.DownArrow, KeyCode.Return, KeyCode.DownArrow, KeyCode.Return, KeyCode.DownArrow, KeyCode.Return);
+		Assert.Equal("Difficulty menu", Current);
+		Tap(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
+		Engine.Run(90);
+		Assert.Equal("Level1", Application.loadedLevelName);
+		Assert.Equal(GameSession.GameMode.Coop, GameSession.instance.gameMode);
+		Assert.Equal(GameSession.Difficulty.Medium, GameSession.instance.difficulty);
+	}
+
+	[Fact]
 	public void StartingInAFilledSlotAsksBeforeOverwritingIt()
 	{
-		SaveSlot(0, "Level2", GameSession.Difficulty.Hard);
+		SaveSlot(60, "Level2", GameSession.Difficulty.Hard);
 		Boot();
 		Tap(KeyCode.Return, KeyCode.Return, KeyCode.Return);
 		Assert.Equal("Dialog", Current);

@@ -15,26 +15,12 @@ public class SessionJobsTests : EngineTest
 		Engine.Step();
 	}
 
-	// A title scene as the menus hold it: the session, and a menu manager for each local player with
-	// the game starter, a camera and a loading screen inside it.
+	// The example's title scene; its first menu manager holds the game starter.
 	static GameStarter BootTitle()
 	{
-		GameObject prefab = Engine.BuildAsset(() => {
-			GameObject manager = new GameObject("MenuManager", typeof(Camera), typeof(MenuManager), typeof(GameStarter));
-			GameObject loading = new GameObject("LoadingScreen", typeof(Menu));
-			loading.transform.parent = manager.transform;
-			Scenes.Set(manager.GetComponent<MenuManager>(), "_loadingScreen", loading.GetComponent<Menu>());
-			Scenes.Set(manager.GetComponent<GameStarter>(), "menuManager", manager.GetComponent<MenuManager>());
-			return manager;
-		});
-		Engine.RegisterScene("Title", () => {
-			SessionScenes.AddSession();
-			GameObject menus = new GameObject("Menus", typeof(MenuManagerFactory));
-			Scenes.Set(menus.GetComponent<MenuManagerFactory>(), "_menuManagerPrefab", prefab.GetComponent<MenuManager>());
-		});
-		Engine.Boot("Title");
-		Engine.Run(2);
-		return (GameStarter)Object.FindObjectOfType(typeof(GameStarter));
+		Engine.Boot(MenuScenes.MainMenu);
+		Engine.Run(10);
+		return MenuManagerFactory.instance.GetMenuManager(0).gameStarter;
 	}
 
 	// Runs frames and gives the scenes loaded meanwhile, in order.
@@ -69,7 +55,7 @@ public class SessionJobsTests : EngineTest
 
 		starter.StartNewSinglePlayerGame(1, GameSession.Difficulty.Hard);
 
-		Assert.Equal("Transition Level1", Levels(10));
+		Assert.Equal("Transition Level1", Levels(60));
 		Assert.Equal(1, PlayerPrefs.GetInt("CURRENT_SAVE_SLOT"));
 		Assert.False(Framework.SaveSystem.SaveSlotUsed(61));
 		Assert.Equal(GameSession.GameMode.SinglePlayer, session.gameMode);
@@ -87,7 +73,7 @@ public class SessionJobsTests : EngineTest
 
 		starter.StartNewCoopGame(0, GameSession.Difficulty.Nightmare);
 
-		Assert.Equal("Transition Level1", Levels(10));
+		Assert.Equal("Transition Level1", Levels(60));
 		Assert.False(Framework.SaveSystem.SaveSlotUsed(63));
 		Assert.Equal(GameSession.GameMode.Coop, session.gameMode);
 		Assert.Equal(GameSession.Difficulty.Nightmare, session.difficulty);
@@ -103,15 +89,15 @@ public class SessionJobsTests : EngineTest
 		GameStarter starter = BootTitle();
 
 		starter.LoadSinglePlayerGame(0);
-		Assert.Equal("", Levels(10));
+		Assert.Equal("", Levels(60));
 
 		starter.LoadSinglePlayerGame(2);
-		Assert.Equal("Transition Level2", Levels(10));
+		Assert.Equal("Transition Level2", Levels(60));
 		Assert.Equal(GameSession.Difficulty.Easy, session.difficulty);
 		Assert.Equal(GameSession.GameMode.SinglePlayer, session.gameMode);
 
 		starter.LoadCoopGame(1);
-		Assert.Equal("Transition Level3", Levels(10));
+		Assert.Equal("Transition Level3", Levels(60));
 		Assert.Equal(GameSession.Difficulty.Hard, session.difficulty);
 		Assert.Equal(2, session.numLocalPlayers);
 	}
@@ -194,22 +180,22 @@ public class SessionJobsTests : EngineTest
 	}
 
 	[Fact]
-	public void TitleScreenAndLevelSelectLoadTheirScenes()
+	public void TitleScreenShowsTheTitleMenuAgainAndLevelSelectLoadsTheFirstLevelInSlotOne()
 	{
 		GameStarter starter = BootTitle();
 		starter.StartNewCoopGame(0, GameSession.Difficulty.Easy);
-		Levels(10);
+		Levels(60);
 
 		starter.LoadTitleScreen(false);
-		Assert.Equal("Transition MainMenu", Levels(10));
+		Assert.Equal("Transition MainMenu", Levels(60));
 		Assert.Equal(1, session.numLocalPlayers);
+		Assert.Equal(1, MenuManagerFactory.instance.Count);
+		Assert.Equal("Main menu", MenuManagerFactory.instance.GetMenuManager(0).currentMenu.name);
 
-		Menu levelSelect = MenuManagerFactory.instance.GetMenuManager(0).GetComponentInChildren<Menu>();
-		levelSelect.Init(MenuManagerFactory.instance.GetMenuManager(0));
-		GameObject selector = new GameObject("LevelSelect", typeof(LevelSelectController));
-		Scenes.Set(selector.GetComponent<LevelSelectController>(), "_levelSelectMenu", levelSelect);
-		selector.SendMessage("OnLevelSelected");
-		Assert.Equal("Level1", Levels(10));
+		saves.SelectSlot(false, 2);
+		MenuJobsTests.Tap(KeyCode.Return, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, KeyCode.Return);
+		Engine.Run(30);
+		Assert.Equal("Level1", Application.loadedLevelName);
 		Assert.Equal(0, PlayerPrefs.GetInt("CURRENT_SAVE_SLOT"));
 	}
 
