@@ -168,6 +168,7 @@ public class MenuJobsTests : EngineTest
 		Assert.Equal(GameSession.Difficulty.Nightmare, GameSession.instance.difficulty);
 		Assert.Equal(GameSession.GameMode.SinglePlayer, GameSession.instance.gameMode);
 		Assert.Equal("Level1", Application.loadedLevelName);
+		Assert.False(Manager.isOpen);
 	}
 
 	[Fact]
@@ -274,6 +275,7 @@ public class MenuJobsTests : EngineTest
 	public void SettingsAreStoredAndQualityAppliedWhenTheirMenuCloses()
 	{
 		Boot();
+		SaveGameManager.instance.globalSaveData[0].fireButtonOffset = new Vector3(1f, 2f, 0f);
 		Tap(KeyCode.UpArrow);
 		Assert.Equal("Single player", Selected);
 		Tap(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
@@ -285,12 +287,17 @@ public class MenuJobsTests : EngineTest
 		Tap(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.RightArrow, KeyCode.RightArrow);
 		Assert.Equal("Low", Find<SpriteText>("Quality value").Text);
 		Assert.Equal(1f, Framework.SaveSystem.LoadGameData<GlobalSaveData>(59).musicVolume);
+		Assert.Equal(new Vector3(1f, 2f, 0f), Find<TwoDimentionalSlider>("fireButton slider").SliderPosition);
+		Tap(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow);
+		Assert.Equal("Restore positions", Selected);
+		Tap(KeyCode.Return);
 
 		Tap(KeyCode.Escape);
 		Assert.Equal("Main menu", Current);
 		GlobalSaveData saved = Framework.SaveSystem.LoadGameData<GlobalSaveData>(59);
 		Assert.Equal(0.8f, saved.musicVolume, 3);
 		Assert.Equal(0, saved.quality);
+		Assert.Equal(Vector3.zero, saved.fireButtonOffset);
 		Assert.Equal(1, QualitySettings.GetQualityLevel());
 	}
 }
