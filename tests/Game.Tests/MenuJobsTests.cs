@@ -66,6 +66,22 @@ public class MenuJobsTests : EngineTest
 	}
 
 	[Fact]
+	public void APadMovesTheSelectorWithTheSelectionAndCrossAndCircleGoInAndBack()
+	{
+		Boot();
+		Assert.False(Manager.selector.activeSelf);
+		Engine.SetJoystickNames("Pad 1");
+		Tap(JoystickGamepadBackend.GetKeyCode(Gamepad.Button.DPadDown, 0));
+		Assert.Equal("Split-screen co-op", Selected);
+		Assert.True(Manager.selector.activeSelf);
+		Assert.Equal(Find<MenuElement>("Split-screen co-op").transform.position.y, Manager.selector.transform.position.y, 3);
+		Tap(JoystickGamepadBackend.GetKeyCode(Gamepad.Button.Cross, 0));
+		Assert.Equal("Split-screen menu", Current);
+		Tap(JoystickGamepadBackend.GetKeyCode(Gamepad.Button.Circle, 0));
+		Assert.Equal("Main menu", Current);
+	}
+
+	[Fact]
 	public void LeftAndRightCycleAValueWithinItsRangeAndItsDisplayShowsIt()
 	{
 		Boot();
