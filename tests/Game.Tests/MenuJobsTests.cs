@@ -1,8 +1,9 @@
 /*
- * The menu jobs through the example's MainMenu scene, driven by keys as a player would: moving
- * through a menu, pressing and cycling items, transitions, going back, the heading, value displays,
- * button highlights, dialogs, the player's name, connectivity and split-screen, the save slots and
- * the full-version gate, difficulty, and the settings stored when their menu closes.
+ * The menu jobs through the example's MainMenu scene, driven by keys and pad as a player would:
+ * moving through a menu, pressing and cycling items, transitions, going back, the heading, value
+ * displays, button highlights, dialogs, the player's name, connectivity, split-screen and hosting,
+ * the save slots (single-player and co-op) and the full-version gate, difficulty, and the settings
+ * stored when their menu closes.
  */
 using System.Linq;
 using UnityEngine;

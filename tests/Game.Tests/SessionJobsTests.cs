@@ -1,6 +1,7 @@
 /*
- * The session jobs: starting, loading and continuing a campaign, saves that survive a restart, the
- * title screen and level select, and the quality settings with the objects that strip by quality.
+ * The session jobs through the example's main menu and its game starter: starting, loading and
+ * continuing a campaign, saves that survive a restart, the title screen and level select, and the
+ * quality settings with the objects that strip by quality.
  */
 using UnityEngine;
 using Xunit;
