@@ -1,8 +1,9 @@
 /*
- * The menu jobs through the example's MainMenu scene, driven by keys as a player would: moving
- * through a menu, pressing and cycling items, transitions, going back, the heading, value displays,
- * button highlights, dialogs, the player's name, connectivity and split-screen, the save slots and
- * the full-version gate, difficulty, and the settings stored when their menu closes.
+ * The menu jobs through the example's MainMenu scene, driven by keys and pad as a player would:
+ * moving through a menu, pressing and cycling items, transitions, going back, the heading, value
+ * displays, button highlights, dialogs, the player's name, connectivity, split-screen and hosting,
+ * the save slots (single-player and co-op) and the full-version gate, difficulty, and the settings
+ * stored when their menu closes.
  */
 using System.Linq;
 using UnityEngine;
@@ -14,7 +15,7 @@ public class MenuJobsTests : EngineTest
 	static string Current { get { return Manager.currentMenu == null ? null : Manager.currentMenu.name; } }
 	static string Selected { get { return Manager.currentMenu.selectedItem.name; } }
 
-	static void Tap(params KeyCode[] keys)
+	internal static void Tap(params KeyCode[] keys)
 	{
 		foreach (KeyCode key in keys)
 		{
@@ -42,10 +43,11 @@ public class MenuJobsTests : EngineTest
 		return UIManager.VisibleTexts().Contains(text);
 	}
 
-	static void SaveSlot(int slot, string level, GameSession.Difficulty difficulty)
+	// A save of two players at a storage index: 60 + slot single-player, 63 + slot co-op.
+	static void SaveSlot(int index, string level, GameSession.Difficulty difficulty)
 	{
 		SaveGame.PlayerSave player = new SaveGame.PlayerSave { playerHealth = 50f, inventoryDetails = new SaveGame.InventorySave[4] };
-		Framework.SaveSystem.SaveGameData(60 + slot, new SaveGame { currentLevel = level, difficulty = difficulty, players = new[] { player, null } });
+		Framework.SaveSystem.SaveGameData(index, new SaveGame { currentLevel = level, difficulty = difficulty, players = new[] { player, player } });
 	}
 
 	[Fact]
@@ -62,6 +64,22 @@ public class MenuJobsTests : EngineTest
 		Assert.Equal("Network menu", Current);
 		Assert.Equal(GameSession.Connectivity.LAN, GameSession.instance.connectivity);
 		Assert.Equal("Host game", Selected);
+	}
+
+	[Fact]
+	public void APadMovesTheSelectorWithTheSelectionAndCrossAndCircleGoInAndBack()
+	{
+		Boot();
+		Assert.False(Manager.selector.activeSelf);
+		Engine.SetJoystickNames("Pad 1");
+		Tap(JoystickGamepadBackend.GetKeyCode(Gamepad.Button.DPadDown, 0));
+		Assert.Equal("Split-screen co-op", Selected);
+		Assert.True(Manager.selector.activeSelf);
+		Assert.Equal(Find<MenuElement>("Split-screen co-op").transform.position.y, Manager.selector.transform.position.y, 3);
+		Tap(JoystickGamepadBackend.GetKeyCode(Gamepad.Button.Cross, 0));
+		Assert.Equal("Split-screen menu", Current);
+		Tap(JoystickGamepadBackend.GetKeyCode(Gamepad.Button.Circle, 0));
+		Assert.Equal("Main menu", Current);
 	}
 
 	[Fact]
@@ -167,6 +185,7 @@ public class MenuJobsTests : EngineTest
 		Assert.Equal(GameSession.Difficulty.Nightmare, GameSession.instance.difficulty);
 		Assert.Equal(GameSession.GameMode.SinglePlayer, GameSession.instance.gameMode);
 		Assert.Equal("Level1", Application.loadedLevelName);
+		Assert.False(Manager.isOpen);
 	}
 
 	[Fact]
@@ -181,6 +200,10 @@ public class MenuJobsTests : EngineTest
 		Boot();
 		Tap(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
 		Assert.True(Shows("Zed"));
+		Tap(KeyCode.Return);
+		Assert.Equal("Zed", PlayerManager.chosenPlayerName);
+		Assert.Equal(1, GameSession.instance.numLocalPlayers);
+		Assert.Equal("playertest", Application.loadedLevelName);
 	}
 
 	[Fact]
@@ -198,8 +221,8 @@ public class MenuJobsTests : EngineTest
 	[Fact]
 	public void TheSlotsShowTheirSavesAndLoadingALockedLevelOffersTheFullGame()
 	{
-		SaveSlot(1, "Level2", GameSession.Difficulty.Hard);
-		SaveSlot(2, "Level1", GameSession.Difficulty.Easy);
+		SaveSlot(61, "Level2", GameSession.Difficulty.Hard);
+		SaveSlot(62, "Level1", GameSession.Difficulty.Easy);
 		Boot();
 		Tap(KeyCode.Return, KeyCode.DownArrow, KeyCode.Return);
 		Assert.Equal("Empty slot", Find<SpriteText>("Slot 1").Text);
@@ -221,9 +244,38 @@ public class MenuJobsTests : EngineTest
 	}
 
 	[Fact]
+	public void SplitScreenGamesStartAndLoadInTheCoopSlots()
+	{
+		SaveSlot(60, "Level1", GameSession.Difficulty.Easy);
+		SaveSlot(63, "Level2", GameSession.Difficulty.Hard);
+		// the split-screen menus show the co-op slots and start and load co-op games
+		Boot();
+		Tap(KeyCode.DownArrow, KeyCode.Return, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
+		Assert.Equal("Slot menu", Current);
+		Assert.Equal("Slot 1\nHard\nEpisode 1, level 1", Find<SpriteText>("Slot 1").Text);
+		Tap(KeyCode.Return);
+		Engine.Run(90);
+		Assert.Equal("Level2", Application.loadedLevelName);
+		Assert.Equal(GameSession.GameMode.Coop, GameSession.instance.gameMode);
+		Assert.Equal(GameSession.Difficulty.Hard, GameSession.instance.difficulty);
+		Assert.Equal(2, GameSession.instance.numLocalPlayers);
+
+		Engine.Reset();
+		Scenes.Register();
+		Boot();
+		Tap(KeyCode.DownArrow, KeyCode.Return, KeyCode.DownArrow, KeyCode.Return, KeyCode.DownArrow, KeyCode.Return);
+		Assert.Equal("Difficulty menu", Current);
+		Tap(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
+		Engine.Run(90);
+		Assert.Equal("Level1", Application.loadedLevelName);
+		Assert.Equal(GameSession.GameMode.Coop, GameSession.instance.gameMode);
+		Assert.Equal(GameSession.Difficulty.Medium, GameSession.instance.difficulty);
+	}
+
+	[Fact]
 	public void StartingInAFilledSlotAsksBeforeOverwritingIt()
 	{
-		SaveSlot(0, "Level2", GameSession.Difficulty.Hard);
+		SaveSlot(60, "Level2", GameSession.Difficulty.Hard);
 		Boot();
 		Tap(KeyCode.Return, KeyCode.Return, KeyCode.Return);
 		Assert.Equal("Dialog", Current);
@@ -240,6 +292,7 @@ public class MenuJobsTests : EngineTest
 	public void SettingsAreStoredAndQualityAppliedWhenTheirMenuCloses()
 	{
 		Boot();
+		SaveGameManager.instance.globalSaveData[0].fireButtonOffset = new Vector3(1f, 2f, 0f);
 		Tap(KeyCode.UpArrow);
 		Assert.Equal("Single player", Selected);
 		Tap(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
@@ -251,12 +304,17 @@ public class MenuJobsTests : EngineTest
 		Tap(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.RightArrow, KeyCode.RightArrow);
 		Assert.Equal("Low", Find<SpriteText>("Quality value").Text);
 		Assert.Equal(1f, Framework.SaveSystem.LoadGameData<GlobalSaveData>(59).musicVolume);
+		Assert.Equal(new Vector3(1f, 2f, 0f), Find<TwoDimentionalSlider>("fireButton slider").SliderPosition);
+		Tap(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow);
+		Assert.Equal("Restore positions", Selected);
+		Tap(KeyCode.Return);
 
 		Tap(KeyCode.Escape);
 		Assert.Equal("Main menu", Current);
 		GlobalSaveData saved = Framework.SaveSystem.LoadGameData<GlobalSaveData>(59);
 		Assert.Equal(0.8f, saved.musicVolume, 3);
 		Assert.Equal(0, saved.quality);
+		Assert.Equal(Vector3.zero, saved.fireButtonOffset);
 		Assert.Equal(1, QualitySettings.GetQualityLevel());
 	}
 }
