@@ -41,9 +41,6 @@ public class GameController : SingletonBehaviour<GameController>
 			PlayerManager.instance.SpawnLocalPlayers();
 		foreach (GameObject playerObject in PlayerManager.instance.GetPlayerObjects())
 			DontDestroyOnLoad(playerObject);
-		// The loading screens go once the players are in, as a cutscene's do when it starts.
-		if (MenuManagerFactory.hasInstance)
-			MenuManagerFactory.instance.ForEachMenuManager(manager => manager.Hide());
 		LevelManager.instance.StartEntranceSequence(isRestartingLevel);
 		MusicManager.instance.StartLevelMusic();
 		yield return null;
