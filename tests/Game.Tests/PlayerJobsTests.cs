@@ -406,4 +406,17 @@ public class PlayerJobsTests : EngineTest
 		Engine.Run(10);
 		Assert.True(Vector3.Distance(paused, player.transform.position) < 0.01f);
 	}
+
+	[Fact]
+	public void ACoopGameFromTheMenusGivesEachPlayerHisOwnMenu()
+	{
+		Engine.Boot("Boot");
+		Engine.Run(200);
+		MenuManagerFactory.instance.GetMenuManager(0).gameStarter.StartNewCoopGame(0, GameSession.Difficulty.Medium);
+		Engine.Run(300);
+		MenuManager first = PlayerManager.instance.GetLocalPlayer(0).playerMenu, second = PlayerManager.instance.GetLocalPlayer(1).playerMenu;
+		Assert.NotNull(second);
+		Assert.NotSame(first, second);
+		Assert.False(second.isOpen);
+	}
 }
