@@ -14,7 +14,7 @@ public static class MultiplayerScenes
 
 	// The prefab of the networking systems: backend, automatch and the lobby's vote.
 	static GameObject systems;
-	static GameObject networkPlayer;
+	public static GameObject networkPlayer;
 
 	public static void Register()
 	{

@@ -346,4 +346,31 @@ public class MultiplayerJobsTests : EngineTest
 		clone.OnSerializeMultiplayerView(new MultiplayerBuffer(state.data));
 		Assert.Equal("Launcher", clone.currentWeapon.name);
 	}
+
+	[Fact]
+	public void AHitOnACoopBuddysCloneCostsItsOwnerTheFriendlyFireShareOnce()
+	{
+		Engine.Boot("PlayerRange");
+		Engine.Run(5);
+		GameSession.instance.gameMode = GameSession.GameMode.Coop;
+		RecordingBackend backend = Seat(0, In, In);
+		Player shooter = PlayerManager.instance.GetLocalPlayer(0);
+		shooter.gameObject.AddComponent<MultiplayerView>().viewID = 7;
+		Player buddy = ((GameObject)Object.Instantiate(MultiplayerScenes.networkPlayer)).GetComponent<Player>();
+		buddy.GetComponent<MultiplayerView>().viewID = 8;
+		typeof(Actor).GetProperty("networkPlayerOwner").SetValue(buddy, Multiplayer.GetPlayerFromIndex(1));
+		buddy.SendMessage("OnObjectSpawned", new PlayerInfo { isLocal = false });
+		Assert.True(buddy.isNetworkClone);
+
+		// the shooter's machine hits the clone; the buddy's own machine takes the damage
+		buddy.actorHealth.InflictDamage(new DamageInfo(buddy.collider, shooter, 50f, shooter.transform.position, buddy.transform.position, Vector3.forward, false));
+		Assert.Equal(100f, buddy.actorHealth.health);
+		backend.Sit(1);
+		typeof(Actor).GetProperty("isNetworkClone").SetValue(buddy, false);
+		MultiplayerBuffer packet = new MultiplayerBuffer(backend.packets.Last());
+		int viewID = 0;
+		packet.Serialize(ref viewID);
+		MultiplayerView.Find(viewID).OnPacketReceived(packet);
+		Assert.Equal(96f, buddy.actorHealth.health);
+	}
 }
