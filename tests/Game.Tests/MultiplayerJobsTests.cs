@@ -373,4 +373,23 @@ public class MultiplayerJobsTests : EngineTest
 		MultiplayerView.Find(viewID).OnPacketReceived(packet);
 		Assert.Equal(96f, buddy.actorHealth.health);
 	}
+
+	[Fact]
+	public void AMultiplayerSessionStartedInALevelWarnsOfUnsavedProgressFirst()
+	{
+		Engine.Boot(MenuScenes.MainMenu);
+		Engine.Run(10);
+		GameStarter starter = MenuManagerFactory.instance.GetMenuManager(0).gameStarter;
+		starter.StartNewSinglePlayerGame(0, GameSession.Difficulty.Medium);
+		RunUntil(() => Application.loadedLevelName == "Level1" && PlayerManager.hasInstance, "the first level");
+		Engine.Run(10);
+
+		starter.StartNewMultiplayerGame(GameSession.Connectivity.LAN, GameSession.GameMode.Coop, 2);
+		Engine.Run(10);
+		Assert.Contains("Progress since the last save will be lost. Continue?", UIManager.VisibleTexts());
+		Assert.Equal(GameSession.GameMode.SinglePlayer, GameSession.instance.gameMode);
+		UIManager.ClickButton("OK");
+		RunUntil(() => Application.loadedLevelName == "Level1" && GameSession.instance.gameMode == GameSession.GameMode.Coop, "the co-op game");
+		Assert.Equal(new object[] { GameSession.Connectivity.LAN, 2 }, new object[] { GameSession.instance.connectivity, GameSession.instance.numPlayers });
+	}
 }
