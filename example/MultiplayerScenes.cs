@@ -78,6 +78,7 @@ public static class MultiplayerScenes
 		UIScrollList games = MenuScenes.Child(join.gameObject, "Games", 3f).AddComponent<UIScrollList>();
 		MenuElement row = MenuScenes.Element(games.gameObject, "Game", 0f, "", null, null, null);
 		MenuScenes.Text(row.gameObject, "Players", 0f, "");
+		Scenes.Set(row, "doDeepSearchForParentContainer", true);
 		Scenes.Set(lan, "_menuManager", manager);
 		Scenes.Set(lan, "_gameScrollList", games);
 		Scenes.Set(lan, "_buttonPrefab", row.gameObject);

@@ -267,9 +267,12 @@ public class UnityMultiplayerBackend : MultiplayerBackend
 
 	public void UnregisterChannel(UnityMultiplayerChannel channel)
 	{
+		// by the entry: the channel's NetworkView may be gone before it
 		foreach (Dictionary<int, UnityMultiplayerChannel> playerChannels in _channels)
-			if (playerChannels != null && playerChannels.ContainsValue(channel))
-				playerChannels.Remove((int)channel.networkView.stateSynchronization);
+			if (playerChannels != null)
+				foreach (KeyValuePair<int, UnityMultiplayerChannel> entry in new List<KeyValuePair<int, UnityMultiplayerChannel>>(playerChannels))
+					if (ReferenceEquals(entry.Value, channel))
+						playerChannels.Remove(entry.Key);
 	}
 
 	public override void Send(int targetPlayerMask, byte[] data, bool reliable)
