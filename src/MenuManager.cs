@@ -67,16 +67,11 @@ public class MenuManager : MonoBehaviour
 	}
 
 	// While the title screen is up, player 0's manager shows its title menu, one frame after it
-	// starts or the level loads, once every menu has dismissed itself in its Start; in a mission
-	// level the loading screen that brought it goes.
+	// starts or the level loads, once every menu has dismissed itself in its Start.
 	IEnumerator Start()
 	{
 		yield return null;
 		ShowTitleMenu();
-		if (GameController.hasInstance && isOpen && currentMenu == _loadingScreen)
-		{
-			Hide();
-		}
 	}
 
 	IEnumerator OnLevelWasLoaded(int level)
