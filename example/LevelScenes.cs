@@ -2,14 +2,16 @@
  * The level scenes: the Transition scene between levels, the campaign levels (a small complete
  * level: common objects, spawn points, entrance elevator and door, doors, an end switch with sirens
  * and locked doors, the exit, a breakable prop, trigger forwarders, the tutorial, music) and a
- * cutscene of two shots that ends in the title screen.
+ * cutscene of two shots (the first the intro that IntroLogoSetup picks) with a radio dialog and a
+ * skip button, that ends in the title screen. Each holds a copy of the menus, which gives way to
+ * the one already loaded.
  */
 using UnityEngine;
 
 public static class LevelScenes
 {
 	public const string Cutscene = "Cutscene";
-	static readonly string[] shots = { "Shot1", "Shot2" };
+	static readonly string[] shots = { "Intro", "Shot2" };
 
 	public static void Register()
 	{
@@ -17,7 +19,7 @@ public static class LevelScenes
 		foreach (string level in new[] { "Level1", "Level2", "Level3" })
 			Engine.RegisterScene(level, BuildLevel);
 		Engine.RegisterScene(Cutscene, BuildCutscene);
-		foreach (string shot in shots)
+		foreach (string shot in new[] { "Game Intro", "Game Intro_NO_CM", "Shot2" })
 			Engine.RegisterAsset("Cutscenes/" + shot, Engine.BuildAsset(() => new GameObject(shot, typeof(Cutscene))).GetComponent<Cutscene>());
 	}
 
@@ -48,6 +50,14 @@ public static class LevelScenes
 		return library;
 	}
 
+	// The menus with the game starter, as the title scene holds them.
+	static void AddMenus()
+	{
+		GameObject factory = new GameObject("MenuManagerFactory");
+		new GameObject("UIManager", typeof(UIManager)).transform.parent = factory.transform;
+		Scenes.Set(factory.AddComponent<MenuManagerFactory>(), "_menuManagerPrefab", Engine.BuildAsset(MenuScenes.BuildMenuManager).GetComponent<MenuManager>());
+	}
+
 	static GameObject Box(string name, Transform parent, Vector3 position, Vector3 size, bool trigger, string layer)
 	{
 		GameObject go = new GameObject(name);
@@ -76,6 +86,7 @@ public static class LevelScenes
 	static void BuildLevel()
 	{
 		SessionScenes.AddSession();
+		AddMenus();
 		Transform root = new GameObject("Level").transform;
 
 		// the common objects, carried from one level to the next
@@ -124,13 +135,22 @@ public static class LevelScenes
 		Box("LevelExit", root, new Vector3(0f, 1f, 60f), new Vector3(4f, 4f, 4f), true, "Default").AddComponent<LevelExit>();
 
 		// a breakable prop
-		GameObject crate = Box("Crate", root, new Vector3(5f, 0.5f, 10f), Vector3.one, false, "Prop");
-		Scenes.Set(crate.AddComponent<DestructableProp>(), "_explosionPrefabs", new GameObject[0]);
+		GameObject crate = Box("Crate", root, new Vector3(5f, 1f, 10f), new Vector3(2f, 2f, 2f), false, "Prop");
+		DestructableProp prop = crate.AddComponent<DestructableProp>();
+		Scenes.Set(prop, "_health", 25f);
+		Scenes.Set(prop, "_explosionTransform", crate.transform);
+		Scenes.Set(prop, "_explosionPrefabs", new[] { Engine.BuildAsset(() => new GameObject("CrateDebris")) });
+
+		// a generator humming through its own AudioSource, at the sound level
+		GameObject generator = new GameObject("Generator", typeof(AudioSource), typeof(ExternalSoundSource));
+		generator.transform.parent = root;
+		generator.audio.clip = Clip("Hum", 2f);
+		generator.audio.loop = true;
 
 		// the tutorial and the triggers that forward to it
 		GameObject tutorial = new GameObject("Tutorial", typeof(Tutorial));
 		tutorial.transform.parent = root;
-		foreach (var step in new[] { ("LookRoomReached", 12f), ("PowerNodeReached", 28f), ("ElevatorReached", 58f) })
+		foreach (var step in new[] { ("LookRoomReached", 12f), ("LookRoomExited", 16f), ("PowerNodeReached", 28f), ("ElevatorReached", 58f) })
 		{
 			SendMessageOnTrigger forward = Box(step.Item1 + "Trigger", root, new Vector3(0f, 1f, step.Item2), new Vector3(6f, 4f, 2f), true, "Default").AddComponent<SendMessageOnTrigger>();
 			forward.targetObject = tutorial;
@@ -142,7 +162,9 @@ public static class LevelScenes
 
 	static void BuildCutscene()
 	{
-		GameObject go = new GameObject("Cutscene", typeof(Camera), typeof(UIManager), typeof(SoundController), typeof(SoundManager));
+		SessionScenes.AddSession();
+		AddMenus();
+		GameObject go = new GameObject("Cutscene", typeof(Camera), typeof(SoundController), typeof(SoundManager));
 		CutsceneController cutscene = go.AddComponent<CutsceneController>();
 		CutsceneController.CutsceneShot[] list = new CutsceneController.CutsceneShot[shots.Length];
 		for (int i = 0; i < shots.Length; i++)
@@ -151,5 +173,13 @@ public static class LevelScenes
 		Scenes.Set(cutscene, "_camera", go.GetComponent<Camera>());
 		Scenes.Set(cutscene, "_cutsceneSoundLibrary", AddSounds(go));
 		Scenes.Set(cutscene, "_followingSceneIsTitle", true);
+		Scenes.Set(cutscene, "_dialogSystem", PlayerScenes.Dialog(go));
+		GameObject skip = new GameObject("Skip", typeof(UIButton), typeof(SpriteText));
+		skip.transform.parent = go.transform;
+		skip.GetComponent<SpriteText>().Text = "Skip";
+		skip.GetComponent<UIButton>().scriptWithMethodToInvoke = cutscene;
+		skip.GetComponent<UIButton>().methodToInvoke = "SkipCutscene";
+		Scenes.Set(cutscene, "_skipButton", skip.GetComponent<UIButton>());
+		go.AddComponent<IntroLogoSetup>();
 	}
 }

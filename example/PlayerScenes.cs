@@ -167,7 +167,7 @@ public static class PlayerScenes
 
 	// The radio dialog: its panel, a typed line in a scrolling list, the speakers' faces and the
 	// noise of the radio.
-	static NSDialogSystem Dialog(GameObject hud)
+	public static NSDialogSystem Dialog(GameObject hud)
 	{
 		GameObject panel = new GameObject("Dialog", typeof(UIPanel), typeof(NSDialogSystem), typeof(AudioSource));
 		panel.transform.parent = hud.transform;

@@ -1,9 +1,12 @@
 /*
  * The level jobs: a level starts (players spawned, music, entrance open), doors open on approach
  * and close after their time, locked doors buzz, the end switch raises the alarm and opens the
- * locked doors, the exit ends the level with the campaign saved, a restart puts objects back, the
- * cutscene plays its shots, and named sounds start, fade and stop.
+ * locked doors, the exit ends the level with the campaign saved (the free game then shows the title),
+ * a restart puts objects back, props break, the tutorial and its radio lines run, the cutscene plays
+ * its shots with dialog, loops and skip into the title, named and external sounds play and stop, and
+ * the cinematic player wears its colours.
  */
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -68,20 +71,6 @@ public class LevelJobsTests : EngineTest
 	}
 
 	[Fact]
-	public void TheExitEndsTheLevelAndSavesTheCampaignAtTheNextLevel()
-	{
-		StartLevel();
-		SaveGameManager.instance.SelectSlot(false, 0);
-
-		Player().transform.position = Object.FindObjectOfType<LevelExit>().transform.position;
-		Engine.Run(200);
-
-		Assert.Equal(GameController.State.Ending, GameController.instance.stateMachine.state);
-		Assert.False(GameObject.FindWithTag("Exit").GetComponent<Door>().isOpen);
-		Assert.Equal("Level2", Framework.SaveSystem.LoadGameData<SaveGame>(60).currentLevel);
-	}
-
-	[Fact]
 	public void ARestartPutsTheLevelBack()
 	{
 		StartLevel();
@@ -113,17 +102,174 @@ public class LevelJobsTests : EngineTest
 		Assert.DoesNotContain(Object.FindObjectsOfType<AudioSource>(), s => s.name.StartsWith("Music_") && s.isPlaying);
 	}
 
+	static bool Shows(string text)
+	{
+		return UIManager.VisibleTexts().Contains(text);
+	}
+
+	// Steps until the condition holds, at most max frames.
+	static bool RunUntil(System.Func<bool> condition, int max = 600)
+	{
+		for (int i = 0; i < max && !condition(); i++)
+			Engine.Step();
+		return condition();
+	}
+
+	static bool ShotShown(string name)
+	{
+		return Object.FindObjectsOfType<Cutscene>().Any(c => c.name.StartsWith(name) && c.gameObject.activeSelf);
+	}
+
+	// A speaker's face in the radio dialog on show.
+	static bool FaceShown(string character)
+	{
+		return Object.FindObjectOfType<NSDialogSystem>().transform.Find("Face " + character).gameObject.activeSelf;
+	}
+
+	static bool TitleShown()
+	{
+		return Application.loadedLevelName == MenuScenes.MainMenu && Shows("Single player") && !Shows("Loading...");
+	}
+
 	[Fact]
-	public void TheCutscenePlaysItsShotsInTurnWithTheirSoundLoops()
+	public void TheCutscenePlaysTheChosenIntroThenItsShotsWithSoundLoopsThenTheTitle()
 	{
 		Engine.Boot(LevelScenes.Cutscene);
 		Engine.Run(5);
-		Assert.Contains(Object.FindObjectsOfType<Cutscene>(), c => c.name.StartsWith("Shot1"));
+		// no publisher is set in this build
+		Assert.True(ShotShown("Game Intro_NO_CM"));
 		CutsceneController.instance.StartSoundLoop("Music_Game");
 		Assert.Contains(Object.FindObjectsOfType<AudioSource>(), s => s.name == "Music_Game_Start" && s.isPlaying);
 
 		Engine.Run(90);
-		Assert.Contains(Object.FindObjectsOfType<Cutscene>(), c => c.name.StartsWith("Shot2") && c.gameObject.activeSelf);
-		Assert.DoesNotContain(Object.FindObjectsOfType<Cutscene>(), c => c.name.StartsWith("Shot1"));
+		Assert.True(ShotShown("Shot2"));
+		Assert.DoesNotContain(Object.FindObjectsOfType<Cutscene>(), c => c.name.StartsWith("Game Intro"));
+		Assert.True(RunUntil(TitleShown));
+		Assert.DoesNotContain(Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying);
+	}
+
+	[Fact]
+	public void ACutsceneLineWaitsForAPressBeforeTheNextShotAndSkipEndsInTheTitle()
+	{
+		Engine.Boot(LevelScenes.Cutscene);
+		CutsceneController.instance._cutsceneShots[0].waitForContinue = true;
+		Engine.Run(5);
+		CutsceneController.instance.ShowDialog("DLG_BOSS_AGENT");
+		Assert.True(RunUntil(() => Shows(Language.Get("DLG_BOSS_AGENT"))));
+		Engine.Run(300);
+		Assert.True(ShotShown("Game Intro"));
+		Assert.True(FaceShown("Agent"));
+
+		Engine.SetMouseButton(0, true);
+		Engine.Step();
+		Engine.SetMouseButton(0, false);
+		Assert.True(RunUntil(() => ShotShown("Shot2"), 60));
+
+		Assert.True(UIManager.ClickButton("Skip"));
+		Engine.Run(10);
+		Assert.Null(GameObject.Find("Skip"));
+		Assert.True(RunUntil(TitleShown, 120));
+	}
+
+	[Fact]
+	public void TheTutorialSpeaksAndShowsEachStepFromMoveToEscape()
+	{
+		Engine.Boot("Level1");
+		Assert.True(RunUntil(() => Shows(Language.Get("DLG_TRANSMISSION"))));
+		Assert.True(FaceShown("Noise"));
+		Assert.True(RunUntil(() => Shows(Language.Get("DLG_TUT_TOUCH_MOVE"))));
+		Assert.True(FaceShown("Agent"));
+		Assert.False(FaceShown("Noise"));
+		// the line stays three seconds after it is typed, then the box goes and the instruction shows
+		Assert.True(RunUntil(() => Shows(Language.Get("TUT_TOUCH_MOVE"))));
+		Assert.False(Player().GetComponent<Player>().playerHUD.dialogSystem.isOpen);
+
+		string[] steps = { "LookRoomReached", "TUT_TOUCH_LOOK", "LookRoomExited", "TUT_FINDNODE", "PowerNodeReached", "TUT_SHOOTNODE", "EndSwitch", "TUT_ESCAPE" };
+		for (int i = 0; i < steps.Length; i += 2)
+		{
+			GameObject place = GameObject.Find(steps[i] == "EndSwitch" ? steps[i] : steps[i] + "Trigger");
+			Player().transform.position = place.transform.position - Vector3.up;
+			Assert.True(RunUntil(() => Shows(Language.Get(steps[i + 1]))), steps[i + 1]);
+		}
+		Player().transform.position = GameObject.Find("ElevatorReachedTrigger").transform.position - Vector3.up;
+		Engine.Run(2);
+		Assert.False(Shows(Language.Get("TUT_ESCAPE")));
+	}
+
+	[Fact]
+	public void FinishingTheFreeLevelSavesTheNextAndShowsTheTitleMenus()
+	{
+		Engine.Boot(MenuScenes.MainMenu);
+		Engine.Run(10);
+		MenuManagerFactory.instance.GetMenuManager().gameStarter.StartNewSinglePlayerGame(0, GameSession.Difficulty.Medium);
+		// the level takes down the loading screen as it starts
+		Assert.True(RunUntil(() => GameController.hasInstance && GameController.instance.stateMachine.state == GameController.State.Playing));
+		Engine.Run(2);
+		Assert.False(Shows("Loading..."));
+
+		Player().transform.position = Object.FindObjectOfType<LevelExit>().transform.position;
+		Engine.Run(10);
+		Assert.Equal(GameController.State.Ending, GameController.instance.stateMachine.state);
+		Assert.False(GameObject.FindWithTag("Exit").GetComponent<Door>().isOpen);
+		Assert.True(RunUntil(TitleShown, 400));
+
+		Assert.Equal("Level2", SaveGameManager.instance.currentSave.currentLevel);
+	}
+
+	[Fact]
+	public void ShotPropsBreakIntoDebrisAndARestartBringsThemBack()
+	{
+		StartLevel();
+		GameObject crate = GameObject.Find("Crate");
+		Player().transform.position = new Vector3(5f, 0f, 6f);
+		Player().transform.rotation = Quaternion.identity;
+		Engine.SetJoystickNames("Pad 1");
+		Engine.SetKey(JoystickGamepadBackend.GetKeyCode(Gamepad.Button.RightTrigger, 0), true);
+		Assert.True(RunUntil(() => !crate.activeSelf, 90));
+		Engine.SetKey(JoystickGamepadBackend.GetKeyCode(Gamepad.Button.RightTrigger, 0), false);
+		Assert.NotNull(GameObject.Find("CrateDebris(Clone)"));
+
+		GameController.instance.RestartLevel();
+		Engine.Run(2);
+		Assert.True(crate.activeSelf);
+		Assert.Null(GameObject.Find("CrateDebris(Clone)"));
+	}
+
+	[Fact]
+	public void ExternalSourcesPlayAtTheSoundLevelAndStopWithAllSounds()
+	{
+		StartLevel();
+		AudioSource hum = GameObject.Find("Generator").audio;
+		Assert.True(hum.isPlaying);
+
+		SoundManager.instance.SoundLevel = 0.5f;
+		Assert.Equal(0.5f, hum.volume);
+		SoundManager.instance.StopAllSounds(stopLoops: true);
+		Assert.False(hum.isPlaying);
+	}
+
+	[Fact]
+	public void TheCinematicPlayerWearsItsColoursAndHoldsOneWeapon()
+	{
+		CinematicPlayer cinematic = null;
+		GameObject[] weapons = { new GameObject("Blaster"), new GameObject("Rifle") };
+		Engine.RegisterScene("Test", () =>
+		{
+			GameObject body = new GameObject("CinematicPlayer", typeof(Animation), typeof(MeshRenderer));
+			body.renderer.sharedMaterial = new Material(Shader.Find("Player"));
+			cinematic = body.AddComponent<CinematicPlayer>();
+			Scenes.Set(cinematic, "_playerAnim", body.animation);
+			Scenes.Set(cinematic, "_characterMesh", body.renderer);
+			Scenes.Set(cinematic, "_weapons", weapons);
+		});
+		Engine.Boot("Test");
+		Engine.Step();
+		Assert.Equal(LevelMetadata.instance.defaultPlayer1Colours.primaryColour, cinematic.renderer.material.GetColor("_Color"));
+
+		cinematic.SetWeapon(1);
+		Assert.False(weapons[0].activeSelf);
+		Assert.True(weapons[1].activeSelf);
+		cinematic.SetWeapon(2);
+		Assert.True(weapons[1].activeSelf);
 	}
 }
