@@ -22,6 +22,7 @@ public static class MenuScenes
 	{
 		SessionScenes.AddSession();
 		MultiplayerScenes.AddMultiplayer();
+		StoreScenes.AddStore();
 		GameObject factory = new GameObject("MenuManagerFactory");
 		GameObject session = Child(factory, "Session", 0f);
 		session.AddComponent<SaveGameManager>();
@@ -162,10 +163,13 @@ public static class MenuScenes
 		Scenes.Set(dialog, "_dialogText", dialogMenu.transform.Find("Dialog text").GetComponent<SpriteText>());
 		dialogMenu.transform.Find("Dialog text").GetComponent<SpriteText>().localized = true;
 
-		// No store is registered on this machine: the offer stands, the purchase is unavailable.
+		// The offer through the store (none is registered on this machine: the purchase is unavailable);
+		// Back is chosen first, so a player buys only by stepping up to Buy.
+		BuyNowController buyNowController = buyNow.gameObject.AddComponent<BuyNowController>();
 		Text(buyNow.gameObject, "Offer", 3f, "Get the full game to play every level.");
-		Text(buyNow.gameObject, "Store", 2f, "The store is not available.");
-		Element(buyNow.gameObject, "Buy-now back", 0f, "Back", buyNow, "PerformBackAction", null);
+		Scenes.Set(buyNowController, "_storeText", Text(buyNow.gameObject, "Store", 2f, ""));
+		Element(buyNow.gameObject, "Buy", 1f, "Buy", buyNowController, "BuyPressed", null);
+		Scenes.Set(buyNow, "_defaultSelectedElement", Element(buyNow.gameObject, "Buy-now back", 0f, "Back", buyNow, "PerformBackAction", null));
 
 		Scenes.Set(manager, "_selector", selector);
 		Scenes.Set(manager, "_heading", heading);

@@ -23,4 +23,19 @@ public static class StoreScenes
 		new GameObject("PurchaseDatabase", typeof(PurchaseDatabase));
 		new GameObject("LeaderboardManager", typeof(LeaderboardManager));
 	}
+
+	// The deathmatch scoreboard: names, kills and deaths in three text columns (needs the level's
+	// ScoreController; it hides itself until shown).
+	public static ScoreTable AddScoreTable(Transform parent)
+	{
+		ScoreTable table = new GameObject("ScoreTable").AddComponent<ScoreTable>();
+		table.transform.parent = parent;
+		foreach (string column in new[] { "_playerNames", "_playerKills", "_playerDeaths" })
+		{
+			SpriteText text = new GameObject(column, typeof(SpriteText)).GetComponent<SpriteText>();
+			text.transform.parent = table.transform;
+			Scenes.Set(table, column, text);
+		}
+		return table;
+	}
 }

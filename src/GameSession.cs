@@ -39,11 +39,17 @@ public class GameSession : SingletonBehaviour<GameSession>
 		get { return false; }
 	}
 
-	// The full game is owned only when a purchase system says so. No store stands in on this
-	// machine (PurchaseSystem does not build without one), so the full game is locked.
+	// The full game is owned when the registered store lists it among the products it restores. No
+	// store is registered on this machine, so the full game stays locked.
 	public static bool isGameUnlocked
 	{
-		get { return false; }
+		get
+		{
+			bool owned = false;
+			if (PurchaseSystem.hasInstance)
+				PurchaseSystem.instance.RestoreTransactions((ok, products) => owned = ok && products.Exists(p => p.id == PurchaseDatabase.fullGameProduct));
+			return owned;
+		}
 	}
 
 	public static LevelMetadata.DifficultyMultipliers CurrentDifficultyMultipliers

@@ -40,37 +40,67 @@ public class StoreJobsTests : EngineTest
 		return store;
 	}
 
+	static void Tap(params KeyCode[] keys)
+	{
+		foreach (KeyCode key in keys)
+		{
+			Engine.SetKey(key, true);
+			Engine.Step();
+			Engine.SetKey(key, false);
+			Engine.Run(10);
+		}
+	}
+
+	// The main menu with a single-player save in the second slot, in a full-version level.
+	static void BootWithLockedSaves()
+	{
+		SaveGame.PlayerSave player = new SaveGame.PlayerSave { playerHealth = 50f, inventoryDetails = new SaveGame.InventorySave[4] };
+		Framework.SaveSystem.SaveGameData(61, new SaveGame { currentLevel = "Level2", difficulty = GameSession.Difficulty.Hard, players = new[] { player, null } });
+		Engine.Boot(MenuScenes.MainMenu);
+		Engine.Run(10);
+	}
+
+	static string Current { get { return MenuManagerFactory.instance.GetMenuManager(0).currentMenu.name; } }
+
 	[Fact]
 	public void BuyingTheFullGameAnswersUnpaidHereAndTheGateHolds()
 	{
-		StoreScenes.AddStore();
-		Engine.Run(3);
-
+		BootWithLockedSaves();
 		Assert.True(PurchaseDatabase.hasInstance);
 		Assert.False(PurchaseSystem.hasInstance);
+		Tap(KeyCode.Return, KeyCode.DownArrow, KeyCode.Return, KeyCode.DownArrow, KeyCode.Return);
+		Assert.Equal("Buy-now screen", Current);
+		Tap(KeyCode.UpArrow, KeyCode.Return);
+		Engine.Run(40);
+		Assert.Contains("The store is not available.", UIManager.VisibleTexts());
 		Assert.False(GameSession.isGameUnlocked);
+		Assert.Equal("MainMenu", Application.loadedLevelName);
 	}
 
 	[Fact]
-	public void RestoreListsWhatTheStoreOwnsAcrossARestart()
+	public void APaidStoreSellsTheFullGameAndRestoresItAfterARestart()
 	{
-		StoreScenes.AddStore();
+		BootWithLockedSaves();
 		EditorStore store = OpenEditorStore();
 		List<string> restored = new List<string>();
 		store.RestoreTransactions((ok, owned) => owned.ForEach(p => restored.Add(p.id)));
 		Assert.Empty(restored);
-
-		PurchaseResponse? answer = null;
-		store.PurchaseProduct(PurchaseDatabase.fullGameProduct, 1, (id, r) => answer = r);
+		Tap(KeyCode.Return, KeyCode.DownArrow, KeyCode.Return, KeyCode.DownArrow, KeyCode.Return);
+		Assert.Contains("The full game: every episode: $2.99", UIManager.VisibleTexts());
+		Tap(KeyCode.UpArrow, KeyCode.Return);
 		Engine.Run(40);
-		Assert.Equal(PurchaseResponse.Successful, answer);
+		Assert.Contains("The full game is unlocked.", UIManager.VisibleTexts());
+		Assert.True(GameSession.isGameUnlocked);
 
 		ForgetStore();
-		Engine.Reset();
-		StoreScenes.AddStore();
+		BootWithLockedSaves();
+		Assert.False(GameSession.isGameUnlocked);
 		store = OpenEditorStore();
 		store.RestoreTransactions((ok, owned) => owned.ForEach(p => restored.Add(p.id)));
 		Assert.Equal(new[] { PurchaseDatabase.fullGameProduct }, restored);
+		Tap(KeyCode.Return, KeyCode.DownArrow, KeyCode.Return, KeyCode.DownArrow, KeyCode.Return);
+		Engine.Run(90);
+		Assert.Equal("Level2", Application.loadedLevelName);
 	}
 
 	[Fact]
@@ -94,21 +124,13 @@ public class StoreJobsTests : EngineTest
 		}
 	}
 
-	// The deathmatch scoreboard as the HUD holds it: three text columns under the table.
+	// The deathmatch scoreboard as the example builds it, beside the level's scores.
 	static ScoreTable BuildScoreTable(out SpriteText names, out SpriteText kills)
 	{
 		new GameObject("ScoreController", typeof(ScoreController));
-		ScoreTable table = new GameObject("ScoreTable").AddComponent<ScoreTable>();
-		SpriteText[] columns = new SpriteText[3];
-		string[] fields = { "_playerNames", "_playerKills", "_playerDeaths" };
-		for (int i = 0; i < 3; i++)
-		{
-			columns[i] = new GameObject(fields[i], typeof(SpriteText)).GetComponent<SpriteText>();
-			columns[i].transform.parent = table.transform;
-			Scenes.Set(table, fields[i], columns[i]);
-		}
-		names = columns[0];
-		kills = columns[1];
+		ScoreTable table = StoreScenes.AddScoreTable(null);
+		names = table.transform.Find("_playerNames").GetComponent<SpriteText>();
+		kills = table.transform.Find("_playerKills").GetComponent<SpriteText>();
 		Engine.Step();
 		return table;
 	}
