@@ -1,9 +1,10 @@
 /*
- * The MainMenu scene, as its scene file would hold it: the title backdrop, the game session, the
- * kit's UI manager and a MenuManagerFactory that lasts across levels, with the saves, quality, sound
- * and music objects in it and the menu manager prefab it makes one copy of for each local player. The prefab holds the camera, selector,
- * heading, the front-end menus (main, single player, split-screen, network, save slots, difficulty,
- * settings, pause), the dialog, loading and buy-now screens, their controllers and the GameStarter.
+ * The MainMenu scene, as its scene file would hold it: the title backdrop, the game session (with
+ * the saves and quality), the kit's UI manager and a MenuManagerFactory that lasts across levels,
+ * with the sound and music objects in it and the menu manager prefab it makes one copy of for each
+ * local player. The prefab holds the camera, selector, heading, the front-end menus (main, single
+ * player, level select, split-screen, network, save slots, difficulty, settings, pause), the dialog,
+ * loading and buy-now screens, their controllers and the GameStarter.
  */
 using System;
 using System.Linq;
@@ -25,9 +26,6 @@ public static class MenuScenes
 		StoreScenes.AddStore();
 		GameObject factory = new GameObject("MenuManagerFactory");
 		GameObject session = Child(factory, "Session", 0f);
-		session.AddComponent<SaveGameManager>();
-		Scenes.Set(session.AddComponent<QualityController>(), "_customSettings", new[] { 100f, 150f, 200f, 300f }
-			.Select(d => new QualityController.CustomSettings { drawDistance = d, enableFog = d > 100f }).ToArray());
 		session.AddComponent<SoundManager>();
 		session.AddComponent<MusicManager>();
 		Child(factory, "UIManager", 0f).AddComponent<UIManager>();
@@ -69,6 +67,7 @@ public static class MenuScenes
 		GameObject menus = Child(root, "Menus", 0f);
 		Menu main = NewMenu(menus, "Main menu", "");
 		Menu single = NewMenu(menus, "Single player menu", null);
+		Menu levels = NewMenu(menus, "Level select menu", null);
 		Menu split = NewMenu(menus, "Split-screen menu", null);
 		Menu network = NewMenu(menus, "Network menu", null);
 		Menu slots = NewMenu(menus, "Slot menu", null);
@@ -90,6 +89,10 @@ public static class MenuScenes
 
 		MenuElement newGame = Element(single.gameObject, "New game", 1f, "New game", null, null, slots);
 		MenuElement load = Element(single.gameObject, "Load game", 0f, "Load game", null, null, slots);
+		Element(single.gameObject, "Level select", -1f, "Level select", null, null, levels);
+		LevelSelectController levelSelect = levels.gameObject.AddComponent<LevelSelectController>();
+		Scenes.Set(levelSelect, "_levelSelectMenu", levels);
+		Element(levels.gameObject, "Level 1", 0f, "Level 1", levelSelect, "OnLevelSelected", null);
 
 		MenuElement players = Value(split.gameObject, "Players", 3f, 2, 4, false, 0f, "2", "3", "4");
 		Element(split.gameObject, "Split-screen new game", 2f, "New game", null, null, slots);
@@ -181,6 +184,7 @@ public static class MenuScenes
 		Scenes.Set(manager, "_buyNowScreen", buyNow);
 		Scenes.Set(manager, "_blur", Child(root, "Blur", 0f));
 		Scenes.Set(manager, "_blackFade", black.GetComponent<PackedSprite>());
+		MultiplayerScenes.AddMenus(root, manager, network);
 		return root;
 	}
 
@@ -221,7 +225,7 @@ public static class MenuScenes
 		}
 	}
 
-	static GameObject Child(GameObject parent, string name, float y)
+	public static GameObject Child(GameObject parent, string name, float y)
 	{
 		GameObject go = new GameObject(name);
 		go.transform.parent = parent.transform;
@@ -229,7 +233,7 @@ public static class MenuScenes
 		return go;
 	}
 
-	static SpriteText Text(GameObject parent, string name, float y, string text)
+	public static SpriteText Text(GameObject parent, string name, float y, string text)
 	{
 		SpriteText spriteText = Child(parent, name, y).AddComponent<SpriteText>();
 		spriteText.Text = text;
@@ -238,7 +242,7 @@ public static class MenuScenes
 
 	// A menu with its panel's short bring-in and dismissal; a null heading takes the name of the
 	// element that opened it.
-	static Menu NewMenu(GameObject parent, string name, string heading)
+	public static Menu NewMenu(GameObject parent, string name, string heading)
 	{
 		GameObject go = Child(parent, name, 0f);
 		UIPanel panel = go.AddComponent<UIPanel>();
@@ -251,7 +255,7 @@ public static class MenuScenes
 	}
 
 	// An item with its label and button: it calls method on target and/or opens linked.
-	static MenuElement Element(GameObject parent, string name, float y, string label, MonoBehaviour target, string method, Menu linked = null)
+	public static MenuElement Element(GameObject parent, string name, float y, string label, MonoBehaviour target, string method, Menu linked = null)
 	{
 		GameObject go = Child(parent, name, y);
 		if (label != null)
