@@ -1,9 +1,8 @@
 /*
  * Runs a level: the level state machine (Starting while the players ride in, Playing once the
  * entrance is open, Ending on the way out), the players' spawn points, the end of the level into
- * the next one, and a restart that puts the level's objects back. A starting level takes down the
- * menus (the loading screen). It sits in the level's common object, which lives on from one level
- * to the next.
+ * the next one, and a restart that puts the level's objects back. It sits in the level's common
+ * object, which lives on from one level to the next.
  */
 using System;
 using System.Collections;
@@ -37,8 +36,6 @@ public class GameController : SingletonBehaviour<GameController>
 		_levelStarted = true;
 		stateMachine.state = State.Starting;
 		yield return null;
-		if (MenuManagerFactory.hasInstance)
-			MenuManagerFactory.instance.ForEachMenuManager(manager => manager.Hide());
 		LevelManager.instance.Reset();
 		if (PlayerManager.instance.GetLocalPlayer(0) == null)
 			PlayerManager.instance.SpawnLocalPlayers();
