@@ -54,33 +54,30 @@ public class EnemyJobsTests : EngineTest
 		Assert.Equal(1f, anim["idle"].weight);
 	}
 
-	// A room with the session, the player manager, a baked node map and these enemies; the first local
-	// player's body stands at playerAt.
+	// A room holding a level's objects (as the example's levels have them), a baked node map and these
+	// enemies; the player's prefab spawns through PlayerManager at the spawn point playerAt.
 	static Player Arena(Vector3 playerAt, System.Action<Transform> enemies)
 	{
 		Engine.RegisterScene("Arena", () =>
 		{
 			SessionScenes.AddSession();
+			new GameObject("SaveGames", typeof(SaveGameManager));
 			Transform room = EnemyScenes.Room("Room", 6, 5);
+			room.gameObject.AddComponent<GameController>();
+			room.gameObject.AddComponent<LevelManager>();
+			room.gameObject.AddComponent<MusicManager>();
+			room.gameObject.AddComponent<MultiAudioManager>();
+			GameObject spawn = new GameObject("SpawnPoint");
+			spawn.tag = "SpawnPoint";
+			spawn.transform.position = playerAt;
+			spawn.transform.rotation = Quaternion.LookRotation(Vector3.right);
+			PlayerScenes.AddPlayerObjects(room, new GameObject("Main Camera", typeof(Camera)).camera);
 			EnemyScenes.BakeNodeMap(room);
-			new GameObject("Players", typeof(PlayerManager), typeof(ScoreController), typeof(LevelManager));
 			enemies(room);
 		});
 		Engine.Boot("Arena");
-		Engine.Run(1);
-		GameObject body = new GameObject("Player", typeof(CapsuleCollider), typeof(ActorHealth), typeof(Player));
-		body.layer = LayerPresets.Player;
-		body.GetComponent<CapsuleCollider>().center = Vector3.up;
-		body.transform.position = playerAt;
-		Transform eye = new GameObject("Eye").transform;
-		eye.parent = body.transform;
-		eye.localPosition = Vector3.up * 1.6f;
-		Player player = body.GetComponent<Player>();
-		Scenes.Set(player, "_eyePosition", eye);
-		PlayerInfo info = PlayerManager.instance.GetLocalPlayerInfo(0);
-		info.playerObject = body;
-		typeof(Player).GetProperty("playerInfo").SetValue(player, info);
-		return player;
+		Engine.Run(5);
+		return PlayerManager.instance.GetLocalPlayer(0);
 	}
 
 	[Fact]
