@@ -167,10 +167,15 @@ public static class EnemyScenes
 		Bounds bounds = new Bounds(levelRoot.position, Vector3.zero);
 		foreach (Collider c in levelRoot.GetComponentsInChildren<Collider>())
 			bounds.Encapsulate(c.bounds);
-		GameObject go = new GameObject("AINodeMap");
-		go.SetActive(false);
-		go.transform.parent = levelRoot;
-		AINodeMap map = go.AddComponent<AINodeMap>();
+		// a level whose common objects hold the map has it baked in place
+		AINodeMap map = (AINodeMap)Object.FindObjectOfType(typeof(AINodeMap));
+		GameObject go = map != null ? map.gameObject : new GameObject("AINodeMap");
+		go.SetActive(map != null);
+		if (map == null)
+		{
+			go.transform.parent = levelRoot;
+			map = go.AddComponent<AINodeMap>();
+		}
 		Scenes.Set(map, "_width", Mathf.RoundToInt(bounds.max.x / 3f) + 1);
 		Scenes.Set(map, "_length", Mathf.RoundToInt(bounds.max.z / 3f) + 1);
 		map.Bake();

@@ -137,7 +137,15 @@ public static class LevelScenes
 			forward.message = step.Item1;
 		}
 
-		// Enemies: the lead adds EnemyScenes.AddEnemies(root) here.
+		// Enemies: walls round the level with a ceiling (the node map's bake needs them), an inner wall
+		// that hides a hall of enemies east of the corridor until its far end, and the enemies
+		EnemyScenes.Box(root, "WallW", new Vector3(-3f, 3f, 30f), new Vector3(1f, 6f, 68f));
+		EnemyScenes.Box(root, "WallE", new Vector3(15f, 3f, 30f), new Vector3(1f, 6f, 68f));
+		EnemyScenes.Box(root, "WallS", new Vector3(6f, 3f, -3f), new Vector3(19f, 6f, 1f));
+		EnemyScenes.Box(root, "WallN", new Vector3(6f, 3f, 63f), new Vector3(19f, 6f, 1f));
+		EnemyScenes.Box(root, "Ceiling", new Vector3(6f, 6.5f, 30f), new Vector3(19f, 1f, 68f));
+		EnemyScenes.Box(root, "InnerWall", new Vector3(4.5f, 3f, 21.5f), new Vector3(0.5f, 6f, 49f));
+		EnemyScenes.AddEnemies(root);
 	}
 
 	static void BuildCutscene()

@@ -145,4 +145,17 @@ public class EnemyJobsTests : EngineTest
 		Assert.Same(map.GetNode(1, 1), next);
 		Assert.Same(map.GetNode(3, 3), path.GetBestVisibleTargetNode(corner));
 	}
+
+	[Fact]
+	public void TheFirstLevelHoldsEnemiesOnItsBakedNodeMap()
+	{
+		Engine.Boot("Level1");
+		Engine.Run(120);
+		Assert.True(AINodeMap.instance._nodes.Count > 30);
+		Assert.NotNull(LevelManager.instance.pathToLevelEntrance);
+		Assert.NotNull(Object.FindObjectOfType(typeof(EnemySpawner)));
+		Assert.NotNull(Object.FindObjectOfType(typeof(Turret)));
+		Assert.NotNull(Object.FindObjectOfType(typeof(CrawlerAnimation)));
+		Assert.NotNull(Object.FindObjectOfType(typeof(HoverAnimation)));
+	}
 }
