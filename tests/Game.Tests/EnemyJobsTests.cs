@@ -158,4 +158,16 @@ public class EnemyJobsTests : EngineTest
 		Assert.NotNull(Object.FindObjectOfType(typeof(CrawlerAnimation)));
 		Assert.NotNull(Object.FindObjectOfType(typeof(HoverAnimation)));
 	}
+
+	[Fact]
+	public void ASpawnPointWakesOnSightAndSpawnsItsEnemiesTowardThePlayer()
+	{
+		EnemySpawner spawner = null;
+		Player player = Arena(new Vector3(0f, 0f, 12f), room => spawner = EnemyScenes.Spawner(room, new Vector3(15f, 0f, 12f), EnemyScenes.gruntPrefab, 2).GetComponent<EnemySpawner>());
+		Engine.Run(150);
+		EnemyAI[] spawned = System.Array.FindAll((EnemyAI[])Object.FindObjectsOfType(typeof(EnemyAI)), e => e.GetComponent<Enemy>().spawnedFrom == spawner);
+		Assert.Equal(2, spawned.Length);
+		Assert.Equal(0, spawner.numToSpawn);
+		Assert.All(spawned, e => Assert.Same(player, e.currentTarget));
+	}
 }
