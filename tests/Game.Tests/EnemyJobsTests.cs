@@ -54,33 +54,30 @@ public class EnemyJobsTests : EngineTest
 		Assert.Equal(1f, anim["idle"].weight);
 	}
 
-	// A room with the session, the player manager, a baked node map and these enemies; the first local
-	// player's body stands at playerAt.
+	// A room holding a level's objects (as the example's levels have them), a baked node map and these
+	// enemies; the player's prefab spawns through PlayerManager at the spawn point playerAt.
 	static Player Arena(Vector3 playerAt, System.Action<Transform> enemies)
 	{
 		Engine.RegisterScene("Arena", () =>
 		{
 			SessionScenes.AddSession();
+			new GameObject("SaveGames", typeof(SaveGameManager));
 			Transform room = EnemyScenes.Room("Room", 6, 5);
+			room.gameObject.AddComponent<GameController>();
+			room.gameObject.AddComponent<LevelManager>();
+			room.gameObject.AddComponent<MusicManager>();
+			room.gameObject.AddComponent<MultiAudioManager>();
+			GameObject spawn = new GameObject("SpawnPoint");
+			spawn.tag = "SpawnPoint";
+			spawn.transform.position = playerAt;
+			spawn.transform.rotation = Quaternion.LookRotation(Vector3.right);
+			PlayerScenes.AddPlayerObjects(room, new GameObject("Main Camera", typeof(Camera)).camera);
 			EnemyScenes.BakeNodeMap(room);
-			new GameObject("Players", typeof(PlayerManager), typeof(ScoreController), typeof(LevelManager));
 			enemies(room);
 		});
 		Engine.Boot("Arena");
-		Engine.Run(1);
-		GameObject body = new GameObject("Player", typeof(CapsuleCollider), typeof(ActorHealth), typeof(Player));
-		body.layer = LayerPresets.Player;
-		body.GetComponent<CapsuleCollider>().center = Vector3.up;
-		body.transform.position = playerAt;
-		Transform eye = new GameObject("Eye").transform;
-		eye.parent = body.transform;
-		eye.localPosition = Vector3.up * 1.6f;
-		Player player = body.GetComponent<Player>();
-		Scenes.Set(player, "_eyePosition", eye);
-		PlayerInfo info = PlayerManager.instance.GetLocalPlayerInfo(0);
-		info.playerObject = body;
-		typeof(Player).GetProperty("playerInfo").SetValue(player, info);
-		return player;
+		Engine.Run(5);
+		return PlayerManager.instance.GetLocalPlayer(0);
 	}
 
 	[Fact]
@@ -147,5 +144,30 @@ public class EnemyJobsTests : EngineTest
 		AINode next = path.GetNextNode(corner);
 		Assert.Same(map.GetNode(1, 1), next);
 		Assert.Same(map.GetNode(3, 3), path.GetBestVisibleTargetNode(corner));
+	}
+
+	[Fact]
+	public void TheFirstLevelHoldsEnemiesOnItsBakedNodeMap()
+	{
+		Engine.Boot("Level1");
+		Engine.Run(120);
+		Assert.True(AINodeMap.instance._nodes.Count > 30);
+		Assert.NotNull(LevelManager.instance.pathToLevelEntrance);
+		Assert.NotNull(Object.FindObjectOfType(typeof(EnemySpawner)));
+		Assert.NotNull(Object.FindObjectOfType(typeof(Turret)));
+		Assert.NotNull(Object.FindObjectOfType(typeof(CrawlerAnimation)));
+		Assert.NotNull(Object.FindObjectOfType(typeof(HoverAnimation)));
+	}
+
+	[Fact]
+	public void ASpawnPointWakesOnSightAndSpawnsItsEnemiesTowardThePlayer()
+	{
+		EnemySpawner spawner = null;
+		Player player = Arena(new Vector3(0f, 0f, 12f), room => spawner = EnemyScenes.Spawner(room, new Vector3(15f, 0f, 12f), EnemyScenes.gruntPrefab, 2).GetComponent<EnemySpawner>());
+		Engine.Run(150);
+		EnemyAI[] spawned = System.Array.FindAll((EnemyAI[])Object.FindObjectsOfType(typeof(EnemyAI)), e => e.GetComponent<Enemy>().spawnedFrom == spawner);
+		Assert.Equal(2, spawned.Length);
+		Assert.Equal(0, spawner.numToSpawn);
+		Assert.All(spawned, e => Assert.Same(player, e.currentTarget));
 	}
 }
