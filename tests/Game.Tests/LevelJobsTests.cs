@@ -272,4 +272,38 @@ public class LevelJobsTests : EngineTest
 		cinematic.SetWeapon(2);
 		Assert.True(weapons[1].activeSelf);
 	}
+
+	[Fact]
+	public void DeathmatchSpawnsAwayFromPlayersAndRecentSpawnsAndCampaignsUseTheFirst()
+	{
+		Engine.Boot(MultiplayerScenes.Deathmatch);
+		GameSession.instance.gameMode = GameSession.GameMode.Deathmatch;
+		Engine.Run(5);
+		Vector3 me = Player().transform.position;
+		Transform mine = LevelManager.instance.GetSpawnPosition(PlayerManager.instance.GetLocalPlayerInfo(0));
+		Transform other = null;
+		GameController.instance.RequestSpawnPoint(new PlayerInfo { localPlayerIndex = 1 }, (p, r) => other = LevelManager.instance.spawnPoints.Find(s => s.transform.position == p).transform);
+		Assert.True(Vector3.Distance(mine.position, me) > 5f);
+		Assert.True(Vector3.Distance(other.position, me) > 5f);
+		Assert.NotSame(mine, other);
+
+		GameSession.instance.gameMode = GameSession.GameMode.SinglePlayer;
+		Assert.Same(LevelManager.instance.spawnPoints[0].transform, LevelManager.instance.GetSpawnPosition(PlayerManager.instance.GetLocalPlayerInfo(0)));
+	}
+
+	[Fact]
+	public void TheWayLeadsToTheEndSwitchThenAfterTheAlarmToTheExit()
+	{
+		Engine.Boot("PlayerCourse");
+		Engine.Step();
+		Assert.Null(LevelManager.instance.GetCurrentPath());
+		GameObject exit = new GameObject("LevelExit", typeof(LevelExit));
+		exit.transform.position = new Vector3(3f, 0f, 9f);
+		Engine.Run(10);
+		AINodePath toSwitch = LevelManager.instance.GetCurrentPath();
+		Assert.NotNull(toSwitch);
+		LevelManager.instance.TriggerAlarm();
+		Assert.NotNull(LevelManager.instance.GetCurrentPath());
+		Assert.NotSame(toSwitch, LevelManager.instance.GetCurrentPath());
+	}
 }
