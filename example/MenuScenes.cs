@@ -23,7 +23,6 @@ public static class MenuScenes
 	{
 		SessionScenes.AddSession();
 		MultiplayerScenes.AddMultiplayer();
-		StoreScenes.AddStore();
 		GameObject factory = new GameObject("MenuManagerFactory");
 		GameObject session = Child(factory, "Session", 0f);
 		session.AddComponent<SoundManager>();

@@ -17,13 +17,6 @@ public static class StoreScenes
 		Scenes.Set(new GameObject("DebugMenu").AddComponent<DebugMenu>(), "_sceneNames", new[] { "MainMenu" });
 	}
 
-	// The product database (which offers its platform's store) and the leaderboard keeper.
-	public static void AddStore()
-	{
-		new GameObject("PurchaseDatabase", typeof(PurchaseDatabase));
-		new GameObject("LeaderboardManager", typeof(LeaderboardManager));
-	}
-
 	// The deathmatch scoreboard: names, kills and deaths in three text columns (needs the level's
 	// ScoreController; it hides itself until shown).
 	public static ScoreTable AddScoreTable(Transform parent)

@@ -104,6 +104,24 @@ public class StoreJobsTests : EngineTest
 	}
 
 	[Fact]
+	public void WithTheFullGameOwnedTheExitLeadsIntoTheNextLevel()
+	{
+		Engine.Boot(MenuScenes.MainMenu);
+		Engine.Run(10);
+		OpenEditorStore().PurchaseProduct(PurchaseDatabase.fullGameProduct, 1, (id, response) => { });
+		Engine.Run(40);
+		Assert.True(GameSession.isGameUnlocked);
+		MenuManagerFactory.instance.GetMenuManager().gameStarter.StartNewSinglePlayerGame(0, GameSession.Difficulty.Medium);
+		for (int i = 0; i < 600 && !(GameController.hasInstance && GameController.instance.stateMachine.state == GameController.State.Playing); i++)
+			Engine.Step();
+		PlayerManager.instance.GetPlayerObjects()[0].transform.position = UnityEngine.Object.FindObjectOfType<LevelExit>().transform.position;
+		for (int i = 0; i < 600 && Application.loadedLevelName != "Level2"; i++)
+			Engine.Step();
+		Assert.Equal("Level2", Application.loadedLevelName);
+		Assert.Equal("Level2", SaveGameManager.instance.currentSave.currentLevel);
+	}
+
+	[Fact]
 	public void TheLeaderboardEntrySurvivesARestartAndIsReported()
 	{
 		LeaderboardManager.LeaderboardStore earlier = new LeaderboardManager.LeaderboardStore();
@@ -113,8 +131,9 @@ public class StoreJobsTests : EngineTest
 		for (int run = 0; run < 2; run++)
 		{
 			Engine.Reset();
-			StoreScenes.AddStore();
-			Engine.Step();
+			Scenes.Register();
+			Engine.Boot(MenuScenes.MainMenu);
+			Engine.Run(2);
 			SocialNetworkManager.instance.onScoresLoaded += (id, scores) => answered = scores;
 			SocialNetworkManager.instance.LoadScores("TotalScores");
 			Assert.Empty(answered);
@@ -250,7 +269,8 @@ public class StoreJobsTests : EngineTest
 	[Fact]
 	public void TheStoreRefusesAnUnknownProductAtOnce()
 	{
-		StoreScenes.AddStore();
+		Engine.Boot(MenuScenes.MainMenu);
+		Engine.Run(2);
 		EditorStore store = OpenEditorStore();
 		Assert.Equal(ProductStatus.Unavailable, store.GetProductStatus("level_pack"));
 		Assert.Equal("$2.99", store.GetProductFormattedPrice(PurchaseDatabase.fullGameProduct));
