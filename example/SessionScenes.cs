@@ -2,7 +2,8 @@
  * The game's persistent session object, as each scene that can start the game holds it: a "Game"
  * object kept across loads (EnforceUnique) that brings in the session, the saves and the quality
  * controller (first, as its Start comes before the others), the store and the leaderboard keeper,
- * with a draw distance and fog for each quality level. A scene builder calls AddSession; a later scene's copy gives way to the first.
+ * with a draw distance and fog for each quality level. A scene builder calls AddSession; a later
+ * scene's copy gives way to the first.
  */
 using UnityEngine;
 
