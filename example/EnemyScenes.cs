@@ -7,7 +7,7 @@ using UnityEngine;
 
 public static class EnemyScenes
 {
-	public static GameObject gruntPrefab, crawlerPrefab, hoverPrefab, turretPrefab;
+	public static GameObject gruntPrefab, crawlerPrefab, hoverPrefab, turretPrefab, walkerPrefab;
 
 	public static void Register()
 	{
