@@ -2,7 +2,7 @@
  * The player's prefabs as the project holds them: the player (body, eye, controls, movement,
  * inventory of four weapons, health, sound), its weapons (a recharging blaster firing bolts, a
  * hitscan rifle with tracer and muzzle flash, a launcher whose rockets explode, a charger whose orbs
- * grow with the charge), the HUD with its
+ * grow with the charge and throw lightning at the actors they pass), the HUD with its
  * camera, texts and damage indicators, and health, ammo and weapon pickups. A level builder adds the
  * player's common objects with AddPlayerObjects and pickups with AddPickup. The "PlayerRange" scene
  * is a small level of its own: a floor, a spawn point, a target ten metres ahead, and health, ammo
@@ -22,7 +22,7 @@ public static class PlayerScenes
 		riflePrefab = Engine.BuildAsset(() => BuildWeapon("Rifle", null, 0.15f, 50, false));
 		GameObject explosion = Engine.BuildAsset(BuildExplosion);
 		launcherPrefab = Engine.BuildAsset(() => BuildWeapon("Launcher", BuildProjectile("Rocket", 20f, 60f, explosion), 1f, 10, false));
-		chargerPrefab = Engine.BuildAsset(() => BuildWeapon("Charger", BuildProjectile("Orb", 15f, 20f, null), 0.5f, 10, false));
+		chargerPrefab = Engine.BuildAsset(() => BuildWeapon("Charger", AddLightning(BuildProjectile("Orb", 15f, 20f, null)), 0.5f, 10, false));
 		Scenes.Set(chargerPrefab.GetComponent<Weapon>(), "_chargeTime", 1f);
 		hudPrefab = Engine.BuildAsset(BuildHUD);
 		playerPrefab = Engine.BuildAsset(BuildPlayer);
@@ -156,6 +156,22 @@ public static class PlayerScenes
 		Scenes.Set(projectile, "_ricochetProbability", 0f);
 		Scenes.Set(projectile, "_collisionMask", (LayerMask)(LayerPresets.WorldMask | LayerPresets.MonsterMask | LayerPresets.PropMask | LayerPresets.DoorMask | LayerPresets.PlayerMask));
 		return shot;
+	}
+
+	// Lightning that arcs from the orb to the actors it passes: strobe lines drawn from a line prefab.
+	static GameObject AddLightning(GameObject orb)
+	{
+		GameObject strobe = Engine.BuildAsset(() => new GameObject("Strobe", typeof(LineRenderer)));
+		strobe.renderer.sharedMaterial = new Material(Shader.Find("Particles/Additive"));
+		GameObject arcs = new GameObject("Lightning");
+		arcs.transform.parent = orb.transform;
+		Lightning lightning = arcs.AddComponent<Lightning>();
+		Scenes.Set(lightning, "owner", orb.GetComponent<Projectile>());
+		Scenes.Set(lightning, "_strobePrefab", strobe);
+		Scenes.Set(lightning, "_layerMask", (LayerMask)LayerPresets.WorldMask);
+		Scenes.Set(lightning, "_targetLayerMask", (LayerMask)(LayerPresets.MonsterMask | LayerPresets.PlayerMask));
+		Scenes.Set(lightning, "_blockingMask", (LayerMask)LayerPresets.WorldMask);
+		return orb;
 	}
 
 	static GameObject BuildExplosion()

@@ -54,6 +54,37 @@ public class EnemyJobsTests : EngineTest
 		Assert.Equal(1f, anim["idle"].weight);
 	}
 
+	public class StepReceiver : MonoBehaviour
+	{
+		public System.Collections.Generic.List<string> steps = new System.Collections.Generic.List<string>();
+		void OnStep(string foot) { steps.Add(foot); }
+	}
+
+	[Fact]
+	public void ATreesClipFiresItsAddedEventsEachTimeItPassesThem()
+	{
+		GameObject model = null;
+		Engine.RegisterScene("Walk", () =>
+		{
+			model = new GameObject("Model", typeof(Animation), typeof(StepReceiver));
+			model.animation.AddClip(new AnimationClip { name = "walk", length = 1f, frameRate = 30f, wrapMode = WrapMode.Loop }, "walk");
+			AnimationEventController events = model.AddComponent<AnimationEventController>();
+			Scenes.Set(events, "subject", model.animation);
+			// "0.15" is 0 seconds and 15 frames: half a second at 30 frames a second
+			Scenes.Set(events, "_eventGroups", new[] { new AnimationEventController.AnimationEventGroup { clipName = "walk", events = new[] {
+				new AnimationEventController.AddedAnimationEvent { eventType = AnimationEventController.AddedAnimationEvent.AddedEventType.FunctionCall, eventTime = 0.15f, functionName = "OnStep", stringParameter = "left" } } } });
+			AT_Tree tree = model.AddComponent<AT_Tree>();
+			tree.AddAnimation(tree.AddState("Walk"), "walk");
+		});
+		Engine.Boot("Walk");
+		for (int i = 0; i < 4; i++)
+			Engine.Step(0.1f);
+		Assert.Empty(model.GetComponent<StepReceiver>().steps);
+		for (int i = 0; i < 16; i++)
+			Engine.Step(0.1f);
+		Assert.Equal(new[] { "left", "left" }, model.GetComponent<StepReceiver>().steps);
+	}
+
 	// A room holding a level's objects (as the example's levels have them), a baked node map and these
 	// enemies; the player's prefab spawns through PlayerManager at the spawn point playerAt.
 	static Player Arena(Vector3 playerAt, System.Action<Transform> enemies)

@@ -364,6 +364,33 @@ public class PlayerJobsTests : EngineTest
 	}
 
 	[Fact]
+	public void TheChargersOrbThrowsLightningAtTheTargetItPassesButNotAtItsOwner()
+	{
+		StartRange();
+		Weapon charger = player.inventory.GetWeaponFromIndex(3);
+		player.inventory.UnlockWeapon(charger);
+		player.inventory.GiveAmmo(charger, 5);
+		player.playerWeapon.SwitchToWeapon(charger);
+		Engine.Run(30);
+		player.transform.Rotate(0f, -14f, 0f);
+		Hold(Gamepad.Button.RightTrigger, true);
+		Engine.Run(40);
+		Hold(Gamepad.Button.RightTrigger, false);
+		ActorHealth target = GameObject.Find("Target").GetComponent<ActorHealth>();
+		Lightning lightning = null;
+		for (int i = 0; i < 60 && target.health == 100f; i++)
+		{
+			Engine.Step();
+			lightning = lightning ?? Object.FindObjectOfType<Lightning>();
+		}
+		Projectile orb = lightning.GetComponentInParent<Projectile>();
+		// a tenth of the orb's damage, by a strobe line drawn to the target
+		Assert.Equal(100f - orb.damage * 0.1f, target.health, 3);
+		Assert.Contains(lightning.GetComponentsInChildren<LineRenderer>(), l => l.enabled);
+		Assert.Equal(100f, player.actorHealth.health);
+	}
+
+	[Fact]
 	public void InCoopABuddysBoltsHurtALittleAndTheDifficultyScalesWhatPlayersTake()
 	{
 		StartRange("PlayerRange", 2, "Pad 1", "Pad 2");
