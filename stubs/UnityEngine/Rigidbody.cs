@@ -42,6 +42,7 @@ namespace UnityEngine
 
 		public void Sleep() { sleeping = true; }
 		public void WakeUp() { sleeping = false; }
+		public bool IsSleeping() { return sleeping; }
 
 		// Forces act over the next fixed step.
 		public void AddForceAtPosition(Vector3 force, Vector3 position)

@@ -170,4 +170,87 @@ public class EnemyJobsTests : EngineTest
 		Assert.Equal(0, spawner.numToSpawn);
 		Assert.All(spawned, e => Assert.Same(player, e.currentTarget));
 	}
+
+	static System.Collections.Generic.List<T> Record<T>(FSM<T> fsm)
+	{
+		System.Collections.Generic.List<T> states = new System.Collections.Generic.List<T>();
+		fsm.onStateEnter += (from, to) => states.Add(to);
+		return states;
+	}
+
+	static void StepUntil(System.Func<bool> done, int frames)
+	{
+		for (int i = 0; i < frames && !done(); i++)
+			Engine.Step();
+		Assert.True(done());
+	}
+
+	[Fact]
+	public void APlacedEnemyFacesDownThePathFromTheEntrance()
+	{
+		GameObject grunt = null;
+		Arena(new Vector3(0f, 0f, 3f), room =>
+		{
+			grunt = EnemyScenes.Place(EnemyScenes.gruntPrefab, room, new Vector3(15f, 0f, 3f));
+			grunt.transform.rotation = Quaternion.LookRotation(Vector3.right);
+		});
+		Engine.Run(5);
+		Assert.Equal(EnemyAI.State.Idle, grunt.GetComponent<EnemyAI>().stateMachine.state);
+		Assert.Equal(0f, Vector3.Angle(Vector3.left, grunt.transform.forward), 1);
+	}
+
+	[Fact]
+	public void AHurtEnemyIsKnockedBackAndFlinchesThenGoesBackToWhatItDid()
+	{
+		GameObject seen = null, hidden = null;
+		Player player = Arena(new Vector3(0f, 0f, 12f), room =>
+		{
+			seen = EnemyScenes.Place(EnemyScenes.gruntPrefab, room, new Vector3(15f, 0f, 12f));
+			hidden = EnemyScenes.Place(EnemyScenes.gruntPrefab, room, new Vector3(15f, 0f, 0f));
+		});
+		EnemyAI ai = seen.GetComponent<EnemyAI>(), idle = hidden.GetComponent<EnemyAI>();
+		var states = Record(ai.stateMachine);
+		var idleStates = Record(idle.stateMachine);
+		StepUntil(() => ai.stateMachine.state == EnemyAI.State.Aiming, 150);
+		System.Action<GameObject> hurt = e => e.GetComponent<ActorHealth>().InflictDamage(new DamageInfo(e.collider, player, 5f, player.transform.position, e.transform.position, Vector3.right, false));
+		hurt(seen);
+		Assert.Equal(EnemyAI.State.Injured, ai.stateMachine.state);
+		Engine.Run(10);
+		Assert.Equal(new[] { EnemyAI.State.Active, EnemyAI.State.Aiming, EnemyAI.State.Injured, EnemyAI.State.Aiming }, states.GetRange(0, 4));
+
+		// one that had not noticed anyone turns active (and, finding no one, idle again), pushed away from the hit
+		Vector3 from = hidden.transform.position, away = (from - player.transform.position);
+		away.y = 0f;
+		hurt(hidden);
+		Assert.Equal(away.normalized, hidden.GetComponent<EnemyMovement>().velocity);
+		Engine.Run(10);
+		Assert.Equal(new[] { EnemyAI.State.Injured, EnemyAI.State.Active, EnemyAI.State.Idle }, idleStates);
+		Assert.True(Vector3.Dot(hidden.transform.position - from, away) > 0.05f);
+	}
+
+	[Fact]
+	public void AnEnemySleepsFarFromThePlayersAndWakesWhenOneComesNear()
+	{
+		GameObject grunt = null;
+		Player player = Arena(new Vector3(0f, 0f, 12f), room => grunt = EnemyScenes.Place(EnemyScenes.gruntPrefab, room, new Vector3(15f, 0f, 12f)));
+		EnemyAI ai = grunt.GetComponent<EnemyAI>();
+		StepUntil(() => ai.stateMachine.state == EnemyAI.State.Active, 60);
+		System.Action<float> at = d => grunt.transform.position = player.eyePosition.position + new Vector3(d, -player.eyePosition.position.y, 0f);
+		// awake it stays within 50 m; asleep it wakes only within 40 m
+		at(45f);
+		Engine.Run(15);
+		Assert.Equal(EnemyAI.State.Active, ai.stateMachine.state);
+		at(60f);
+		StepUntil(() => ai.stateMachine.state == EnemyAI.State.Deactivated, 30);
+		Assert.False(grunt.GetComponent<EnemyMovement>().enabled || grunt.GetComponent<EnemyAnimation>().enabled);
+		Assert.True(grunt.rigidbody.IsSleeping());
+		at(45f);
+		Engine.Run(15);
+		Assert.Equal(EnemyAI.State.Deactivated, ai.stateMachine.state);
+		at(35f);
+		Engine.Run(8);
+		Assert.Equal(EnemyAI.State.Active, ai.stateMachine.state);
+		Assert.True(grunt.GetComponent<EnemyMovement>().enabled && grunt.GetComponent<EnemyAnimation>().enabled);
+		Assert.False(grunt.rigidbody.IsSleeping());
+	}
 }
