@@ -23,6 +23,7 @@ public class EnemyAnimation : MonoBehaviour
 	private void Start()
 	{
 		_enemyAI.stateMachine.onStateEnter += OnStateEnter;
+		OnStateEnter(EnemyAI.State.Idle, _enemyAI.stateMachine.state); // enabled on leaving Idle, after that change was sent
 	}
 
 	private void OnStateEnter(EnemyAI.State oldState, EnemyAI.State newState)

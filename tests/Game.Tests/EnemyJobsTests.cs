@@ -2,6 +2,7 @@
  * Jobs of the enemies, their AI and the animation tree, through the game's own classes as the
  * example's scenes build them.
  */
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -171,9 +172,10 @@ public class EnemyJobsTests : EngineTest
 		Assert.All(spawned, e => Assert.Same(player, e.currentTarget));
 	}
 
-	static System.Collections.Generic.List<T> Record<T>(FSM<T> fsm)
+	// the states a machine enters from now on
+	static List<T> Record<T>(FSM<T> fsm)
 	{
-		System.Collections.Generic.List<T> states = new System.Collections.Generic.List<T>();
+		List<T> states = new List<T>();
 		fsm.onStateEnter += (from, to) => states.Add(to);
 		return states;
 	}
@@ -218,7 +220,7 @@ public class EnemyJobsTests : EngineTest
 		Engine.Run(10);
 		Assert.Equal(new[] { EnemyAI.State.Active, EnemyAI.State.Aiming, EnemyAI.State.Injured, EnemyAI.State.Aiming }, states.GetRange(0, 4));
 
-		// one that had not noticed anyone turns active (and, finding no one, idle again), pushed away from the hit
+		// one that had not noticed anyone is pushed away from the hit (capped at its max kick-back) and turns active (and, finding no one, idle again)
 		Vector3 from = hidden.transform.position, away = (from - player.transform.position);
 		away.y = 0f;
 		hurt(hidden);
@@ -252,5 +254,81 @@ public class EnemyJobsTests : EngineTest
 		Assert.Equal(EnemyAI.State.Active, ai.stateMachine.state);
 		Assert.True(grunt.GetComponent<EnemyMovement>().enabled && grunt.GetComponent<EnemyAnimation>().enabled);
 		Assert.False(grunt.rigidbody.IsSleeping());
+	}
+
+	[Fact]
+	public void InNightmareAKilledEnemyComesBackDissolvingInAndCanBeHurtAgain()
+	{
+		GameObject grunt = null;
+		Player player = Arena(new Vector3(0f, 0f, 12f), room =>
+		{
+			grunt = EnemyScenes.Place(EnemyScenes.gruntPrefab, room, new Vector3(15f, 0f, 0f));
+			// a model to dissolve in (the example's grunt has none)
+			GameObject model = new GameObject("Model", typeof(MeshRenderer));
+			model.transform.parent = grunt.transform;
+			model.renderer.sharedMaterial = new Material(Shader.Find("Diffuse"));
+		});
+		GameSession.instance.difficulty = GameSession.Difficulty.Nightmare;
+		ActorHealth health = grunt.GetComponent<ActorHealth>();
+		System.Action<float> hurt = damage => health.InflictDamage(new DamageInfo(grunt.collider, player, damage, player.transform.position, grunt.transform.position, Vector3.right, false));
+		hurt(100f);
+		Engine.Run(2);
+		Assert.False(grunt.activeSelf);
+		Engine.Run(595);
+		Assert.False(grunt.activeSelf);
+		Engine.Run(10);
+		Material material = grunt.GetComponentInChildren<Renderer>().material;
+		Assert.True(grunt.activeSelf);
+		Assert.Equal(new Vector3(15f, 0f, 0f), grunt.transform.position);
+		Assert.Same(LevelMetadata.instance.dissolveShader, material.shader);
+		float dissolve = material.GetFloat("_Dissolve");
+		Engine.Run(5);
+		Assert.InRange(material.GetFloat("_Dissolve"), dissolve + 0.1f, 1f);
+		Engine.Run(30);
+		Assert.Same(Shader.Find("Diffuse"), material.shader);
+		hurt(10f);
+		Assert.Equal(20f, health.health);
+	}
+
+	[Fact]
+	public void APlacedEnemysAnimationFollowsItsStateFromTheFirstChange()
+	{
+		// it stands at the world origin, which is a node like any other
+		GameObject grunt = null;
+		Arena(new Vector3(0f, 0f, 12f), room => grunt = EnemyScenes.Place(EnemyScenes.gruntPrefab, room, Vector3.zero));
+		EnemyAI ai = grunt.GetComponent<EnemyAI>();
+		StepUntil(() => ai.stateMachine.state == EnemyAI.State.Active, 60);
+		Assert.Same(AINodeMap.instance.GetNode(0, 0), grunt.GetComponent<Enemy>().GetClosestNode());
+		Engine.Run(2);
+		Assert.True(grunt.animation.IsPlaying("active"));
+		StepUntil(() => ai.stateMachine.state == EnemyAI.State.Aiming, 60);
+		Assert.True(grunt.animation.IsPlaying("aim"));
+	}
+
+	[Fact]
+	public void ATurretThatLosesItsTargetSearchesThenClosesBackToIdle()
+	{
+		GameObject turret = null;
+		Player player = Arena(new Vector3(0f, 0f, 12f), room => turret = EnemyScenes.Place(EnemyScenes.turretPrefab, room, new Vector3(15f, 4f, 12f)));
+		Turret t = turret.GetComponent<Turret>();
+		StepUntil(() => t.stateMachine.state == Turret.State.Active, 100);
+		var states = Record(t.stateMachine);
+		Transform bearing = turret.transform.Find("Bearing");
+		// behind the partition; back in sight while it searches; away again until it closes
+		System.Action<Vector3> go = p => player.transform.position = p;
+		go(new Vector3(1f, 0f, 1f));
+		StepUntil(() => t.stateMachine.state == Turret.State.LostTarget, 45);
+		Quaternion before = bearing.localRotation;
+		Engine.Run(5);
+		Assert.True(Quaternion.Angle(before, bearing.localRotation) > 1f);
+		go(new Vector3(0f, 0f, 12f));
+		StepUntil(() => t.stateMachine.state == Turret.State.Active, 15);
+		go(new Vector3(1f, 0f, 1f));
+		StepUntil(() => t.stateMachine.state == Turret.State.Closing, 150);
+		Assert.True(turret.animation.IsPlaying("open_to_closed"));
+		Assert.True(turret.collider.enabled);
+		StepUntil(() => t.stateMachine.state == Turret.State.Idle, 70);
+		Assert.Equal(new[] { Turret.State.LostTarget, Turret.State.Active, Turret.State.LostTarget, Turret.State.Closing, Turret.State.Idle }, states);
+		Assert.False(turret.collider.enabled || turret.GetComponent<ActorHealth>().enabled);
 	}
 }
