@@ -37,6 +37,7 @@ public static class EnemyScenes
 			return hover;
 		});
 		turretPrefab = Engine.BuildAsset(Turret);
+		walkerPrefab = Engine.BuildAsset(Walker);
 	}
 
 	static Animation Clips(GameObject go, params string[] clips)
@@ -50,6 +51,26 @@ public static class EnemyScenes
 	// An enemy's body: a capsule on the Monster layer moved by its rigidbody, with health, a gun that
 	// shoots what it points at, and the AI that steers it over the node map.
 	static GameObject EnemyBody(string name, params string[] clips)
+	{
+		GameObject enemy = Body(name);
+		EnemyAI ai = enemy.AddComponent<EnemyAI>();
+		Scenes.Set(ai, "_timings", new EnemyAI.Timings());
+		Scenes.Set(ai, "_weights", new AIBase.BehaviourWeights());
+		if (clips.Length > 0)
+			Clips(enemy, clips);
+		if (clips.Length == 4)
+		{
+			EnemyAnimation anim = enemy.AddComponent<EnemyAnimation>();
+			Scenes.Set(anim, "_targetAnimation", enemy.animation);
+			Scenes.Set(anim, "_idleAnimation", clips[0]);
+			Scenes.Set(anim, "_activeAnimation", clips[1]);
+			Scenes.Set(anim, "_aimAnimation", clips[2]);
+			Scenes.Set(anim, "_attackAnimation", clips[3]);
+		}
+		return enemy;
+	}
+
+	static GameObject Body(string name)
 	{
 		GameObject enemy = new GameObject(name, typeof(CapsuleCollider), typeof(Rigidbody), typeof(MultiAudioSource), typeof(ActorHealth));
 		enemy.layer = LayerPresets.Monster;
@@ -66,20 +87,6 @@ public static class EnemyScenes
 		Scenes.Set(gun.GetComponent<Weapon>(), "_range", 40f);
 		Scenes.Set(gun.GetComponent<Weapon>(), "_hitMask", (LayerMask)(LayerPresets.PlayerMask | LayerPresets.WorldMask));
 		body.weapon = gun.GetComponent<Weapon>();
-		EnemyAI ai = enemy.AddComponent<EnemyAI>();
-		Scenes.Set(ai, "_timings", new EnemyAI.Timings());
-		Scenes.Set(ai, "_weights", new AIBase.BehaviourWeights());
-		if (clips.Length > 0)
-			Clips(enemy, clips);
-		if (clips.Length == 4)
-		{
-			EnemyAnimation anim = enemy.AddComponent<EnemyAnimation>();
-			Scenes.Set(anim, "_targetAnimation", enemy.animation);
-			Scenes.Set(anim, "_idleAnimation", clips[0]);
-			Scenes.Set(anim, "_activeAnimation", clips[1]);
-			Scenes.Set(anim, "_aimAnimation", clips[2]);
-			Scenes.Set(anim, "_attackAnimation", clips[3]);
-		}
 		return enemy;
 	}
 
@@ -110,6 +117,50 @@ public static class EnemyScenes
 		Scenes.Set(t, "_laserSight", laser.GetComponent<LineRenderer>());
 		Scenes.Set(t, "_laserSightLayerMask", (LayerMask)(LayerPresets.PlayerMask | LayerPresets.WorldMask));
 		return turret;
+	}
+
+	// The Walker mech: an enemy's body that its own AI drives, with a hip joint that turns the gun,
+	// toe joints that its blank clips never lift (so it turns but does not step), a kicking leg, a sound
+	// for each of its moves and an explosion when it is destroyed.
+	static GameObject Walker()
+	{
+		GameObject walker = Body("Walker");
+		Enemy body = walker.GetComponent<Enemy>();
+		Scenes.Set(body, "_destroyObjectOnDeath", false);
+		Scenes.Set(body, "_explosionPrefabs", new[] { Engine.BuildAsset(() => new GameObject("WalkerExplosion")) });
+		Scenes.Set(walker.GetComponent<ActorHealth>(), "_startingHealth", 200);
+		Animation anim = Clips(walker, "idle", "walk", "turning", "attack_shoot_IN", "attack_shoot_LOOP", "attack_shoot_OUT", "attack_kick", "death");
+		foreach (string loop in new[] { "idle", "walk", "turning", "attack_shoot_LOOP" })
+			anim.GetClip(loop).wrapMode = WrapMode.Loop;
+		Transform hip = new GameObject("Hip").transform;
+		hip.parent = walker.transform;
+		hip.localPosition = new Vector3(0f, 2f, 0f);
+		body.weapon.transform.parent = hip;
+		body.weapon.transform.localPosition = new Vector3(0f, 0f, 1f);
+		Transform[] toes = { new GameObject("ToeL").transform, new GameObject("ToeR").transform };
+		for (int i = 0; i < toes.Length; i++)
+		{
+			toes[i].parent = walker.transform;
+			toes[i].localPosition = new Vector3(i * 2f - 1f, 0f, 1f);
+		}
+		GameObject kick = new GameObject("Kick", typeof(Weapon));
+		kick.transform.parent = walker.transform;
+		kick.transform.localPosition = new Vector3(0f, 1f, 1f);
+		Scenes.Set(kick.GetComponent<Weapon>(), "_range", 6f);
+		Scenes.Set(kick.GetComponent<Weapon>(), "_damage", 20f);
+		Scenes.Set(kick.GetComponent<Weapon>(), "_hitMask", (LayerMask)(LayerPresets.PlayerMask | LayerPresets.WorldMask));
+		GameObject movementSound = new GameObject("MovementSound", typeof(MultiAudioSource));
+		movementSound.transform.parent = walker.transform;
+		Walker w = walker.AddComponent<Walker>();
+		Scenes.Set(w, "_weights", new AIBase.BehaviourWeights());
+		Scenes.Set(w, "_animation", anim);
+		Scenes.Set(w, "_hipJoint", hip);
+		Scenes.Set(w, "_toeJoints", toes);
+		Scenes.Set(w, "_meleeWeapon", kick.GetComponent<Weapon>());
+		Scenes.Set(w, "_movementAudioSource", movementSound.GetComponent<MultiAudioSource>());
+		foreach (string sound in new[] { "_footstepSoundbank", "_movementSoundbank", "_explosionSound" })
+			Scenes.Set(w, sound, new MultiSoundBank { _sounds = new[] { new AudioClip { name = "Walker" + sound, length = 1f } } });
+		return walker;
 	}
 
 	public static GameObject Spawner(Transform parent, Vector3 position, GameObject prefab, int count)
@@ -193,6 +244,8 @@ public static class EnemyScenes
 			return;
 		System.Func<float, Vector3> at = f => nodes[Mathf.Min(nodes.Count - 1, (int)(f * nodes.Count))].position;
 		Place(gruntPrefab, levelRoot, at(0.5f));
+		Place(walkerPrefab, levelRoot, at(0.6f));
+		levelRoot.gameObject.AddComponent<WalkerMiniBoss>();
 		Spawner(levelRoot, at(0.7f), gruntPrefab, 3);
 		Place(turretPrefab, levelRoot, at(0.8f) + Vector3.up * 4f);
 		Place(crawlerPrefab, levelRoot, at(0.9f));

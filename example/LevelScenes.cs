@@ -40,6 +40,7 @@ public static class LevelScenes
 		library.events = new[] {
 			new SoundLibrary.SoundEvent { name = "Music_Game_Start", sounds = Bank(Clip("GameMusic", 60f)), loop = true, isMusic = true },
 			new SoundLibrary.SoundEvent { name = "Music_Game_FadeOnAlarm", action = SoundLibrary.Action.Fade, sounds = Bank(Clip("AlarmMusic", 60f)), isMusic = true },
+			new SoundLibrary.SoundEvent { name = "Music_MiniBoss_Start", sounds = Bank(Clip("MiniBossMusic", 60f)), loop = true, isMusic = true },
 			new SoundLibrary.SoundEvent { name = "Music_Level_End_Start", sounds = Bank(Clip("LevelEndMusic", 10f)), isMusic = true },
 			new SoundLibrary.SoundEvent { name = "Music_MainMenu_Start", sounds = Bank(Clip("MenuMusic", 60f)), loop = true, isMusic = true },
 			new SoundLibrary.SoundEvent { name = "Music_MainMenu_Stop", action = SoundLibrary.Action.Stop },

@@ -309,6 +309,8 @@ public class Walker : AIBase
 			AimAtTarget();
 			yield return null;
 		}
+		if (stateMachine.state == State.Dead)
+			yield break;
         
 		if (!TargetIsValid())
 		{
