@@ -23,18 +23,18 @@ public static class LevelScenes
 			Engine.RegisterAsset("Cutscenes/" + shot, Engine.BuildAsset(() => new GameObject(shot, typeof(Cutscene))).GetComponent<Cutscene>());
 	}
 
-	static AudioClip Clip(string name, float length)
+	public static AudioClip Clip(string name, float length)
 	{
 		return new AudioClip { name = name, length = length };
 	}
 
-	static MultiSoundBank Bank(params AudioClip[] clips)
+	public static MultiSoundBank Bank(params AudioClip[] clips)
 	{
 		return new MultiSoundBank { _sounds = clips };
 	}
 
 	// The music and loops the game fires by name.
-	static SoundLibrary AddSounds(GameObject go)
+	public static SoundLibrary AddSounds(GameObject go)
 	{
 		SoundLibrary library = go.AddComponent<SoundLibrary>();
 		library.events = new[] {
@@ -51,14 +51,14 @@ public static class LevelScenes
 	}
 
 	// The menus with the game starter, as the title scene holds them.
-	static void AddMenus()
+	public static void AddMenus()
 	{
 		GameObject factory = new GameObject("MenuManagerFactory");
 		new GameObject("UIManager", typeof(UIManager)).transform.parent = factory.transform;
 		Scenes.Set(factory.AddComponent<MenuManagerFactory>(), "_menuManagerPrefab", Engine.BuildAsset(MenuScenes.BuildMenuManager).GetComponent<MenuManager>());
 	}
 
-	static GameObject Box(string name, Transform parent, Vector3 position, Vector3 size, bool trigger, string layer)
+	public static GameObject Box(string name, Transform parent, Vector3 position, Vector3 size, bool trigger, string layer)
 	{
 		GameObject go = new GameObject(name);
 		go.transform.parent = parent;
