@@ -49,7 +49,7 @@ public class BossJobsTests : EngineTest
 		List<ServerBoss.State> states = new List<ServerBoss.State>();
 		boss.stateMachine.onStateEnter += (from, to) => states.Add(to);
 		Transform bar = player.playerHUD.transform.Find("BossHealthBar"), fill = bar.Find("Fill");
-		player.health.godModeEnabled = true;
+		player.health.godModeEnabled = true; // the debug menu's god mode: the turrets' shots do not end the run
 
 		WalkInto(player, "ServerUpTrigger");
 		Assert.Equal(ServerBoss.State.WakingUp, boss.stateMachine.state);
@@ -84,6 +84,7 @@ public class BossJobsTests : EngineTest
 		Assert.False(bar.gameObject.activeSelf);
 		Assert.True(GameObject.Find("DamagedServer").activeSelf);
 		Assert.Empty(Object.FindObjectsOfType<Enemy>());
+		// one for each stage's end, one at the third turret and three up the tower: the death ran once
 		Assert.Equal(2 + 1 + 3, Count("smallExplosion(Clone)"));
 		Assert.Contains(Object.FindObjectsOfType<AudioSource>(), s => s.name == "Music_Boss_Escape_Start" && s.isPlaying);
 
@@ -122,6 +123,7 @@ public class BossJobsTests : EngineTest
 		Player player = BossLevel();
 		ServerBoss boss = Object.FindObjectOfType<ServerBoss>();
 		player.health.godModeEnabled = true;
+		// hits while asleep, while spawning, on the base, and an explosion low enough for the base to take
 		Hit(player, "Core", 100f);
 		boss.SendMessage("StartServerUp", player.gameObject);
 		RunUntil(() => boss.stateMachine.state == ServerBoss.State.Spawning, 900);
@@ -136,6 +138,7 @@ public class BossJobsTests : EngineTest
 		Engine.Run(60);
 		Assert.InRange(fill.localScale.x, 0.74f, 0.76f);
 
+		// the follow-up wave when the stage's idle time is up, the stage's damage kept
 		RunUntil(() => boss.stateMachine.state == ServerBoss.State.Spawning, 15 * 30 + 5);
 		RunUntil(() => boss.stateMachine.state == ServerBoss.State.Active, 900);
 		Assert.True(fill.localScale.x > 0.7f);
