@@ -1,6 +1,7 @@
 /*
  * The enemies' part of the scenes: the node map baked over a level as the editor's bake tool does,
- * the enemy prefabs, the enemies that a first level holds, and the server boss level.
+ * the enemy prefabs (with a blank model each), and the enemies that a first level holds. The server
+ * boss level is built in BossScenes.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -76,6 +77,9 @@ public static class EnemyScenes
 		enemy.layer = LayerPresets.Monster;
 		enemy.GetComponent<CapsuleCollider>().center = new Vector3(0f, 1f, 0f);
 		enemy.rigidbody.useGravity = false;
+		GameObject model = new GameObject("Model", typeof(MeshRenderer));
+		model.transform.parent = enemy.transform;
+		model.renderer.sharedMaterial = new Material(Shader.Find("Diffuse"));
 		Enemy body = enemy.AddComponent<Enemy>();
 		body.audioSource = enemy.GetComponent<MultiAudioSource>();
 		Scenes.Set(body, "_explosionPrefabs", new GameObject[0]);

@@ -291,14 +291,7 @@ public class EnemyJobsTests : EngineTest
 	public void InNightmareAKilledEnemyComesBackDissolvingInAndCanBeHurtAgain()
 	{
 		GameObject grunt = null;
-		Player player = Arena(new Vector3(0f, 0f, 12f), room =>
-		{
-			grunt = EnemyScenes.Place(EnemyScenes.gruntPrefab, room, new Vector3(15f, 0f, 0f));
-			// a model to dissolve in (the example's grunt has none)
-			GameObject model = new GameObject("Model", typeof(MeshRenderer));
-			model.transform.parent = grunt.transform;
-			model.renderer.sharedMaterial = new Material(Shader.Find("Diffuse"));
-		});
+		Player player = Arena(new Vector3(0f, 0f, 12f), room => grunt = EnemyScenes.Place(EnemyScenes.gruntPrefab, room, new Vector3(15f, 0f, 0f)));
 		GameSession.instance.difficulty = GameSession.Difficulty.Nightmare;
 		ActorHealth health = grunt.GetComponent<ActorHealth>();
 		System.Action<float> hurt = damage => health.InflictDamage(new DamageInfo(grunt.collider, player, damage, player.transform.position, grunt.transform.position, Vector3.right, false));
