@@ -46,27 +46,9 @@ public static class BossScenes
 		LevelScenes.AddMenus();
 
 		// the common objects, as a level holds them, with the boss's music
-		GameObject common = new GameObject("LevelCommon");
-		common.tag = "LevelCommon";
-		Scenes.Set(common.AddComponent<EnforceUnique>(), "_dontDestroyOnLoad", true);
-		Scenes.Set(common.GetComponent<EnforceUnique>(), "_prefabsToLoad", new GameObject[0]);
-		common.AddComponent<GameController>();
-		if (SaveGameManager.instance == null)
-			common.AddComponent<SaveGameManager>();
-		Scenes.Set(common.AddComponent<LevelManager>(), "_spawnPoints", new List<GameObject>());
-		common.AddComponent<MusicManager>();
-		SoundLibrary sounds = LevelScenes.AddSounds(common);
-		List<SoundLibrary.SoundEvent> events = new List<SoundLibrary.SoundEvent>(sounds.events);
-		events.Add(new SoundLibrary.SoundEvent { name = "Music_Boss_Start", sounds = LevelScenes.Bank(LevelScenes.Clip("BossMusic", 60f)), loop = true, isMusic = true });
-		events.Add(new SoundLibrary.SoundEvent { name = "Music_Boss_Escape_Start", sounds = LevelScenes.Bank(LevelScenes.Clip("EscapeMusic", 60f)), loop = true, isMusic = true });
-		sounds.events = events.ToArray();
-		Scenes.Set(common.AddComponent<SoundController>(), "_libraries", new List<SoundLibrary> { sounds });
-		common.AddComponent<SoundManager>();
-		common.AddComponent<MultiAudioManager>();
-		Scenes.Set(common.AddComponent<AINodeMap>(), "_nodes", new List<AINode>());
-		Camera camera = new GameObject("LevelCamera", typeof(Camera)).GetComponent<Camera>();
-		camera.transform.parent = common.transform;
-		PlayerScenes.AddPlayerObjects(common.transform, camera);
+		LevelScenes.AddCommon(
+			new SoundLibrary.SoundEvent { name = "Music_Boss_Start", sounds = LevelScenes.Bank(LevelScenes.Clip("BossMusic", 60f)), loop = true, isMusic = true },
+			new SoundLibrary.SoundEvent { name = "Music_Boss_Escape_Start", sounds = LevelScenes.Bank(LevelScenes.Clip("EscapeMusic", 60f)), loop = true, isMusic = true });
 
 		// the room: the spawn point in the west half, the locked door in the gap into the hall
 		Transform room = EnemyScenes.Room("BossRoom", 7, 6);

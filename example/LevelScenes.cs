@@ -84,13 +84,9 @@ public static class LevelScenes
 		return door;
 	}
 
-	static void BuildLevel()
+	// The common objects, carried from one level to the next, with the level's sounds and any more music.
+	public static void AddCommon(params SoundLibrary.SoundEvent[] music)
 	{
-		SessionScenes.AddSession();
-		AddMenus();
-		Transform root = new GameObject("Level").transform;
-
-		// the common objects, carried from one level to the next
 		GameObject common = new GameObject("LevelCommon");
 		common.tag = "LevelCommon";
 		Scenes.Set(common.AddComponent<EnforceUnique>(), "_dontDestroyOnLoad", true);
@@ -100,13 +96,24 @@ public static class LevelScenes
 			common.AddComponent<SaveGameManager>();
 		Scenes.Set(common.AddComponent<LevelManager>(), "_spawnPoints", new System.Collections.Generic.List<GameObject>());
 		common.AddComponent<MusicManager>();
-		Scenes.Set(common.AddComponent<SoundController>(), "_libraries", new System.Collections.Generic.List<SoundLibrary> { AddSounds(common) });
+		SoundLibrary sounds = AddSounds(common);
+		sounds.events = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(sounds.events, music));
+		Scenes.Set(common.AddComponent<SoundController>(), "_libraries", new System.Collections.Generic.List<SoundLibrary> { sounds });
 		common.AddComponent<SoundManager>();
 		common.AddComponent<MultiAudioManager>();
 		Scenes.Set(common.AddComponent<AINodeMap>(), "_nodes", new System.Collections.Generic.List<AINode>());
 		Camera camera = new GameObject("LevelCamera", typeof(Camera)).GetComponent<Camera>();
 		camera.transform.parent = common.transform;
 		PlayerScenes.AddPlayerObjects(common.transform, camera);
+	}
+
+	static void BuildLevel()
+	{
+		SessionScenes.AddSession();
+		AddMenus();
+		Transform root = new GameObject("Level").transform;
+
+		AddCommon();
 
 		// the floor, the entrance elevator with its door and the spawn point inside
 		Box("Floor", root, new Vector3(0f, -0.5f, 0f), new Vector3(200f, 1f, 200f), false, "World");
