@@ -48,7 +48,5 @@ using UnityEngine;
 						e.FireEvent();
 			}
 			m_lastTime = m_animState.time;
-			AnimationEventController events = m_subject.GetComponent<AnimationEventController>();
-			m_events = events != null ? events.GetEventsForClip(m_actualAnimationName) : null;
 		}
 	}
