@@ -16,13 +16,6 @@ public class BossJobsTests : EngineTest
 		return PlayerManager.instance.GetLocalPlayer(0);
 	}
 
-	static void RunUntil(System.Func<bool> done, int frames)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-			Engine.Step();
-		Assert.True(done());
-	}
-
 	static void WalkInto(Player player, string trigger)
 	{
 		player.transform.position = GameObject.Find(trigger).transform.position - Vector3.up;
@@ -53,18 +46,18 @@ public class BossJobsTests : EngineTest
 
 		WalkInto(player, "ServerUpTrigger");
 		Assert.Equal(ServerBoss.State.WakingUp, boss.stateMachine.state);
-		RunUntil(() => boss.stateMachine.state == ServerBoss.State.Active, 900);
+		Assert.True(RunUntil(() => boss.stateMachine.state == ServerBoss.State.Active, 900));
 		Assert.True(bar.gameObject.activeSelf);
 		Assert.True(GameObject.Find("Turret0").GetComponent<Turret>().isActivated);
 		Assert.False(GameObject.Find("Turret1").GetComponent<Turret>().isActivated);
 		Assert.Equal(1, Count("tankTeleportParticles(Clone)"));
 		Assert.Equal(0, Count("walkerTeleportParticles(Clone)"));
 		EnemySpawner teleporter = GameObject.Find("Teleporter").GetComponent<EnemySpawner>();
-		RunUntil(() => System.Array.Exists(Object.FindObjectsOfType<Enemy>(), e => e.spawnedFrom == teleporter), 90);
+		Assert.True(RunUntil(() => System.Array.Exists(Object.FindObjectsOfType<Enemy>(), e => e.spawnedFrom == teleporter), 90));
 
 		Hit(player, "Core", 30f);
 		Assert.Equal(ServerBoss.State.Spawning, boss.stateMachine.state);
-		RunUntil(() => boss.stateMachine.state == ServerBoss.State.Active, 900);
+		Assert.True(RunUntil(() => boss.stateMachine.state == ServerBoss.State.Active, 900));
 		Assert.True(GameObject.Find("Turret1").GetComponent<Turret>().isActivated);
 		Engine.Run(60);
 		Assert.Equal(0.5f, fill.localScale.x, 2);
@@ -78,7 +71,7 @@ public class BossJobsTests : EngineTest
 		Assert.Equal(ServerBoss.State.Dying, boss.stateMachine.state);
 		Engine.Run(30);
 		Assert.InRange(fill.localScale.x, 0f, 0.5f);
-		RunUntil(() => boss.stateMachine.state == ServerBoss.State.Dead, 600);
+		Assert.True(RunUntil(() => boss.stateMachine.state == ServerBoss.State.Dead, 600));
 		Assert.Equal(new[] { ServerBoss.State.WakingUp, ServerBoss.State.Spawning, ServerBoss.State.Active, ServerBoss.State.Spawning,
 			ServerBoss.State.Active, ServerBoss.State.Dying, ServerBoss.State.Dead }, states);
 		Assert.False(bar.gameObject.activeSelf);
@@ -126,9 +119,9 @@ public class BossJobsTests : EngineTest
 		// hits while asleep, while spawning, on the base, and an explosion low enough for the base to take
 		Hit(player, "Core", 100f);
 		boss.SendMessage("StartServerUp", player.gameObject);
-		RunUntil(() => boss.stateMachine.state == ServerBoss.State.Spawning, 900);
+		Assert.True(RunUntil(() => boss.stateMachine.state == ServerBoss.State.Spawning, 900));
 		Hit(player, "Core", 100f);
-		RunUntil(() => boss.stateMachine.state == ServerBoss.State.Active, 900);
+		Assert.True(RunUntil(() => boss.stateMachine.state == ServerBoss.State.Active, 900));
 		Transform fill = player.playerHUD.transform.Find("BossHealthBar/Fill");
 		Hit(player, "Base", 100f);
 		Hit(player, "Core", 100f, true, 0.5f);
@@ -139,8 +132,8 @@ public class BossJobsTests : EngineTest
 		Assert.InRange(fill.localScale.x, 0.74f, 0.76f);
 
 		// the follow-up wave when the stage's idle time is up, the stage's damage kept
-		RunUntil(() => boss.stateMachine.state == ServerBoss.State.Spawning, 15 * 30 + 5);
-		RunUntil(() => boss.stateMachine.state == ServerBoss.State.Active, 900);
+		Assert.True(RunUntil(() => boss.stateMachine.state == ServerBoss.State.Spawning, 15 * 30 + 5));
+		Assert.True(RunUntil(() => boss.stateMachine.state == ServerBoss.State.Active, 900));
 		Assert.True(fill.localScale.x > 0.7f);
 		Assert.Equal(2, GameObject.Find("CrawlerSpawner").GetComponent<EnemySpawner>().numToSpawn);
 	}

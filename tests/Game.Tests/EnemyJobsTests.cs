@@ -88,7 +88,7 @@ public class EnemyJobsTests : EngineTest
 
 	// A room holding a level's objects (as the example's levels have them), a baked node map and these
 	// enemies; the player's prefab spawns through PlayerManager at the spawn point playerAt.
-	static Player Arena(Vector3 playerAt, System.Action<Transform> enemies)
+	internal static Player Arena(Vector3 playerAt, System.Action<Transform> enemies)
 	{
 		Engine.RegisterScene("Arena", () =>
 		{
@@ -211,13 +211,6 @@ public class EnemyJobsTests : EngineTest
 		return states;
 	}
 
-	static void StepUntil(System.Func<bool> done, int frames)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-			Engine.Step();
-		Assert.True(done());
-	}
-
 	[Fact]
 	public void APlacedEnemyFacesDownThePathFromTheEntrance()
 	{
@@ -244,7 +237,7 @@ public class EnemyJobsTests : EngineTest
 		EnemyAI ai = seen.GetComponent<EnemyAI>(), idle = hidden.GetComponent<EnemyAI>();
 		var states = Record(ai.stateMachine);
 		var idleStates = Record(idle.stateMachine);
-		StepUntil(() => ai.stateMachine.state == EnemyAI.State.Aiming, 150);
+		Assert.True(RunUntil(() => ai.stateMachine.state == EnemyAI.State.Aiming, 150));
 		System.Action<GameObject> hurt = e => e.GetComponent<ActorHealth>().InflictDamage(new DamageInfo(e.collider, player, 5f, player.transform.position, e.transform.position, Vector3.right, false));
 		hurt(seen);
 		Assert.Equal(EnemyAI.State.Injured, ai.stateMachine.state);
@@ -267,14 +260,14 @@ public class EnemyJobsTests : EngineTest
 		GameObject grunt = null;
 		Player player = Arena(new Vector3(0f, 0f, 12f), room => grunt = EnemyScenes.Place(EnemyScenes.gruntPrefab, room, new Vector3(15f, 0f, 12f)));
 		EnemyAI ai = grunt.GetComponent<EnemyAI>();
-		StepUntil(() => ai.stateMachine.state == EnemyAI.State.Active, 60);
+		Assert.True(RunUntil(() => ai.stateMachine.state == EnemyAI.State.Active, 60));
 		System.Action<float> at = d => grunt.transform.position = player.eyePosition.position + new Vector3(d, -player.eyePosition.position.y, 0f);
 		// awake it stays within 50 m; asleep it wakes only within 40 m
 		at(45f);
 		Engine.Run(15);
 		Assert.Equal(EnemyAI.State.Active, ai.stateMachine.state);
 		at(60f);
-		StepUntil(() => ai.stateMachine.state == EnemyAI.State.Deactivated, 30);
+		Assert.True(RunUntil(() => ai.stateMachine.state == EnemyAI.State.Deactivated, 30));
 		Assert.False(grunt.GetComponent<EnemyMovement>().enabled || grunt.GetComponent<EnemyAnimation>().enabled);
 		Assert.True(grunt.rigidbody.IsSleeping());
 		at(45f);
@@ -321,11 +314,11 @@ public class EnemyJobsTests : EngineTest
 		GameObject grunt = null;
 		Arena(new Vector3(0f, 0f, 12f), room => grunt = EnemyScenes.Place(EnemyScenes.gruntPrefab, room, Vector3.zero));
 		EnemyAI ai = grunt.GetComponent<EnemyAI>();
-		StepUntil(() => ai.stateMachine.state == EnemyAI.State.Active, 60);
+		Assert.True(RunUntil(() => ai.stateMachine.state == EnemyAI.State.Active, 60));
 		Assert.Same(AINodeMap.instance.GetNode(0, 0), grunt.GetComponent<Enemy>().GetClosestNode());
 		Engine.Run(2);
 		Assert.True(grunt.animation.IsPlaying("active"));
-		StepUntil(() => ai.stateMachine.state == EnemyAI.State.Aiming, 60);
+		Assert.True(RunUntil(() => ai.stateMachine.state == EnemyAI.State.Aiming, 60));
 		Assert.True(grunt.animation.IsPlaying("aim"));
 	}
 
@@ -335,23 +328,23 @@ public class EnemyJobsTests : EngineTest
 		GameObject turret = null;
 		Player player = Arena(new Vector3(0f, 0f, 12f), room => turret = EnemyScenes.Place(EnemyScenes.turretPrefab, room, new Vector3(15f, 4f, 12f)));
 		Turret t = turret.GetComponent<Turret>();
-		StepUntil(() => t.stateMachine.state == Turret.State.Active, 100);
+		Assert.True(RunUntil(() => t.stateMachine.state == Turret.State.Active, 100));
 		var states = Record(t.stateMachine);
 		Transform bearing = turret.transform.Find("Bearing");
 		// behind the partition; back in sight while it searches; away again until it closes
 		System.Action<Vector3> go = p => player.transform.position = p;
 		go(new Vector3(1f, 0f, 1f));
-		StepUntil(() => t.stateMachine.state == Turret.State.LostTarget, 45);
+		Assert.True(RunUntil(() => t.stateMachine.state == Turret.State.LostTarget, 45));
 		Quaternion before = bearing.localRotation;
 		Engine.Run(5);
 		Assert.True(Quaternion.Angle(before, bearing.localRotation) > 1f);
 		go(new Vector3(0f, 0f, 12f));
-		StepUntil(() => t.stateMachine.state == Turret.State.Active, 15);
+		Assert.True(RunUntil(() => t.stateMachine.state == Turret.State.Active, 15));
 		go(new Vector3(1f, 0f, 1f));
-		StepUntil(() => t.stateMachine.state == Turret.State.Closing, 150);
+		Assert.True(RunUntil(() => t.stateMachine.state == Turret.State.Closing, 150));
 		Assert.True(turret.animation.IsPlaying("open_to_closed"));
 		Assert.True(turret.collider.enabled);
-		StepUntil(() => t.stateMachine.state == Turret.State.Idle, 70);
+		Assert.True(RunUntil(() => t.stateMachine.state == Turret.State.Idle, 70));
 		Assert.Equal(new[] { Turret.State.LostTarget, Turret.State.Active, Turret.State.LostTarget, Turret.State.Closing, Turret.State.Idle }, states);
 		Assert.False(turret.collider.enabled || turret.GetComponent<ActorHealth>().enabled);
 	}

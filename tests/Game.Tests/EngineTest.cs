@@ -20,6 +20,14 @@ public abstract class EngineTest : IDisposable
 		Scenes.Register();
 	}
 
+	// Steps until the condition holds, at most max frames.
+	protected static bool RunUntil(Func<bool> condition, int max = 600)
+	{
+		for (int i = 0; i < max && !condition(); i++)
+			Engine.Step();
+		return condition();
+	}
+
 	public virtual void Dispose()
 	{
 		Engine.Reset();

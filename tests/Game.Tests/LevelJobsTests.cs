@@ -107,14 +107,6 @@ public class LevelJobsTests : EngineTest
 		return UIManager.VisibleTexts().Contains(text);
 	}
 
-	// Steps until the condition holds, at most max frames.
-	static bool RunUntil(System.Func<bool> condition, int max = 600)
-	{
-		for (int i = 0; i < max && !condition(); i++)
-			Engine.Step();
-		return condition();
-	}
-
 	static bool ShotShown(string name)
 	{
 		return Object.FindObjectsOfType<Cutscene>().Any(c => c.name.StartsWith(name) && c.gameObject.activeSelf);

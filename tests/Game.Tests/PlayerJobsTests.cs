@@ -36,6 +36,16 @@ public class PlayerJobsTests : EngineTest
 
 	List<string> Screen() { return UIManager.VisibleTexts(); }
 
+	// Unlocks the weapon at index, gives it ammo and switches to it.
+	Weapon Equip(int index, int ammo)
+	{
+		Weapon weapon = player.inventory.GetWeaponFromIndex(index);
+		player.inventory.UnlockWeapon(weapon);
+		player.inventory.GiveAmmo(weapon, ammo);
+		player.playerWeapon.SwitchToWeapon(weapon);
+		return weapon;
+	}
+
 	[Fact]
 	public void ASpawnedPlayerWalksAndTurnsWithTheSticks()
 	{
@@ -143,10 +153,8 @@ public class PlayerJobsTests : EngineTest
 	public void AnEmptyWeaponGivesWayToTheBestAndTheBlasterRecharges()
 	{
 		StartRange();
-		Weapon blaster = player.inventory.GetWeaponFromIndex(0), launcher = player.inventory.GetWeaponFromIndex(2);
-		player.inventory.UnlockWeapon(launcher);
-		player.inventory.GiveAmmo(launcher, 1);
-		player.playerWeapon.SwitchToWeapon(launcher);
+		Weapon blaster = player.inventory.GetWeaponFromIndex(0);
+		Equip(2, 1);
 		Hold(Gamepad.Button.RightTrigger, true);
 		Engine.Run(3);
 		Hold(Gamepad.Button.RightTrigger, false);
@@ -161,9 +169,7 @@ public class PlayerJobsTests : EngineTest
 	public void ThePlayersStateGoesIntoTheSaveAndComesBackOnTheNextSpawn()
 	{
 		StartRange();
-		player.inventory.UnlockWeapon(player.inventory.GetWeaponFromIndex(1));
-		player.inventory.GiveAmmo(player.inventory.GetWeaponFromIndex(1), 7);
-		player.playerWeapon.SwitchToWeapon(player.inventory.GetWeaponFromIndex(1));
+		Equip(1, 7);
 		Hurt(30f);
 		float health = player.actorHealth.health;
 		SaveGame.PlayerSave save = new SaveGame.PlayerSave();
@@ -238,10 +244,7 @@ public class PlayerJobsTests : EngineTest
 	public void ARocketsBlastHurtsWhatIsNearLessTheFartherItIs()
 	{
 		StartRange();
-		Weapon launcher = player.inventory.GetWeaponFromIndex(2);
-		player.inventory.UnlockWeapon(launcher);
-		player.inventory.GiveAmmo(launcher, 1);
-		player.playerWeapon.SwitchToWeapon(launcher);
+		Equip(2, 1);
 		Hold(Gamepad.Button.RightTrigger, true);
 		Engine.Run(2);
 		Hold(Gamepad.Button.RightTrigger, false);
@@ -349,10 +352,7 @@ public class PlayerJobsTests : EngineTest
 	public void TheRifleFlashesItsMuzzleDrawsATracerAndHitsAtOnce()
 	{
 		StartRange();
-		Weapon rifle = player.inventory.GetWeaponFromIndex(1);
-		player.inventory.UnlockWeapon(rifle);
-		player.inventory.GiveAmmo(rifle, 5);
-		player.playerWeapon.SwitchToWeapon(rifle);
+		Equip(1, 5);
 		Hold(Gamepad.Button.RightTrigger, true);
 		Engine.Run(1);
 		Hold(Gamepad.Button.RightTrigger, false);
@@ -367,10 +367,7 @@ public class PlayerJobsTests : EngineTest
 	public void TheChargersOrbThrowsLightningAtTheTargetItPassesButNotAtItsOwner()
 	{
 		StartRange();
-		Weapon charger = player.inventory.GetWeaponFromIndex(3);
-		player.inventory.UnlockWeapon(charger);
-		player.inventory.GiveAmmo(charger, 5);
-		player.playerWeapon.SwitchToWeapon(charger);
+		Equip(3, 5);
 		Engine.Run(30);
 		player.transform.Rotate(0f, -14f, 0f);
 		Hold(Gamepad.Button.RightTrigger, true);

@@ -7,43 +7,18 @@ using Xunit;
 
 public class WalkerJobsTests : EngineTest
 {
-	// A room holding a level's objects, the mini-boss music, a baked node map and a Walker at (15, 0, 12)
-	// with the level's WalkerMiniBoss; the player's prefab spawns through PlayerManager at playerAt.
+	// The enemies' arena with a level's sounds (the mini-boss music among them), a Walker at (15, 0, 12) and the level's WalkerMiniBoss.
 	static Walker Arena(Vector3 playerAt)
 	{
 		GameObject walker = null;
-		Engine.RegisterScene("Arena", () =>
+		EnemyJobsTests.Arena(playerAt, room =>
 		{
-			SessionScenes.AddSession();
-			new GameObject("SaveGames", typeof(SaveGameManager));
-			Transform room = EnemyScenes.Room("Room", 6, 5);
-			room.gameObject.AddComponent<GameController>();
-			room.gameObject.AddComponent<LevelManager>();
-			room.gameObject.AddComponent<MusicManager>();
-			room.gameObject.AddComponent<MultiAudioManager>();
 			room.gameObject.AddComponent<SoundManager>();
-			SoundLibrary music = room.gameObject.AddComponent<SoundLibrary>();
-			music.events = new[] { new SoundLibrary.SoundEvent { name = "Music_MiniBoss_Start", sounds = new MultiSoundBank { _sounds = new[] { new AudioClip { name = "MiniBoss", length = 60f } } }, loop = true, isMusic = true } };
-			Scenes.Set(room.gameObject.AddComponent<SoundController>(), "_libraries", new System.Collections.Generic.List<SoundLibrary> { music });
-			GameObject spawn = new GameObject("SpawnPoint");
-			spawn.tag = "SpawnPoint";
-			spawn.transform.position = playerAt;
-			spawn.transform.rotation = Quaternion.LookRotation(Vector3.right);
-			PlayerScenes.AddPlayerObjects(room, new GameObject("Main Camera", typeof(Camera)).camera);
-			EnemyScenes.BakeNodeMap(room);
+			Scenes.Set(room.gameObject.AddComponent<SoundController>(), "_libraries", new System.Collections.Generic.List<SoundLibrary> { LevelScenes.AddSounds(room.gameObject) });
 			walker = EnemyScenes.Place(EnemyScenes.walkerPrefab, room, new Vector3(15f, 0f, 12f));
 			new GameObject("MiniBoss", typeof(WalkerMiniBoss)).transform.parent = room;
 		});
-		Engine.Boot("Arena");
-		Engine.Run(5);
 		return walker.GetComponent<Walker>();
-	}
-
-	static bool RunUntil(System.Func<bool> done, int frames)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-			Engine.Step();
-		return done();
 	}
 
 	static void Kill(Walker w, Player player)
