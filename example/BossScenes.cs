@@ -45,10 +45,8 @@ public static class BossScenes
 		SessionScenes.AddSession();
 		LevelScenes.AddMenus();
 
-		// the common objects, as a level holds them, with the boss's music
-		LevelScenes.AddCommon(
-			new SoundLibrary.SoundEvent { name = "Music_Boss_Start", sounds = LevelScenes.Bank(LevelScenes.Clip("BossMusic", 60f)), loop = true, isMusic = true },
-			new SoundLibrary.SoundEvent { name = "Music_Boss_Escape_Start", sounds = LevelScenes.Bank(LevelScenes.Clip("EscapeMusic", 60f)), loop = true, isMusic = true });
+		// the common objects, as a level holds them
+		LevelScenes.AddCommon();
 
 		// the room: the spawn point in the west half, the locked door in the gap into the hall
 		Transform room = EnemyScenes.Room("BossRoom", 7, 6);

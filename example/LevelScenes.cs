@@ -41,6 +41,8 @@ public static class LevelScenes
 			new SoundLibrary.SoundEvent { name = "Music_Game_Start", sounds = Bank(Clip("GameMusic", 60f)), loop = true, isMusic = true },
 			new SoundLibrary.SoundEvent { name = "Music_Game_FadeOnAlarm", action = SoundLibrary.Action.Fade, sounds = Bank(Clip("AlarmMusic", 60f)), isMusic = true },
 			new SoundLibrary.SoundEvent { name = "Music_MiniBoss_Start", sounds = Bank(Clip("MiniBossMusic", 60f)), loop = true, isMusic = true },
+			new SoundLibrary.SoundEvent { name = "Music_Boss_Start", sounds = Bank(Clip("BossMusic", 60f)), loop = true, isMusic = true },
+			new SoundLibrary.SoundEvent { name = "Music_Boss_Escape_Start", sounds = Bank(Clip("EscapeMusic", 60f)), loop = true, isMusic = true },
 			new SoundLibrary.SoundEvent { name = "Music_Level_End_Start", sounds = Bank(Clip("LevelEndMusic", 10f)), isMusic = true },
 			new SoundLibrary.SoundEvent { name = "Music_MainMenu_Start", sounds = Bank(Clip("MenuMusic", 60f)), loop = true, isMusic = true },
 			new SoundLibrary.SoundEvent { name = "Music_MainMenu_Stop", action = SoundLibrary.Action.Stop },
@@ -84,8 +86,8 @@ public static class LevelScenes
 		return door;
 	}
 
-	// The common objects, carried from one level to the next, with the level's sounds and any more music.
-	public static void AddCommon(params SoundLibrary.SoundEvent[] music)
+	// The common objects, carried from one level to the next, with the level's sounds.
+	public static void AddCommon()
 	{
 		GameObject common = new GameObject("LevelCommon");
 		common.tag = "LevelCommon";
@@ -96,9 +98,7 @@ public static class LevelScenes
 			common.AddComponent<SaveGameManager>();
 		Scenes.Set(common.AddComponent<LevelManager>(), "_spawnPoints", new System.Collections.Generic.List<GameObject>());
 		common.AddComponent<MusicManager>();
-		SoundLibrary sounds = AddSounds(common);
-		sounds.events = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(sounds.events, music));
-		Scenes.Set(common.AddComponent<SoundController>(), "_libraries", new System.Collections.Generic.List<SoundLibrary> { sounds });
+		Scenes.Set(common.AddComponent<SoundController>(), "_libraries", new System.Collections.Generic.List<SoundLibrary> { AddSounds(common) });
 		common.AddComponent<SoundManager>();
 		common.AddComponent<MultiAudioManager>();
 		Scenes.Set(common.AddComponent<AINodeMap>(), "_nodes", new System.Collections.Generic.List<AINode>());
