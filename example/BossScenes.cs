@@ -98,7 +98,6 @@ public static class BossScenes
 			GameObject turret = EnemyScenes.Place(EnemyScenes.turretPrefab, room, turretsAt[i]);
 			turret.name = "Turret" + i;
 			Scenes.Set(turret.GetComponent<Turret>(), "_isActivated", false);
-			Scenes.Set(turret.GetComponent<Turret>(), "_removeOnDeath", turret.transform.Find("Bearing").gameObject);
 			turretLocators[i] = Child(room, "TurretLocator" + i, turretsAt[i] + Vector3.down).transform;
 		}
 		Scenes.Set(boss, "_turretLocators", turretLocators);

@@ -117,6 +117,7 @@ public static class EnemyScenes
 		Turret t = turret.AddComponent<Turret>();
 		Scenes.Set(t, "_animation", anim);
 		Scenes.Set(t, "_bearingJoint", bearing);
+		Scenes.Set(t, "_removeOnDeath", bearing.gameObject);
 		Scenes.Set(t, "_lineOfSightSamplePosition", bearing);
 		Scenes.Set(t, "_laserSight", laser.GetComponent<LineRenderer>());
 		Scenes.Set(t, "_laserSightLayerMask", (LayerMask)(LayerPresets.PlayerMask | LayerPresets.WorldMask));
