@@ -39,8 +39,7 @@ public class BossJobsTests : EngineTest
 	{
 		Player player = BossLevel();
 		ServerBoss boss = Object.FindObjectOfType<ServerBoss>();
-		List<ServerBoss.State> states = new List<ServerBoss.State>();
-		boss.stateMachine.onStateEnter += (from, to) => states.Add(to);
+		List<ServerBoss.State> states = EnemyJobsTests.Record(boss.stateMachine);
 		Transform bar = player.playerHUD.transform.Find("BossHealthBar"), fill = bar.Find("Fill");
 		player.health.godModeEnabled = true; // the debug menu's god mode: the turrets' shots do not end the run
 

@@ -204,7 +204,7 @@ public class EnemyJobsTests : EngineTest
 	}
 
 	// the states a machine enters from now on
-	static List<T> Record<T>(FSM<T> fsm)
+	internal static List<T> Record<T>(FSM<T> fsm)
 	{
 		List<T> states = new List<T>();
 		fsm.onStateEnter += (from, to) => states.Add(to);
