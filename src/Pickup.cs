@@ -37,7 +37,18 @@ public class Pickup : MonoBehaviour {
 	
 	private int adjustedRewardedAmmo
 	{
-		get { return _rewardedAmmo * Weapon.difficultyAmmoFactor; }
+		get
+		{
+			if (GameSession.hasInstance
+			    && GameSession.instance.gameMode != GameSession.GameMode.Deathmatch
+			    && (GameSession.instance.difficulty == GameSession.Difficulty.Medium
+					|| GameSession.instance.difficulty == GameSession.Difficulty.Nightmare))
+			{
+				return _rewardedAmmo * 2;
+			}
+			
+			return _rewardedAmmo;
+		}
 	}
 
 	// METHODS

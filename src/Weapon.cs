@@ -39,8 +39,8 @@ public class Weapon : MonoBehaviour
 	public bool isTriggerPulled { get; set; }
 	public bool isCharging { get; private set; }
 
-	// Outside a match, the Medium and Nightmare difficulties double the ammo, a weapon's and a pickup's.
-	public static int difficultyAmmoFactor
+	// Outside a match, the Medium and Nightmare difficulties double the ammo, as they double a pickup's.
+	public int adjustedMaxAmmo
 	{
 		get
 		{
@@ -49,15 +49,10 @@ public class Weapon : MonoBehaviour
 				&& (GameSession.instance.difficulty == GameSession.Difficulty.Medium
 					|| GameSession.instance.difficulty == GameSession.Difficulty.Nightmare))
 			{
-				return 2;
+				return _maxAmmo * 2;
 			}
-			return 1;
+			return _maxAmmo;
 		}
-	}
-
-	public int adjustedMaxAmmo
-	{
-		get { return _maxAmmo * difficultyAmmoFactor; }
 	}
 
 	void Awake()
