@@ -15,7 +15,6 @@ public class PurchaseDatabase : SingletonBehaviour<PurchaseDatabase>
 	{
 		public enum Type
 		{
-			Consumable,
 			NonConsumable
 		}
 

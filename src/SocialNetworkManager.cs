@@ -1,16 +1,13 @@
 /*
  * The game's link to the platform's score service (Game Center / Google Play games). No such
  * service is on this machine: this stand-in keeps the scores reported to it, by leaderboard, and
- * answers LoadScores with them, highest first.
+ * LoadScores logs them, highest first.
  */
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
 public class SocialNetworkManager : AutoSingletonBehaviour<SocialNetworkManager>
 {
-	public event Action<string, long[]> onScoresLoaded;
-
 	Dictionary<string, List<long>> _scores = new Dictionary<string, List<long>>();
 
 	public void ReportScore(string leaderboardId, long score)
@@ -26,7 +23,5 @@ public class SocialNetworkManager : AutoSingletonBehaviour<SocialNetworkManager>
 		List<long> scores = _scores.ContainsKey(leaderboardId) ? new List<long>(_scores[leaderboardId]) : new List<long>();
 		scores.Sort((a, b) => b.CompareTo(a));
 		DebugUtils.Log("Scores on ", leaderboardId, ": ", string.Join(", ", scores));
-		if (onScoresLoaded != null)
-			onScoresLoaded(leaderboardId, scores.ToArray());
 	}
 }

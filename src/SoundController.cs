@@ -86,10 +86,4 @@ public class SoundController : SingletonBehaviour<SoundController>
 			return -1;
 		}
 	}
-
-	public bool IsPlaying(int id)
-	{
-		AudioSource source;
-		return _instances.TryGetValue(id, out source) && source != null && source.isPlaying;
-	}
 }

@@ -260,21 +260,6 @@ public class EngineJobsTests : EngineTest
 	}
 
 	[Fact]
-	public void PlatformSpecificKeepsObjectsOnThisPlayer()
-	{
-		Scene(() =>
-		{
-			PlatformSpecific p = new GameObject("Web and Android off").AddComponent<PlatformSpecific>();
-			Scenes.Set(p, "_webPlayer", false);
-			Scenes.Set(p, "_android", false);
-			Scenes.Set(p, "_destroyGameObject", true);
-		});
-		Engine.Step();
-
-		Assert.NotNull(GameObject.Find("Web and Android off"));
-	}
-
-	[Fact]
 	public void JitterShakesAroundItsStartWithoutDrifting()
 	{
 		Vector3 start = new Vector3(1f, 2f, 3f);

@@ -4,6 +4,8 @@
  */
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
@@ -26,6 +28,39 @@ public abstract class EngineTest : IDisposable
 		for (int i = 0; i < max && !condition(); i++)
 			Engine.Step();
 		return condition();
+	}
+
+	// Taps each key in turn: held for one frame, then ten frames for the menus to answer.
+	protected static void Tap(params KeyCode[] keys)
+	{
+		foreach (KeyCode key in keys)
+		{
+			Engine.SetKey(key, true);
+			Engine.Step();
+			Engine.SetKey(key, false);
+			Engine.Run(10);
+		}
+	}
+
+	// A TCP port that nothing listens on now.
+	protected static int FreePort()
+	{
+		TcpListener socket = new TcpListener(IPAddress.Loopback, 0);
+		socket.Start();
+		int port = ((IPEndPoint)socket.LocalEndpoint).Port;
+		socket.Stop();
+		return port;
+	}
+
+	// What the engine and the game log to standard output while act runs.
+	protected static string Output(Action act)
+	{
+		TextWriter old = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try { act(); }
+		finally { Console.SetOut(old); }
+		return log.ToString();
 	}
 
 	public virtual void Dispose()

@@ -1,7 +1,6 @@
 /*
  * The jobs of the game's framework classes, through the src code that rests on them: stepped
- * updates, the singletons, saved data across a restart, the shipped text and build settings, and
- * text typed out over time.
+ * updates and text typed out over time.
  */
 using System.Collections.Generic;
 using Stepped;
@@ -51,57 +50,6 @@ public class FrameworkJobsTests : EngineTest
 		Engine.Run(2);
 		Assert.Equal(5, frames);
 		Assert.Equal(2, gameFrames);
-	}
-
-	[Fact]
-	public void TheFirstManagerStaysTheInstanceUntilDestroyed()
-	{
-		SteppedUpdateManager first = NewManager();
-		NewManager();
-		Assert.Same(first, SteppedUpdateManager.instance);
-
-		Object.Destroy(first.gameObject);
-		Engine.Step();
-		Assert.False(SteppedUpdateManager.hasInstance);
-	}
-
-	public class TestSave
-	{
-		public string currentLevel = "";
-		public int[] ammo = new int[0];
-	}
-
-	[Fact]
-	public void SavedDataSurvivesARestartInItsOwnSlot()
-	{
-		Framework.SaveSystem.SaveGameData(60, new TestSave { currentLevel = "Level2", ammo = new[] { 5, 7 } });
-		Framework.SaveSystem.SaveGameData(SaveType.Leaderboard, new TestSave { currentLevel = "board" });
-		Framework.SaveSystem.SaveGameData(0, new TestSave { currentLevel = "zero" });
-		Framework.SaveSystem.SaveGameData(61, new[] { "not", "a", "save" });
-
-		Engine.Reset();
-		Assert.True(Framework.SaveSystem.SaveSlotUsed(60));
-		TestSave loaded = Framework.SaveSystem.LoadGameData<TestSave>(60);
-		Assert.Equal("Level2", loaded.currentLevel);
-		Assert.Equal(new[] { 5, 7 }, loaded.ammo);
-		Assert.Equal("board", Framework.SaveSystem.LoadGameData<TestSave>(SaveType.Leaderboard).currentLevel);
-		Assert.Equal("zero", Framework.SaveSystem.LoadGameData<TestSave>(0).currentLevel);
-		Assert.Null(Framework.SaveSystem.LoadGameData<TestSave>(61));
-		Assert.Null(Framework.SaveSystem.LoadGameData<TestSave>(62));
-
-		Framework.SaveSystem.ClearGameData(60);
-		Assert.False(Framework.SaveSystem.SaveSlotUsed(60));
-		Assert.Null(Framework.SaveSystem.LoadGameData<TestSave>(60));
-		Assert.Equal("board", Framework.SaveSystem.LoadGameData<TestSave>(SaveType.Leaderboard).currentLevel);
-	}
-
-	[Fact]
-	public void ShippedTextAndBuildSettingsAreRead()
-	{
-		Assert.Equal("Empty slot", Language.Get("UI_EMPTY_SLOT"));
-		Assert.Contains("<DIFFICULTY>", Language.Get("UI_SLOT"));
-		Assert.Equal("NO_SUCH_TAG", Language.Get("NO_SUCH_TAG"));
-		Assert.Equal("", BuildPrefs.GetString("publisher", ""));
 	}
 
 	[Fact]

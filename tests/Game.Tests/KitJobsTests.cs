@@ -3,8 +3,6 @@
  * by their text, the pulsing text popup, the blob shadow, the pointer log, the tick box and the
  * splash screen that waits for its data.
  */
-using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -24,16 +22,6 @@ public class KitJobsTests : EngineTest
 		text.transform.parent = go.transform;
 		text.GetComponent<SpriteText>().Text = label;
 		return button;
-	}
-
-	static string Output(Action act)
-	{
-		TextWriter old = Console.Out;
-		StringWriter log = new StringWriter();
-		Console.SetOut(log);
-		try { act(); }
-		finally { Console.SetOut(old); }
-		return log.ToString();
 	}
 
 	[Fact]

@@ -92,10 +92,13 @@ public class LevelJobsTests : EngineTest
 		StartLevel();
 
 		int id = SoundController.FireEvent("Music_Game_Start", -1);
-		Assert.True(SoundController.instance.IsPlaying(id));
+		Transform sounds = SoundManager.instance.transform;
+		AudioSource music = sounds.GetChild(sounds.childCount - 1).GetComponent<AudioSource>();
+		Assert.Equal("Music_Game_Start", music.name);
+		Assert.True(music.isPlaying);
 		Assert.Equal(id, SoundController.FireEvent("Music_Game_FadeOnAlarm", id));
 		Assert.Equal(-1, SoundController.FireEvent("Music_Stop", id));
-		Assert.False(SoundController.instance.IsPlaying(id));
+		Assert.False(music.isPlaying);
 		Assert.Equal(-1, SoundController.FireEvent("No_Such_Event", -1));
 
 		SoundManager.instance.StopAllSounds(stopLoops: true);

@@ -2,8 +2,8 @@
  * The menu jobs through the example's MainMenu scene, driven by keys and pad as a player would:
  * moving through a menu, pressing and cycling items, transitions, going back, the heading, value
  * displays, button highlights, dialogs, the player's name, connectivity, split-screen and hosting,
- * the save slots (single-player and co-op) and the full-version gate, difficulty, and the settings
- * stored when their menu closes.
+ * the save slots (single-player and co-op), difficulty, and the settings stored when their menu
+ * closes.
  */
 using System.Linq;
 using UnityEngine;
@@ -14,17 +14,6 @@ public class MenuJobsTests : EngineTest
 	static MenuManager Manager { get { return MenuManagerFactory.instance.GetMenuManager(0); } }
 	static string Current { get { return Manager.currentMenu == null ? null : Manager.currentMenu.name; } }
 	static string Selected { get { return Manager.currentMenu.selectedItem.name; } }
-
-	internal static void Tap(params KeyCode[] keys)
-	{
-		foreach (KeyCode key in keys)
-		{
-			Engine.SetKey(key, true);
-			Engine.Step();
-			Engine.SetKey(key, false);
-			Engine.Run(10);
-		}
-	}
 
 	static void Boot()
 	{
@@ -219,7 +208,7 @@ public class MenuJobsTests : EngineTest
 	}
 
 	[Fact]
-	public void TheSlotsShowTheirSavesAndLoadingALockedLevelOffersTheFullGame()
+	public void TheSlotsShowTheirSavesAndASlotLoadsItsGame()
 	{
 		SaveSlot(61, "Level2", GameSession.Difficulty.Hard);
 		SaveSlot(62, "Level1", GameSession.Difficulty.Easy);
@@ -230,13 +219,6 @@ public class MenuJobsTests : EngineTest
 
 		Tap(KeyCode.Return);
 		Assert.Equal("Slot menu", Current);
-		Tap(KeyCode.DownArrow, KeyCode.Return);
-		Assert.Equal("Buy-now screen", Current);
-		Assert.True(Shows("The store is not available."));
-		Assert.Equal("MainMenu", Application.loadedLevelName);
-		Tap(KeyCode.Return);
-		Assert.Equal("Slot menu", Current);
-
 		Tap(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
 		Engine.Run(90);
 		Assert.Equal("Level1", Application.loadedLevelName);

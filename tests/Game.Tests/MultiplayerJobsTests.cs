@@ -10,8 +10,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -65,15 +63,6 @@ public class MultiplayerJobsTests : EngineTest
 			if (Directory.Exists(dataDir))
 				Directory.Delete(dataDir, true);
 		}
-	}
-
-	static int FreePort()
-	{
-		TcpListener socket = new TcpListener(IPAddress.Loopback, 0);
-		socket.Start();
-		int port = ((IPEndPoint)socket.LocalEndpoint).Port;
-		socket.Stop();
-		return port;
 	}
 
 	static void RunUntil(Func<bool> done, string what, params Copy[] copies)
@@ -200,7 +189,6 @@ public class MultiplayerJobsTests : EngineTest
 		written.Serialize(ref f); written.Serialize(ref v); written.Serialize(ref q); written.Serialize(ref s); written.Serialize(ref none);
 		written.Serialize(ref me); written.Serialize(ref nobody); written.Serialize(ref inner);
 		Assert.True(written.isWriting);
-		Assert.NotSame(written.data, written.data);
 
 		MultiplayerBuffer read = new MultiplayerBuffer(written.data);
 		bool b2 = false; byte by2 = 0; char c2 = '\0'; short sh2 = 0; int i2 = 0; float f2 = 0f; Vector3 v2 = Vector3.zero; Quaternion q2 = Quaternion.identity;

@@ -258,14 +258,20 @@ public class PlayerJobsTests : EngineTest
 		Assert.Equal(100f, player.actorHealth.health);
 	}
 
-	[Fact]
-	public void ADownedBuddyIsRevivedByTheOtherHoldingCrossFacingThem()
+	// Two players on two pads; the second steps forward, in front of the first.
+	Player StartWithBuddyAhead()
 	{
 		StartRange("PlayerRange", 2, "Pad 1", "Pad 2");
-		Player buddy = PlayerManager.instance.GetLocalPlayer(1);
 		Stick(Gamepad.AnalogStick.LeftAnalog, 0f, -1f, 1);
 		Engine.Run(15);
 		Stick(Gamepad.AnalogStick.LeftAnalog, 0f, 0f, 1);
+		return PlayerManager.instance.GetLocalPlayer(1);
+	}
+
+	[Fact]
+	public void ADownedBuddyIsRevivedByTheOtherHoldingCrossFacingThem()
+	{
+		Player buddy = StartWithBuddyAhead();
 		for (int i = 0; i < 100 && !buddy.actorHealth.isDowned; i++)
 			Hurt(50f, buddy);
 		Assert.True(buddy.actorHealth.isDowned);
@@ -390,12 +396,8 @@ public class PlayerJobsTests : EngineTest
 	[Fact]
 	public void InCoopABuddysBoltsHurtALittleAndTheDifficultyScalesWhatPlayersTake()
 	{
-		StartRange("PlayerRange", 2, "Pad 1", "Pad 2");
+		Player buddy = StartWithBuddyAhead();
 		GameSession.instance.difficulty = GameSession.Difficulty.Hard;
-		Player buddy = PlayerManager.instance.GetLocalPlayer(1);
-		Stick(Gamepad.AnalogStick.LeftAnalog, 0f, -1f, 1);
-		Engine.Run(15);
-		Stick(Gamepad.AnalogStick.LeftAnalog, 0f, 0f, 1);
 		Engine.Run(30);
 		Hold(Gamepad.Button.RightTrigger, true);
 		Engine.Run(4);

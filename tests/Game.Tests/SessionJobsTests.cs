@@ -194,7 +194,7 @@ public class SessionJobsTests : EngineTest
 		Assert.Equal("Main menu", MenuManagerFactory.instance.GetMenuManager(0).currentMenu.name);
 
 		saves.SelectSlot(false, 2);
-		MenuJobsTests.Tap(KeyCode.Return, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, KeyCode.Return);
+		Tap(KeyCode.Return, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, KeyCode.Return);
 		Engine.Run(30);
 		Assert.Equal("Level1", Application.loadedLevelName);
 		Assert.Equal(0, PlayerPrefs.GetInt("CURRENT_SAVE_SLOT"));

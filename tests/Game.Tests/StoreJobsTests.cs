@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -38,17 +37,6 @@ public class StoreJobsTests : EngineTest
 		PurchaseSystem.RegisterSystem(store);
 		Engine.Step();
 		return store;
-	}
-
-	static void Tap(params KeyCode[] keys)
-	{
-		foreach (KeyCode key in keys)
-		{
-			Engine.SetKey(key, true);
-			Engine.Step();
-			Engine.SetKey(key, false);
-			Engine.Run(10);
-		}
 	}
 
 	// The main menu with a single-player save in the second slot, in a full-version level.
@@ -127,19 +115,12 @@ public class StoreJobsTests : EngineTest
 		LeaderboardManager.LeaderboardStore earlier = new LeaderboardManager.LeaderboardStore();
 		earlier.entries = new[] { new LeaderboardManager.LeaderboardEntry { id = "TotalScores", score = 1500 } };
 		Framework.SaveSystem.SaveGameData(SaveType.Leaderboard, earlier);
-		long[] answered = null;
 		for (int run = 0; run < 2; run++)
 		{
 			Engine.Reset();
 			Scenes.Register();
-			Engine.Boot(MenuScenes.MainMenu);
-			Engine.Run(2);
-			SocialNetworkManager.instance.onScoresLoaded += (id, scores) => answered = scores;
-			SocialNetworkManager.instance.LoadScores("TotalScores");
-			Assert.Empty(answered);
-			LeaderboardManager.instance.ReportAllScores();
-			SocialNetworkManager.instance.LoadScores("TotalScores");
-			Assert.Equal(new long[] { 1500 }, answered);
+			Assert.DoesNotContain("Score reported", Output(() => { Engine.Boot(MenuScenes.MainMenu); Engine.Run(2); }));
+			Assert.Contains("Score reported to TotalScores: 1500", Output(LeaderboardManager.instance.ReportAllScores));
 		}
 	}
 
@@ -196,10 +177,7 @@ public class StoreJobsTests : EngineTest
 	// Serves the scene list and the scene bundles on this machine, as the scenes' server would.
 	static HttpListener ServeScenes()
 	{
-		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
+		int port = FreePort();
 		HttpListener server = new HttpListener();
 		server.Prefixes.Add("http://127.0.0.1:" + port + "/");
 		server.Start();
