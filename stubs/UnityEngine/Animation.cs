@@ -3,16 +3,11 @@
 // state keeps its time, speed, weight and layer as Unity does: time advances with the frames, fades
 // move the weights, and a clip that does not loop stops at its end.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
-
-	public enum AnimationBlendMode { Blend = 0, Additive = 1 }
-
-	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+	public enum WrapMode { Default = 0, Once = 1, Loop = 2 }
 
 	public class TrackedReference { }
 
@@ -38,7 +33,6 @@ namespace UnityEngine
 		public float speed = 1f;
 		public int layer;
 		public WrapMode wrapMode;
-		public AnimationBlendMode blendMode;
 
 		public float length { get { return clip.length; } }
 
@@ -87,7 +81,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Animation : Behaviour, IEnumerable
+	public class Animation : Behaviour
 	{
 		[SerializeField] AnimationClip m_Animation;
 		[SerializeField] List<AnimationClip> m_Animations = new List<AnimationClip>();
@@ -96,7 +90,6 @@ namespace UnityEngine
 		[NonSerialized] List<AnimationState> stateList;
 		[NonSerialized] bool started;
 
-		public AnimationClip clip { get { return m_Animation; } set { m_Animation = value; } }
 		public bool playAutomatically { get { return m_PlayAutomatically; } set { m_PlayAutomatically = value; } }
 		public WrapMode wrapMode { get { return m_WrapMode; } set { m_WrapMode = value; } }
 
@@ -138,8 +131,6 @@ namespace UnityEngine
 
 		public AnimationState this[string name] { get { return states.Find(s => s.name == name); } }
 
-		public IEnumerator GetEnumerator() { return states.ToArray().GetEnumerator(); }
-
 		// Under another name the state gets its own copy of the clip, as in Unity. Adding a clip
 		// does not start the default one, so the host can set it afterwards.
 		public void AddClip(AnimationClip clip, string newName)
@@ -166,20 +157,16 @@ namespace UnityEngine
 			return state != null && state.enabled;
 		}
 
-		public bool Play() { return Play(PlayMode.StopSameLayer); }
-
-		public bool Play(PlayMode mode) { return m_Animation != null && Play(m_Animation.name, mode); }
-
-		public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
+		public bool Play() { return m_Animation != null && Play(m_Animation.name); }
 
 		// Starts the state at full weight at once; one already playing goes on from where it is.
-		public bool Play(string animation, PlayMode mode)
+		public bool Play(string animation)
 		{
 			AnimationState state = this[animation];
 			if (state == null)
 				return false;
 			foreach (AnimationState other in states)
-				if (other != state && (mode == PlayMode.StopAll || other.layer == state.layer))
+				if (other != state && other.layer == state.layer)
 					other.Stop();
 			state.enabled = true;
 			state.fading = false;
@@ -187,26 +174,20 @@ namespace UnityEngine
 			return true;
 		}
 
-		public void CrossFade(string animation) { CrossFade(animation, 0.3f, PlayMode.StopSameLayer); }
+		public void CrossFade(string animation) { CrossFade(animation, 0.3f); }
 
-		public void CrossFade(string animation, float fadeLength) { CrossFade(animation, fadeLength, PlayMode.StopSameLayer); }
-
-		// Fades the state in and the others of its layer (or all) out, stopping each when it is out.
-		public void CrossFade(string animation, float fadeLength, PlayMode mode)
+		// Fades the state in and the others of its layer out, stopping each when it is out.
+		public void CrossFade(string animation, float fadeLength)
 		{
 			AnimationState state = this[animation];
 			if (state == null)
 				return;
 			foreach (AnimationState other in states)
-				if (other != state && other.enabled && (mode == PlayMode.StopAll || other.layer == state.layer))
+				if (other != state && other.enabled && other.layer == state.layer)
 					other.FadeTo(0f, fadeLength, true);
 			state.enabled = true;
 			state.FadeTo(1f, fadeLength, false);
 		}
-
-		public void Blend(string animation) { Blend(animation, 1f, 0.3f); }
-
-		public void Blend(string animation, float targetWeight) { Blend(animation, targetWeight, 0.3f); }
 
 		public void Blend(string animation, float targetWeight, float fadeLength)
 		{

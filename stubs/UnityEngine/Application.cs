@@ -7,15 +7,12 @@ namespace UnityEngine
 {
 	public enum RuntimePlatform
 	{
-		OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, OSXWebPlayer = 3, OSXDashboardPlayer = 4,
-		WindowsWebPlayer = 5, WindowsEditor = 7, IPhonePlayer = 8, PS3 = 9, XBOX360 = 10, Android = 11,
-		NaCl = 12, LinuxPlayer = 13, FlashPlayer = 15
+		OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13
 	}
 
 	public enum NetworkReachability
 	{
 		NotReachable = 0,
-		ReachableViaCarrierDataNetwork = 1,
 		ReachableViaLocalAreaNetwork = 2
 	}
 
@@ -25,15 +22,10 @@ namespace UnityEngine
 		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
 		public static bool isWebPlayer { get { return false; } }
-		public static bool isMobilePlatform { get { return false; } }
 		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-		public static int targetFrameRate { get; set; }
-		public static bool runInBackground { get; set; }
 
 		public static string loadedLevelName { get; internal set; }
 		public static int loadedLevel { get; internal set; }
-		public static int levelCount { get { return Engine.sceneOrder.Count; } }
-		public static bool isLoadingLevel { get { return false; } }
 
 		// GAME_DATA_DIR when set, else a folder in the user's home.
 		public static string persistentDataPath
@@ -49,17 +41,7 @@ namespace UnityEngine
 		}
 
 		public static void LoadLevel(string name) { Engine.RequestLoad(name, false); }
-		public static void LoadLevel(int index) { LoadLevel(SceneName(index)); }
-		public static AsyncOperation LoadLevelAsync(string levelName) { return Engine.RequestLoad(levelName, false, true); }
-		public static AsyncOperation LoadLevelAsync(int index) { return LoadLevelAsync(SceneName(index)); }
-		public static void LoadLevelAdditive(string name) { Engine.RequestLoad(name, true); }
-		public static void LoadLevelAdditive(int index) { LoadLevelAdditive(SceneName(index)); }
-		public static AsyncOperation LoadLevelAdditiveAsync(string levelName) { return Engine.RequestLoad(levelName, true, true); }
-
-		static string SceneName(int index)
-		{
-			return index >= 0 && index < Engine.sceneOrder.Count ? Engine.sceneOrder[index] : "#" + index;
-		}
+		public static AsyncOperation LoadLevelAsync(string levelName) { return Engine.RequestLoad(levelName, true); }
 
 		// No browser here: the request is logged.
 		public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }

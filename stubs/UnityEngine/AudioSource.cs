@@ -48,8 +48,6 @@ namespace UnityEngine
 
 		public bool isPlaying { get { Wake(); return (playing || oneShots.Count > 0) && !paused; } }
 
-		public float time { get { return playTime; } set { playTime = value; } }
-
 		// Goes on from where Pause held it, else starts the clip from the beginning.
 		public void Play()
 		{

@@ -25,33 +25,7 @@ namespace UnityEngine
 
 		internal byte[] ToArray() { return data.ToArray(); }
 
-		public void Serialize(ref bool value) { if (isWriting) writer.Write(value); else value = reader.ReadBoolean(); }
 		public void Serialize(ref char value) { if (isWriting) writer.Write((byte)value); else value = (char)reader.ReadByte(); }
-		public void Serialize(ref short value) { if (isWriting) writer.Write(value); else value = reader.ReadInt16(); }
 		public void Serialize(ref int value) { if (isWriting) writer.Write(value); else value = reader.ReadInt32(); }
-		public void Serialize(ref float value) { if (isWriting) writer.Write(value); else value = reader.ReadSingle(); }
-
-		public void Serialize(ref Vector3 value)
-		{
-			Serialize(ref value.x);
-			Serialize(ref value.y);
-			Serialize(ref value.z);
-		}
-
-		public void Serialize(ref Quaternion value)
-		{
-			Serialize(ref value.x);
-			Serialize(ref value.y);
-			Serialize(ref value.z);
-			Serialize(ref value.w);
-		}
-
-		public void Serialize(ref NetworkPlayer value) { Serialize(ref value.index); }
-
-		public void Serialize(ref NetworkViewID value)
-		{
-			Serialize(ref value.ownerIndex);
-			Serialize(ref value.id);
-		}
 	}
 }

@@ -7,16 +7,14 @@ namespace UnityEngine
 {
 	public class BoxCollider : Collider
 	{
-		[SerializeField] Vector3 m_Center = Vector3.zero;
 		[SerializeField] Vector3 m_Size = Vector3.one;
 
-		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
 		public Vector3 size { get { return m_Size; } set { m_Size = value; } }
 
 		void GetBox(out Vector3 center, out Quaternion rotation, out Vector3 extents)
 		{
 			Vector3 scale = transform.lossyScale;
-			center = transform.TransformPoint(m_Center);
+			center = transform.position;
 			rotation = transform.rotation;
 			extents = new Vector3(Math.Abs(m_Size.x * scale.x), Math.Abs(m_Size.y * scale.y), Math.Abs(m_Size.z * scale.z)) * 0.5f;
 		}

@@ -1,12 +1,12 @@
 // Stand-in for the Unity engine: Camera, a camera that views the scene. Nothing is drawn here, but
-// the projection math is real (viewport, screen and world points, rays through the screen, in the
+// the projection math is real (viewport and world points, rays through the screen, in the
 // part of the screen that rect gives), and each frame every enabled camera, by depth, "renders":
 // the renderers in its view become visible and their scripts get OnWillRenderObject.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+	public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
 
 	public class Camera : Behaviour
 	{
@@ -51,8 +51,6 @@ namespace UnityEngine
 				return cams.ToArray();
 			}
 		}
-
-		public static int allCamerasCount { get { return allCameras.Length; } }
 
 		public Rect rect
 		{
@@ -139,13 +137,6 @@ namespace UnityEngine
 			return new Vector3((x + 1f) * 0.5f, (y + 1f) * 0.5f, -c.z);
 		}
 
-		public Vector3 WorldToScreenPoint(Vector3 position)
-		{
-			Vector3 v = WorldToViewportPoint(position);
-			Rect r = pixelRect;
-			return new Vector3(r.x + v.x * r.width, r.y + v.y * r.height, v.z);
-		}
-
 		public Vector3 ViewportToWorldPoint(Vector3 position)
 		{
 			Matrix4x4 p = projectionMatrix;
@@ -154,11 +145,6 @@ namespace UnityEngine
 			float x = ((position.x * 2f - 1f) * w - p.m02 * z - p.m03) / p.m00;
 			float y = ((position.y * 2f - 1f) * w - p.m12 * z - p.m13) / p.m11;
 			return cameraToWorldMatrix.MultiplyPoint3x4(new Vector3(x, y, z));
-		}
-
-		public Vector3 ScreenToWorldPoint(Vector3 position)
-		{
-			return ViewportToWorldPoint(ScreenToViewportPoint(position));
 		}
 
 		public Vector3 ScreenToViewportPoint(Vector3 position)

@@ -10,9 +10,6 @@ namespace UnityEngine
 		[SerializeField] int m_Direction = 1;
 
 		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-		public float radius { get { return m_Radius; } set { m_Radius = value; } }
-		public float height { get { return m_Height; } set { m_Height = value; } }
-		public int direction { get { return m_Direction; } set { m_Direction = value; } }
 
 		internal override void GetSegment(out Vector3 a, out Vector3 b, out float radius)
 		{

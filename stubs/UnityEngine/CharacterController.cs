@@ -10,7 +10,6 @@ namespace UnityEngine
 		[SerializeField] float m_SlopeLimit = 45f;
 		[SerializeField] float m_StepOffset = 0.3f;
 		[System.NonSerialized] CollisionFlags flags;
-		[System.NonSerialized] Vector3 lastVelocity;
 
 		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
 		public float radius { get { return m_Radius; } set { m_Radius = value; } }
@@ -18,8 +17,6 @@ namespace UnityEngine
 		public float slopeLimit { get { return m_SlopeLimit; } set { m_SlopeLimit = value; } }
 		public float stepOffset { get { return m_StepOffset; } set { m_StepOffset = value; } }
 		public bool isGrounded { get { return (flags & CollisionFlags.Below) != 0; } }
-		public CollisionFlags collisionFlags { get { return flags; } }
-		public Vector3 velocity { get { return lastVelocity; } }
 
 		internal override void GetSegment(out Vector3 a, out Vector3 b, out float radius)
 		{
@@ -32,7 +29,7 @@ namespace UnityEngine
 		// stepOffset of the feet.
 		public CollisionFlags Move(Vector3 motion)
 		{
-			Vector3 start = transform.position, a, b;
+			Vector3 a, b;
 			float r;
 			GetSegment(out a, out b, out r);
 			int steps = Mathf.Clamp((int)System.Math.Ceiling(motion.magnitude / Mathf.Max(r * 0.5f, 0.01f)), 1, 100);
@@ -67,7 +64,6 @@ namespace UnityEngine
 								transform.position += n * depth;
 						}
 			}
-			lastVelocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
 			return flags;
 		}
 	}
@@ -79,8 +75,6 @@ namespace UnityEngine
 		Sides = 1,
 		Above = 2,
 		Below = 4,
-		CollidedSides = 1,
-		CollidedAbove = 2,
 		CollidedBelow = 4
 	}
 }

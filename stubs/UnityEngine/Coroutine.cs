@@ -16,8 +16,6 @@ namespace UnityEngine
 		internal int yieldFrame;
 		internal float resumeTime;
 		internal bool done;
-
-		internal bool Runs(IEnumerator routine) { return stack.Contains(routine); }
 	}
 
 	public sealed class WaitForSeconds : YieldInstruction
@@ -25,10 +23,6 @@ namespace UnityEngine
 		internal float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
-
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
 
 	// Something a coroutine can wait on until it is done (a load, a download).
 	internal interface IPending
@@ -41,7 +35,5 @@ namespace UnityEngine
 		internal bool done;
 		public bool isDone { get { return done; } }
 		public float progress { get { return done ? 1f : 0f; } }
-		public bool allowSceneActivation = true;
-		public int priority;
 	}
 }

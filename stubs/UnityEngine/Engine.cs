@@ -25,7 +25,6 @@ namespace UnityEngine
 		static string pendingLevel;
 		static bool pendingAsync;
 		static Action followingLoad;
-		static bool pendingAdditive;
 		static AsyncOperation pendingOperation;
 		internal static bool quitRequested;
 
@@ -55,7 +54,7 @@ namespace UnityEngine
 		// Loads the first scene at once, as the player does when it starts (no OnLevelWasLoaded).
 		public static void Boot(string sceneName)
 		{
-			LoadNow(sceneName, false, false);
+			LoadNow(sceneName, false);
 		}
 
 		public static bool hasQuit { get { return quitRequested; } }
@@ -92,22 +91,20 @@ namespace UnityEngine
 			{
 				ForEachRunning(mb => Messages.Call(mb, "FixedUpdate", null, false));
 				Physics.Step();
-				Scheduler.Resume(Scheduler.Phase.FixedUpdate);
 			}
 			Time.EndFixedSteps();
 			ForEachRunning(mb => Messages.Call(mb, "Update", null, false));
 			Scheduler.RunInvokes();
-			Scheduler.Resume(Scheduler.Phase.Update);
+			Scheduler.Resume();
 			Media.Tick();
 			ForEachRunning(mb => Messages.Call(mb, "LateUpdate", null, false));
 			Media.Render();
 			ForEachRunning(mb => Messages.Call(mb, "OnGUI", null, false));
-			Scheduler.Resume(Scheduler.Phase.EndOfFrame);
 			ProcessDestroyQueue();
 			Action following = followingLoad;
 			followingLoad = null;
 			if (pendingLevel != null)
-				LoadNow(pendingLevel, pendingAdditive, true);
+				LoadNow(pendingLevel, true);
 			if (following != null)
 				following();
 		}
@@ -164,9 +161,8 @@ namespace UnityEngine
 			}
 			if (go.components.Count > 0)
 				foreach (RequireComponent require in type.GetCustomAttributes(typeof(RequireComponent), true))
-					foreach (Type needed in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
-						if (needed != null && go.GetComponent(needed) == null)
-							AttachComponent(go, needed);
+					if (go.GetComponent(require.m_Type0) == null)
+						AttachComponent(go, require.m_Type0);
 			Component component = (Component)Activator.CreateInstance(type, true);
 			component.owner = go;
 			go.components.Add(component);
@@ -331,31 +327,29 @@ namespace UnityEngine
 			c.gameObject.components.Remove(c);
 		}
 
-		internal static AsyncOperation RequestLoad(string name, bool additive, bool async = false)
+		internal static AsyncOperation RequestLoad(string name, bool async)
 		{
 			// A background load asked for in the frame of a LoadLevel finishes a frame after that level.
 			if (async && pendingLevel != null && !pendingAsync)
 			{
 				AsyncOperation later = new AsyncOperation();
-				followingLoad = () => { RequestLoad(name, additive, true); pendingOperation = later; };
+				followingLoad = () => { RequestLoad(name, true); pendingOperation = later; };
 				return later;
 			}
 			pendingAsync = async;
 			pendingLevel = name;
-			pendingAdditive = additive;
 			pendingOperation = new AsyncOperation();
 			return pendingOperation;
 		}
 
-		static void LoadNow(string name, bool additive, bool sendLoaded)
+		static void LoadNow(string name, bool sendLoaded)
 		{
 			AsyncOperation operation = pendingOperation;
 			pendingLevel = null;
 			pendingOperation = null;
-			if (!additive)
-				foreach (GameObject go in SceneObjects())
-					if (go.transform.parent == null && !go.dontDestroyOnLoad)
-						DestroyNow(go);
+			foreach (GameObject go in SceneObjects())
+				if (go.transform.parent == null && !go.dontDestroyOnLoad)
+					DestroyNow(go);
 			Application.loadedLevelName = name;
 			Application.loadedLevel = sceneOrder.IndexOf(name);
 			Time.OnLevelLoaded();

@@ -46,7 +46,6 @@ namespace UnityEngine
 
 		public static void Label(Rect position, string text) { Show(text); }
 		public static void Box(Rect position, string text) { Show(text); }
-		public static bool Button(Rect position, string text) { return Press(text); }
 	}
 
 	public static class GUILayout

@@ -47,24 +47,8 @@ namespace UnityEngine
 		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
 		public static Vector3 mousePosition { get { return mousePositionValue; } }
 
-		public static bool anyKey { get { return thisFrame.Count > 0; } }
-
-		public static bool anyKeyDown
-		{
-			get
-			{
-				foreach (KeyCode key in thisFrame)
-					if (!lastFrame.Contains(key))
-						return true;
-				return false;
-			}
-		}
-
 		public static float GetAxis(string axisName) { return axes.TryGetValue(axisName, out float v) ? v : 0f; }
-		public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 
 		public static string[] GetJoystickNames() { return (string[])joystickNames.Clone(); }
-
-		public static int touchCount { get { return 0; } }
 	}
 }

@@ -1,19 +1,11 @@
-// Stand-in for the Unity engine: lights and baked lighting. Nothing is lit here: a Light keeps its
-// settings, the scene's lightmaps, light probes and ambient light are what the host sets, and a
+// Stand-in for the Unity engine: lights and baked lighting. Nothing is lit here: a Light is only a
+// component, the scene's lightmaps, light probes and ambient light are what the host sets, and a
 // light probe sample gives the coefficients of the nearest probe.
 namespace UnityEngine
 {
-	public class Light : Behaviour
-	{
-		public Color color = Color.white;
-		public float intensity = 1f;
-		public float range = 10f;
-	}
+	public class Light : Behaviour { }
 
-	public class LightmapData
-	{
-		public Texture2D lightmapFar, lightmapNear;
-	}
+	public class LightmapData { }
 
 	public sealed class LightmapSettings : Object
 	{
@@ -32,8 +24,6 @@ namespace UnityEngine
 	{
 		public Vector3[] positions = new Vector3[0];
 		public float[] coefficients = new float[0];
-
-		public int count { get { return positions.Length; } }
 
 		public void GetInterpolatedLightProbe(Vector3 position, Renderer renderer, float[] coefficients)
 		{

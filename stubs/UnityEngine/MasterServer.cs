@@ -16,7 +16,6 @@ namespace UnityEngine
 {
 	public enum MasterServerEvent
 	{
-		RegistrationFailedGameName = 0, RegistrationFailedGameType = 1, RegistrationFailedNoServer = 2,
 		RegistrationSucceeded = 3, HostListReceived = 4
 	}
 
@@ -124,8 +123,6 @@ namespace UnityEngine
 		}
 
 		public static HostData[] PollHostList() { return hostList; }
-
-		public static void ClearHostList() { hostList = new HostData[0]; }
 
 		static string Clean(string text) { return (text ?? "").Replace('\t', ' ').Replace('\n', ' '); }
 

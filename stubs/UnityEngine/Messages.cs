@@ -10,7 +10,7 @@ namespace UnityEngine
 {
 	internal static class Messages
 	{
-		internal enum Direction { Self, Upwards, Children }
+		internal enum Direction { Self, Children }
 
 		const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 		static Dictionary<(Type, string, int), MethodInfo> cache = new Dictionary<(Type, string, int), MethodInfo>();
@@ -75,10 +75,7 @@ namespace UnityEngine
 		{
 			bool received = false;
 			List<GameObject> receivers = new List<GameObject>();
-			if (direction == Direction.Upwards)
-				for (Transform t = target.transform; t != null; t = t.parent)
-					receivers.Add(t.gameObject);
-			else if (direction == Direction.Children)
+			if (direction == Direction.Children)
 				Collect(target, receivers);
 			else
 				receivers.Add(target);

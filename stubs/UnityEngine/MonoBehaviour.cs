@@ -12,8 +12,6 @@ namespace UnityEngine
 		[NonSerialized] internal bool started;
 		[NonSerialized] internal bool enableCalled;
 
-		public bool useGUILayout = true;
-
 		public Coroutine StartCoroutine(IEnumerator routine) { return Scheduler.Start(this, routine, null); }
 
 		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
@@ -30,20 +28,10 @@ namespace UnityEngine
 			return Scheduler.Start(this, routine, methodName);
 		}
 
-		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
-
 		public void StopCoroutine(string methodName) { Scheduler.Stop(this, c => c.methodName == methodName); }
-		public void StopCoroutine(IEnumerator routine) { Scheduler.Stop(this, c => c.Runs(routine)); }
 		public void StopCoroutine(Coroutine routine) { Scheduler.Stop(this, c => c == routine); }
 		public void StopAllCoroutines() { Scheduler.Stop(this, c => true); }
 
 		public void Invoke(string methodName, float time) { Scheduler.AddInvoke(this, methodName, time, -1f); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { Scheduler.AddInvoke(this, methodName, time, repeatRate); }
-		public void CancelInvoke() { Scheduler.CancelInvoke(this, null); }
-		public void CancelInvoke(string methodName) { Scheduler.CancelInvoke(this, methodName); }
-		public bool IsInvoking(string methodName) { return Scheduler.IsInvoking(this, methodName); }
-		public bool IsInvoking() { return Scheduler.IsInvoking(this, null); }
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 }

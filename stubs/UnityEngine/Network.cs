@@ -23,7 +23,7 @@ namespace UnityEngine
 
 	public enum NetworkConnectionError
 	{
-		NoError = 0, ConnectionFailed = 15, AlreadyConnectedToServer = 16, TooManyConnectedPlayers = 18,
+		NoError = 0, ConnectionFailed = 15, TooManyConnectedPlayers = 18,
 		AlreadyConnectedToAnotherServer = -1, CreateSocketOrThreadFailure = -2, EmptyConnectTarget = -4
 	}
 
@@ -37,8 +37,6 @@ namespace UnityEngine
 		public int port { get { return index == 0 ? Network.serverPort : index == Network.player.index ? Network.localPort : 0; } }
 		public string guid { get { return index == 0 ? Network.session : Network.session + "-" + index; } }
 
-		public static bool operator ==(NetworkPlayer a, NetworkPlayer b) { return a.index == b.index; }
-		public static bool operator !=(NetworkPlayer a, NetworkPlayer b) { return a.index != b.index; }
 		public override bool Equals(object other) { return other is NetworkPlayer p && p.index == index; }
 		public override int GetHashCode() { return index; }
 		public override string ToString() { return index.ToString(); }
@@ -52,8 +50,6 @@ namespace UnityEngine
 
 		internal NetworkViewID(int ownerIndex, int id) { this.ownerIndex = ownerIndex; this.id = id; }
 
-		public static NetworkViewID unassigned { get { return default(NetworkViewID); } }
-		public NetworkPlayer owner { get { return new NetworkPlayer(ownerIndex); } }
 		public bool isMine { get { return ownerIndex == Network.player.index; } }
 
 		public static bool operator ==(NetworkViewID a, NetworkViewID b) { return a.ownerIndex == b.ownerIndex && a.id == b.id; }
@@ -66,12 +62,8 @@ namespace UnityEngine
 	public struct NetworkMessageInfo
 	{
 		internal NetworkPlayer senderPlayer;
-		internal NetworkView view;
-		internal double time;
 
 		public NetworkPlayer sender { get { return senderPlayer; } }
-		public NetworkView networkView { get { return view; } }
-		public double timestamp { get { return time; } }
 	}
 
 	public static class Network
@@ -107,7 +99,7 @@ namespace UnityEngine
 		}
 
 		const int ToOthers = -2;
-		const byte Welcome = 1, Refused = 2, Goodbye = 3, Spawn = 4, Call = 5, State = 6, Remove = 7;
+		const byte Welcome = 1, Refused = 2, Goodbye = 3, Spawn = 4, Call = 5, State = 6;
 
 		public static int sendRate = 15;
 		public static int maxConnections;
@@ -123,13 +115,11 @@ namespace UnityEngine
 		static Link server;
 		static List<Link> clients = new List<Link>();
 		static List<byte[]> buffered = new List<byte[]>();
-		static HashSet<int> disabledGroups = new HashSet<int>();
 		static Dictionary<NetworkViewID, NetworkView> views = new Dictionary<NetworkViewID, NetworkView>();
 		static ConcurrentQueue<Action> inbox = new ConcurrentQueue<Action>();
 		static float lastSendTime;
 		// set while Network.Instantiate copies a prefab: the IDs its views take in order
 		internal static NetworkViewID? spawnID;
-		internal static int spawnGroup;
 
 		public static NetworkPeerType peerType { get { return peer; } }
 		public static bool isServer { get { return peer == NetworkPeerType.Server; } }
@@ -249,7 +239,6 @@ namespace UnityEngine
 			NetworkView.Reset();
 			inbox = new ConcurrentQueue<Action>();
 			views.Clear();
-			disabledGroups.Clear();
 			nextViewNumber = nextSceneNumber = 0;
 			spawnID = null;
 			sendRate = 15;
@@ -268,7 +257,7 @@ namespace UnityEngine
 				return null;
 			}
 			NetworkViewID first = new NetworkViewID(myIndex, nextViewNumber + 1);
-			Object made = Make(prefab, first, position, rotation, group, player, out nextViewNumber);
+			Object made = Make(prefab, first, position, rotation, player, out nextViewNumber);
 			if (peer == NetworkPeerType.Server || peer == NetworkPeerType.Client)
 				Send(Message(Spawn, myIndex, ToOthers, true, w =>
 				{
@@ -276,65 +265,28 @@ namespace UnityEngine
 					WriteValue(w, first);
 					WriteValue(w, position);
 					WriteValue(w, rotation);
-					w.Write(group);
-				}), ToOthers, true, group);
+				}), ToOthers, true);
 			return made;
 		}
 
 		// Copies the prefab with its views numbered from the first ID, then tells its scripts.
-		static Object Make(Object prefab, NetworkViewID first, Vector3 position, Quaternion rotation, int group, NetworkPlayer sender, out int lastNumber)
+		static Object Make(Object prefab, NetworkViewID first, Vector3 position, Quaternion rotation, NetworkPlayer sender, out int lastNumber)
 		{
 			spawnID = first;
-			spawnGroup = group;
 			Object made = Object.Instantiate(prefab, position, rotation);
 			lastNumber = spawnID.Value.id - 1;
 			spawnID = null;
 			GameObject go = made as GameObject ?? ((Component)made).gameObject;
-			NetworkMessageInfo info = new NetworkMessageInfo { senderPlayer = sender, view = go.GetComponent<NetworkView>() };
+			NetworkMessageInfo info = new NetworkMessageInfo { senderPlayer = sender };
 			foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
 				Messages.Call(mb, "OnNetworkInstantiate", info, true);
 			return made;
 		}
 
-		public static void Destroy(GameObject gameObject)
-		{
-			NetworkView view = gameObject == null ? null : gameObject.GetComponent<NetworkView>();
-			if (view != null)
-				Destroy(view.viewID);
-		}
-
-		public static void Destroy(NetworkViewID viewID)
-		{
-			NetworkView view = Find(viewID);
-			if (view != null)
-				Object.Destroy(view.gameObject);
-			if (peer == NetworkPeerType.Server || peer == NetworkPeerType.Client)
-				Send(Message(Remove, myIndex, ToOthers, false, w => WriteValue(w, viewID)), ToOthers, false, -1);
-		}
-
-		// The server forgets the buffered calls of a player, or of a view (its instantiation included).
+		// The server forgets the buffered calls of a player.
 		public static void RemoveRPCs(NetworkPlayer playerID)
 		{
 			buffered.RemoveAll(m => BitConverter.ToInt32(m, 1) == playerID.index);
-		}
-
-		public static void RemoveRPCs(NetworkViewID viewID)
-		{
-			buffered.RemoveAll(m =>
-			{
-				BinaryReader r = new BinaryReader(new MemoryStream(m, 10, m.Length - 10));
-				if (m[0] == Spawn)
-					r.ReadString();
-				return (NetworkViewID)ReadValue(r) == viewID;
-			});
-		}
-
-		public static void SetSendingEnabled(int group, bool enabled)
-		{
-			if (enabled)
-				disabledGroups.Remove(group);
-			else
-				disabledGroups.Add(group);
 		}
 
 		// ---- views ----
@@ -383,7 +335,7 @@ namespace UnityEngine
 				Debug.LogError("Sending RPC '" + name + "' failed: " + e.Message);
 				return;
 			}
-			Send(message, target, buffered, view.group);
+			Send(message, target, buffered);
 		}
 
 		// ---- the engine's side: once a frame ----
@@ -401,8 +353,6 @@ namespace UnityEngine
 			{
 				if (view.destroyed || !view.enabled || !view.isMine || view.stateSynchronization == NetworkStateSynchronization.Off || !(view.observed is MonoBehaviour observer))
 					continue;
-				if (disabledGroups.Contains(view.group))
-					continue;
 				BitStream stream = new BitStream(null);
 				if (!Serialize(view, observer, stream, player))
 					continue;
@@ -412,7 +362,7 @@ namespace UnityEngine
 				{
 					WriteValue(w, view.viewID);
 					WriteValue(w, data);
-				}), target, false, -1);
+				}), target, false);
 			}
 		}
 
@@ -421,7 +371,7 @@ namespace UnityEngine
 			var method = Messages.Find(observer.GetType(), "OnSerializeNetworkView", 2);
 			if (method == null || method.GetParameters().Length != 2)
 				return false;
-			NetworkMessageInfo info = new NetworkMessageInfo { senderPlayer = sender, view = view, time = Time.time };
+			NetworkMessageInfo info = new NetworkMessageInfo { senderPlayer = sender };
 			try { method.Invoke(observer, new object[] { stream, info }); }
 			catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException); }
 			return true;
@@ -524,10 +474,8 @@ namespace UnityEngine
 		}
 
 		// From this machine: a client hands everything to the server, the server to its addressees.
-		static void Send(byte[] message, int target, bool isBuffered, int group)
+		static void Send(byte[] message, int target, bool isBuffered)
 		{
-			if (group >= 0 && disabledGroups.Contains(group))
-				return;
 			if (isClient)
 				server.Send(message);
 			else if (isServer)
@@ -595,25 +543,21 @@ namespace UnityEngine
 				NetworkViewID first = (NetworkViewID)ReadValue(r);
 				Vector3 position = (Vector3)ReadValue(r);
 				Quaternion rotation = (Quaternion)ReadValue(r);
-				int group = r.ReadInt32();
 				GameObject prefab = NetworkView.FindPrefab(name);
 				if (prefab == null)
 					Debug.LogError("Network.Instantiate: no prefab named " + name + " here");
 				else
-					Make(prefab, first, position, rotation, group, sender, out int last);
+					Make(prefab, first, position, rotation, sender, out int last);
 				return;
 			}
 			NetworkViewID id = (NetworkViewID)ReadValue(r);
 			NetworkView view = Find(id);
 			if (view == null)
 			{
-				if (kind != Remove)
-					Debug.LogWarning("Received a network message for a view that does not exist: " + id);
+				Debug.LogWarning("Received a network message for a view that does not exist: " + id);
 				return;
 			}
-			if (kind == Remove)
-				Object.Destroy(view.gameObject);
-			else if (kind == State && view.observed is MonoBehaviour observer)
+			if (kind == State && view.observed is MonoBehaviour observer)
 				Serialize(view, observer, new BitStream((byte[])ReadValue(r)), sender);
 			else if (kind == Call)
 			{

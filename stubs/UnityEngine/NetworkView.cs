@@ -16,7 +16,6 @@ namespace UnityEngine
 		public Component observed;
 		public NetworkStateSynchronization stateSynchronization = NetworkStateSynchronization.ReliableDeltaCompressed;
 		[NonSerialized] NetworkViewID id;
-		[NonSerialized] int viewGroup;
 
 		public NetworkView()
 		{
@@ -25,15 +24,12 @@ namespace UnityEngine
 				prefabViews.Add(this);
 				return;
 			}
-			viewGroup = Network.spawnID.HasValue ? Network.spawnGroup : 0;
 			id = Network.NextViewID();
 			Network.Register(this);
 		}
 
 		public NetworkViewID viewID { get { return id; } }
 		public bool isMine { get { return id.isMine; } }
-		public new NetworkPlayer owner { get { return id.owner; } }
-		public int group { get { return viewGroup; } set { viewGroup = value; } }
 
 		internal static GameObject FindPrefab(string name)
 		{
@@ -54,20 +50,12 @@ namespace UnityEngine
 			Network.SendRPC(this, name, mode == RPCMode.Server ? 0 : -2, mode == RPCMode.OthersBuffered || mode == RPCMode.AllBuffered, args);
 		}
 
-		public void RPC(string name, NetworkPlayer target, params object[] args)
-		{
-			if (target == Network.player)
-				Invoke(name, args, Network.player);
-			else
-				Network.SendRPC(this, name, target.index, false, args);
-		}
-
 		// Calls the [RPC] method of that name, public or not, on every script of the object that has
 		// one; a last NetworkMessageInfo parameter gets the sender.
 		internal void Invoke(string name, object[] args, NetworkPlayer sender)
 		{
 			bool found = false;
-			NetworkMessageInfo info = new NetworkMessageInfo { senderPlayer = sender, view = this, time = Time.time };
+			NetworkMessageInfo info = new NetworkMessageInfo { senderPlayer = sender };
 			foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>())
 			{
 				MethodInfo method = FindRPC(mb.GetType(), name);

@@ -43,18 +43,10 @@ namespace UnityEngine
 		public static bool operator !=(Object x, Object y) { return !CompareBaseObjects(x, y); }
 		public static implicit operator bool(Object exists) { return IsAlive(exists); }
 
-		public static void Destroy(Object obj) { Destroy(obj, 0f); }
-
-		public static void Destroy(Object obj, float t)
+		public static void Destroy(Object obj)
 		{
 			if (IsAlive(obj))
-				Engine.ScheduleDestroy(obj, t);
-		}
-
-		public static void DestroyImmediate(Object obj)
-		{
-			if (IsAlive(obj))
-				Engine.DestroyNow(obj);
+				Engine.ScheduleDestroy(obj, 0f);
 		}
 
 		public static void DontDestroyOnLoad(Object target)
@@ -97,8 +89,6 @@ namespace UnityEngine
 		{
 			return Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o);
 		}
-
-		public static Object Instantiate(Object original) { return Cloner.Clone(original, null, null); }
 
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: ParticleSystem, a particle effect. Nothing is drawn here: it plays
 // for its duration (for ever when it loops), from the frame its object first runs when playOnAwake
-// is set, and counts the particles that Emit adds. Play, Stop and Clear reach the systems of the
-// children too, as in Unity.
+// is set. Play and Stop reach the systems of the children too, as in Unity; Clear has no particles
+// to clear.
 using System;
 
 namespace UnityEngine
@@ -14,10 +14,8 @@ namespace UnityEngine
 		public float startSize = 1f;
 		[NonSerialized] bool awoken, playing;
 		[NonSerialized] float playTime;
-		[NonSerialized] int particles;
 
 		public bool isPlaying { get { Wake(); return playing; } }
-		public int particleCount { get { return particles; } }
 
 		void Wake()
 		{
@@ -55,13 +53,7 @@ namespace UnityEngine
 			}
 		}
 
-		public void Clear()
-		{
-			foreach (ParticleSystem ps in Tree())
-				ps.particles = 0;
-		}
-
-		public void Emit(int count) { particles += count; }
+		public void Clear() { }
 
 		internal static void Tick(float deltaTime)
 		{

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: Physics, the world's queries (rays, sphere casts, overlaps) over the
 // live colliders, with layer masks; and each fixed step the rigidbodies and the trigger messages.
 // As in Unity 4, queries also find trigger colliders, and a cast ignores what it starts inside.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -29,26 +28,9 @@ namespace UnityEngine
 			return Cast(origin, 0f, direction, out hitInfo, distance, layerMask);
 		}
 
-		public static bool Raycast(Ray ray, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-		{
-			RaycastHit hit;
-			return Cast(ray.origin, 0f, ray.direction, out hit, distance, layerMask);
-		}
-
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{
 			return Cast(ray.origin, 0f, ray.direction, out hitInfo, distance, layerMask);
-		}
-
-		public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers)
-		{
-			RaycastHit hit;
-			return Linecast(start, end, out hit, layerMask);
-		}
-
-		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers)
-		{
-			return Cast(start, 0f, end - start, out hitInfo, (end - start).magnitude, layerMask);
 		}
 
 		public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
@@ -215,8 +197,6 @@ namespace UnityEngine
 		public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
 		public float distance { get { return m_Distance; } set { m_Distance = value; } }
 		public Collider collider { get { return m_Collider; } }
-		public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
-		public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
 	}
 
 	// What OnCollisionEnter is told: the other side of the contact.
@@ -226,7 +206,6 @@ namespace UnityEngine
 
 		internal Collision(Collider collider) { m_Collider = collider; }
 
-		public Collider collider { get { return m_Collider; } }
 		public GameObject gameObject { get { return m_Collider != null ? m_Collider.gameObject : null; } }
 	}
 }

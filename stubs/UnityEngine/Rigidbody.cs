@@ -9,16 +9,12 @@ namespace UnityEngine
 {
 	public class Rigidbody : Component
 	{
-		[SerializeField] float m_Mass = 1f;
-		[SerializeField] float m_Drag;
 		[SerializeField] bool m_UseGravity = true;
 		[SerializeField] bool m_IsKinematic;
 		[NonSerialized] Vector3 linear, angular, force;
 		[NonSerialized] bool sleeping;
 		[NonSerialized] HashSet<Collider> touching = new HashSet<Collider>();
 
-		public float mass { get { return m_Mass; } set { m_Mass = value; } }
-		public float drag { get { return m_Drag; } set { m_Drag = value; } }
 		public bool useGravity { get { return m_UseGravity; } set { m_UseGravity = value; } }
 		public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
 
@@ -66,8 +62,7 @@ namespace UnityEngine
 		{
 			if (m_IsKinematic || sleeping)
 				return;
-			linear += (force / Math.Max(m_Mass, 1e-7f) + (m_UseGravity ? Physics.gravity : Vector3.zero)) * dt;
-			linear *= Mathf.Clamp01(1f - m_Drag * dt);
+			linear += (force + (m_UseGravity ? Physics.gravity : Vector3.zero)) * dt;
 			force = Vector3.zero;
 			if (angular.sqrMagnitude > 1e-12f)
 				transform.rotation = Quaternion.AngleAxis(angular.magnitude * dt * Mathf.Rad2Deg, angular) * transform.rotation;

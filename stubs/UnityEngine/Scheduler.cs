@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine: runs coroutines and Invoke / InvokeRepeating at the points of the
-// frame where Unity resumes them.
+// Stand-in for the Unity engine: runs coroutines and Invoke after the frame's Update, where Unity
+// resumes them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,8 +8,6 @@ namespace UnityEngine
 {
 	internal static class Scheduler
 	{
-		internal enum Phase { Update, FixedUpdate, EndOfFrame }
-
 		class PendingInvoke
 		{
 			public MonoBehaviour owner;
@@ -113,15 +111,9 @@ namespace UnityEngine
 			}
 		}
 
-		static bool Ready(Coroutine co, Phase phase)
+		static bool Ready(Coroutine co)
 		{
 			object w = co.waitingOn;
-			if (w is WaitForFixedUpdate)
-				return phase == Phase.FixedUpdate;
-			if (w is WaitForEndOfFrame)
-				return phase == Phase.EndOfFrame;
-			if (phase != Phase.Update)
-				return false;
 			if (w is WaitForSeconds)
 				return Time.time >= co.resumeTime;
 			if (w is Coroutine other)
@@ -131,10 +123,10 @@ namespace UnityEngine
 			return Time.frameCount > co.yieldFrame;
 		}
 
-		internal static void Resume(Phase phase)
+		internal static void Resume()
 		{
 			foreach (Coroutine co in running.ToArray())
-				if (!co.done && Ready(co, phase))
+				if (!co.done && Ready(co))
 					Advance(co);
 		}
 
@@ -146,11 +138,6 @@ namespace UnityEngine
 		internal static void CancelInvoke(MonoBehaviour owner, string methodName)
 		{
 			invokes.RemoveAll(i => i.owner == (object)owner && (methodName == null || i.methodName == methodName));
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string methodName)
-		{
-			return invokes.Exists(i => i.owner == (object)owner && (methodName == null || i.methodName == methodName));
 		}
 
 		internal static void RunInvokes()

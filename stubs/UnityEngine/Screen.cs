@@ -11,7 +11,6 @@ namespace UnityEngine
 		public static int height { get { return screenHeight; } }
 		public static bool fullScreen { get; set; }
 		public static bool lockCursor { get; set; }
-		public static float dpi { get { return 96f; } }
 
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{

@@ -4,16 +4,14 @@ namespace UnityEngine
 {
 	public class SphereCollider : Collider
 	{
-		[SerializeField] Vector3 m_Center = Vector3.zero;
 		[SerializeField] float m_Radius = 0.5f;
 
-		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
 		public float radius { get { return m_Radius; } set { m_Radius = value; } }
 
 		internal override void GetSegment(out Vector3 a, out Vector3 b, out float radius)
 		{
 			Vector3 scale = transform.lossyScale;
-			a = b = transform.TransformPoint(m_Center);
+			a = b = transform.position;
 			radius = m_Radius * MaxAbs(MaxAbs(scale.x, scale.y), scale.z);
 		}
 	}

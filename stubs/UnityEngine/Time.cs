@@ -12,10 +12,7 @@ namespace UnityEngine
 
 		public static float time { get { return inFixedStep ? fixedTimeValue : frameTime; } }
 		public static float deltaTime { get { return inFixedStep ? fixedDelta : frameDelta; } }
-		public static float smoothDeltaTime { get { return deltaTime; } }
-		public static float unscaledTime { get { return unscaledTimeValue; } }
 		public static float unscaledDeltaTime { get { return unscaledDelta; } }
-		public static float fixedTime { get { return fixedTimeValue; } }
 		public static float fixedDeltaTime { get { return fixedDelta; } set { fixedDelta = value; } }
 		public static float timeScale { get { return scale; } set { scale = value; } }
 		public static int frameCount { get { return frames; } }

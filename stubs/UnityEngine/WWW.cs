@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-	public sealed class WWW : IDisposable, IPending
+	public sealed class WWW : IPending
 	{
 		static readonly HttpClient client = new HttpClient();
 
@@ -49,8 +49,6 @@ namespace UnityEngine
 		public string error { get { return done ? failure : null; } }
 		public byte[] bytes { get { return done ? data : new byte[0]; } }
 		public string text { get { return Encoding.UTF8.GetString(bytes).TrimStart('\uFEFF'); } }
-
-		public void Dispose() { }
 	}
 
 	public static class Caching
@@ -61,18 +59,14 @@ namespace UnityEngine
 
 	public class AssetBundle : Object
 	{
-		internal byte[] data;
-
 		// Empty data makes no bundle, as Unity gives none for data it cannot read.
 		public static AssetBundleCreateRequest CreateFromMemory(byte[] binary)
 		{
-			AssetBundle bundle = binary != null && binary.Length > 0 ? new AssetBundle { data = binary } : null;
+			AssetBundle bundle = binary != null && binary.Length > 0 ? new AssetBundle() : null;
 			if (bundle == null)
 				Debug.LogError("Can't load AssetBundle from memory: no data");
 			return new AssetBundleCreateRequest { assetBundle = bundle, done = true };
 		}
-
-		public void Unload(bool unloadAllLoadedObjects) { }
 	}
 
 	public class AssetBundleCreateRequest : AsyncOperation
