@@ -83,7 +83,10 @@ namespace UnityEngine
 
 	public class Animation : Behaviour
 	{
+		// The default clip, which a scene's loader sets as the inspector does.
+#pragma warning disable 0649
 		[SerializeField] AnimationClip m_Animation;
+#pragma warning restore 0649
 		[SerializeField] List<AnimationClip> m_Animations = new List<AnimationClip>();
 		[SerializeField] bool m_PlayAutomatically = true;
 		[SerializeField] WrapMode m_WrapMode;
