@@ -41,6 +41,8 @@ public static class MenuScenes
 	public static GameObject BuildMenuManager()
 	{
 		GameObject root = new GameObject("MenuManager", typeof(Camera));
+		// below the levels, so that its camera sees the menus alone
+		root.transform.position = new Vector3(0f, -1000f, 0f);
 		MenuManager manager = root.AddComponent<MenuManager>();
 		GameStarter starter = root.AddComponent<GameStarter>();
 		Scenes.Set(starter, "menuManager", manager);
@@ -218,8 +220,14 @@ public static class MenuScenes
 		Scenes.Set(settings, "_layoutMenuElementBase", layout);
 		foreach (string slider in new[] { "fireButton", "moveButton" })
 		{
+			// the area that the pointer drags the handle over, in front of the menus' camera, on the
+			// side of the screen where the control is
 			GameObject area = Child(layout.gameObject, slider + " slider", 0f);
-			Scenes.Set(area.AddComponent<TwoDimentionalSlider>(), "_handle", Child(area, "Handle", 0f).transform);
+			area.transform.localPosition = new Vector3(slider == "fireButton" ? 2.5f : -2.5f, 0f, 5f);
+			area.layer = LayerPresets.UI;
+			area.AddComponent<UIButton>().SetSize(4f, 2f);
+			area.AddComponent<BoxCollider>().size = new Vector3(4f, 2f, 0.1f);
+			Scenes.Set(area.AddComponent<TwoDimentionalSlider>(), "_handle", Text(area, "Handle", 0f, slider == "fireButton" ? "Fire button" : "Move stick").transform);
 			Scenes.Set(settings, "_" + slider + "Slider", area.GetComponent<TwoDimentionalSlider>());
 		}
 	}

@@ -2,13 +2,13 @@
  * The player's prefabs as the project holds them: the player (body, eye, controls, movement,
  * inventory of four weapons, health, sound), its weapons (a recharging blaster firing bolts, a
  * hitscan rifle with tracer and muzzle flash, a launcher whose rockets explode, a charger whose orbs
- * grow with the charge and throw lightning at the actors they pass), the HUD with its
- * camera, texts and damage indicators, and health, ammo and weapon pickups. A level builder adds the
- * player's common objects with AddPlayerObjects and pickups with AddPickup. The "PlayerRange" scene
- * is a small level of its own: a floor, a spawn point, a target ten metres ahead, and health, ammo
- * and rifle pickups to the player's right. The "PlayerCourse" scene is a walled room with its node
- * map baked: a target ahead of the spawn point and the end switch (its light goes out when it is
- * pressed) behind a partition.
+ * grow with the charge and throw lightning at the actors they pass), the HUD with its camera,
+ * texts, damage indicators and on-screen controls, and health, ammo and weapon pickups. A level
+ * builder adds the player's common objects with AddPlayerObjects and pickups with AddPickup. The
+ * "PlayerRange" scene is a small level of its own (with the kit's UI manager): a floor, a spawn
+ * point, a target ten metres ahead, and health, ammo and rifle pickups to the player's right. The
+ * "PlayerCourse" scene is a walled room with its node map baked: a target ahead of the spawn point
+ * and the end switch (its light goes out when it is pressed) behind a partition.
  */
 using UnityEngine;
 
@@ -25,6 +25,9 @@ public static class PlayerScenes
 		chargerPrefab = Engine.BuildAsset(() => BuildWeapon("Charger", AddLightning(BuildProjectile("Orb", 15f, 20f, null)), 0.5f, 10, false));
 		Scenes.Set(chargerPrefab.GetComponent<Weapon>(), "_chargeTime", 1f);
 		hudPrefab = Engine.BuildAsset(BuildHUD);
+		// the HUD's controls (the first player's HUD stands at the origin) pass through everything
+		for (int layer = 0; layer < 32; layer++)
+			Physics.IgnoreLayerCollision(LayerPresets.UI, layer);
 		playerPrefab = Engine.BuildAsset(BuildPlayer);
 		Engine.RegisterScene("PlayerRange", BuildRange);
 		Engine.RegisterScene("PlayerCourse", BuildCourse);
@@ -35,6 +38,7 @@ public static class PlayerScenes
 	{
 		SessionScenes.AddSession();
 		new GameObject("SaveGames", typeof(SaveGameManager));
+		new GameObject("UIManager", typeof(UIManager));
 		Transform level = new GameObject("Level", typeof(GameController), typeof(LevelManager), typeof(MusicManager), typeof(MultiAudioManager)).transform;
 		GameObject spawnPoint = new GameObject("SpawnPoint");
 		spawnPoint.tag = "SpawnPoint";
@@ -212,9 +216,16 @@ public static class PlayerScenes
 		}
 		Scenes.Set(display, "_damageIndicator", indicator);
 		Scenes.Set(display, "_dialogSystem", Dialog(hud));
-		GameObject touch = new GameObject("TouchControls", typeof(TouchScreenInput));
+		GameObject touch = new GameObject("TouchControls");
 		touch.transform.parent = hud.transform;
-		Scenes.Set(display, "_touchScreenInput", touch.GetComponent<TouchScreenInput>());
+		TouchScreenInput touchInput = touch.AddComponent<TouchScreenInput>();
+		Scenes.Set(touchInput, "_playerHUD", display);
+		// the stick on the left of the view, the look area on the right, behind the buttons
+		Scenes.Set(touchInput, "_moveStick", Button(touch, "Move", new Vector3(-4f, 0f, 8f), 8f));
+		Scenes.Set(touchInput, "_lookArea", Button(touch, "Look", new Vector3(4f, 0f, 8f), 8f));
+		Scenes.Set(touchInput, "_fireButton", Button(touch, "Fire", new Vector3(3.5f, -1.5f, 5f), 1.5f));
+		Scenes.Set(touchInput, "_reviveButton", Button(touch, "Revive", new Vector3(3.5f, 0.5f, 5f), 1.5f));
+		Scenes.Set(display, "_touchScreenInput", touchInput);
 		WeaponSwitcher switcher = touch.AddComponent<WeaponSwitcher>();
 		Scenes.Set(switcher, "_playerHUD", display);
 		Scenes.Set(switcher, "_leftButton", Button(touch, "<", new Vector3(-5f, -2f, 5f)));
@@ -252,10 +263,13 @@ public static class PlayerScenes
 		return dialog;
 	}
 
-	static UIButton Button(GameObject parent, string label, Vector3 position)
+	// A square button that the pointer reaches (UI layer) with its label.
+	static UIButton Button(GameObject parent, string label, Vector3 position, float size = 1f)
 	{
 		UIButton button = Text(parent, label, label, position).gameObject.AddComponent<UIButton>();
-		button.SetSize(1f, 1f);
+		button.SetSize(size, size);
+		button.gameObject.layer = LayerPresets.UI;
+		button.gameObject.AddComponent<BoxCollider>().size = new Vector3(size, size, 0.1f);
 		return button;
 	}
 

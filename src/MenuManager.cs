@@ -64,6 +64,8 @@ public class MenuManager : MonoBehaviour
 		{
 			menu.Init(this);
 		}
+		// The kit's pointer reaches the menus' controls (the layout sliders) through this camera.
+		UIManager.instance.AddCamera(camera, LayerPresets.UIMask);
 	}
 
 	// While the title screen is up, player 0's manager shows its title menu, one frame after it

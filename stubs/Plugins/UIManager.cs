@@ -1,7 +1,7 @@
 // Stands in for the GUI kit (EZ GUI): the manager that turns the pointer into events for the
 // controls and its listeners, and keeps the UI cameras. The host's mouse (Engine.SetMouseButton /
 // SetMousePosition) reaches it, and the control under it, each frame. For the host it also clicks
-// a button by its text and lists the texts on screen.
+// a button by its text, finds where a control shows on the screen and lists the texts on screen.
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
@@ -26,6 +26,7 @@ public class UIManager : MonoBehaviour
 	Vector3 lastPos;
 	Vector3 pressPos;
 	AutoSpriteControlBase pressed;
+	bool dragged;
 
 	public static UIManager instance
 	{
@@ -69,9 +70,11 @@ public class UIManager : MonoBehaviour
 		mouseTouchListeners += del;
 	}
 
-	// The mouse as a pointer: PRESS, DRAG while held and moved, RELEASE (and TAP when released
-	// over the control it pressed), MOVE while up and moved. The control under it is the first
-	// that a ray from a UI camera hits; without one the event goes to the non-UI-hit delegates.
+	// The mouse as a pointer: PRESS goes to the control under it; DRAG while held and moved, and
+	// RELEASE (RELEASE_OFF when no longer over it), go to the control it pressed, and TAP follows a
+	// RELEASE with no drag before it; MOVE while up and moved goes to the control under it. The
+	// control under it is the first that a ray hits from a UI camera whose part of the screen holds
+	// it; without one the event goes to the non-UI-hit delegates.
 	void Update()
 	{
 		Vector3 pos = Input.mousePosition;
@@ -80,6 +83,7 @@ public class UIManager : MonoBehaviour
 		{
 			ptr.evt = POINTER_INFO.INPUT_EVENT.PRESS;
 			pressPos = pos;
+			dragged = false;
 		}
 		else if (Input.GetMouseButtonUp(0))
 			ptr.evt = POINTER_INFO.INPUT_EVENT.RELEASE;
@@ -94,7 +98,7 @@ public class UIManager : MonoBehaviour
 		foreach (KeyValuePair<Camera, int> cam in uiCameras)
 		{
 			RaycastHit hitInfo;
-			if (cam.Key != null && Physics.Raycast(cam.Key.ScreenPointToRay(pos), out hitInfo, cam.Key.farClipPlane, cam.Value))
+			if (cam.Key != null && cam.Key.pixelRect.Contains(pos) && Physics.Raycast(cam.Key.ScreenPointToRay(pos), out hitInfo, cam.Key.farClipPlane, cam.Value))
 			{
 				ptr.camera = cam.Key;
 				ptr.hitInfo = hitInfo;
@@ -102,10 +106,18 @@ public class UIManager : MonoBehaviour
 				break;
 			}
 		}
-		Dispatch(ptr, hit);
+		AutoSpriteControlBase target = hit;
+		if (ptr.evt == POINTER_INFO.INPUT_EVENT.DRAG || ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE)
+		{
+			target = pressed;
+			dragged |= ptr.evt == POINTER_INFO.INPUT_EVENT.DRAG;
+			if (ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE && hit != pressed)
+				ptr.evt = POINTER_INFO.INPUT_EVENT.RELEASE_OFF;
+		}
+		Dispatch(ptr, target);
 		if (ptr.evt == POINTER_INFO.INPUT_EVENT.PRESS)
 			pressed = hit;
-		else if (ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE && hit != null && hit == pressed)
+		else if (ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE && hit != null && !dragged)
 		{
 			ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
 			Dispatch(ptr, hit);
@@ -134,8 +146,7 @@ public class UIManager : MonoBehaviour
 	{
 		foreach (UIButton button in FindObjectsOfType<UIButton>())
 		{
-			SpriteText label = button.TextObj;
-			if (button.IsHidden() || label == null || label.PlainText.Trim() != text.Trim())
+			if (!ShowsLabel(button, text))
 				continue;
 			POINTER_INFO ptr = new POINTER_INFO();
 			ptr.evt = POINTER_INFO.INPUT_EVENT.PRESS;
@@ -145,6 +156,30 @@ public class UIManager : MonoBehaviour
 			return true;
 		}
 		return false;
+	}
+
+	// For the host: the screen point of the label of the first visible active control that reads
+	// text, as a UI camera whose part of the screen shows it sees it; null when there is none.
+	public static Vector3? ScreenPointOf(string text)
+	{
+		foreach (AutoSpriteControlBase control in FindObjectsOfType<AutoSpriteControlBase>())
+		{
+			if (!ShowsLabel(control, text) || instance == null)
+				continue;
+			foreach (KeyValuePair<Camera, int> cam in instance.uiCameras)
+			{
+				Vector3 point = cam.Key != null ? cam.Key.WorldToScreenPoint(control.TextObj.transform.position) : Vector3.zero;
+				if (point.z > 0f && cam.Key.pixelRect.Contains(point))
+					return new Vector3(point.x, point.y, 0f);
+			}
+		}
+		return null;
+	}
+
+	static bool ShowsLabel(AutoSpriteControlBase control, string text)
+	{
+		SpriteText label = control.TextObj;
+		return !control.IsHidden() && label != null && label.PlainText.Trim() == text.Trim();
 	}
 
 	// For the host: the texts of the active SpriteTexts, only the characters that are not

@@ -28,6 +28,20 @@ public abstract class EngineTest : IDisposable
 		return condition();
 	}
 
+	// Presses the pointer on the first control on screen labelled label, drags it by (dx, dy)
+	// pixels, holds it there for the frames and releases it.
+	protected static void Press(string label, float dx = 0f, float dy = 0f, int frames = 1)
+	{
+		Vector3 at = UIManager.ScreenPointOf(label).Value;
+		Engine.SetMousePosition(at);
+		Engine.SetMouseButton(0, true);
+		Engine.Step();
+		Engine.SetMousePosition(at + new Vector3(dx, dy, 0f));
+		Engine.Run(frames);
+		Engine.SetMouseButton(0, false);
+		Engine.Step();
+	}
+
 	public virtual void Dispose()
 	{
 		Engine.Reset();

@@ -3,7 +3,7 @@
  * moving through a menu, pressing and cycling items, transitions, going back, the heading, value
  * displays, button highlights, dialogs, the player's name, connectivity, split-screen and hosting,
  * the save slots (single-player and co-op) and the full-version gate, difficulty, and the settings
- * stored when their menu closes.
+ * stored when their menu closes, and the layout slider that places the fire button.
  */
 using System.Linq;
 using UnityEngine;
@@ -316,5 +316,21 @@ public class MenuJobsTests : EngineTest
 		Assert.Equal(0, saved.quality);
 		Assert.Equal(Vector3.zero, saved.fireButtonOffset);
 		Assert.Equal(1, QualitySettings.GetQualityLevel());
+	}
+
+	[Fact]
+	public void TheLayoutSliderDraggedMovesTheFireButtonInTheNextLevel()
+	{
+		Boot();
+		Tap(KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
+		Press("Fire button", 100f, 0f);
+		Vector3 offset = SaveGameManager.instance.globalSaveData[0].fireButtonOffset;
+		Assert.True(offset.x > 0.5f);
+		Tap(KeyCode.Escape);
+		Manager.gameStarter.StartNewSinglePlayerGame(0, GameSession.Difficulty.Medium);
+		Assert.True(RunUntil(() => GameObject.Find("Fire") != null));
+		Engine.Run(2);
+		Vector3 place = PlayerScenes.hudPrefab.transform.Find("TouchControls/Fire").localPosition;
+		Assert.Equal(place + offset, GameObject.Find("Fire").transform.localPosition);
 	}
 }

@@ -1,9 +1,9 @@
 /*
  * The player's jobs through the example's PlayerRange and PlayerCourse levels: spawning through
  * PlayerManager, the pad's sticks and buttons, aim assist, firing at the target, splash damage,
- * pickups, damage, death and revival, switching weapons with the pad or the on-screen arrows, the
- * HUD's numbers, split screen, the bot, the navigation arrow, the visibility queries, and the
- * player's part of a save.
+ * pickups, damage, death and revival, the touch controls, switching weapons with the pad or the
+ * on-screen arrows, the HUD's numbers, split screen, the bot, the navigation arrow, the visibility
+ * queries, and the player's part of a save.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -84,6 +84,20 @@ public class PlayerJobsTests : EngineTest
 		victim = victim ?? player;
 		Actor target = GameObject.Find("Target").GetComponent<Actor>();
 		victim.actorHealth.InflictDamage(new DamageInfo(victim.collider, target, damage, target.transform.position, victim.transform.position, Vector3.forward, false));
+	}
+
+	// Two players (their pads plugged in as given), the second walked ahead and hurt until downed.
+	Player DownBuddy(params string[] pads)
+	{
+		StartRange("PlayerRange", 2, pads);
+		Player buddy = PlayerManager.instance.GetLocalPlayer(1);
+		Stick(Gamepad.AnalogStick.LeftAnalog, 0f, -1f, 1);
+		Engine.Run(15);
+		Stick(Gamepad.AnalogStick.LeftAnalog, 0f, 0f, 1);
+		for (int i = 0; i < 100 && !buddy.actorHealth.isDowned; i++)
+			Hurt(50f, buddy);
+		Assert.True(buddy.actorHealth.isDowned);
+		return buddy;
 	}
 
 	[Fact]
@@ -241,6 +255,54 @@ public class PlayerJobsTests : EngineTest
 	}
 
 	[Fact]
+	public void WithNoPadTheMoveStickDraggedUpWalksThePlayerForward()
+	{
+		StartRange("PlayerRange", 1, "");
+		Press("Move", 0f, 100f, 30);
+		Assert.True(player.transform.position.z > 3f);
+		Assert.Equal(0f, player.transform.position.x, 1);
+	}
+
+	[Fact]
+	public void ADragAcrossTheLookAreaTurnsThePlayer()
+	{
+		StartRange("PlayerRange", 1, "");
+		Press("Look", 300f, 0f, 3);
+		Assert.InRange(player.transform.eulerAngles.y, 10f, 90f);
+	}
+
+	[Fact]
+	public void TheFireButtonFiresWhileItIsHeld()
+	{
+		StartRange("PlayerRange", 1, "");
+		int ammo = player.inventory.GetAmmoCount(player.currentWeapon);
+		Press("Fire", 0f, 0f, 10);
+		Assert.True(player.inventory.GetAmmoCount(player.currentWeapon) < ammo);
+		Assert.False(player.currentWeapon.isTriggerPulled);
+	}
+
+	[Fact]
+	public void ASwipeOnTheWeaponArrowsSwitchesOneWeaponItsWay()
+	{
+		StartRange("PlayerRange", 1, "");
+		player.inventory.UnlockWeapon(player.inventory.GetWeaponFromIndex(2));
+		player.inventory.GiveAmmo(player.inventory.GetWeaponFromIndex(2), 5);
+		Press(">", 20f, 0f);
+		Assert.Equal("Launcher", player.currentWeapon.name);
+		Press(">", -200f, 0f);
+		Assert.Equal("Blaster", player.currentWeapon.name);
+	}
+
+	[Fact]
+	public void TheReviveButtonHeldFacingADownedBuddyRevivesHim()
+	{
+		Player buddy = DownBuddy("", "Pad 2");
+		Engine.Run(3 * 30);
+		Press("Revive", 0f, 0f, 40);
+		Assert.False(buddy.actorHealth.isDowned);
+	}
+
+	[Fact]
 	public void ARocketsBlastHurtsWhatIsNearLessTheFartherItIs()
 	{
 		StartRange();
@@ -261,14 +323,7 @@ public class PlayerJobsTests : EngineTest
 	[Fact]
 	public void ADownedBuddyIsRevivedByTheOtherHoldingCrossFacingThem()
 	{
-		StartRange("PlayerRange", 2, "Pad 1", "Pad 2");
-		Player buddy = PlayerManager.instance.GetLocalPlayer(1);
-		Stick(Gamepad.AnalogStick.LeftAnalog, 0f, -1f, 1);
-		Engine.Run(15);
-		Stick(Gamepad.AnalogStick.LeftAnalog, 0f, 0f, 1);
-		for (int i = 0; i < 100 && !buddy.actorHealth.isDowned; i++)
-			Hurt(50f, buddy);
-		Assert.True(buddy.actorHealth.isDowned);
+		Player buddy = DownBuddy("Pad 1", "Pad 2");
 		// Three seconds of bleeding leave a fifth of the meter for the revive to refill, one second.
 		Engine.Run(3 * 30);
 		Hold(Gamepad.Button.Cross, true);
