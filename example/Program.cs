@@ -67,6 +67,9 @@ public static class Program
 			case "click":
 				Click(string.Join(" ", words, 1, words.Length - 1));
 				break;
+			case "pointer":
+				Pointer(words);
+				break;
 			case "screen":
 				foreach (string text in UIManager.VisibleTexts())
 					Console.WriteLine(text);
@@ -78,7 +81,7 @@ public static class Program
 					Console.WriteLine(((Transform)o).name + " " + ((Transform)o).position);
 				break;
 			default:
-				Console.WriteLine("Commands: frames N | key <KeyCode> down|up|tap | pad <player> <button> down|up|tap | stick <player> left|right <x> <y> | click <text> | screen | send <object> <method> [arg] | list | quit");
+				Console.WriteLine("Commands: frames N | key <KeyCode> down|up|tap | pad <player> <button> down|up|tap | stick <player> left|right <x> <y> | click <text> | pointer press|drag|release [<x> <y> | <label>] | screen | send <object> <method> [arg] | list | quit");
 				break;
 			}
 		}
@@ -95,6 +98,33 @@ public static class Program
 		if (!UIManager.ClickButton(text))
 			Engine.ClickGui(text);
 		Frames(2);
+	}
+
+	// The pointer, as a finger on the touch screen: pressed, dragged or released at a screen point
+	// (pixels from the bottom left) or on the kit's control with that label, where it stays; the
+	// engine's mouse carries it to the kit.
+	static void Pointer(string[] words)
+	{
+		float x, y;
+		if (words.Length == 4 && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+			&& float.TryParse(words[3], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+			Engine.SetMousePosition(new Vector3(x, y, 0f));
+		else if (words.Length > 2)
+		{
+			Vector3? point = UIManager.ScreenPointOf(string.Join(" ", words, 2, words.Length - 2));
+			if (point == null)
+			{
+				Console.WriteLine("No control on screen labelled " + string.Join(" ", words, 2, words.Length - 2));
+				return;
+			}
+			Engine.SetMousePosition(point.Value);
+		}
+		if (words[1] == "press" || words[1] == "release")
+			Engine.SetMouseButton(0, words[1] == "press");
+		else if (words[1] != "drag")
+			throw new ArgumentException(words[1]);
+		Frames(1);
+		Console.WriteLine("Pointer at " + Input.mousePosition);
 	}
 
 	// What a GUI button wired to a method does: the message goes to the named object's scripts.
