@@ -137,6 +137,13 @@ namespace UnityEngine
 			return new Vector3((x + 1f) * 0.5f, (y + 1f) * 0.5f, -c.z);
 		}
 
+		public Vector3 WorldToScreenPoint(Vector3 position)
+		{
+			Vector3 v = WorldToViewportPoint(position);
+			Rect r = pixelRect;
+			return new Vector3(r.x + v.x * r.width, r.y + v.y * r.height, v.z);
+		}
+
 		public Vector3 ViewportToWorldPoint(Vector3 position)
 		{
 			Matrix4x4 p = projectionMatrix;

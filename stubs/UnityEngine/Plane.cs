@@ -1,0 +1,28 @@
+// Stand-in for the Unity engine: Plane, an infinite plane given by a unit normal and a distance.
+namespace UnityEngine
+{
+	public struct Plane
+	{
+		Vector3 m_Normal;
+		float m_Distance;
+
+		public Plane(Vector3 inNormal, Vector3 inPoint)
+		{
+			m_Normal = inNormal.normalized;
+			m_Distance = -Vector3.Dot(m_Normal, inPoint);
+		}
+
+		public bool Raycast(Ray ray, out float enter)
+		{
+			float along = Vector3.Dot(ray.direction, m_Normal);
+			float toPlane = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
+			if (along == 0f)
+			{
+				enter = 0f;
+				return false;
+			}
+			enter = toPlane / along;
+			return enter > 0f;
+		}
+	}
+}
