@@ -201,6 +201,7 @@ public class Projectile : MonoBehaviour
         } else {
             Destroy( gameObject );
         }
+        enabled = false; // destroyed at the end of the frame: no further step runs it again
     }
 
     [RPC] void OnRemoteHitWall( Vector3 point, Vector3 normal )
@@ -272,6 +273,7 @@ public class Projectile : MonoBehaviour
                 } else {
                     InflictDamage( hit );
                     Multiplayer.NetworkDestroy( gameObject );
+                    enabled = false;
                 }
             }
         } else {
@@ -299,6 +301,7 @@ public class Projectile : MonoBehaviour
             }
             
             GameObject.Destroy( gameObject );
+            enabled = false;
         }
     }
 

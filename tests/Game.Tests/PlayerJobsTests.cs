@@ -68,15 +68,17 @@ public class PlayerJobsTests : EngineTest
 	{
 		StartRange();
 		ActorHealth target = GameObject.Find("Target").GetComponent<ActorHealth>();
-		int ammo = player.inventory.GetAmmoCount(player.currentWeapon);
+		int ammo = player.inventory.GetAmmoCount(player.currentWeapon), shots = 0;
+		player.currentWeapon.onWeaponFire = () => shots++;
 		Hold(Gamepad.Button.RightTrigger, true);
-		Engine.Run(10);
+		Engine.Run(20);
 		Hold(Gamepad.Button.RightTrigger, false);
 		Engine.Run(1);
 		Assert.True(player.inventory.GetAmmoCount(player.currentWeapon) < ammo);
 		Assert.Contains(player.inventory.GetAmmoCount(player.currentWeapon).ToString(), Screen());
-		Engine.Run(10);
-		Assert.True(target.health < 100f);
+		Engine.Run(15);
+		// each bolt hits once, also when it hits in the first of a frame's two physics steps
+		Assert.Equal(100f - 10f * shots, target.health);
 	}
 
 	void Hurt(float damage, Player victim = null)
@@ -248,9 +250,7 @@ public class PlayerJobsTests : EngineTest
 		Hold(Gamepad.Button.RightTrigger, true);
 		Engine.Run(2);
 		Hold(Gamepad.Button.RightTrigger, false);
-		// One physics step a frame: a rocket destroyed in a step must not get a second one.
-		for (int i = 0; i < 50; i++)
-			Engine.Step(0.02f);
+		Engine.Run(35);
 		// 60 at the centre, falling off over 5 m: the rocket goes off 1.5 m before the target's face,
 		// about 2 m from its centre.
 		float lost = 100f - GameObject.Find("Target").GetComponent<ActorHealth>().health;
