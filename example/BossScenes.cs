@@ -80,7 +80,7 @@ public static class BossScenes
 		foreach (string effect in new[] { "_smallExplosionPrefab", "_smallGibPrefab", "_bigExplosionPrefab", "_bigGibPrefab", "_robotBloodPrefab",
 			"_explosionDistortionPrefab", "_sucessfulHitElectricityPrefab", "_walkerTeleportParticles", "_tankTeleportParticles" })
 			Scenes.Set(boss, effect, Engine.BuildAsset(() => new GameObject(effect.Substring(1).Replace("Prefab", ""), typeof(ParticleSystem))));
-		Scenes.Set(boss, "_tankPrefab", EnemyScenes.gruntPrefab);
+		Scenes.Set(boss, "_tankPrefab", EnemyScenes.tankPrefab);
 		Scenes.Set(boss, "_walkerPrefab", EnemyScenes.walkerPrefab);
 		Scenes.Set(boss, "_stageDetails", new[] {
 			new ServerBoss.StageDetails { health = 30f, idleRotationTime = 15f,

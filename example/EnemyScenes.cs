@@ -8,7 +8,7 @@ using UnityEngine;
 
 public static class EnemyScenes
 {
-	public static GameObject gruntPrefab, crawlerPrefab, hoverPrefab, turretPrefab, walkerPrefab;
+	public static GameObject gruntPrefab, crawlerPrefab, hoverPrefab, tankPrefab, turretPrefab, walkerPrefab;
 
 	public static void Register()
 	{
@@ -17,8 +17,14 @@ public static class EnemyScenes
 		{
 			GameObject crawler = EnemyBody("Crawler", "normalmode", "attackmode", "attack", "bankleft", "bankright");
 			CrawlerAnimation anim = crawler.AddComponent<CrawlerAnimation>();
-			GameObject tazer = new GameObject("Tazer", typeof(MeshRenderer));
+			GameObject tazer = new GameObject("Tazer", typeof(MeshRenderer), typeof(Weapon));
 			tazer.transform.parent = crawler.transform;
+			tazer.transform.localPosition = new Vector3(0f, 1f, 0.6f);
+			tazer.renderer.sharedMaterial = new Material(Shader.Find("Particles/Additive"));
+			Scenes.Set(tazer.GetComponent<Weapon>(), "_range", 4f);
+			Scenes.Set(tazer.GetComponent<Weapon>(), "_hitMask", (LayerMask)(LayerPresets.PlayerMask | LayerPresets.WorldMask));
+			Scenes.Set(crawler.GetComponent<EnemyAI>(), "_meleeWeapon", tazer.GetComponent<Weapon>());
+			Scenes.Set(crawler.GetComponent<EnemyAI>(), "_weights", new AIBase.BehaviourWeights { idealRange = 1f });
 			Scenes.Set(anim, "_modelRoot", crawler.transform);
 			Scenes.Set(anim, "_animation", crawler.animation);
 			Scenes.Set(anim, "_tazerEffect", tazer.renderer);
@@ -29,13 +35,27 @@ public static class EnemyScenes
 			GameObject hover = EnemyBody("Hover");
 			Scenes.Set(hover.GetComponent<EnemyMovement>(), "_isGrounded", false);
 			HoverAnimation anim = hover.AddComponent<HoverAnimation>();
-			GameObject model = new GameObject("Model", typeof(MeshRenderer));
-			model.transform.parent = hover.transform;
+			GameObject model = hover.transform.Find("Model").gameObject;
+			// it rises as it moves, up to a metre
+			Scenes.Set(anim, "_movementDrop", -1f);
+			Scenes.Set(anim, "_maxMovementDrop", 1f);
 			Scenes.Set(anim, "_modelTransform", model.transform);
 			Scenes.Set(anim, "_visibilityCheck", model.renderer);
 			Scenes.Set(anim, "_lowQualityVisiblityCheck", model.renderer);
 			Scenes.Set(anim, "_directionalTransforms", new Transform[0]);
 			return hover;
+		});
+		tankPrefab = Engine.BuildAsset(() =>
+		{
+			GameObject tank = EnemyBody("Tank");
+			Transform model = tank.transform.Find("Model");
+			TankAnimation anim = tank.AddComponent<TankAnimation>();
+			Scenes.Set(anim, "_tankTrackRenderer", model.renderer);
+			Scenes.Set(anim, "_tazerEffects", new Renderer[0]);
+			Scenes.Set(anim, "_chargeParticles", model.gameObject.AddComponent<ParticleSystem>());
+			Scenes.Set(anim, "_tiltJoint", model);
+			Scenes.Set(anim, "_chargeShotSound", new AudioClip { name = "TankCharge", length = 1f });
+			return tank;
 		});
 		turretPrefab = Engine.BuildAsset(Turret);
 		walkerPrefab = Engine.BuildAsset(Walker);

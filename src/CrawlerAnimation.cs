@@ -40,6 +40,8 @@ public class CrawlerAnimation : UnityEngine.MonoBehaviour
     _animation["attackmode"].layer = 0;
 
     _animation["attack"].layer = 2;
+
+    OnStateEnter(EnemyAI.State.Idle, _enemyAI.stateMachine.state); // enabled on leaving Idle, after that change was sent
   }
 
   void OnStateEnter(EnemyAI.State oldState, EnemyAI.State newState)

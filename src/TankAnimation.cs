@@ -35,6 +35,7 @@ public class TankAnimation : MonoBehaviour
 
 		_enemyAI.stateMachine.onStateEnter += OnStateEnter;
 		_tiltRotation = Quaternion.identity;
+		OnStateEnter(EnemyAI.State.Idle, _enemyAI.stateMachine.state); // enabled on leaving Idle, after that change was sent
 	}
 
 	void LateUpdate()

@@ -52,7 +52,7 @@ public class BossJobsTests : EngineTest
 		Assert.Equal(1, Count("tankTeleportParticles(Clone)"));
 		Assert.Equal(0, Count("walkerTeleportParticles(Clone)"));
 		EnemySpawner teleporter = GameObject.Find("Teleporter").GetComponent<EnemySpawner>();
-		Assert.True(RunUntil(() => System.Array.Exists(Object.FindObjectsOfType<Enemy>(), e => e.spawnedFrom == teleporter), 90));
+		Assert.True(RunUntil(() => System.Array.Exists(Object.FindObjectsOfType<Enemy>(), e => e.spawnedFrom == teleporter && e.GetComponent<TankAnimation>().enabled), 90));
 
 		Hit(player, "Core", 30f);
 		Assert.Equal(ServerBoss.State.Spawning, boss.stateMachine.state);

@@ -283,20 +283,20 @@ public class EnemyJobsTests : EngineTest
 	[Fact]
 	public void InNightmareAKilledEnemyComesBackDissolvingInAndCanBeHurtAgain()
 	{
-		GameObject grunt = null;
-		Player player = Arena(new Vector3(0f, 0f, 12f), room => grunt = EnemyScenes.Place(EnemyScenes.gruntPrefab, room, new Vector3(15f, 0f, 0f)));
+		GameObject crawler = null;
+		Player player = Arena(new Vector3(0f, 0f, 12f), room => crawler = EnemyScenes.Place(EnemyScenes.crawlerPrefab, room, new Vector3(15f, 0f, 0f)));
 		GameSession.instance.difficulty = GameSession.Difficulty.Nightmare;
-		ActorHealth health = grunt.GetComponent<ActorHealth>();
-		System.Action<float> hurt = damage => health.InflictDamage(new DamageInfo(grunt.collider, player, damage, player.transform.position, grunt.transform.position, Vector3.right, false));
+		ActorHealth health = crawler.GetComponent<ActorHealth>();
+		System.Action<float> hurt = damage => health.InflictDamage(new DamageInfo(crawler.collider, player, damage, player.transform.position, crawler.transform.position, Vector3.right, false));
 		hurt(100f);
 		Engine.Run(2);
-		Assert.False(grunt.activeSelf);
+		Assert.False(crawler.activeSelf);
 		Engine.Run(595);
-		Assert.False(grunt.activeSelf);
+		Assert.False(crawler.activeSelf);
 		Engine.Run(10);
-		Material material = grunt.GetComponentInChildren<Renderer>().material;
-		Assert.True(grunt.activeSelf);
-		Assert.Equal(new Vector3(15f, 0f, 0f), grunt.transform.position);
+		Material material = crawler.GetComponentInChildren<Renderer>().material;
+		Assert.True(crawler.activeSelf);
+		Assert.Equal(new Vector3(15f, 0f, 0f), crawler.transform.position);
 		Assert.Same(LevelMetadata.instance.dissolveShader, material.shader);
 		float dissolve = material.GetFloat("_Dissolve");
 		Engine.Run(5);
@@ -320,6 +320,21 @@ public class EnemyJobsTests : EngineTest
 		Assert.True(grunt.animation.IsPlaying("active"));
 		Assert.True(RunUntil(() => ai.stateMachine.state == EnemyAI.State.Aiming, 60));
 		Assert.True(grunt.animation.IsPlaying("aim"));
+	}
+
+	[Fact]
+	public void ACrawlerAnimatesFromItsFirstChangeAndTazesAPlayerAtCloseRange()
+	{
+		GameObject crawler = null;
+		Player player = Arena(new Vector3(0f, 0f, 12f), room => crawler = EnemyScenes.Place(EnemyScenes.crawlerPrefab, room, new Vector3(2.5f, 0f, 12f)));
+		var states = Record(crawler.GetComponent<EnemyAI>().stateMachine);
+		// hurt before it has noticed anyone, it leaves Idle for Injured, which its animation catches up on
+		crawler.GetComponent<ActorHealth>().InflictDamage(new DamageInfo(crawler.collider, player, 5f, player.transform.position, crawler.transform.position, Vector3.right, false));
+		Engine.Step();
+		Assert.True(crawler.animation.IsPlaying("normalmode"));
+		Assert.True(RunUntil(() => crawler.transform.Find("Tazer").renderer.enabled, 30));
+		Assert.True(RunUntil(() => player.actorHealth.health < 100f, 30));
+		Assert.DoesNotContain(EnemyAI.State.Attacking, states); // the tazer hurt, not the gun
 	}
 
 	[Fact]
