@@ -155,6 +155,16 @@ public static class LevelScenes
 		generator.audio.clip = Clip("Hum", 2f);
 		generator.audio.loop = true;
 
+		// a barrel held on the floor and a light hung from the ceiling, above where each is put
+		GameObject barrel = new GameObject("Barrel", typeof(MeshRenderer));
+		barrel.transform.parent = root;
+		barrel.transform.position = new Vector3(2f, 1f, 6f);
+		barrel.AddComponent<ClampToGround>();
+		GameObject light = new GameObject("CeilingLight", typeof(Light));
+		light.transform.parent = root;
+		light.transform.position = new Vector3(0f, 3f, 10f);
+		light.AddComponent<ClampToCeiling>();
+
 		// the tutorial and the triggers that forward to it
 		GameObject tutorial = new GameObject("Tutorial", typeof(Tutorial));
 		tutorial.transform.parent = root;

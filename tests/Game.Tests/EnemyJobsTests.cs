@@ -9,81 +9,52 @@ using Xunit;
 public class EnemyJobsTests : EngineTest
 {
 	[Fact]
-	public void AnimationTreeBlendsStatesOnRequestsTimersAndClipLoops()
+	public void TheRobotsTreeMovesOnARequestATimerAndClipLoopsPlaysItsFootstepsAndIsLoggedInSteps()
 	{
-		GameObject model = new GameObject("Model", typeof(Animation));
-		Animation anim = model.animation;
-		anim.AddClip(new AnimationClip { name = "idle", length = 0.5f, wrapMode = WrapMode.Loop }, "idle");
-		anim.AddClip(new AnimationClip { name = "run", length = 2f, wrapMode = WrapMode.Loop }, "run");
-		AT_Tree tree = model.AddComponent<AT_Tree>();
-		AT_State idle = tree.AddState("Idle"), run = tree.AddState("Run"), rest = tree.AddState("Rest");
-		tree.AddAnimation(idle, "idle");
-		tree.AddAnimation(run, "run");
-		tree.AddTransition(idle, run, 0.2f).AddCondition(new AT_RequestCondition("go"));
-		AT_StateTransition back = tree.AddTransition(run, idle, 0.1f);
-		back.AddCondition(new AT_TimedCondition { m_targetTime = 1f });
-		back.AddCondition(new AT_AnimLoopCondition { animationName = "run" });
-		tree.AddTransition(run, rest, 0.1f).AddCondition(new AT_ProbabilityCondition { m_probability = 0f });
-
-		Engine.Run(3);
-		Assert.Same(idle, tree.CurrentState);
+		Engine.Boot(AnimationTreeScenes.AnimationTree);
+		GameObject robot = GameObject.Find("Robot");
+		AT_Tree tree = robot.GetComponent<AT_Tree>();
+		Animation anim = robot.animation;
+		System.Func<string> state = () => tree.CurrentState.m_name;
+		// a stepped update for each state, due on successive frames, each every 15 frames
+		Assert.Equal("Frame 1: Robot's Idle state, weight 1, current\nFrame 2: Robot's Walk state, weight 0\nFrame 3: Robot's Fidget state, weight 0\n", Output(() => Engine.Run(3)));
+		Assert.Empty(Output(() => Engine.Run(12)));
 		Assert.Equal(1f, anim["idle"].weight);
-		Assert.Equal(0f, anim["run"].weight);
-		Assert.NotEqual(anim["idle"].layer, anim["run"].layer);
+		Assert.Equal(0f, anim["walk"].weight);
+		Assert.NotEqual(anim["idle"].layer, anim["walk"].layer);
 
-		tree.SendExternalRequest("stop");
-		Engine.Run(1);
-		Assert.Same(idle, tree.CurrentState);
-		tree.SendExternalRequest("go");
+		// as `send Robot SendExternalRequest walk` does
+		robot.SendMessage("SendExternalRequest", "stop");
 		Engine.Step(0.1f);
-		Assert.Same(run, tree.CurrentState);
+		Assert.Equal("Idle", state());
+		robot.SendMessage("SendExternalRequest", "walk");
 		Engine.Step(0.1f);
-		Assert.Equal(0.5f, anim["run"].weight, 3);
+		Assert.Equal("Walk", state());
+		Engine.Step(0.1f);
+		Assert.Equal(0.5f, anim["walk"].weight, 3);
+		Assert.Equal(0.5f, anim["breathe"].weight, 3);
 		Assert.Equal(0.5f, anim["idle"].weight, 3);
 		Engine.Step(0.1f);
-		Assert.Equal(1f, anim["run"].weight);
+		Assert.Equal(1f, anim["breathe"].weight);
 		Assert.Equal(0f, anim["idle"].weight);
+		Assert.Null(GameObject.Find("Footstep"));
 
-		// back to idle once a second has passed and then the run clip wraps (at 2 s); never to rest
-		for (int i = 0; i < 15; i++)
+		// a footstep as the walk clip passes 1.5 s; back to idle once a second has passed and the clip comes round (at 2 s)
+		for (int i = 0; i < 6; i++)
 			Engine.Step(0.1f);
-		Assert.Same(run, tree.CurrentState);
-		Engine.Step(0.1f);
-		Engine.Step(0.1f);
-		Assert.Same(idle, tree.CurrentState);
-		Engine.Step(0.1f);
-		Assert.Equal(1f, anim["idle"].weight);
-	}
-
-	public class StepReceiver : MonoBehaviour
-	{
-		public System.Collections.Generic.List<string> steps = new System.Collections.Generic.List<string>();
-		void OnStep(string foot) { steps.Add(foot); }
-	}
-
-	[Fact]
-	public void ATreesClipFiresItsAddedEventsEachTimeItPassesThem()
-	{
-		GameObject model = null;
-		Engine.RegisterScene("Walk", () =>
-		{
-			model = new GameObject("Model", typeof(Animation), typeof(StepReceiver));
-			model.animation.AddClip(new AnimationClip { name = "walk", length = 1f, frameRate = 30f, wrapMode = WrapMode.Loop }, "walk");
-			AnimationEventController events = model.AddComponent<AnimationEventController>();
-			Scenes.Set(events, "subject", model.animation);
-			// "0.15" is 0 seconds and 15 frames: half a second at 30 frames a second
-			Scenes.Set(events, "_eventGroups", new[] { new AnimationEventController.AnimationEventGroup { clipName = "walk", events = new[] {
-				new AnimationEventController.AddedAnimationEvent { eventType = AnimationEventController.AddedAnimationEvent.AddedEventType.FunctionCall, eventTime = 0.15f, functionName = "OnStep", stringParameter = "left" } } } });
-			AT_Tree tree = model.AddComponent<AT_Tree>();
-			tree.AddAnimation(tree.AddState("Walk"), "walk");
-		});
-		Engine.Boot("Walk");
+		Assert.True(GameObject.Find("Footstep").audio.isPlaying);
 		for (int i = 0; i < 4; i++)
 			Engine.Step(0.1f);
-		Assert.Empty(model.GetComponent<StepReceiver>().steps);
-		for (int i = 0; i < 16; i++)
-			Engine.Step(0.1f);
-		Assert.Equal(new[] { "left", "left" }, model.GetComponent<StepReceiver>().steps);
+		Assert.Equal("Walk", state());
+		Engine.Step(0.1f);
+		Engine.Step(0.1f);
+		Assert.Equal("Idle", state());
+
+		// after three seconds in Idle, now and then it fidgets until the fidget clip comes round
+		float idleSince = Time.time;
+		Assert.True(RunUntil(() => state() == "Fidget", 300));
+		Assert.InRange(Time.time - idleSince, 3f, 5f);
+		Assert.True(RunUntil(() => state() == "Idle", 35));
 	}
 
 	// A room holding a level's objects (as the example's levels have them), a baked node map and these
@@ -179,7 +150,7 @@ public class EnemyJobsTests : EngineTest
 	}
 
 	[Fact]
-	public void TheFirstLevelHoldsEnemiesOnItsBakedNodeMap()
+	public void TheFirstLevelHoldsEnemiesOnItsBakedNodeMapAndClampedProps()
 	{
 		Engine.Boot("Level1");
 		Engine.Run(120);
@@ -189,6 +160,8 @@ public class EnemyJobsTests : EngineTest
 		Assert.NotNull(Object.FindObjectOfType(typeof(Turret)));
 		Assert.NotNull(Object.FindObjectOfType(typeof(CrawlerAnimation)));
 		Assert.NotNull(Object.FindObjectOfType(typeof(HoverAnimation)));
+		Assert.Equal(new Vector3(2f, 0.01f, 6f), GameObject.Find("Barrel").transform.position);
+		Assert.Equal(new Vector3(0f, 6f, 10f), GameObject.Find("CeilingLight").transform.position);
 	}
 
 	[Fact]

@@ -28,6 +28,17 @@ public abstract class EngineTest : IDisposable
 		return condition();
 	}
 
+	// What the game logs while act runs.
+	protected static string Output(Action act)
+	{
+		TextWriter old = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try { act(); }
+		finally { Console.SetOut(old); }
+		return log.ToString();
+	}
+
 	public virtual void Dispose()
 	{
 		Engine.Reset();

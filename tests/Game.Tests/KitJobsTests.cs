@@ -4,7 +4,6 @@
  * splash screen that waits for its data.
  */
 using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -24,16 +23,6 @@ public class KitJobsTests : EngineTest
 		text.transform.parent = go.transform;
 		text.GetComponent<SpriteText>().Text = label;
 		return button;
-	}
-
-	static string Output(Action act)
-	{
-		TextWriter old = Console.Out;
-		StringWriter log = new StringWriter();
-		Console.SetOut(log);
-		try { act(); }
-		finally { Console.SetOut(old); }
-		return log.ToString();
 	}
 
 	[Fact]
