@@ -53,9 +53,11 @@ public static class LevelScenes
 		return library;
 	}
 
-	// The menus with the game starter, as the title scene holds them.
+	// The menus with the game starter, as the title scene holds them, and the networking systems that
+	// their lobby needs.
 	public static void AddMenus()
 	{
+		MultiplayerScenes.AddMultiplayer();
 		GameObject factory = new GameObject("MenuManagerFactory");
 		new GameObject("UIManager", typeof(UIManager)).transform.parent = factory.transform;
 		Scenes.Set(factory.AddComponent<MenuManagerFactory>(), "_menuManagerPrefab", Engine.BuildAsset(MenuScenes.BuildMenuManager).GetComponent<MenuManager>());

@@ -34,6 +34,7 @@ public static class PlayerScenes
 	static Transform AddLevel(Vector3 spawnAt)
 	{
 		SessionScenes.AddSession();
+		LevelScenes.AddMenus();
 		new GameObject("SaveGames", typeof(SaveGameManager));
 		Transform level = new GameObject("Level", typeof(GameController), typeof(LevelManager), typeof(MusicManager), typeof(MultiAudioManager)).transform;
 		GameObject spawnPoint = new GameObject("SpawnPoint");

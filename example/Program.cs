@@ -38,7 +38,7 @@ public static class Program
 	}
 
 	// Carries out one command; false to quit.
-	static bool Command(string[] words)
+	public static bool Command(string[] words)
 	{
 		if (words.Length == 0)
 			return true;
@@ -97,14 +97,20 @@ public static class Program
 		Frames(2);
 	}
 
-	// What a GUI button wired to a method does: the message goes to the named object's scripts.
+	// What a GUI button wired to a method does: the message goes to the named object's scripts, its
+	// argument typed as it reads: true or false, a whole number, another number, else text.
 	static void Send(string[] words)
 	{
 		GameObject target = GameObject.Find(words[1]);
+		int whole;
+		float number;
+		bool flag;
 		if (target == null)
 			Console.WriteLine("No active object named " + words[1]);
 		else if (words.Length > 3)
-			target.SendMessage(words[2], words[3]);
+			target.SendMessage(words[2], bool.TryParse(words[3], out flag) ? flag
+				: int.TryParse(words[3], NumberStyles.Integer, CultureInfo.InvariantCulture, out whole) ? whole
+				: float.TryParse(words[3], NumberStyles.Float, CultureInfo.InvariantCulture, out number) ? (object)number : words[3]);
 		else
 			target.SendMessage(words[2]);
 		Frames(1);

@@ -26,11 +26,6 @@ public class DebugMenu : MonoBehaviour
             _loadedNetworkScenes = new List<string>();
         }
 
-        // The scenes' server is a setting (GAME_DEBUG_SCENES_URL), in place of the host the URLs name.
-        string server = System.Environment.GetEnvironmentVariable("GAME_DEBUG_SCENES_URL") ?? "http://127.0.0.1";
-        _getPath = server + new System.Uri(_getPath).PathAndQuery;
-        _listPath = server + new System.Uri(_listPath).PathAndQuery;
-
         StartCoroutine(GetNetworkScenes());
     }
 

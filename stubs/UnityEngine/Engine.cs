@@ -29,6 +29,10 @@ namespace UnityEngine
 		static AsyncOperation pendingOperation;
 		internal static bool quitRequested;
 
+		// The host may refuse a scene (saying why itself): the load is then dropped and the current
+		// scene stays.
+		public static Func<string, bool> refuseScene;
+
 		// ---- the host's side ----
 
 		// A scene that Application.LoadLevel can load by name; its index is the order of registration.
@@ -135,6 +139,7 @@ namespace UnityEngine
 			pendingOperation = null;
 			followingLoad = null;
 			quitRequested = false;
+			refuseScene = null;
 			Scheduler.Reset();
 			Time.Reset();
 			Input.Reset();
@@ -352,6 +357,15 @@ namespace UnityEngine
 			AsyncOperation operation = pendingOperation;
 			pendingLevel = null;
 			pendingOperation = null;
+			// A scene that is not registered, or that the host refuses, is not loaded: the current one stays.
+			if (!sceneBuilders.TryGetValue(name, out Action build) || (refuseScene != null && refuseScene(name)))
+			{
+				if (build == null)
+					Debug.LogError("Level '" + name + "' (-1) couldn't be loaded because it has not been added to the build settings.");
+				if (operation != null)
+					operation.done = true;
+				return;
+			}
 			if (!additive)
 				foreach (GameObject go in SceneObjects())
 					if (go.transform.parent == null && !go.dontDestroyOnLoad)
@@ -362,10 +376,7 @@ namespace UnityEngine
 			BeginDefer();
 			try
 			{
-				if (sceneBuilders.TryGetValue(name, out Action build))
-					build();
-				else
-					Debug.LogError("Level '" + name + "' (-1) couldn't be loaded because it has not been added to the build settings.");
+				build();
 			}
 			finally
 			{

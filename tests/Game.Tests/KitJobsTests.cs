@@ -1,7 +1,7 @@
 /*
  * The jobs of the files that the GUI kit's stand-in brings in: action and web-link buttons pressed
- * by their text, the pulsing text popup, the blob shadow, the pointer log, the tick box and the
- * splash screen that waits for its data.
+ * by their text, the pulsing text popup, the blob shadow, the pointer log, the tick box, the
+ * Google Play start's splash screen and the scene that places the controls.
  */
 using System;
 using System.IO;
@@ -26,7 +26,7 @@ public class KitJobsTests : EngineTest
 		return button;
 	}
 
-	static string Output(Action act)
+	internal static string Output(Action act)
 	{
 		TextWriter old = Console.Out;
 		StringWriter log = new StringWriter();
@@ -230,54 +230,47 @@ public class KitJobsTests : EngineTest
 		Assert.Equal(new Color(1f, 1f, 1f, 0.25f), inner.color);
 	}
 
-	// The splash scene: the starter's camera and fields set before its Awake, as a scene holds them.
-	static GameObject Splash(int textureWidth, int textureHeight)
-	{
-		GameObject splash = null;
-		Engine.RegisterScene("Splash", () =>
-		{
-			splash = new GameObject("Splash", typeof(MeshRenderer), typeof(Sprite));
-			splash.renderer.sharedMaterial = new Material(Shader.Find("Diffuse")) { mainTexture = new Texture2D(textureWidth, textureHeight) };
-			GameObject starter = new GameObject("Starter", typeof(Camera));
-			starter.camera.orthographicSize = 5f;
-			GooglePlayStarter play = starter.AddComponent<GooglePlayStarter>();
-			Scenes.Set(play, "_splashImage", splash.GetComponent<Sprite>());
-			SpriteText message = new GameObject("Message", typeof(SpriteText)).GetComponent<SpriteText>();
-			message.Text = "Loading";
-			Scenes.Set(play, "_errorMessage", message);
-			Scenes.Set(play, "_firstSceneToLoad", "MainMenu");
-		});
-		Engine.Boot("Splash");
-		return splash;
-	}
-
 	[Fact]
-	public void SplashFitsTheScreenWaitsForItsDataThenLoadsTheFirstScene()
+	public void TheGooglePlayStartFitsItsSplashFindsTheDataAndLoadsTheMainMenu()
 	{
 		Engine.SetScreenSize(800, 300);
-		GameObject splash = Splash(1024, 512);
-		SpriteText message = GameObject.Find("Message").GetComponent<SpriteText>();
+		Engine.Boot("GooglePlay");
+		Sprite splash = GameObject.Find("Splash").GetComponent<Sprite>();
 
 		// 1024x512 on 800x300 is limited by the height: 600x300 pixels, 10 world units high
-		Assert.Equal(20f, splash.GetComponent<Sprite>().width, 3);
-		Assert.Equal(10f, splash.GetComponent<Sprite>().height, 3);
-		Engine.Run(60);
-		Assert.Equal("Splash", Application.loadedLevelName);
-		Assert.Equal("Loading", message.Text);
-
-		Engine.RegisterAsset("DownloadCheck", new TextAsset());
-		Engine.Run(30);
-		Assert.Equal("MainMenu", Application.loadedLevelName);
-		Assert.Equal("", message.Text);
+		Assert.Equal(20f, splash.width, 3);
+		Assert.Equal(10f, splash.height, 3);
+		string log = Output(() => RunUntil(() => Application.loadedLevelName == MenuScenes.MainMenu, 60));
+		Assert.Contains("Not running on Android!", log);
+		Assert.Contains("Expansion file was loaded", log);
 		Assert.Null(GameObject.Find("Message"));
 	}
 
 	[Fact]
 	public void EscapeOnTheSplashQuits()
 	{
-		Splash(4, 2);
+		Engine.Boot("GooglePlay");
 		Engine.SetKey(KeyCode.Escape, true);
 		Engine.Step();
 		Assert.True(Engine.hasQuit);
+	}
+
+	// The controls' scene, through the program's commands: a click is logged and opens the link; the
+	// action button sets the ray; send passes true/false and numbers typed.
+	[Fact]
+	public void TheControlsSceneLogsClicksOpensItsLinkAndTakesTypedSends()
+	{
+		Engine.Boot("Controls");
+		Engine.Step();
+		string log = Output(() => Program.Command(new[] { "click", "Web", "link" }));
+		Assert.Contains("Registered hit", log);
+		Assert.Contains("OpenURL: http://www.example.com/", log);
+		Program.Command(new[] { "click", "Action" });
+		Assert.Equal(UIManager.RAY_ACTIVE_STATE.Momentary, UIManager.instance.RayActive);
+
+		Program.Command(new[] { "send", "TickBox", "SetSelected", "false" });
+		Program.Command(new[] { "send", "TickBox", "SetAlpha", "0.5" });
+		Assert.False(GameObject.Find("inner").renderer.enabled);
+		Assert.Equal(0.5f, GameObject.Find("frame").GetComponent<PackedSprite>().color.a);
 	}
 }

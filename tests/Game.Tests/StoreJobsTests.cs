@@ -212,8 +212,8 @@ public class StoreJobsTests : EngineTest
 				{
 					HttpListenerContext context = server.GetContext();
 					string path = context.Request.Url.PathAndQuery;
-					byte[] body = Encoding.UTF8.GetBytes(path == "/Projects/list.php" ? "Arena.unity;" : "bundle of " + path);
-					context.Response.StatusCode = path == "/Projects/list.php" || path == "/Projects/get.php?level=Arena.unity" ? 200 : 404;
+					byte[] body = Encoding.UTF8.GetBytes(path == "/Projects/list.php" ? "Arena.unity;Level2.unity;" : "bundle of " + path);
+					context.Response.StatusCode = path.StartsWith("/Projects/") ? 200 : 404;
 					context.Response.OutputStream.Write(body, 0, body.Length);
 					context.Response.Close();
 				}
@@ -233,7 +233,7 @@ public class StoreJobsTests : EngineTest
 	}
 
 	[Fact]
-	public void TheDebugLauncherSetsQualityAndPlayersAndLoadsLocalAndServedScenes()
+	public void TheDebugLauncherSetsQualityAndPlayersAndLoadsLocalAndServedScenesButNoLockedLevel()
 	{
 		using HttpListener server = ServeScenes();
 		try
@@ -250,9 +250,21 @@ public class StoreJobsTests : EngineTest
 			Assert.Contains("Players: 2", Engine.GuiTexts());
 			Assert.Equal(GameSession.GameMode.Versus, GameSession.instance.gameMode);
 
+			// a served level of the full game is refused while it is locked: the launcher stays
+			string log = KitJobsTests.Output(() =>
+			{
+				Engine.ClickGui("Level2");
+				StepUntil(() => Array.IndexOf(Engine.GuiTexts(), "Quit") < 0);
+				StepUntil(() => Array.IndexOf(Engine.GuiTexts(), "Quit") >= 0);
+			});
+			Assert.Contains("Level2 is a level of the full game, which is locked: not loaded", log);
+			Assert.Equal("DebugMenu", Application.loadedLevelName);
+
+			// the session, with its players, goes on into the scene it loads
 			Engine.ClickGui("Arena");
 			StepUntil(() => Application.loadedLevelName == "Arena");
 			Assert.NotNull(GameObject.Find("Arena floor"));
+			Assert.Equal(2, GameSession.instance.numLocalPlayers);
 
 			Engine.Boot("DebugMenu");
 			Engine.Run(2);
