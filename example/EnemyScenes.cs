@@ -82,6 +82,10 @@ public static class EnemyScenes
 		model.renderer.sharedMaterial = new Material(Shader.Find("Diffuse"));
 		Enemy body = enemy.AddComponent<Enemy>();
 		body.audioSource = enemy.GetComponent<MultiAudioSource>();
+		// where the players' and bots' aim goes: the middle of the body
+		body.autoTargetPosition = new GameObject("AutoTarget").transform;
+		body.autoTargetPosition.parent = enemy.transform;
+		body.autoTargetPosition.localPosition = new Vector3(0f, 1f, 0f);
 		Scenes.Set(body, "_explosionPrefabs", new GameObject[0]);
 		Scenes.Set(enemy.GetComponent<ActorHealth>(), "_startingHealth", 30);
 		enemy.AddComponent<EnemyMovement>();
@@ -117,6 +121,7 @@ public static class EnemyScenes
 		Turret t = turret.AddComponent<Turret>();
 		Scenes.Set(t, "_animation", anim);
 		Scenes.Set(t, "_bearingJoint", bearing);
+		body.autoTargetPosition = bearing;
 		Scenes.Set(t, "_removeOnDeath", bearing.gameObject);
 		Scenes.Set(t, "_lineOfSightSamplePosition", bearing);
 		Scenes.Set(t, "_laserSight", laser.GetComponent<LineRenderer>());

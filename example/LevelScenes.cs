@@ -1,7 +1,8 @@
 /*
  * The level scenes: the Transition scene between levels, the campaign levels (a small complete
  * level: common objects, spawn points, entrance elevator and door, doors, an end switch with sirens
- * and locked doors, the exit, a breakable prop, trigger forwarders, the tutorial, music) and a
+ * and locked doors, the exit, a breakable prop, trigger forwarders, the tutorial, music, effects
+ * and scene helpers) and a
  * cutscene of two shots (the first the intro that IntroLogoSetup picks) with a radio dialog and a
  * skip button, that ends in the title screen. Each holds a copy of the menus, which gives way to
  * the one already loaded.
@@ -12,9 +13,12 @@ public static class LevelScenes
 {
 	public const string Cutscene = "Cutscene";
 	static readonly string[] shots = { "Intro", "Shot2" };
+	// the elevator shaft's surface, which scrolls while the elevator moves
+	static Material elevatorShaft;
 
 	public static void Register()
 	{
+		elevatorShaft = new Material(Shader.Find("Diffuse")) { name = "ElevatorShaft" };
 		Engine.RegisterScene("Transition", () => new GameObject("TransitionCamera", typeof(Camera)));
 		foreach (string level in new[] { "Level1", "Level2", "Level3" })
 			Engine.RegisterScene(level, BuildLevel);
@@ -99,6 +103,7 @@ public static class LevelScenes
 		if (SaveGameManager.instance == null)
 			common.AddComponent<SaveGameManager>();
 		Scenes.Set(common.AddComponent<LevelManager>(), "_spawnPoints", new System.Collections.Generic.List<GameObject>());
+		Scenes.Set(common.GetComponent<LevelManager>(), "_elevatorShaftMaterial", elevatorShaft);
 		common.AddComponent<MusicManager>();
 		Scenes.Set(common.AddComponent<SoundController>(), "_libraries", new System.Collections.Generic.List<SoundLibrary> { AddSounds(common) });
 		common.AddComponent<SoundManager>();
@@ -149,7 +154,7 @@ public static class LevelScenes
 		DestructableProp prop = crate.AddComponent<DestructableProp>();
 		Scenes.Set(prop, "_health", 25f);
 		Scenes.Set(prop, "_explosionTransform", crate.transform);
-		Scenes.Set(prop, "_explosionPrefabs", new[] { Engine.BuildAsset(() => new GameObject("CrateDebris")) });
+		Scenes.Set(prop, "_explosionPrefabs", new[] { Engine.BuildAsset(() => PlayerScenes.Effect(new GameObject("CrateDebris"), 1f)) });
 
 		// a generator humming through its own AudioSource, at the sound level
 		GameObject generator = new GameObject("Generator", typeof(AudioSource), typeof(ExternalSoundSource));
@@ -176,6 +181,73 @@ public static class LevelScenes
 		EnemyScenes.Box(root, "Ceiling", new Vector3(6f, 6.5f, 30f), new Vector3(19f, 1f, 68f));
 		EnemyScenes.Box(root, "InnerWall", new Vector3(4.5f, 3f, 21.5f), new Vector3(0.5f, 6f, 49f));
 		EnemyScenes.AddEnemies(root);
+		AddHelpers(root);
+	}
+
+	static GameObject Prop(string name, Transform parent, Vector3 position, Material material)
+	{
+		GameObject go = new GameObject(name, typeof(MeshRenderer));
+		go.transform.parent = parent;
+		go.transform.position = position;
+		go.renderer.sharedMaterial = material;
+		return go;
+	}
+
+	// The effects and helpers a level holds, one of each along the corridor's west wall: a pickup that
+	// dissolves in when it comes back, with a blob shadow; the elevator shaft's wall, which scrolls while
+	// the elevator moves; a flickering lamp that makes its glow, which faces the camera; barrels whose
+	// paint the editor randomised; a hologram in one material; props kept only at high quality, off the
+	// web player and mobiles, with no baked light, or with a mipmap bias; and light probes baked over
+	// the room.
+	static void AddHelpers(Transform root)
+	{
+		GameObject pickup = PlayerScenes.AddPickup(root, Pickup.RewardType.Health, 0, new Vector3(-2f, 0.5f, 8f));
+		Renderer model = pickup.GetComponentInChildren<MeshRenderer>();
+		model.sharedMaterial = new Material(Shader.Find("Diffuse")) { name = "Medkit" };
+		DissolveEffect dissolve = pickup.AddComponent<DissolveEffect>();
+		Scenes.Set(dissolve, "_dissolveEffectShader", Shader.Find("Dissolve"));
+		Scenes.Set(dissolve, "_dissolveTexture", new Texture2D(64, 64));
+		Scenes.Set(dissolve, "_targetRenderers", new[] { model });
+		GameObject shadow = Prop("PickupShadow", root, new Vector3(-2f, 0f, 8f), null);
+		shadow.AddComponent<Sprite>();
+		Scenes.Set(shadow.AddComponent<BlobShadow>(), "_samplePosition", pickup.transform);
+
+		UVAnimationEffect scroll = Prop("ElevatorShaft", root, new Vector3(0f, 3f, -2.4f), elevatorShaft).AddComponent<UVAnimationEffect>();
+		Scenes.Set(scroll, "_targetMaterial", elevatorShaft);
+		Scenes.Set(scroll, "_animationType", UVAnimationManager.AnimationType.Scroll);
+
+		GameObject lamp = new GameObject("Lamp", typeof(Light));
+		lamp.transform.parent = root;
+		lamp.transform.position = new Vector3(-2f, 5f, 16f);
+		lamp.AddComponent<Jitter>();
+		Scenes.Set(lamp.AddComponent<CreatePrefabOnAwake>(), "_prefabToCreate", Engine.BuildAsset(() => new GameObject("LampGlow", typeof(MeshRenderer), typeof(AlwaysFaceCamera))));
+
+		Material barrel = new Material(Shader.Find("Diffuse")) { name = "Barrel" };
+		RandomizeMaterials barrels = new GameObject("Barrels").AddComponent<RandomizeMaterials>();
+		barrels.transform.parent = root;
+		for (int i = 0; i < 2; i++)
+			Prop("Barrel", barrels.transform, new Vector3(-2f, 0.5f, 22f + i), barrel);
+		Scenes.Set(barrels, "_aliasSets", new[] { new RandomizeMaterials.MaterialAliasSet { sourceMaterial = barrel,
+			aliases = new[] { new RandomizeMaterials.MaterialAlias { replacementMaterial = new Material(barrel) { name = "Rusty barrel" } } } } });
+		barrels.Randomize();
+
+		Material panel = new Material(Shader.Find("Diffuse")) { name = "Panel", mainTexture = new Texture2D(256, 256) };
+		GameObject hologram = Prop("Hologram", root, new Vector3(-2f, 1f, 26f), panel);
+		Prop("HologramFigure", hologram.transform, new Vector3(-2f, 1f, 26f), barrel);
+		hologram.AddComponent<ReplaceMaterials>().replacementMaterial = new Material(Shader.Find("Particles/Additive")) { name = "Hologram" };
+
+		Prop("HighQualityDetail", root, new Vector3(-2f, 1f, 30f), panel).AddComponent<RequiresQuality>().requiredQualityLevel = 3;
+		PlatformSpecific desktop = Prop("DesktopOnlyDetail", root, new Vector3(-2f, 1f, 32f), panel).AddComponent<PlatformSpecific>();
+		Scenes.Set(desktop, "_webPlayer", false);
+		Scenes.Set(desktop, "_android", false);
+		GameObject fill = new GameObject("FillLight", typeof(Light), typeof(NonBakedOnly));
+		fill.transform.parent = root;
+		fill.transform.position = new Vector3(-2f, 3f, 34f);
+		Scenes.Set(Prop("WallPanel", root, new Vector3(-2.4f, 2f, 36f), panel).AddComponent<MipmapBias>(), "_mipmapBias", -0.5f);
+
+		GameObject probes = new GameObject("LightProbes", typeof(LightProbeGroup));
+		probes.transform.parent = root;
+		probes.AddComponent<GenerateLightProbes>().Generate();
 	}
 
 	static void BuildCutscene()

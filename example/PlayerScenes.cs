@@ -1,7 +1,7 @@
 /*
  * The player's prefabs as the project holds them: the player (body, eye, controls, movement,
- * inventory of four weapons, health, sound), its weapons (a recharging blaster firing bolts, a
- * hitscan rifle with tracer and muzzle flash, a launcher whose rockets explode, a charger whose orbs
+ * inventory of four weapons, health, sound), its weapons (a recharging blaster firing bolts that
+ * leave bullet holes, a hitscan rifle with tracer and muzzle flash, a launcher whose rockets explode, a charger whose orbs
  * grow with the charge and throw lightning at the actors they pass), the HUD with its
  * camera, texts and damage indicators, and health, ammo and weapon pickups. A level builder adds the
  * player's common objects with AddPlayerObjects and pickups with AddPickup. The "PlayerRange" scene
@@ -18,10 +18,10 @@ public static class PlayerScenes
 
 	public static void Register()
 	{
-		blasterPrefab = Engine.BuildAsset(() => BuildWeapon("Blaster", BuildProjectile("Bolt", 40f, 10f, null), 0.3f, 20, true));
+		blasterPrefab = Engine.BuildAsset(() => BuildWeapon("Blaster", AddHoles(BuildProjectile("Bolt", 40f, 10f, null)), 0.3f, 20, true));
 		riflePrefab = Engine.BuildAsset(() => BuildWeapon("Rifle", null, 0.15f, 50, false));
 		GameObject explosion = Engine.BuildAsset(BuildExplosion);
-		launcherPrefab = Engine.BuildAsset(() => BuildWeapon("Launcher", BuildProjectile("Rocket", 20f, 60f, explosion), 1f, 10, false));
+		launcherPrefab = Engine.BuildAsset(() => BuildWeapon("Launcher", AddView(BuildProjectile("Rocket", 20f, 60f, explosion)), 1f, 10, false));
 		chargerPrefab = Engine.BuildAsset(() => BuildWeapon("Charger", AddLightning(BuildProjectile("Orb", 15f, 20f, null)), 0.5f, 10, false));
 		Scenes.Set(chargerPrefab.GetComponent<Weapon>(), "_chargeTime", 1f);
 		hudPrefab = Engine.BuildAsset(BuildHUD);
@@ -159,6 +159,33 @@ public static class PlayerScenes
 		return shot;
 	}
 
+	// The bolt's bullet hole on the walls it hits, and its sparks, which go once played out.
+	static GameObject AddHoles(GameObject bolt)
+	{
+		GameObject hole = new GameObject("BulletHole", typeof(MeshRenderer), typeof(Sprite), typeof(DecalGlowFadeEffect));
+		hole.GetComponent<Sprite>().SetSize(0.2f, 0.2f);
+		Scenes.Set(bolt.GetComponent<Projectile>(), "_decalPrefabs", new[] { hole });
+		Scenes.Set(bolt.GetComponent<Projectile>(), "_hitEffectPrefab", Effect(new GameObject("BoltHit"), 0.5f));
+		return bolt;
+	}
+
+	// A particle effect that plays once and then goes.
+	public static GameObject Effect(GameObject go, float duration)
+	{
+		ParticleSystem effect = go.AddComponent<ParticleSystem>();
+		effect.loop = false;
+		effect.duration = duration;
+		go.AddComponent<AutoDestroyParticles>();
+		return go;
+	}
+
+	// The rocket carries a view, as the game's networked projectiles do.
+	static GameObject AddView(GameObject rocket)
+	{
+		rocket.AddComponent<MultiplayerView>().observed = rocket.GetComponent<Projectile>();
+		return rocket;
+	}
+
 	// Lightning that arcs from the orb to the actors it passes: strobe lines drawn from a line prefab.
 	static GameObject AddLightning(GameObject orb)
 	{
@@ -179,8 +206,7 @@ public static class PlayerScenes
 	{
 		GameObject explosion = new GameObject("Explosion");
 		Explosion blast = explosion.AddComponent<Explosion>();
-		ParticleSystem effect = explosion.AddComponent<ParticleSystem>();
-		Scenes.Set(blast, "_effects", new[] { effect });
+		Scenes.Set(blast, "_effects", new[] { Effect(explosion, 1f).particleSystem });
 		Scenes.Set(blast, "_splashRadius", 5f);
 		return explosion;
 	}
@@ -269,8 +295,8 @@ public static class PlayerScenes
 		return label.GetComponent<SpriteText>();
 	}
 
-	// The player's part of a level's common objects: the roster, the scores and the cameras with
-	// their HUDs (mainCamera is the level's camera before the players are in).
+	// The player's part of a level's common objects: the roster, the scores, the bullet holes and the
+	// cameras with their HUDs (mainCamera is the level's camera before the players are in).
 	public static void AddPlayerObjects(Transform levelRoot, Camera mainCamera)
 	{
 		GameObject players = new GameObject("Players", typeof(ScoreController));
@@ -282,6 +308,9 @@ public static class PlayerScenes
 		Scenes.Set(cameras, "_mainCamera", mainCamera);
 		Scenes.Set(cameras, "_startingCameraTransform", mainCamera.transform);
 		Scenes.Set(cameras, "_HUDprefab", hudPrefab.GetComponent<HUD>());
+		DecalManager decals = new GameObject("Decals").AddComponent<DecalManager>();
+		decals.transform.parent = levelRoot;
+		Scenes.Set(decals, "_decalSurfaceMask", (LayerMask)LayerPresets.WorldMask);
 	}
 
 	// A pickup that gives health, ammo for a weapon, or the weapon (0 blaster, 1 rifle, 2 launcher, 3 charger).

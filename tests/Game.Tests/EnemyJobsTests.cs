@@ -113,6 +113,18 @@ public class EnemyJobsTests : EngineTest
 	}
 
 	[Fact]
+	public void ABotAimsAtAnEnemyAndHurtsIt()
+	{
+		GameObject grunt = null;
+		Arena(new Vector3(0f, 0f, 12f), room => grunt = EnemyScenes.Place(EnemyScenes.gruntPrefab, room, new Vector3(9f, 0f, 12f)));
+		Engine.SetKey(KeyCode.Z, true);
+		Engine.Step();
+		Engine.SetKey(KeyCode.Z, false);
+		ActorHealth health = grunt.GetComponent<ActorHealth>();
+		Assert.True(RunUntil(() => health.health < 30f, 300));
+	}
+
+	[Fact]
 	public void EnemyNoticesAPlayerChasesShootsIsHurtAndDiesForTheScore()
 	{
 		GameObject grunt = null;

@@ -2,7 +2,8 @@
  * The jobs of the effect and scene helpers: light probes around geometry, grounded props, the
  * exploder zone, particle clean-up, the screen melt, the transition camera, bullet-hole decals,
  * animated UVs, tracers, the damage indicator and the weapon model. Each is built as a scene would
- * hold it, the engine is stepped and the result is checked.
+ * hold it, the engine is stepped and the result is checked; the first level's shots leave their
+ * holes and effects.
  */
 using System;
 using System.Linq;
@@ -418,5 +419,34 @@ public class SceneHelperJobsTests : EngineTest
 		ball.damage = 10f;
 		Engine.Step();
 		Assert.Equal(1.5f, particles.startSize, 3);
+	}
+
+	// The first level as placed: a bolt that strikes a wall leaves a bullet hole and sparks that go,
+	// a rocket that strikes it explodes, and the explosion goes once its particles have played.
+	[Fact]
+	public void InTheFirstLevelBoltsLeaveHolesAndRocketsExplodeOnTheWalls()
+	{
+		Engine.Boot("Level1");
+		Engine.Run(120);
+		Player player = PlayerManager.instance.GetLocalPlayer(0);
+		player.transform.rotation = Quaternion.LookRotation(Vector3.left);
+		KeyCode trigger = JoystickGamepadBackend.GetKeyCode(Gamepad.Button.RightTrigger, 0);
+		Engine.SetJoystickNames("Pad 1");
+		Action fire = () => { Engine.SetKey(trigger, true); Engine.Step(); Engine.SetKey(trigger, false); };
+
+		fire();
+		Assert.True(RunUntil(() => Count("BulletHole(Clone)") == 1, 10));
+		Assert.Equal(1, Count("BoltHit(Clone)"));
+		Assert.True(RunUntil(() => Count("BoltHit(Clone)") == 0, 30));
+
+		Weapon launcher = player.inventory.GetWeaponFromIndex(2);
+		player.inventory.UnlockWeapon(launcher);
+		player.inventory.GiveAmmo(launcher, 1);
+		player.playerWeapon.SwitchToWeapon(launcher);
+		Engine.Run(30);
+		fire();
+		Assert.True(RunUntil(() => Count("Explosion(Clone)") == 1, 10));
+		Assert.Equal(0, Count("Rocket(Clone)"));
+		Assert.True(RunUntil(() => Count("Explosion(Clone)") == 0, 60));
 	}
 }

@@ -8,14 +8,6 @@ using Xunit;
 
 public class SessionJobsTests : EngineTest
 {
-	// Loads a scene that the builder fills, as a scene file would.
-	static void LoadScene(System.Action build)
-	{
-		Engine.RegisterScene("Test", build);
-		Engine.Boot("Test");
-		Engine.Step();
-	}
-
 	// The example's title scene; its first menu manager holds the game starter.
 	static GameStarter BootTitle()
 	{
@@ -203,29 +195,15 @@ public class SessionJobsTests : EngineTest
 	[Fact]
 	public void ObjectsStripByQualityPlatformAndLightmaps()
 	{
+		// the first level's props, loaded at Low with baked light
 		QualitySettings.SetQualityLevel(1);
 		LightmapSettings.lightmaps = new LightmapData[1];
-		GameObject needsHigh = null, needsLow = null, baked = null, platform = null;
-		Texture texture = new Texture2D(4, 4);
-		LoadScene(() => {
-			needsHigh = new GameObject("NeedsHigh", typeof(RequiresQuality));
-			Scenes.Set(needsHigh.GetComponent<RequiresQuality>(), "requiredQualityLevel", 2);
-			needsLow = new GameObject("NeedsLow", typeof(RequiresQuality));
-			Scenes.Set(needsLow.GetComponent<RequiresQuality>(), "requiredQualityLevel", 1);
-			baked = new GameObject("Unbaked", typeof(NonBakedOnly));
-			platform = new GameObject("NotOnMobileOrWeb", typeof(PlatformSpecific));
-			Scenes.Set(platform.GetComponent<PlatformSpecific>(), "_android", false);
-			Scenes.Set(platform.GetComponent<PlatformSpecific>(), "_webPlayer", false);
-			GameObject mip = new GameObject("Mip", typeof(MeshRenderer), typeof(MipmapBias));
-			mip.renderer.sharedMaterial = new Material(Shader.Find("Diffuse")) { mainTexture = texture };
-			Scenes.Set(mip.GetComponent<MipmapBias>(), "_mipmapBias", -0.5f);
-		});
+		Engine.Boot("Level1");
 		Engine.Step();
 
-		Assert.False(needsHigh.activeSelf);
-		Assert.True(needsLow.activeSelf);
-		Assert.True(baked == null);
-		Assert.True(platform.activeSelf);
-		Assert.Equal(-0.5f, texture.mipMapBias);
+		Assert.Null(GameObject.Find("HighQualityDetail"));
+		Assert.Null(GameObject.Find("FillLight"));
+		Assert.NotNull(GameObject.Find("DesktopOnlyDetail"));
+		Assert.Equal(-0.5f, GameObject.Find("WallPanel").renderer.sharedMaterial.mainTexture.mipMapBias);
 	}
 }
