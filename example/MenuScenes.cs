@@ -110,6 +110,7 @@ public static class MenuScenes
 		SpriteText[] slotTexts = new SpriteText[3];
 		AutoSpriteBase[] emptyHeads = new AutoSpriteBase[3];
 		HUDFace[] heads = new HUDFace[3];
+		Material[] faces = Enumerable.Range(0, 3).Select(f => new Material((Shader)null) { name = "Face " + f }).ToArray();
 		for (int i = 0; i < 3; i++)
 		{
 			MenuElement slot = Element(slots.gameObject, "Slot " + (i + 1), 2 - i, "Slot " + (i + 1), slotController, "Slot" + i + "Selected", null);
@@ -120,6 +121,7 @@ public static class MenuScenes
 			GameObject head = Child(slot.gameObject, "Head", 0f);
 			head.AddComponent<MeshRenderer>();
 			heads[i] = head.AddComponent<HUDFace>();
+			Scenes.Set(heads[i], "_faces", faces);
 		}
 		Scenes.Set(slotController, "_gameStarter", starter);
 		Scenes.Set(slotController, "_selectSlotMenu", slots);

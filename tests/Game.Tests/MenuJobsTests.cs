@@ -227,6 +227,7 @@ public class MenuJobsTests : EngineTest
 		Tap(KeyCode.Return, KeyCode.DownArrow, KeyCode.Return);
 		Assert.Equal("Empty slot", Find<SpriteText>("Slot 1").Text);
 		Assert.Equal("Slot 2\nHard\nEpisode 1, level 1", Find<SpriteText>("Slot 2").Text);
+		Assert.Equal("Slot 3\nEasy\nEpisode 1, level 0", Find<SpriteText>("Slot 3").Text);
 
 		Tap(KeyCode.Return);
 		Assert.Equal("Slot menu", Current);
