@@ -104,6 +104,9 @@ public static class LevelScenes
 		Scenes.Set(common.AddComponent<AINodeMap>(), "_nodes", new System.Collections.Generic.List<AINode>());
 		Camera camera = new GameObject("LevelCamera", typeof(Camera)).GetComponent<Camera>();
 		camera.transform.parent = common.transform;
+		ScreenMelt melt = camera.gameObject.AddComponent<ScreenMelt>();
+		Scenes.Set(melt, "_screenMeltMaterial", new Material(Shader.Find("ScreenMelt")));
+		melt.enabled = false;
 		PlayerScenes.AddPlayerObjects(common.transform, camera);
 	}
 

@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine: Camera, a camera that views the scene. Nothing is drawn here, but
 // the projection math is real (viewport, screen and world points, rays through the screen, in the
 // part of the screen that rect gives), and each frame every enabled camera, by depth, "renders":
-// the renderers in its view become visible and their scripts get OnWillRenderObject.
+// the renderers in its view become visible and their scripts get OnWillRenderObject, then the
+// camera's own scripts get OnPostRender.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -190,6 +191,9 @@ namespace UnityEngine
 						if (mb.started && mb.isActiveAndEnabled)
 							Messages.Call(mb, "OnWillRenderObject", null, false);
 				}
+			foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>())
+				if (mb.started && mb.isActiveAndEnabled)
+					Messages.Call(mb, "OnPostRender", null, false);
 			currentCamera = outer;
 		}
 

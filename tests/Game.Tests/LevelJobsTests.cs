@@ -81,6 +81,7 @@ public class LevelJobsTests : EngineTest
 		GameController.instance.RestartLevel();
 		Engine.Run(10);
 
+		Assert.Contains(Object.FindObjectsOfType<ScreenMelt>(), melt => melt.enabled);
 		Assert.False(Object.FindObjectOfType<EndSwitch>().isPressed);
 		Assert.False(Object.FindObjectOfType<AlarmSiren>().isActivated);
 		Assert.Equal(GameController.State.Playing, GameController.instance.stateMachine.state);
