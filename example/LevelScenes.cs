@@ -161,6 +161,8 @@ public static class LevelScenes
 		// the tutorial and the triggers that forward to it
 		GameObject tutorial = new GameObject("Tutorial", typeof(Tutorial));
 		tutorial.transform.parent = root;
+		// its first line follows the level's intro line
+		Scenes.Set(tutorial.GetComponent<Tutorial>(), "_timeBeforeFirstInstruction", 12f);
 		foreach (var step in new[] { ("LookRoomReached", 12f), ("LookRoomExited", 16f), ("PowerNodeReached", 28f), ("ElevatorReached", 58f) })
 		{
 			SendMessageOnTrigger forward = Box(step.Item1 + "Trigger", root, new Vector3(0f, 1f, step.Item2), new Vector3(6f, 4f, 2f), true, "Default").AddComponent<SendMessageOnTrigger>();

@@ -55,7 +55,7 @@ public class LevelMetadata : ScriptableObjectSingleton<LevelMetadata>
 
 	public Episode[] episodes = {
 		new Episode { levels = new[] {
-			new LevelDetails { sceneName = "Level1", musicName = "Game" },
+			new LevelDetails { sceneName = "Level1", musicName = "Game", levelIntroDialog = "DLG_LEVEL1_INTRO", dialogCharacter = NSDialogSystem.Character.Agent },
 			new LevelDetails { sceneName = "Level2", fullversionLevel = true },
 			new LevelDetails { sceneName = "Level3", fullversionLevel = true }
 		} }

@@ -170,6 +170,8 @@ public class LevelJobsTests : EngineTest
 		Engine.Boot("Level1");
 		Assert.True(RunUntil(() => Shows(Language.Get("DLG_TRANSMISSION"))));
 		Assert.True(FaceShown("Noise"));
+		// the level's intro line comes first
+		Assert.True(RunUntil(() => Shows(Language.Get("DLG_LEVEL1_INTRO"))));
 		Assert.True(RunUntil(() => Shows(Language.Get("DLG_TUT_TOUCH_MOVE"))));
 		Assert.True(FaceShown("Agent"));
 		Assert.False(FaceShown("Noise"));
