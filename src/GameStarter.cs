@@ -170,7 +170,6 @@ public class GameStarter : MonoBehaviour {
 	}
 
 	void LoadLevel(string levelName) {
-		MenuManagerFactory.instance.RegenerateMenuManagers(-1);
 		if( TitleMenu.hasInstance ) {
 			menuManager.Hide(MenuManager.MenuChangeOption.DoNotFadeInBlur, MenuManager.MenuChangeOption.DoNotFadeOutBlur);
 			TitleMenu.instance.PlayEnterElevatorAnimation(() => {
@@ -196,7 +195,6 @@ public class GameStarter : MonoBehaviour {
 
 		yield return Application.LoadLevelAsync(levelName);
 
-		MenuManagerFactory.instance.ForEachMenuManager(manager => manager.Hide());
 		isLoading = false;
 	}
 

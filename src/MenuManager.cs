@@ -53,7 +53,8 @@ public class MenuManager : MonoBehaviour
 	public Menu currentMenu { get; private set; }
 	public Menu beingBroughtInMenu { get; private set; }
 	public DialogController dialogController { get { return _dialogController; } }
-	public Menu pauseMenu { get { return _pauseMenu; } }
+	// In the front end, the menu to go back to is the title's own.
+	public Menu pauseMenu { get { return TitleMenu.hasInstance ? _titleMenu : _pauseMenu; } }
 	public Menu scoreMenu { get { return _scoreMenu; } }
 	public GameStarter gameStarter { get { return GetComponentInChildren<GameStarter>(); } }
 	public MultiplayMenuController multiplayerMenuController { get { return GetComponentInChildren<MultiplayMenuController>(); } }
@@ -74,8 +75,15 @@ public class MenuManager : MonoBehaviour
 		ShowTitleMenu();
 	}
 
+	// A level load forgets the menus shown before it and closes them, unless it is the title's or
+	// another load follows it (as one follows the transition scene).
 	IEnumerator OnLevelWasLoaded(int level)
 	{
+		ClearHistory(null);
+		if (isOpen && !TitleMenu.hasInstance && !Application.isLoadingLevel)
+		{
+			Hide();
+		}
 		return Start();
 	}
 

@@ -28,6 +28,15 @@ public class MenuManagerFactory : SingletonBehaviour<MenuManagerFactory>
 		RegenerateMenuManagers(-1);
 	}
 
+	// Every level has a manager for each local player.
+	void OnLevelWasLoaded(int level)
+	{
+		if (instance == this)
+		{
+			RegenerateMenuManagers(-1);
+		}
+	}
+
 	// Makes or removes managers until there is one for each of count players; -1: the session's
 	// local players. The first managers stay as they are.
 	public void RegenerateMenuManagers(int count)

@@ -33,7 +33,8 @@ namespace UnityEngine
 		public static string loadedLevelName { get; internal set; }
 		public static int loadedLevel { get; internal set; }
 		public static int levelCount { get { return Engine.sceneOrder.Count; } }
-		public static bool isLoadingLevel { get { return false; } }
+		// A level load is asked for and not done yet.
+		public static bool isLoadingLevel { get { return Engine.isLoadingLevel; } }
 
 		// GAME_DATA_DIR when set, else a folder in the user's home.
 		public static string persistentDataPath

@@ -23,6 +23,7 @@ namespace UnityEngine
 
 		static List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
 		static string pendingLevel;
+		internal static bool isLoadingLevel { get { return pendingLevel != null || followingLoad != null; } }
 		static bool pendingAsync;
 		static Action followingLoad;
 		static bool pendingAdditive;
@@ -104,12 +105,15 @@ namespace UnityEngine
 			ForEachRunning(mb => Messages.Call(mb, "OnGUI", null, false));
 			Scheduler.Resume(Scheduler.Phase.EndOfFrame);
 			ProcessDestroyQueue();
+			// the following load stays asked for while the level before it gets OnLevelWasLoaded
 			Action following = followingLoad;
-			followingLoad = null;
 			if (pendingLevel != null)
 				LoadNow(pendingLevel, pendingAdditive, true);
-			if (following != null)
+			if (following != null && following == followingLoad)
+			{
+				followingLoad = null;
 				following();
+			}
 		}
 
 		// Clears every object, script, scene, asset, input and time, for a test to start afresh.

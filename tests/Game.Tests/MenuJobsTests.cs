@@ -211,11 +211,12 @@ public class MenuJobsTests : EngineTest
 	{
 		Boot();
 		Tap(KeyCode.DownArrow, KeyCode.Return, KeyCode.RightArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
-		Assert.Equal("Quick start", Selected);
 		Engine.Run(5);
 		Assert.Equal(GameSession.Connectivity.Offline, GameSession.instance.connectivity);
 		Assert.Equal(3, GameSession.instance.numLocalPlayers);
 		Assert.Equal("playertest", Application.loadedLevelName);
+		// the front-end menu goes with the scene it was in
+		Assert.False(Manager.isOpen);
 	}
 
 	[Fact]

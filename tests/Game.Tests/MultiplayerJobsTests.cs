@@ -375,6 +375,25 @@ public class MultiplayerJobsTests : EngineTest
 	}
 
 	[Fact]
+	public void LeavingAHostedLobbyInTheFrontEndShowsTheMainMenu()
+	{
+		UnityLANMatchmaker.broadcastPort = FreePort();
+		UnityMultiplayerBackend.serverPort = FreePort();
+		MasterServer.port = FreePort();
+		Engine.Boot(MenuScenes.MainMenu);
+		Engine.Run(20);
+		UIManager.ClickButton("LAN");
+		Engine.Run(5);
+		UIManager.ClickButton("Host lobby");
+		RunUntil(() => UIManager.VisibleTexts().Contains("Leave"), "the lobby");
+		UIManager.ClickButton("Leave");
+		Engine.Run(10);
+		UIManager.ClickButton("OK");
+		Engine.Run(10);
+		Assert.Equal("Main menu", MenuManagerFactory.instance.GetMenuManager(0).currentMenu.name);
+	}
+
+	[Fact]
 	public void AMultiplayerSessionStartedInALevelWarnsOfUnsavedProgressFirst()
 	{
 		Engine.Boot(MenuScenes.MainMenu);

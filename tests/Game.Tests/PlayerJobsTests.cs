@@ -443,4 +443,24 @@ public class PlayerJobsTests : EngineTest
 		Assert.NotSame(first, second);
 		Assert.False(second.isOpen);
 	}
+
+	[Fact]
+	public void AMapLoadedStraightFromAMenuClosesItAndGivesEachLocalPlayerHisMenus()
+	{
+		Engine.Boot(MenuScenes.MainMenu);
+		Engine.Run(10);
+		MenuJobsTests.Tap(KeyCode.Return);
+		// as the debug session menu loads its map for two players
+		GameSession.instance.numLocalPlayers = 2;
+		Application.LoadLevel(MultiplayerScenes.Deathmatch);
+		Assert.True(RunUntil(() => PlayerManager.hasInstance && PlayerManager.instance.GetLocalPlayer(1) != null));
+		Assert.Same(MenuManagerFactory.instance.GetMenuManager(1), PlayerManager.instance.GetLocalPlayer(1).playerMenu);
+		Assert.False(MenuManagerFactory.instance.GetMenuManager(0).isOpen);
+		player = PlayerManager.instance.GetLocalPlayer(0);
+		Vector3 start = player.transform.position;
+		Engine.SetJoystickNames("Pad 1");
+		Stick(Gamepad.AnalogStick.LeftAnalog, 0f, -1f);
+		Engine.Run(10);
+		Assert.True(Vector3.Distance(start, player.transform.position) > 1f);
+	}
 }

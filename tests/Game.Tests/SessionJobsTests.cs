@@ -197,6 +197,7 @@ public class SessionJobsTests : EngineTest
 		MenuJobsTests.Tap(KeyCode.Return, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, KeyCode.Return);
 		Engine.Run(30);
 		Assert.Equal("Level1", Application.loadedLevelName);
+		Assert.False(MenuManagerFactory.instance.GetMenuManager(0).isOpen);
 		Assert.Equal(0, PlayerPrefs.GetInt("CURRENT_SAVE_SLOT"));
 	}
 
