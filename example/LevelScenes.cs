@@ -40,6 +40,9 @@ public static class LevelScenes
 		library.events = new[] {
 			new SoundLibrary.SoundEvent { name = "Music_Game_Start", sounds = Bank(Clip("GameMusic", 60f)), loop = true, isMusic = true },
 			new SoundLibrary.SoundEvent { name = "Music_Game_FadeOnAlarm", action = SoundLibrary.Action.Fade, sounds = Bank(Clip("AlarmMusic", 60f)), isMusic = true },
+			new SoundLibrary.SoundEvent { name = "Music_Game_FadeIntoMenu", action = SoundLibrary.Action.Fade, volume = 0.3f },
+			new SoundLibrary.SoundEvent { name = "Music_Game_FadeOutOfMenu", action = SoundLibrary.Action.Fade },
+			new SoundLibrary.SoundEvent { name = "Music_Game_FadeOutOfMenu_Alarm", action = SoundLibrary.Action.Fade },
 			new SoundLibrary.SoundEvent { name = "Music_MiniBoss_Start", sounds = Bank(Clip("MiniBossMusic", 60f)), loop = true, isMusic = true },
 			new SoundLibrary.SoundEvent { name = "Music_Boss_Start", sounds = Bank(Clip("BossMusic", 60f)), loop = true, isMusic = true },
 			new SoundLibrary.SoundEvent { name = "Music_Boss_Escape_Start", sounds = Bank(Clip("EscapeMusic", 60f)), loop = true, isMusic = true },

@@ -1,7 +1,7 @@
 /*
  * The MainMenu scene, as its scene file would hold it: the title backdrop, the game session (with
  * the saves and quality), the kit's UI manager and a MenuManagerFactory that lasts across levels,
- * with the sound and music objects in it and the menu manager prefab it makes one copy of for each
+ * with the sound and music objects (and the music's events) in it and the menu manager prefab it makes one copy of for each
  * local player. The prefab holds the camera, selector, heading, the front-end menus (main, single
  * player, level select, split-screen, network, save slots, difficulty, settings, pause), the dialog,
  * loading and buy-now screens, their controllers and the GameStarter.
@@ -27,6 +27,7 @@ public static class MenuScenes
 		GameObject session = Child(factory, "Session", 0f);
 		session.AddComponent<SoundManager>();
 		session.AddComponent<MusicManager>();
+		Scenes.Set(session.AddComponent<SoundController>(), "_libraries", new System.Collections.Generic.List<SoundLibrary> { LevelScenes.AddSounds(session) });
 		Child(factory, "UIManager", 0f).AddComponent<UIManager>();
 		Scenes.Set(factory.AddComponent<MenuManagerFactory>(), "_menuManagerPrefab", Engine.BuildAsset(BuildMenuManager).GetComponent<MenuManager>());
 
@@ -154,6 +155,7 @@ public static class MenuScenes
 
 		BuildSettings(settingsMenu, settings, pause);
 		Element(pause.gameObject, "Pause settings", 0f, "Settings", null, null, settingsMenu);
+		Element(pause.gameObject, "Quit", -1f, "Quit to title", starter, "LoadTitleScreen", null);
 
 		Text(dialogMenu.gameObject, "Dialog text", 3f, "");
 		MenuElement ok = Element(dialogMenu.gameObject, "OK", 1f, "", dialog, "OkPressed", null);

@@ -2,10 +2,11 @@
  * Runs a level: the level state machine (Starting while the players ride in, Playing once the
  * entrance is open, Ending on the way out), the players' spawn points, the end of the level into
  * the next one, and a restart that puts the level's objects back. It sits in the level's common
- * object, which lives on from one level to the next.
+ * object, which lives on from one level to the next, and keeps the players with it.
  */
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 public class GameController : SingletonBehaviour<GameController>
@@ -18,6 +19,8 @@ public class GameController : SingletonBehaviour<GameController>
 	GameObject[] _networkedExplosionPrefabs = new GameObject[0];
 
 	bool _levelStarted;
+
+	List<GameObject> _keptPlayers = new List<GameObject>();
 
 	void Start()
 	{
@@ -39,7 +42,8 @@ public class GameController : SingletonBehaviour<GameController>
 		LevelManager.instance.Reset();
 		if (PlayerManager.instance.GetLocalPlayer(0) == null)
 			PlayerManager.instance.SpawnLocalPlayers();
-		foreach (GameObject playerObject in PlayerManager.instance.GetPlayerObjects())
+		_keptPlayers = PlayerManager.instance.GetPlayerObjects();
+		foreach (GameObject playerObject in _keptPlayers)
 			DontDestroyOnLoad(playerObject);
 		LevelManager.instance.StartEntranceSequence(isRestartingLevel);
 		MusicManager.instance.StartLevelMusic();
@@ -49,6 +53,17 @@ public class GameController : SingletonBehaviour<GameController>
 		while (entranceDoor != null && !entranceDoor.isOpen)
 			yield return null;
 		stateMachine.state = State.Playing;
+	}
+
+	// The players kept across levels go with the level.
+	public override void OnDestroy()
+	{
+		base.OnDestroy();
+		foreach (GameObject playerObject in _keptPlayers)
+		{
+			if (playerObject != null)
+				Destroy(playerObject);
+		}
 	}
 
 	public void RequestSpawnPoint(PlayerInfo player, Action<Vector3, Quaternion> onSpawnPoint)

@@ -3,6 +3,7 @@
  * the heading above them), the history of menus shown, the dialog, loading and buy-now screens, the
  * selector, a blur behind open menus and a black fade over the player's camera. The back button
  * (GameSession.BackButton for player 0, Circle on the player's pad) goes back from the current menu.
+ * A menu over a level turns the level's music down while it is open.
  */
 using System;
 using System.Collections;
@@ -128,6 +129,10 @@ public class MenuManager : MonoBehaviour
 		}
 
 		Menu previous = isOpen ? currentMenu : null;
+		if (!isOpen && GameController.hasInstance && MusicManager.hasInstance)
+		{
+			MusicManager.instance.FadeMusicIntoMenu();
+		}
 		isOpen = true;
 		currentMenu = menu;
 		beingBroughtInMenu = menu;
@@ -168,6 +173,10 @@ public class MenuManager : MonoBehaviour
 	public void Hide(params MenuChangeOption[] options)
 	{
 		Menu hidden = isOpen ? currentMenu : null;
+		if (hidden != null && !hidden.dontFadeOutMusic && GameController.hasInstance && MusicManager.hasInstance)
+		{
+			MusicManager.instance.FadeMusicOutOfMenu();
+		}
 		isOpen = false;
 		currentMenu = null;
 		beingBroughtInMenu = null;
@@ -210,8 +219,10 @@ public class MenuManager : MonoBehaviour
 		_history.RemoveRange(keep, _history.Count - keep);
 	}
 
-	// The back button: the current menu's own way back, else the last menu in the history.
-	void Update()
+	// The back button: the current menu's own way back, else the last menu in the history, else the
+	// pause menu closes. After the scripts' Update, so the press that closes the pause menu does not
+	// open it again.
+	void LateUpdate()
 	{
 		if (!isOpen || currentMenu == null || currentMenu.isTransitioning)
 		{
@@ -226,6 +237,10 @@ public class MenuManager : MonoBehaviour
 			else if (_history.Count > 0)
 			{
 				Show(_history[_history.Count - 1], MenuChangeOption.DoNotRecordHistory);
+			}
+			else if (currentMenu == _pauseMenu)
+			{
+				Hide();
 			}
 		}
 	}

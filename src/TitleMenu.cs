@@ -1,6 +1,6 @@
 /*
- * The title screen's backdrop: while it is in the scene the menus are the title's. Starting a game
- * plays the elevator entrance (the co-op one for two players), then calls back.
+ * The title screen's backdrop: while it is in the scene the menus are the title's and the menu music
+ * plays. Starting a game plays the elevator entrance (the co-op one for two players), then calls back.
  */
 using System;
 using System.Collections;
@@ -16,6 +16,11 @@ public class TitleMenu : SingletonBehaviour<TitleMenu>
 
 	[SerializeField]
 	private string _enterElevatorCoopClip = "EnterElevatorCoop";
+
+	void Start()
+	{
+		MusicManager.instance.StartMenuMusic();
+	}
 
 	public void PlayEnterElevatorAnimation(Action onFinish, bool coop)
 	{

@@ -44,7 +44,8 @@ namespace UnityEngine
 			return found;
 		}
 
-		// Calls the message on one script; false when the script has no such method.
+		// Calls the message on one script; false when the script has no such method. A parameter that
+		// is given no value takes its own default.
 		internal static bool Call(MonoBehaviour target, string name, object value, bool hasValue)
 		{
 			MethodInfo method = Find(target.GetType(), name, hasValue ? 1 : 0);
@@ -53,7 +54,8 @@ namespace UnityEngine
 			object[] args = null;
 			ParameterInfo[] parameters = method.GetParameters();
 			if (parameters.Length == 1)
-				args = new object[] { hasValue ? value : (parameters[0].ParameterType.IsValueType ? Activator.CreateInstance(parameters[0].ParameterType) : null) };
+				args = new object[] { hasValue ? value : parameters[0].HasDefaultValue ? parameters[0].DefaultValue
+					: (parameters[0].ParameterType.IsValueType ? Activator.CreateInstance(parameters[0].ParameterType) : null) };
 			try
 			{
 				object result = method.Invoke(target, args);

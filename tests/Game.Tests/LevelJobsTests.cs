@@ -18,6 +18,20 @@ public class LevelJobsTests : EngineTest
 		Engine.Run(120);
 	}
 
+	// A new campaign from the title, up to its first level in play.
+	static void StartCampaign()
+	{
+		Engine.Boot(MenuScenes.MainMenu);
+		Engine.Run(10);
+		MenuManagerFactory.instance.GetMenuManager().gameStarter.StartNewSinglePlayerGame(0, GameSession.Difficulty.Medium);
+		Assert.True(RunUntil(() => GameController.hasInstance && GameController.instance.stateMachine.state == GameController.State.Playing));
+	}
+
+	static bool Playing(string clip)
+	{
+		return Object.FindObjectsOfType<AudioSource>().Any(s => s.clip != null && s.clip.name == clip && s.isPlaying);
+	}
+
 	static GameObject Player()
 	{
 		return PlayerManager.instance.GetPlayerObjects()[0];
@@ -194,11 +208,8 @@ public class LevelJobsTests : EngineTest
 	[Fact]
 	public void FinishingTheFreeLevelSavesTheNextAndShowsTheTitleMenus()
 	{
-		Engine.Boot(MenuScenes.MainMenu);
-		Engine.Run(10);
-		MenuManagerFactory.instance.GetMenuManager().gameStarter.StartNewSinglePlayerGame(0, GameSession.Difficulty.Medium);
 		// the level takes down the loading screen as it starts
-		Assert.True(RunUntil(() => GameController.hasInstance && GameController.instance.stateMachine.state == GameController.State.Playing));
+		StartCampaign();
 		Engine.Run(2);
 		Assert.False(Shows("Loading..."));
 
@@ -209,6 +220,44 @@ public class LevelJobsTests : EngineTest
 		Assert.True(RunUntil(TitleShown, 400));
 
 		Assert.Equal("Level2", SaveGameManager.instance.currentSave.currentLevel);
+		// the players kept across levels are gone, and the menu music takes over from the level's end
+		Assert.Empty(Object.FindObjectsOfType<Player>());
+		Assert.True(Playing("MenuMusic"));
+		Assert.False(Playing("LevelEndMusic"));
+	}
+
+	[Fact]
+	public void ThePauseMenuTurnsTheLevelMusicDownUntilBackClosesIt()
+	{
+		StartCampaign();
+		Assert.False(Playing("MenuMusic"));
+		MenuManager menus = Player().GetComponent<Player>().playerMenu;
+		AudioSource music = Object.FindObjectsOfType<AudioSource>().Single(s => s.name == "Music_Game_Start");
+		float full = music.volume;
+
+		MenuJobsTests.Tap(KeyCode.Escape);
+		Assert.Same(menus.pauseMenu, menus.currentMenu);
+		Assert.True(music.volume < full);
+		MenuJobsTests.Tap(KeyCode.Escape);
+		Assert.False(menus.isOpen);
+		Assert.Equal(full, music.volume);
+
+		// a menu may keep the music down after it
+		menus.pauseMenu.dontFadeOutMusic = true;
+		MenuJobsTests.Tap(KeyCode.Escape, KeyCode.Escape);
+		Assert.False(menus.isOpen);
+		Assert.True(music.volume < full);
+	}
+
+	[Fact]
+	public void ThePauseMenuLeavesForTheTitleOnceTheUnsavedProgressIsAccepted()
+	{
+		StartCampaign();
+		MenuJobsTests.Tap(KeyCode.Escape, KeyCode.DownArrow, KeyCode.Return);
+		Assert.True(Shows(Language.Get("UI_UNSAVED_PROGRESS")));
+		Assert.Equal("Level1", Application.loadedLevelName);
+		MenuJobsTests.Tap(KeyCode.Return);
+		Assert.True(RunUntil(TitleShown));
 	}
 
 	[Fact]
