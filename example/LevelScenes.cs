@@ -44,6 +44,9 @@ public static class LevelScenes
 		library.events = new[] {
 			new SoundLibrary.SoundEvent { name = "Music_Game_Start", sounds = Bank(Clip("GameMusic", 60f)), loop = true, isMusic = true },
 			new SoundLibrary.SoundEvent { name = "Music_Game_FadeOnAlarm", action = SoundLibrary.Action.Fade, sounds = Bank(Clip("AlarmMusic", 60f)), isMusic = true },
+			new SoundLibrary.SoundEvent { name = "Music_Game_FadeIntoMenu", action = SoundLibrary.Action.Fade, volume = 0.3f },
+			new SoundLibrary.SoundEvent { name = "Music_Game_FadeOutOfMenu", action = SoundLibrary.Action.Fade },
+			new SoundLibrary.SoundEvent { name = "Music_Game_FadeOutOfMenu_Alarm", action = SoundLibrary.Action.Fade },
 			new SoundLibrary.SoundEvent { name = "Music_MiniBoss_Start", sounds = Bank(Clip("MiniBossMusic", 60f)), loop = true, isMusic = true },
 			new SoundLibrary.SoundEvent { name = "Music_Boss_Start", sounds = Bank(Clip("BossMusic", 60f)), loop = true, isMusic = true },
 			new SoundLibrary.SoundEvent { name = "Music_Boss_Escape_Start", sounds = Bank(Clip("EscapeMusic", 60f)), loop = true, isMusic = true },
@@ -111,6 +114,9 @@ public static class LevelScenes
 		Scenes.Set(common.AddComponent<AINodeMap>(), "_nodes", new System.Collections.Generic.List<AINode>());
 		Camera camera = new GameObject("LevelCamera", typeof(Camera)).GetComponent<Camera>();
 		camera.transform.parent = common.transform;
+		ScreenMelt melt = camera.gameObject.AddComponent<ScreenMelt>();
+		Scenes.Set(melt, "_screenMeltMaterial", new Material(Shader.Find("ScreenMelt")));
+		melt.enabled = false;
 		PlayerScenes.AddPlayerObjects(common.transform, camera);
 	}
 
@@ -175,6 +181,8 @@ public static class LevelScenes
 		// the tutorial and the triggers that forward to it
 		GameObject tutorial = new GameObject("Tutorial", typeof(Tutorial));
 		tutorial.transform.parent = root;
+		// its first line follows the level's intro line
+		Scenes.Set(tutorial.GetComponent<Tutorial>(), "_timeBeforeFirstInstruction", 12f);
 		foreach (var step in new[] { ("LookRoomReached", 12f), ("LookRoomExited", 16f), ("PowerNodeReached", 28f), ("ElevatorReached", 58f) })
 		{
 			SendMessageOnTrigger forward = Box(step.Item1 + "Trigger", root, new Vector3(0f, 1f, step.Item2), new Vector3(6f, 4f, 2f), true, "Default").AddComponent<SendMessageOnTrigger>();

@@ -1,7 +1,7 @@
 /*
  * The MainMenu scene, as its scene file would hold it: the title backdrop, the game session (with
  * the saves and quality), the kit's UI manager and a MenuManagerFactory that lasts across levels,
- * with the sound and music objects in it and the menu manager prefab it makes one copy of for each
+ * with the sound and music objects (and the music's events) in it and the menu manager prefab it makes one copy of for each
  * local player. The prefab holds the camera, selector, heading, the front-end menus (main, single
  * player, level select, split-screen, network, save slots, difficulty, settings, pause), the dialog,
  * loading and buy-now screens, their controllers and the GameStarter.
@@ -27,6 +27,7 @@ public static class MenuScenes
 		GameObject session = Child(factory, "Session", 0f);
 		session.AddComponent<SoundManager>();
 		session.AddComponent<MusicManager>();
+		Scenes.Set(session.AddComponent<SoundController>(), "_libraries", new System.Collections.Generic.List<SoundLibrary> { LevelScenes.AddSounds(session) });
 		Child(factory, "UIManager", 0f).AddComponent<UIManager>();
 		Scenes.Set(factory.AddComponent<MenuManagerFactory>(), "_menuManagerPrefab", Engine.BuildAsset(BuildMenuManager).GetComponent<MenuManager>());
 
@@ -112,6 +113,7 @@ public static class MenuScenes
 		SpriteText[] slotTexts = new SpriteText[3];
 		AutoSpriteBase[] emptyHeads = new AutoSpriteBase[3];
 		HUDFace[] heads = new HUDFace[3];
+		Material[] faces = Enumerable.Range(0, 3).Select(f => new Material((Shader)null) { name = "Face " + f }).ToArray();
 		for (int i = 0; i < 3; i++)
 		{
 			MenuElement slot = Element(slots.gameObject, "Slot " + (i + 1), 2 - i, "Slot " + (i + 1), slotController, "Slot" + i + "Selected", null);
@@ -122,6 +124,7 @@ public static class MenuScenes
 			GameObject head = Child(slot.gameObject, "Head", 0f);
 			head.AddComponent<MeshRenderer>();
 			heads[i] = head.AddComponent<HUDFace>();
+			Scenes.Set(heads[i], "_faces", faces);
 		}
 		Scenes.Set(slotController, "_gameStarter", starter);
 		Scenes.Set(slotController, "_selectSlotMenu", slots);
@@ -154,6 +157,7 @@ public static class MenuScenes
 
 		BuildSettings(settingsMenu, settings, pause);
 		Element(pause.gameObject, "Pause settings", 0f, "Settings", null, null, settingsMenu);
+		Element(pause.gameObject, "Quit", -1f, "Quit to title", starter, "LoadTitleScreen", null);
 
 		Text(dialogMenu.gameObject, "Dialog text", 3f, "");
 		MenuElement ok = Element(dialogMenu.gameObject, "OK", 1f, "", dialog, "OkPressed", null);

@@ -3,6 +3,7 @@
  * the heading above them), the history of menus shown, the dialog, loading and buy-now screens, the
  * selector, a blur behind open menus and a black fade over the player's camera. The back button
  * (GameSession.BackButton for player 0, Circle on the player's pad) goes back from the current menu.
+ * A menu over a level turns the level's music down while it is open.
  */
 using System;
 using System.Collections;
@@ -53,7 +54,8 @@ public class MenuManager : MonoBehaviour
 	public Menu currentMenu { get; private set; }
 	public Menu beingBroughtInMenu { get; private set; }
 	public DialogController dialogController { get { return _dialogController; } }
-	public Menu pauseMenu { get { return _pauseMenu; } }
+	// In the front end, the menu to go back to is the title's own.
+	public Menu pauseMenu { get { return TitleMenu.hasInstance ? _titleMenu : _pauseMenu; } }
 	public Menu scoreMenu { get { return _scoreMenu; } }
 	public GameStarter gameStarter { get { return GetComponentInChildren<GameStarter>(); } }
 	public MultiplayMenuController multiplayerMenuController { get { return GetComponentInChildren<MultiplayMenuController>(); } }
@@ -76,8 +78,15 @@ public class MenuManager : MonoBehaviour
 		ShowTitleMenu();
 	}
 
+	// A level load forgets the menus shown before it and closes them, unless it is the title's or
+	// another load follows it (as one follows the transition scene).
 	IEnumerator OnLevelWasLoaded(int level)
 	{
+		ClearHistory(null);
+		if (isOpen && !TitleMenu.hasInstance && !Application.isLoadingLevel)
+		{
+			Hide();
+		}
 		return Start();
 	}
 
@@ -122,6 +131,10 @@ public class MenuManager : MonoBehaviour
 		}
 
 		Menu previous = isOpen ? currentMenu : null;
+		if (!isOpen && GameController.hasInstance && MusicManager.hasInstance)
+		{
+			MusicManager.instance.FadeMusicIntoMenu();
+		}
 		isOpen = true;
 		currentMenu = menu;
 		beingBroughtInMenu = menu;
@@ -162,6 +175,10 @@ public class MenuManager : MonoBehaviour
 	public void Hide(params MenuChangeOption[] options)
 	{
 		Menu hidden = isOpen ? currentMenu : null;
+		if (hidden != null && !hidden.dontFadeOutMusic && GameController.hasInstance && MusicManager.hasInstance)
+		{
+			MusicManager.instance.FadeMusicOutOfMenu();
+		}
 		isOpen = false;
 		currentMenu = null;
 		beingBroughtInMenu = null;
@@ -204,8 +221,10 @@ public class MenuManager : MonoBehaviour
 		_history.RemoveRange(keep, _history.Count - keep);
 	}
 
-	// The back button: the current menu's own way back, else the last menu in the history.
-	void Update()
+	// The back button: the current menu's own way back, else the last menu in the history, else the
+	// pause menu closes. After the scripts' Update, so the press that closes the pause menu does not
+	// open it again.
+	void LateUpdate()
 	{
 		if (!isOpen || currentMenu == null || currentMenu.isTransitioning)
 		{
@@ -220,6 +239,10 @@ public class MenuManager : MonoBehaviour
 			else if (_history.Count > 0)
 			{
 				Show(_history[_history.Count - 1], MenuChangeOption.DoNotRecordHistory);
+			}
+			else if (currentMenu == _pauseMenu)
+			{
+				Hide();
 			}
 		}
 	}

@@ -200,11 +200,12 @@ public class MenuJobsTests : EngineTest
 	{
 		Boot();
 		Tap(KeyCode.DownArrow, KeyCode.Return, KeyCode.RightArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
-		Assert.Equal("Quick start", Selected);
 		Engine.Run(5);
 		Assert.Equal(GameSession.Connectivity.Offline, GameSession.instance.connectivity);
 		Assert.Equal(3, GameSession.instance.numLocalPlayers);
 		Assert.Equal("playertest", Application.loadedLevelName);
+		// the front-end menu goes with the scene it was in
+		Assert.False(Manager.isOpen);
 	}
 
 	[Fact]
@@ -216,6 +217,7 @@ public class MenuJobsTests : EngineTest
 		Tap(KeyCode.Return, KeyCode.DownArrow, KeyCode.Return);
 		Assert.Equal("Empty slot", Find<SpriteText>("Slot 1").Text);
 		Assert.Equal("Slot 2\nHard\nEpisode 1, level 1", Find<SpriteText>("Slot 2").Text);
+		Assert.Equal("Slot 3\nEasy\nEpisode 1, level 0", Find<SpriteText>("Slot 3").Text);
 
 		Tap(KeyCode.Return);
 		Assert.Equal("Slot menu", Current);
