@@ -40,8 +40,7 @@ public class JoinLanMenuController : MonoBehaviour
 		// Unity is finicky about the LAN network backend. The master server won't work correctly at the same time as the LAN connectivity check
 
 		UnityMultiplayerBackend unetBackend = FindObjectOfType( typeof(UnityMultiplayerBackend ) ) as UnityMultiplayerBackend;
-		unetBackend.useLANMatchmaker = true;
-		unetBackend.useMasterServer = false;
+		unetBackend.UseMatchmakerFor( SingletonBehaviour<GameSession>.instance.connectivity );
 
 		Multiplayer.SwitchBackend( unetBackend );
 
@@ -101,7 +100,7 @@ public class JoinLanMenuController : MonoBehaviour
 			{
                 if (hostData.connectedPlayers < hostData.playerLimit)
                 {
-                    _menuManager.multiplayerMenuController.JoinGame(hostData, GameSession.Connectivity.LAN);
+                    _menuManager.multiplayerMenuController.JoinGame(hostData, SingletonBehaviour<GameSession>.instance.connectivity);
                 }
             }
 		};

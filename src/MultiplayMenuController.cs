@@ -1,8 +1,8 @@
 /*
  * The menus' side of a networked game, beside each player's menus: host one, join a listed game or a
- * typed address. Once connected the lobby shows, where the players vote for the map; the vote's result
- * starts the deathmatch on that map on every machine through the GameStarter. A failed or lost
- * connection goes back to the main menu.
+ * typed address. Once connected at the title screen (automatch too) the lobby shows, where the players
+ * vote for the map; the vote's result starts the deathmatch on that map on every machine through the
+ * GameStarter. A failed or lost connection goes back to the main menu.
  */
 using UnityEngine;
 
@@ -65,10 +65,14 @@ public class MultiplayMenuController : MonoBehaviour
 		_inLobby = true;
 		SingletonBehaviour<GameSession>.instance.connectivity = connectivity;
 		SingletonBehaviour<GameSession>.instance.numLocalPlayers = 1;
+		backend.UseMatchmakerFor(connectivity);
 	}
 
+	// A connection made at the title screen (the menus' own or automatch's) is for the lobby.
 	void OnMultiplayerConnected()
 	{
+		if (!_inLobby && TitleMenu.hasInstance)
+			SetupSession(backend.useMasterServer ? GameSession.Connectivity.Online : GameSession.Connectivity.LAN);
 		if (_inLobby)
 			GetComponent<MenuManager>().Show(_lobbyMenu);
 	}

@@ -5,7 +5,7 @@
  * unreliable, UnityMultiplayerChannel) through which game packets travel, the host relaying what
  * clients send to each other. A player counts as connected once its channels are known to the host.
  * NetworkInstantiate makes an object on every machine, on the others once they are in the level where
- * it was made.
+ * it was made; a player who leaves takes the objects he made with him.
  * Settings: GAME_SERVER_PORT (the game server's port, default 25000) and GAME_LAN_PORT (LAN discovery,
  * default 4321).
  */
@@ -76,6 +76,13 @@ public class UnityMultiplayerBackend : MultiplayerBackend
 			MasterServer.RequestHostList(gameType);
 	}
 
+	// Online games are listed by the master server, LAN games by LAN discovery.
+	public void UseMatchmakerFor(GameSession.Connectivity connectivity)
+	{
+		useMasterServer = connectivity == GameSession.Connectivity.Online;
+		useLANMatchmaker = !useMasterServer;
+	}
+
 	public HostData[] PollHostList()
 	{
 		List<HostData> hosts = new List<HostData>();
@@ -95,7 +102,7 @@ public class UnityMultiplayerBackend : MultiplayerBackend
 	{
 		string ip;
 		int port;
-		if (useLANMatchmaker && UnityLANMatchmaker.FindHost(host.guid, out ip, out port))
+		if (useLANMatchmaker && UnityLANMatchmaker.hasInstance && UnityLANMatchmaker.FindHost(host.guid, out ip, out port))
 			Begin(Network.Connect(ip, port));
 		else
 			Begin(Network.Connect(host));
@@ -205,6 +212,9 @@ public class UnityMultiplayerBackend : MultiplayerBackend
 			foreach (UnityMultiplayerChannel channel in new List<UnityMultiplayerChannel>(_channels[player.playerIndex].Values))
 				Destroy(channel.gameObject);
 		_channels[player.playerIndex] = null;
+		foreach (MultiplayerView view in FindObjectsOfType(typeof(MultiplayerView)))
+			if (view.owner == player)
+				Destroy(view.gameObject);
 		Multiplayer.SendToAll("OnMultiplayerPlayerLeft", player);
 	}
 
