@@ -3,8 +3,8 @@
  * the saves and quality), the kit's UI manager and a MenuManagerFactory that lasts across levels,
  * with the sound and music objects in it and the menu manager prefab it makes one copy of for each
  * local player. The prefab holds the camera, selector, heading, the front-end menus (main, single
- * player, level select, split-screen, network, save slots, difficulty, settings, pause), the dialog,
- * loading and buy-now screens, their controllers and the GameStarter.
+ * player, level select, split-screen, network, save slots, difficulty, settings, pause, the scores
+ * with their table), the dialog, loading and buy-now screens, their controllers and the GameStarter.
  */
 using System;
 using System.Linq;
@@ -150,6 +150,7 @@ public static class MenuScenes
 		Scenes.Set(difficultyController, "_slotController", slotController);
 		Scenes.Set(difficultyController, "_difficultyButtons", difficultyButtons);
 
+		StoreScenes.AddScoreTable(scores.transform);
 		BuildSettings(settingsMenu, settings, pause);
 		Element(pause.gameObject, "Pause settings", 0f, "Settings", null, null, settingsMenu);
 

@@ -1,8 +1,9 @@
 /*
  * Runs a level: the level state machine (Starting while the players ride in, Playing once the
  * entrance is open, Ending on the way out), the players' spawn points, the end of the level into
- * the next one, and a restart that puts the level's objects back. It sits in the level's common
- * object, which lives on from one level to the next.
+ * the next one, and a restart that puts the level's objects back. A dead player comes back in a
+ * deathmatch, which ends at its frag limit; the campaign restarts the level once every local player
+ * is down. It sits in the level's common object, which lives on from one level to the next.
  */
 using System;
 using System.Collections;
@@ -16,6 +17,10 @@ public class GameController : SingletonBehaviour<GameController>
 
 	[SerializeField]
 	GameObject[] _networkedExplosionPrefabs = new GameObject[0];
+	[SerializeField]
+	float _resurrectionDelay = 3f;
+	[SerializeField]
+	float _finalScoresDuration = 5f;
 
 	bool _levelStarted;
 
@@ -118,13 +123,58 @@ public class GameController : SingletonBehaviour<GameController>
 		StartCoroutine(StartLevelRoutine(true));
 	}
 
+	// A player died, on each machine that shows him. A deathmatch ends once a player's frags reach
+	// the session's frag limit; until then the machine that owns the dead player brings him back at a
+	// spawn point after a moment. The campaign restarts the level once no local player stands.
+	public void PlayerDied(Player player)
+	{
+		if (GameSession.instance.gameMode == GameSession.GameMode.Deathmatch)
+		{
+			int fragLimit = GameSession.instance.fragLimit;
+			if (stateMachine.state == State.Ending)
+				return;
+			if (fragLimit > 0 && ScoreController.instance.GetSortedScores()[0].frags >= fragLimit)
+				StartCoroutine(EndMatchRoutine());
+			else if (!player.isNetworkClone)
+				StartCoroutine(ResurrectRoutine(player));
+		}
+		else if (!player.isNetworkClone && PlayerManager.instance.GetLocalPlayers().TrueForAll(p => p.actorHealth.isDead || p.actorHealth.isDowned))
+		{
+			StartCoroutine(RestartRoutine());
+		}
+	}
+
+	IEnumerator ResurrectRoutine(Player player)
+	{
+		yield return new WaitForSeconds(_resurrectionDelay);
+		if (player != null && stateMachine.state == State.Playing)
+			RequestSpawnPoint(player.playerInfo, (position, rotation) => player.actorHealth.Resurrect(position, rotation));
+	}
+
+	IEnumerator RestartRoutine()
+	{
+		yield return new WaitForSeconds(_resurrectionDelay);
+		RestartLevel();
+	}
+
+	// Every local player's menus show the final scores, then the game goes back to the main menu.
+	IEnumerator EndMatchRoutine()
+	{
+		stateMachine.state = State.Ending;
+		foreach (Player player in PlayerManager.instance.GetLocalPlayers())
+			if (player.playerMenu != null)
+				player.playerMenu.ShowScores();
+		yield return new WaitForSeconds(_finalScoresDuration);
+		MenuManagerFactory.instance.GetMenuManager().gameStarter.LoadTitleScreen(false);
+	}
+
 	public void CreateNetworkedExplosion(GameObject prefab, Actor owner, Vector3 position, float damage, int weaponIndex)
 	{
 		int prefabIndex = Array.IndexOf(_networkedExplosionPrefabs, prefab);
 		MultiplayerView ownerView = owner != null ? owner.GetComponent<MultiplayerView>() : null;
 		if (prefabIndex >= 0)
 			GetComponent<MultiplayerView>().RPC("OnNetworkedExplosion", RPCMode.Others, prefabIndex, ownerView != null ? ownerView.viewID : -1, position, damage, weaponIndex);
-		else
+		else if (prefab != null)
 			Debug.LogWarning("GameController: " + prefab.name + " is not a networked explosion");
 	}
 

@@ -113,7 +113,7 @@ public class HUD : MonoBehaviour
 
 		if (player != null)
 		{
-			_healthText.Text = (-Mathf.FloorToInt(-player.actorHealth.health)).ToString();
+			_healthText.Text = Mathf.Max(0, -Mathf.FloorToInt(-player.actorHealth.health)).ToString();
 			_ammoText.Text = player.currentWeapon != null ? player.inventory.GetAmmoCount(player.currentWeapon).ToString() : string.Empty;
 			if (player.actorHealth.isDowned)
 			{

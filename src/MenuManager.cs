@@ -3,6 +3,7 @@
  * the heading above them), the history of menus shown, the dialog, loading and buy-now screens, the
  * selector, a blur behind open menus and a black fade over the player's camera. The back button
  * (GameSession.BackButton for player 0, Circle on the player's pad) goes back from the current menu.
+ * In a deathmatch the pause button brings in the score menu with this player's score table instead.
  */
 using System;
 using System.Collections;
@@ -202,14 +203,19 @@ public class MenuManager : MonoBehaviour
 		_history.RemoveRange(keep, _history.Count - keep);
 	}
 
+	private bool backPressed
+	{
+		get { return (playerIndex == 0 && Input.GetKeyDown(GameSession.BackButton)) || Gamepad.GetButtonDown(Gamepad.Button.Circle, playerIndex); }
+	}
+
 	// The back button: the current menu's own way back, else the last menu in the history.
 	void Update()
 	{
-		if (!isOpen || currentMenu == null || currentMenu.isTransitioning)
+		if (!isOpen || currentMenu == null || currentMenu.isTransitioning || currentMenu == _scoreMenu)
 		{
 			return;
 		}
-		if ((playerIndex == 0 && Input.GetKeyDown(GameSession.BackButton)) || Gamepad.GetButtonDown(Gamepad.Button.Circle, playerIndex))
+		if (backPressed)
 		{
 			if (currentMenu.linkedFromMenu != null)
 			{
@@ -220,6 +226,37 @@ public class MenuManager : MonoBehaviour
 				Show(_history[_history.Count - 1], MenuChangeOption.DoNotRecordHistory);
 			}
 		}
+	}
+
+	// Back closes the score menu, read after the players' controls so that the button that closes it
+	// does not bring it in again.
+	void LateUpdate()
+	{
+		if (isOpen && currentMenu == _scoreMenu && !currentMenu.isTransitioning && backPressed)
+		{
+			Hide();
+		}
+	}
+
+	// The pause button: in a deathmatch the scores, which play goes on beneath, else the pause menu.
+	public void ShowPauseMenu()
+	{
+		if (GameSession.instance.gameMode == GameSession.GameMode.Deathmatch)
+		{
+			ShowScores();
+		}
+		else
+		{
+			Show(_pauseMenu);
+		}
+	}
+
+	// The score menu, with this player's score table shown once it is in.
+	public void ShowScores()
+	{
+		ScoreTable table = _scoreMenu.GetComponentsInChildren<ScoreTable>(true)[0];
+		table.playerIndex = playerIndex;
+		BringInMenu(_scoreMenu, table.Show, new MenuChangeOption[0]);
 	}
 
 	// Brings in the loading screen; onShown runs once, when it is in.

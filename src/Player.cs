@@ -4,7 +4,8 @@
  * OnObjectSpawned; it then fills the inventory (from the current save, else the first weapon with full
  * ammo), takes its weapon and sends OnPlayerInitialised. It revives a downed co-op buddy while the
  * revive button is held facing them, moves to where it is resurrected, shows hits on the HUD and is
- * knocked back by them, counts deaths and frags, shakes its camera, and writes its state into a save.
+ * knocked back by them, counts deaths and frags (and tells the GameController of its death), shakes
+ * its camera, and writes its state into a save.
  * As the MultiplayerView's observed component it syncs movement, controls, health and the weapon held, in that order.
  */
 using UnityEngine;
@@ -217,6 +218,10 @@ public class Player : Actor
 		if (ScoreController.hasInstance)
 		{
 			ScoreController.instance.ScoreDeath(playerInfo, killer != null && killer != this ? killer.playerInfo : null);
+		}
+		if (GameController.hasInstance)
+		{
+			GameController.instance.PlayerDied(this);
 		}
 	}
 

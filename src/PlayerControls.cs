@@ -279,7 +279,7 @@ public partial class PlayerControls : MonoBehaviour
 
         if (Gamepad.GetButtonDown(Gamepad.Button.Start, gamepadNumber) && !_player.playerMenu.isOpen)
         {
-          _player.playerMenu.Show(_player.playerMenu.pauseMenu);
+          _player.playerMenu.ShowPauseMenu();
         }
 
         showTouchControls = false;
@@ -292,7 +292,7 @@ public partial class PlayerControls : MonoBehaviour
 
       if (Input.GetKeyDown(GameSession.BackButton) && !_player.playerMenu.isOpen)
       {
-        _player.playerMenu.Show(_player.playerMenu.pauseMenu);
+        _player.playerMenu.ShowPauseMenu();
       }
 
       lookDelta = new Vector2(lookDelta.x * lookMultiplier, lookDelta.y * lookMultiplier * inversionConstant);
