@@ -2,9 +2,9 @@
  * The level jobs: a level starts (players spawned, music, entrance open), doors open on approach
  * and close after their time, locked doors buzz, the end switch raises the alarm and opens the
  * locked doors, the exit ends the level with the campaign saved (the free game then shows the title),
- * a restart puts objects back, props break, the tutorial and its radio lines run, the cutscene plays
- * its shots with dialog, loops and skip into the title, named and external sounds play and stop, and
- * the cinematic player wears its colours.
+ * a restart puts objects back (also once the lone player is killed), props break, the tutorial and
+ * its radio lines run, the cutscene plays its shots with dialog, loops and skip into the title, named
+ * and external sounds play and stop, and the cinematic player wears its colours.
  */
 using System.Linq;
 using UnityEngine;
@@ -84,6 +84,24 @@ public class LevelJobsTests : EngineTest
 		Assert.False(Object.FindObjectOfType<EndSwitch>().isPressed);
 		Assert.False(Object.FindObjectOfType<AlarmSiren>().isActivated);
 		Assert.Equal(GameController.State.Playing, GameController.instance.stateMachine.state);
+	}
+
+	[Fact]
+	public void APlayerKilledAloneSeesNoHealthLeftAndTheLevelStartsAgain()
+	{
+		StartLevel();
+		Player player = Player().GetComponent<Player>();
+		SpriteText health = player.playerHUD.transform.Find("Health").GetComponent<SpriteText>();
+		player.transform.position = new Vector3(0f, 0f, 10f);
+		player.actorHealth.InflictDamage(new DamageInfo(player.collider, null, 1000f, Vector3.zero, player.transform.position, Vector3.forward, false));
+		Engine.Run(2);
+		Assert.True(player.actorHealth.isDead);
+		Assert.Equal("0", health.Text);
+
+		Assert.True(RunUntil(() => !player.actorHealth.isDead));
+		Engine.Run(2);
+		Assert.True(Vector3.Distance(GameObject.FindWithTag("SpawnPoint").transform.position, player.transform.position) < 0.5f);
+		Assert.Equal("100", health.Text);
 	}
 
 	[Fact]

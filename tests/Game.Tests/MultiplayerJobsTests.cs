@@ -1,8 +1,10 @@
 /*
  * The multiplayer jobs: a LAN game hosted by one copy of the example and joined by others on
  * 127.0.0.1 (discovery, joining, the lobby and its vote, packets over the players' channels relayed by
- * the host, the deathmatch with its players, their sync and frags, losing the host), and the rules they
- * rest on: the packet buffer, the target masks of RPCs and the lobby's vote count.
+ * the host, the deathmatch with its players, their sync and frags, losing the host), Online games
+ * listed by the master server, the dead brought back, the scores, the frag limit, a leaver's objects
+ * removed, and the rules they rest on: the packet buffer, the target masks of RPCs and the lobby's
+ * vote count.
  */
 using System;
 using System.Collections.Concurrent;
@@ -74,6 +76,14 @@ public class MultiplayerJobsTests : EngineTest
 		int port = ((IPEndPoint)socket.LocalEndpoint).Port;
 		socket.Stop();
 		return port;
+	}
+
+	// Free ports for the game server, LAN discovery and the master server, here and in the copies.
+	static void UseFreePorts(out int serverPort, out int lanPort)
+	{
+		UnityMultiplayerBackend.serverPort = serverPort = FreePort();
+		UnityLANMatchmaker.broadcastPort = lanPort = FreePort();
+		MasterServer.port = FreePort();
 	}
 
 	static void RunUntil(Func<bool> done, string what, params Copy[] copies)
@@ -226,10 +236,7 @@ public class MultiplayerJobsTests : EngineTest
 	[Fact]
 	public void CopiesMeetInTheLobbyVoteForTheFreeMapAndPlayADeathmatchWhereAFragCountsOnBoth()
 	{
-		int serverPort = FreePort(), lanPort = FreePort();
-		UnityLANMatchmaker.broadcastPort = lanPort;
-		UnityMultiplayerBackend.serverPort = serverPort;
-		MasterServer.port = FreePort();
+		UseFreePorts(out int serverPort, out int lanPort);
 		// the host has no saved name: its main menu names it Anonymous
 		using Copy host = new Copy(serverPort, lanPort, "frames 20", "click LAN", "frames 5", "click Host lobby");
 		using Copy other = new Copy(serverPort, lanPort);
@@ -302,12 +309,89 @@ public class MultiplayerJobsTests : EngineTest
 	}
 
 	[Fact]
+	public void AnOnlineGameIsListedByTheMasterServerItsDeadComeBackItsScoresShowAndALeaverTakesHisPlayer()
+	{
+		UseFreePorts(out int serverPort, out int lanPort);
+		PlayerPrefs.SetString("Player_name", "Host");
+		Engine.Boot(MenuScenes.MainMenu);
+		Engine.Run(20);
+		UIManager.ClickButton("Online");
+		Engine.Run(5);
+		UIManager.ClickButton("Host lobby");
+		RunUntil(() => Multiplayer.isConnected, "the host");
+		UnityMultiplayerBackend backend = Object.FindObjectOfType<UnityMultiplayerBackend>();
+		Assert.True(backend.useMasterServer && !backend.useLANMatchmaker);
+
+		// the other copy's Online join menu lists the game from the master server and joins it
+		using Copy guest = new Copy(serverPort, lanPort, "frames 20", "click Online", "frames 5", "click Join game");
+		RunUntil(() => { guest.Send("click Refresh"); guest.Send("screen"); return guest.Said("Players: 1/4"); }, "the guest's list", guest);
+		guest.Send("click 127.0.0.1");
+		RunUntil(() => Multiplayer.players.Count(p => p.isConnected) == 2, "the guest", guest);
+		UIManager.ClickButton("Deathmatch");
+		RunUntil(() => guest.Said("Vote: Host for 1"), "the guest's lobby", guest);
+		guest.Send("click Deathmatch");
+		RunUntil(() => Application.loadedLevelName == MultiplayerScenes.Deathmatch && Object.FindObjectsOfType<Player>().Length == 2, "the deathmatch", guest);
+		Player mine = Object.FindObjectsOfType<Player>().Single(p => !p.isNetworkClone);
+		Player theirs = Object.FindObjectsOfType<Player>().Single(p => p.isNetworkClone);
+
+		// Escape brings in this player's scores, which a frag refreshes: his row first and marked
+		RunUntil(() => guest.Said("NetworkPlayer(Clone) has been instantiated by Host"), "the host's player at the guest's", guest);
+		MenuJobsTests.Tap(KeyCode.Escape);
+		Assert.Contains("Kills\n0\n0", UIManager.VisibleTexts());
+		theirs.actorHealth.InflictDamage(new DamageInfo(theirs.collider, mine, 1000f, mine.transform.position, theirs.transform.position, Vector3.forward, false));
+		RunUntil(() => UIManager.VisibleTexts().Contains("Kills\n1\n0"), "the frag", guest);
+		Assert.Contains("Name\nHost\nAnonymous", UIManager.VisibleTexts());
+		Assert.Contains("Deaths\n0\n1", UIManager.VisibleTexts());
+		SpriteText names = mine.playerMenu.scoreMenu.GetComponentsInChildren<SpriteText>().Single(t => t.name == "_playerNames");
+		Assert.Equal(Color.cyan, names.CharacterColors[names.PlainText.IndexOf("Host")]);
+
+		// the guest's machine brings his player back at a spawn point, and his clone here follows
+		RunUntil(() => !theirs.actorHealth.isDead && theirs.actorHealth.health == 100f
+			&& GameObject.FindGameObjectsWithTag("SpawnPoint").Any(s => Vector3.Distance(s.transform.position, theirs.transform.position) < 0.5f), "the guest to come back", guest);
+		MenuJobsTests.Tap(KeyCode.Escape);
+		Assert.False(mine.playerMenu.isOpen);
+
+		// the guest quits: his player goes from here
+		guest.Dispose();
+		RunUntil(() => Object.FindObjectsOfType<Player>().Length == 1, "the guest's player to go");
+	}
+
+	// Offline against a bot, with a frag limit of one: the first frag ends the match.
+	[Fact]
+	public void AMatchEndsAtItsFragLimitWithTheFinalScoresThenTheMainMenu()
+	{
+		Engine.Boot(MenuScenes.MainMenu);
+		Engine.Run(10);
+		MenuManagerFactory.instance.GetMenuManager(0).gameStarter.StartNewMultiplayerGame(GameSession.Connectivity.Offline, GameSession.GameMode.Deathmatch, 2, 1, LevelMetadata.instance.multiplayerMaps[1]);
+		GameSession.instance.numBots = 1;
+		RunUntil(() => Application.loadedLevelName == MultiplayerScenes.Deathmatch && PlayerManager.hasInstance && PlayerManager.instance.GetPlayerObjects().Count == 2, "the match");
+		Player mine = PlayerManager.instance.GetLocalPlayer(0), bot = PlayerManager.instance.GetLocalPlayer(1);
+		bot.actorHealth.InflictDamage(new DamageInfo(bot.collider, mine, 1000f, mine.transform.position, bot.transform.position, Vector3.forward, false));
+		RunUntil(() => UIManager.VisibleTexts().Contains("Kills\n1\n0"), "the final scores");
+		RunUntil(() => Application.loadedLevelName == MenuScenes.MainMenu && UIManager.VisibleTexts().Contains("Single player"), "the main menu");
+	}
+
+	// The debug session menu's host is listed by the master server; a copy that never searched the LAN joins it.
+	[Fact]
+	public void AFreshCopyJoinsAGameFromTheMasterServersList()
+	{
+		UseFreePorts(out int serverPort, out int lanPort);
+		Engine.Boot("playertest");
+		Engine.Step();
+		Engine.ClickGui("Unity backend");
+		Engine.Step();
+		Engine.ClickGui("Start Server");
+		RunUntil(() => Multiplayer.isConnected, "the host");
+		using Copy other = new Copy(serverPort, lanPort, "frames 20", "click LAN", "frames 5", "click Host game", "frames 10", "click Unity backend", "frames 5", "click Refresh game list");
+		RunUntil(() => { other.Send("screen"); return other.Said("Debug game - 1 / 4"); }, "the master server's list", other);
+		other.Send("click Debug game - 1 / 4");
+		RunUntil(() => Multiplayer.players.Count(p => p.isConnected) == 2, "the other to join", other);
+	}
+
+	[Fact]
 	public void AutomatchHostsWhenNoGameIsFoundAndJoinsTheOneFoundTheDebugMenuConnectsByAddress()
 	{
-		int serverPort = FreePort(), lanPort = FreePort();
-		UnityLANMatchmaker.broadcastPort = lanPort;
-		UnityMultiplayerBackend.serverPort = serverPort;
-		MasterServer.port = FreePort();
+		UseFreePorts(out int serverPort, out int lanPort);
 		using Copy host = new Copy(serverPort, lanPort, "send MultiplayerSystems(Clone) FindMatch");
 		RunUntil(() => host.Said("Started searching for clients"), "automatch to host", host);
 
@@ -320,6 +404,7 @@ public class MultiplayerJobsTests : EngineTest
 		RunUntil(() => Multiplayer.players.Count(p => p.isConnected) == 3 && debug.Said("Level \"D1M2\" loaded"), "both to join", host, debug);
 		Assert.False(matchmaker.isSearching || Multiplayer.isHost);
 		Assert.Equal(0, Multiplayer.hostPlayer.playerIndex);
+		RunUntil(() => UIManager.VisibleTexts().Contains("Votes: 0/3"), "the lobby", host, debug);
 	}
 
 	[Fact]
