@@ -3,7 +3,8 @@
  * the heading above them), the history of menus shown, the dialog, loading and buy-now screens, the
  * selector, a blur behind open menus and a black fade over the player's camera. The back button
  * (GameSession.BackButton for player 0, Circle on the player's pad) goes back from the current menu.
- * A menu over a level turns the level's music down while it is open.
+ * A menu over a level turns the level's music down while it is open. In a deathmatch the pause
+ * button brings in the score menu with this player's score table instead.
  */
 using System;
 using System.Collections;
@@ -221,9 +222,9 @@ public class MenuManager : MonoBehaviour
 		_history.RemoveRange(keep, _history.Count - keep);
 	}
 
-	// The back button: the current menu's own way back, else the last menu in the history, else the
-	// pause menu closes. After the scripts' Update, so the press that closes the pause menu does not
-	// open it again.
+	// The back button: the score menu closes; else the current menu's own way back, else the last
+	// menu in the history, else the pause menu closes. After the scripts' Update, so the press that
+	// closes the pause or score menu does not bring it in again.
 	void LateUpdate()
 	{
 		if (!isOpen || currentMenu == null || currentMenu.isTransitioning)
@@ -232,7 +233,11 @@ public class MenuManager : MonoBehaviour
 		}
 		if ((playerIndex == 0 && Input.GetKeyDown(GameSession.BackButton)) || Gamepad.GetButtonDown(Gamepad.Button.Circle, playerIndex))
 		{
-			if (currentMenu.linkedFromMenu != null)
+			if (currentMenu == _scoreMenu)
+			{
+				Hide();
+			}
+			else if (currentMenu.linkedFromMenu != null)
 			{
 				currentMenu.PerformBackAction();
 			}
@@ -245,6 +250,27 @@ public class MenuManager : MonoBehaviour
 				Hide();
 			}
 		}
+	}
+
+	// The pause button: in a deathmatch the scores, which play goes on beneath, else the pause menu.
+	public void ShowPauseMenu()
+	{
+		if (GameSession.instance.gameMode == GameSession.GameMode.Deathmatch)
+		{
+			ShowScores();
+		}
+		else
+		{
+			Show(_pauseMenu);
+		}
+	}
+
+	// The score menu, with this player's score table shown once it is in.
+	public void ShowScores()
+	{
+		ScoreTable table = _scoreMenu.GetComponentsInChildren<ScoreTable>(true)[0];
+		table.playerIndex = playerIndex;
+		BringInMenu(_scoreMenu, table.Show, new MenuChangeOption[0]);
 	}
 
 	// Brings in the loading screen; onShown runs once, when it is in.
