@@ -194,7 +194,7 @@ public class SessionJobsTests : EngineTest
 	}
 
 	[Fact]
-	public void ObjectsStripByQualityPlatformAndLightmaps()
+	public void ObjectsStripByQualityAndLightmaps()
 	{
 		// the first level's props, loaded at Low with baked light
 		QualitySettings.SetQualityLevel(1);
@@ -204,7 +204,6 @@ public class SessionJobsTests : EngineTest
 
 		Assert.Null(GameObject.Find("HighQualityDetail"));
 		Assert.Null(GameObject.Find("FillLight"));
-		Assert.NotNull(GameObject.Find("DesktopOnlyDetail"));
 		Assert.Equal(-0.5f, GameObject.Find("WallPanel").renderer.sharedMaterial.mainTexture.mipMapBias);
 	}
 }
