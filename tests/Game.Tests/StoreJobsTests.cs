@@ -232,8 +232,8 @@ public class StoreJobsTests : EngineTest
 			string log = Output(() =>
 			{
 				Engine.ClickGui("Level2");
-				StepUntil(() => Array.IndexOf(Engine.GuiTexts(), "Quit") < 0);
-				StepUntil(() => Array.IndexOf(Engine.GuiTexts(), "Quit") >= 0);
+				StepUntil(() => Array.IndexOf(Engine.GuiTexts(), "-- Quality --") < 0);
+				StepUntil(() => Array.IndexOf(Engine.GuiTexts(), "-- Quality --") >= 0);
 			});
 			Assert.Contains("Level2 is a level of the full game, which is locked: not loaded", log);
 			Assert.Equal("DebugMenu", Application.loadedLevelName);
