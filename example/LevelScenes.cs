@@ -2,10 +2,9 @@
  * The level scenes: the Transition scene between levels, the campaign levels (a small complete
  * level: common objects, spawn points, entrance elevator and door, doors, an end switch with sirens
  * and locked doors, the exit, a breakable prop, trigger forwarders, the tutorial, music, effects
- * and scene helpers) and a
- * cutscene of two shots (the first the intro that IntroLogoSetup picks) with a radio dialog and a
- * skip button, that ends in the title screen. Each holds a copy of the menus, which gives way to
- * the one already loaded.
+ * and scene helpers) and a cutscene of two shots (the first the intro that IntroLogoSetup picks)
+ * with a radio dialog and a skip button, that ends in the title screen. Each holds a copy of the
+ * menus, which gives way to the one already loaded.
  */
 using UnityEngine;
 

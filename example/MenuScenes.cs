@@ -1,10 +1,11 @@
 /*
  * The MainMenu scene, as its scene file would hold it: the title backdrop, the game session (with
  * the saves and quality), the kit's UI manager and a MenuManagerFactory that lasts across levels,
- * with the sound and music objects (and the music's events) in it and the menu manager prefab it makes one copy of for each
- * local player. The prefab holds the camera, selector, heading, the front-end menus (main, single
- * player, level select, split-screen, network, save slots, difficulty, settings, pause, the scores
- * with their table), the dialog, loading and buy-now screens, their controllers and the GameStarter.
+ * with the sound and music objects (and the music's events) in it and the menu manager prefab it
+ * makes one copy of for each local player. The prefab holds the camera, selector, heading, the
+ * front-end menus (main, single player, level select, split-screen, network, save slots,
+ * difficulty, settings, pause, the scores with their table), the dialog, loading and buy-now
+ * screens, their controllers and the GameStarter.
  */
 using System;
 using System.Linq;

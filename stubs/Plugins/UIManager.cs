@@ -162,9 +162,11 @@ public class UIManager : MonoBehaviour
 	// text, as a UI camera whose part of the screen shows it sees it; null when there is none.
 	public static Vector3? ScreenPointOf(string text)
 	{
+		if (instance == null)
+			return null;
 		foreach (AutoSpriteControlBase control in FindObjectsOfType<AutoSpriteControlBase>())
 		{
-			if (!ShowsLabel(control, text) || instance == null)
+			if (!ShowsLabel(control, text))
 				continue;
 			foreach (KeyValuePair<Camera, int> cam in instance.uiCameras)
 			{
