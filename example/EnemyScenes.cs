@@ -21,6 +21,8 @@ public static class EnemyScenes
 			tazer.transform.parent = crawler.transform;
 			tazer.transform.localPosition = new Vector3(0f, 1f, 0.6f);
 			tazer.renderer.sharedMaterial = new Material(Shader.Find("Particles/Additive"));
+			// off, as CrawlerAnimation leaves it until an attack
+			tazer.renderer.enabled = false;
 			Scenes.Set(tazer.GetComponent<Weapon>(), "_range", 4f);
 			Scenes.Set(tazer.GetComponent<Weapon>(), "_hitMask", (LayerMask)(LayerPresets.PlayerMask | LayerPresets.WorldMask));
 			Scenes.Set(crawler.GetComponent<EnemyAI>(), "_meleeWeapon", tazer.GetComponent<Weapon>());

@@ -19,8 +19,9 @@ public static class LevelScenes
 	{
 		elevatorShaft = new Material(Shader.Find("Diffuse")) { name = "ElevatorShaft" };
 		Engine.RegisterScene("Transition", () => new GameObject("TransitionCamera", typeof(Camera)));
-		foreach (string level in new[] { "Level1", "Level2", "Level3" })
-			Engine.RegisterScene(level, BuildLevel);
+		Engine.RegisterScene("Level1", () => BuildLevel(true));
+		foreach (string level in new[] { "Level2", "Level3" })
+			Engine.RegisterScene(level, () => BuildLevel(false));
 		Engine.RegisterScene(Cutscene, BuildCutscene);
 		foreach (string shot in new[] { "Game Intro", "Game Intro_NO_CM", "Shot2" })
 			Engine.RegisterAsset("Cutscenes/" + shot, Engine.BuildAsset(() => new GameObject(shot, typeof(Cutscene))).GetComponent<Cutscene>());
@@ -59,13 +60,17 @@ public static class LevelScenes
 		return library;
 	}
 
-	// The menus with the game starter, as the title scene holds them, and the networking systems that
-	// their lobby needs.
+	// The menus with the game starter and the sound and music objects, as the title scene holds them,
+	// and the networking systems that their lobby needs.
 	public static void AddMenus()
 	{
 		MultiplayerScenes.AddMultiplayer();
 		GameObject factory = new GameObject("MenuManagerFactory");
-		new GameObject("UIManager", typeof(UIManager)).transform.parent = factory.transform;
+		GameObject session = MenuScenes.Child(factory, "Session", 0f);
+		session.AddComponent<SoundManager>();
+		session.AddComponent<MusicManager>();
+		Scenes.Set(session.AddComponent<SoundController>(), "_libraries", new System.Collections.Generic.List<SoundLibrary> { AddSounds(session) });
+		MenuScenes.Child(factory, "UIManager", 0f).AddComponent<UIManager>();
 		Scenes.Set(factory.AddComponent<MenuManagerFactory>(), "_menuManagerPrefab", Engine.BuildAsset(MenuScenes.BuildMenuManager).GetComponent<MenuManager>());
 	}
 
@@ -102,8 +107,6 @@ public static class LevelScenes
 		Scenes.Set(common.AddComponent<EnforceUnique>(), "_dontDestroyOnLoad", true);
 		Scenes.Set(common.GetComponent<EnforceUnique>(), "_prefabsToLoad", new GameObject[0]);
 		common.AddComponent<GameController>();
-		if (SaveGameManager.instance == null)
-			common.AddComponent<SaveGameManager>();
 		Scenes.Set(common.AddComponent<LevelManager>(), "_spawnPoints", new System.Collections.Generic.List<GameObject>());
 		Scenes.Set(common.GetComponent<LevelManager>(), "_elevatorShaftMaterial", elevatorShaft);
 		common.AddComponent<MusicManager>();
@@ -119,7 +122,8 @@ public static class LevelScenes
 		PlayerScenes.AddPlayerObjects(common.transform, camera);
 	}
 
-	static void BuildLevel()
+	// The campaign level; the first holds the tutorial, the others open with the level's intro line.
+	static void BuildLevel(bool withTutorial)
 	{
 		SessionScenes.AddSession();
 		AddMenus();
@@ -178,15 +182,16 @@ public static class LevelScenes
 		light.AddComponent<ClampToCeiling>();
 
 		// the tutorial and the triggers that forward to it
-		GameObject tutorial = new GameObject("Tutorial", typeof(Tutorial));
-		tutorial.transform.parent = root;
-		// its first line follows the level's intro line
-		Scenes.Set(tutorial.GetComponent<Tutorial>(), "_timeBeforeFirstInstruction", 12f);
-		foreach (var step in new[] { ("LookRoomReached", 12f), ("LookRoomExited", 16f), ("PowerNodeReached", 28f), ("ElevatorReached", 58f) })
+		if (withTutorial)
 		{
-			SendMessageOnTrigger forward = Box(step.Item1 + "Trigger", root, new Vector3(0f, 1f, step.Item2), new Vector3(6f, 4f, 2f), true, "Default").AddComponent<SendMessageOnTrigger>();
-			forward.targetObject = tutorial;
-			forward.message = step.Item1;
+			GameObject tutorial = new GameObject("Tutorial", typeof(Tutorial));
+			tutorial.transform.parent = root;
+			foreach (var step in new[] { ("LookRoomReached", 12f), ("LookRoomExited", 16f), ("PowerNodeReached", 28f), ("ElevatorReached", 58f) })
+			{
+				SendMessageOnTrigger forward = Box(step.Item1 + "Trigger", root, new Vector3(0f, 1f, step.Item2), new Vector3(6f, 4f, 2f), true, "Default").AddComponent<SendMessageOnTrigger>();
+				forward.targetObject = tutorial;
+				forward.message = step.Item1;
+			}
 		}
 
 		// Enemies: walls round the level with a ceiling (the node map's bake needs them), an inner wall

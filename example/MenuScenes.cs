@@ -23,14 +23,7 @@ public static class MenuScenes
 	public static void BuildMainMenu()
 	{
 		SessionScenes.AddSession();
-		MultiplayerScenes.AddMultiplayer();
-		GameObject factory = new GameObject("MenuManagerFactory");
-		GameObject session = Child(factory, "Session", 0f);
-		session.AddComponent<SoundManager>();
-		session.AddComponent<MusicManager>();
-		Scenes.Set(session.AddComponent<SoundController>(), "_libraries", new System.Collections.Generic.List<SoundLibrary> { LevelScenes.AddSounds(session) });
-		Child(factory, "UIManager", 0f).AddComponent<UIManager>();
-		Scenes.Set(factory.AddComponent<MenuManagerFactory>(), "_menuManagerPrefab", Engine.BuildAsset(BuildMenuManager).GetComponent<MenuManager>());
+		LevelScenes.AddMenus();
 
 		GameObject title = new GameObject("Title");
 		Animation elevator = title.AddComponent<Animation>();

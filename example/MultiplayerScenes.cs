@@ -3,8 +3,9 @@
  * scenes by EnforceUnique), the menus' side (a host button in the network menu, the join menu that
  * lists the LAN's games and joins one or a typed address, and the lobby, where the players see who
  * is there, vote for the map and can leave), the network session scene that the
- * main menu's host button loads (the debug session menu) and the deathmatch maps: a floor with four
- * spawn points, the level's common objects and the networked player.
+ * main menu's host button loads (the debug session menu) and the deathmatch maps: a walled floor
+ * with its node map, four spawn points, the menus, the level's common objects and the networked
+ * player.
  */
 using UnityEngine;
 
@@ -134,24 +135,28 @@ public static class MultiplayerScenes
 		menu.GetComponent<DebugSessionMenu>().debugScenes = new[] { Deathmatch };
 	}
 
-	// A floor with four spawn points facing its middle, the level's common objects and the players'.
+	// A walled floor with its node map baked (the map's nodes start at the world origin, so the floor
+	// lies beyond it), four spawn points facing its middle, the menus, the level's common objects and
+	// the players'.
 	static void BuildDeathmatch()
 	{
 		SessionScenes.AddSession();
-		AddMultiplayer();
+		LevelScenes.AddMenus();
 		Transform level = new GameObject("Level", typeof(GameController), typeof(LevelManager), typeof(MusicManager), typeof(MultiAudioManager)).transform;
 		View(level.gameObject, level.GetComponent<GameController>(), 2);
-		GameObject floor = new GameObject("Floor", typeof(BoxCollider));
-		floor.layer = LayerMask.NameToLayer("World");
-		floor.transform.localScale = new Vector3(40f, 1f, 40f);
-		floor.transform.position = new Vector3(0f, -0.5f, 0f);
+		Vector3 middle = new Vector3(20f, 0f, 20f);
+		EnemyScenes.Box(level, "Floor", middle + new Vector3(0f, -0.5f, 0f), new Vector3(40f, 1f, 40f));
+		EnemyScenes.Box(level, "Ceiling", middle + new Vector3(0f, 6.5f, 0f), new Vector3(40f, 1f, 40f));
 		for (int i = 0; i < 4; i++)
 		{
+			Quaternion side = Quaternion.AngleAxis(90f * i, Vector3.up);
+			EnemyScenes.Box(level, "Wall" + i, middle + side * new Vector3(0f, 3f, 20.5f), i % 2 == 0 ? new Vector3(40f, 6f, 1f) : new Vector3(1f, 6f, 40f));
 			GameObject spawn = new GameObject("SpawnPoint" + i);
 			spawn.tag = "SpawnPoint";
-			spawn.transform.position = Quaternion.AngleAxis(90f * i, Vector3.up) * new Vector3(0f, 0f, 15f);
-			spawn.transform.rotation = Quaternion.LookRotation(-spawn.transform.position.normalized);
+			spawn.transform.position = middle + side * new Vector3(0f, 0f, 15f);
+			spawn.transform.rotation = Quaternion.LookRotation(-(side * Vector3.forward));
 		}
+		EnemyScenes.BakeNodeMap(level);
 		GameObject mainCamera = new GameObject("Main Camera", typeof(Camera));
 		mainCamera.tag = "MainCamera";
 		PlayerScenes.AddPlayerObjects(level, mainCamera.camera);

@@ -39,7 +39,6 @@ public static class PlayerScenes
 	{
 		SessionScenes.AddSession();
 		LevelScenes.AddMenus();
-		new GameObject("SaveGames", typeof(SaveGameManager));
 		Transform level = new GameObject("Level", typeof(GameController), typeof(LevelManager), typeof(MusicManager), typeof(MultiAudioManager)).transform;
 		GameObject spawnPoint = new GameObject("SpawnPoint");
 		spawnPoint.tag = "SpawnPoint";

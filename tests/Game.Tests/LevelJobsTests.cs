@@ -173,7 +173,8 @@ public class LevelJobsTests : EngineTest
 		Assert.True(ShotShown("Shot2"));
 		Assert.DoesNotContain(Object.FindObjectsOfType<Cutscene>(), c => c.name.StartsWith("Game Intro"));
 		Assert.True(RunUntil(TitleShown));
-		Assert.DoesNotContain(Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying);
+		// the cutscene's sounds stop, and the title plays the menu music
+		Assert.Equal("Music_MainMenu_Start", Object.FindObjectsOfType<AudioSource>().Single(s => s.isPlaying).name);
 	}
 
 	[Fact]
@@ -205,8 +206,6 @@ public class LevelJobsTests : EngineTest
 		Engine.Boot("Level1");
 		Assert.True(RunUntil(() => Shows(Language.Get("DLG_TRANSMISSION"))));
 		Assert.True(FaceShown("Noise"));
-		// the level's intro line comes first
-		Assert.True(RunUntil(() => Shows(Language.Get("DLG_LEVEL1_INTRO"))));
 		Assert.True(RunUntil(() => Shows(Language.Get("DLG_TUT_TOUCH_MOVE"))));
 		Assert.True(FaceShown("Agent"));
 		Assert.False(FaceShown("Noise"));
@@ -224,6 +223,21 @@ public class LevelJobsTests : EngineTest
 		Player().transform.position = GameObject.Find("ElevatorReachedTrigger").transform.position - Vector3.up;
 		Engine.Run(2);
 		Assert.False(Shows(Language.Get("TUT_ESCAPE")));
+	}
+
+	// The tutorial lists the players before the entrance opens, so one who walks straight into the look
+	// room hears its line; the next level, which has no tutorial, opens with its own intro line.
+	[Fact]
+	public void NoTutorialLineIsLostAndTheNextLevelSaysItsIntro()
+	{
+		Engine.Boot("Level1");
+		Assert.True(RunUntil(() => GameObject.FindWithTag("Entrance").GetComponent<Door>().isOpen));
+		Player().transform.position = GameObject.Find("LookRoomReachedTrigger").transform.position - Vector3.up;
+		Assert.True(RunUntil(() => Shows(Language.Get("DLG_TUT_TOUCH_LOOK"))));
+
+		Application.LoadLevel("Level2");
+		Assert.True(RunUntil(() => Shows(Language.Get("DLG_LEVEL2_INTRO"))));
+		Assert.Null(Object.FindObjectOfType<Tutorial>());
 	}
 
 	[Fact]
