@@ -1,9 +1,10 @@
 /*
  * The on-screen controls of a player's HUD, driven by the kit's pointer events through the HUD's
- * camera: a move stick (its offset from where it was pressed, within its radius: x strafe,
- * y forward), a look area (the drag of the last frame), fire and revive buttons (down while held),
- * and the weapon switch (WeaponSwitcher writes weaponSelectionDelta; PlayerControls reads and clears
- * it). The move stick and the fire button sit at their places plus the player's saved offsets.
+ * camera: a move stick (its offset from where it was pressed, or from its own place when the
+ * player's settings fix it, within its radius: x strafe, y forward), a look area (the drag of the
+ * last frame), fire and revive buttons (down while held), and the weapon switch (WeaponSwitcher
+ * writes weaponSelectionDelta; PlayerControls reads and clears it). The move stick and the fire
+ * button sit at their places plus the player's saved offsets.
  */
 using UnityEngine;
 
@@ -75,7 +76,12 @@ public class TouchScreenInput : MonoBehaviour
 
 	void MoveStickInput(ref POINTER_INFO ptr)
 	{
-		movement = IsHeld(ptr) ? Vector3.ClampMagnitude((ptr.devicePos - ptr.origPos) / _moveStickRadius, 1f) : Vector2.zero;
+		Vector3 centre = ptr.origPos;
+		if (SingletonBehaviour<SaveGameManager>.instance.globalSaveData[_playerHUD.playerIndex].useStaticMoveStick)
+		{
+			centre = (Vector2)_playerHUD.camera.WorldToScreenPoint(_moveStick.transform.position);
+		}
+		movement = IsHeld(ptr) ? Vector3.ClampMagnitude((ptr.devicePos - centre) / _moveStickRadius, 1f) : Vector2.zero;
 	}
 
 	void LookAreaInput(ref POINTER_INFO ptr)

@@ -272,6 +272,23 @@ public class PlayerJobsTests : EngineTest
 	}
 
 	[Fact]
+	public void AFixedMoveStickIsMeasuredFromItsPlaceNotFromThePress()
+	{
+		StartRange("PlayerRange", 1, "");
+		Vector3 above = UIManager.ScreenPointOf("Move").Value + new Vector3(0f, 100f, 0f);
+		foreach (bool fixedStick in new[] { false, true })
+		{
+			SaveGameManager.instance.globalSaveData[0].useStaticMoveStick = fixedStick;
+			Engine.SetMousePosition(above);
+			Engine.SetMouseButton(0, true);
+			Engine.Run(30);
+			Engine.SetMouseButton(0, false);
+			Engine.Step();
+			Assert.Equal(fixedStick, player.transform.position.z > 3f);
+		}
+	}
+
+	[Fact]
 	public void ADragAcrossTheLookAreaTurnsThePlayer()
 	{
 		StartRange("PlayerRange", 1, "");
