@@ -1,8 +1,10 @@
 /*
  * Keeps the game's music and sound levels and every source that plays through it: the sources
  * SoundController starts, one-shot sounds and external AudioSources that register themselves.
- * A level applies to a source's own volume; StopAllSounds stops them, loops only when asked.
+ * A level applies to a source's own volume; StopAllSounds stops them, loops only when asked. A sound
+ * that does not loop goes once it has played out.
  */
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -52,7 +54,16 @@ public class SoundManager : SingletonBehaviour<SoundManager>
 		_sources[source] = new Entry { isMusic = isMusic };
 		SetVolume(source, volume);
 		source.Play();
+		if (!loop && clip != null)
+			StartCoroutine(StopWhenPlayedOut(source));
 		return source;
+	}
+
+	IEnumerator StopWhenPlayedOut(AudioSource source)
+	{
+		while (source != null && source.isPlaying)
+			yield return null;
+		Stop(source);
 	}
 
 	public void SetVolume(AudioSource source, float volume)

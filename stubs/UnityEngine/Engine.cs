@@ -88,6 +88,8 @@ namespace UnityEngine
 
 		public static void Step(float deltaTime)
 		{
+			// what was destroyed while the queue was emptied or the level loaded goes before this frame's scripts
+			ProcessDestroyQueue();
 			Time.BeginFrame(deltaTime);
 			Input.BeginFrame();
 			Network.Pump();

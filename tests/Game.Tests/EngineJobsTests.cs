@@ -331,4 +331,22 @@ public class EngineJobsTests : EngineTest
 		Assert.Null(GameObject.Find("Managers"));
 		Assert.Single(GameObject.FindObjectsOfType<Transform>(), t => t.name == "Hud(Clone)");
 	}
+
+	[Fact]
+	public void PlayersALevelKeptGoBeforeTheTransitionsFirstFrame()
+	{
+		// the first level's player, handed to his bot by the debug build's Z, as the level is left
+		Engine.Boot("Level1");
+		Engine.Run(3);
+		Engine.SetKey(KeyCode.Z, true);
+		Engine.Step();
+		Engine.SetKey(KeyCode.Z, false);
+		MenuManagerFactory.instance.GetMenuManager().gameStarter.LoadTitleScreen(false);
+
+		Assert.True(RunUntil(() => Application.loadedLevelName == "Transition"));
+
+		string log = Output(() => Engine.Step());
+
+		Assert.DoesNotContain("Exception", log);
+	}
 }
