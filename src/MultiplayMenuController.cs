@@ -2,7 +2,7 @@
  * The menus' side of a networked game, beside each player's menus: host one, join a listed game or a
  * typed address. Once connected at the title screen (automatch too) the lobby shows, where the players
  * vote for the map; the vote's result starts the deathmatch on that map on every machine through the
- * GameStarter. A failed or lost connection goes back to the main menu.
+ * GameStarter. A failed or lost connection goes back to the main menu; who leaves on his own loads it himself.
  */
 using UnityEngine;
 
@@ -81,7 +81,7 @@ public class MultiplayMenuController : MonoBehaviour
 	{
 		_inLobby = false;
 		SingletonBehaviour<GameSession>.instance.connectivity = GameSession.Connectivity.Offline;
-		if (Application.loadedLevelName != "MainMenu")
+		if (error != Multiplayer.Error.None && Application.loadedLevelName != "MainMenu")
 			Application.LoadLevel("MainMenu");
 	}
 

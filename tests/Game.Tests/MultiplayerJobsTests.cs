@@ -344,6 +344,38 @@ public class MultiplayerJobsTests : EngineTest
 		RunUntil(() => Object.FindObjectsOfType<Player>().Length == 1, "the guest's player to go");
 	}
 
+	// A networked match's end: the host that reaches its frag limit leaves and loads the main menu once.
+	[Fact]
+	public void AtItsFragLimitTheHostLoadsTheMainMenuOnce()
+	{
+		UseFreePorts(out int serverPort, out int lanPort);
+		Engine.Boot(MenuScenes.MainMenu);
+		Engine.Run(20);
+		MenuManagerFactory.instance.GetMenuManager(0).multiplayerMenuController.fragLimit = 1;
+		UIManager.ClickButton("Online");
+		Engine.Run(5);
+		UIManager.ClickButton("Host lobby");
+		using Copy guest = new Copy(serverPort, lanPort, "frames 20", "click Online", "frames 5", "click Join game");
+		RunUntil(() => { guest.Send("click Refresh"); guest.Send("screen"); return guest.Said("Players: 1/4"); }, "the guest's list", guest);
+		guest.Send("click 127.0.0.1");
+		RunUntil(() => Multiplayer.players.Count(p => p.isConnected) == 2, "the guest", guest);
+		UIManager.ClickButton("Deathmatch");
+		RunUntil(() => guest.Said("Vote: Anonymous for 1"), "the guest's lobby", guest);
+		guest.Send("click Deathmatch");
+		RunUntil(() => Object.FindObjectsOfType<Player>().Length == 2 && guest.Said("NetworkPlayer(Clone) has been instantiated"), "the deathmatch", guest);
+		Player mine = Object.FindObjectsOfType<Player>().Single(p => !p.isNetworkClone);
+		Player theirs = Object.FindObjectsOfType<Player>().Single(p => p.isNetworkClone);
+		theirs.actorHealth.InflictDamage(new DamageInfo(theirs.collider, mine, 1000f, mine.transform.position, theirs.transform.position, Vector3.forward, false));
+		List<string> levels = new List<string> { Application.loadedLevelName };
+		RunUntil(() =>
+		{
+			if (Application.loadedLevelName != levels.Last())
+				levels.Add(Application.loadedLevelName);
+			return levels.Contains("Transition") && levels.Last() == MenuScenes.MainMenu;
+		}, "the main menu", guest);
+		Assert.Equal(new[] { MultiplayerScenes.Deathmatch, "Transition", MenuScenes.MainMenu }, levels);
+	}
+
 	// Offline against a bot, with a frag limit of one: the first frag ends the match.
 	[Fact]
 	public void AMatchEndsAtItsFragLimitWithTheFinalScoresThenTheMainMenu()
