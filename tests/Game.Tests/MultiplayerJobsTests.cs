@@ -86,6 +86,28 @@ public class MultiplayerJobsTests : EngineTest
 		}
 	}
 
+	// Another copy's Online join menu lists the game hosted here from the master server and joins
+	// it; this host ("Host") and then the guest vote for the free map.
+	static Copy GuestVotingInTheOnlineLobby(int serverPort, int lanPort)
+	{
+		Copy guest = new Copy(serverPort, lanPort, "frames 20", "click Online", "frames 5", "click Join game");
+		try
+		{
+			RunUntil(() => { guest.Send("click Refresh"); guest.Send("screen"); return guest.Said("Players: 1/4"); }, "the guest's list", guest);
+			guest.Send("click 127.0.0.1");
+			RunUntil(() => Multiplayer.players.Count(p => p.isConnected) == 2, "the guest", guest);
+			UIManager.ClickButton("Deathmatch");
+			RunUntil(() => guest.Said("Vote: Host for 1"), "the guest's lobby", guest);
+			guest.Send("click Deathmatch");
+			return guest;
+		}
+		catch
+		{
+			guest.Dispose();
+			throw;
+		}
+	}
+
 	// Seats players 0..n-1 (0 hosts) as a backend would and keeps what is sent.
 	public class RecordingBackend : MultiplayerBackend
 	{
@@ -310,14 +332,7 @@ public class MultiplayerJobsTests : EngineTest
 		UnityMultiplayerBackend backend = Object.FindObjectOfType<UnityMultiplayerBackend>();
 		Assert.True(backend.useMasterServer && !backend.useLANMatchmaker);
 
-		// the other copy's Online join menu lists the game from the master server and joins it
-		using Copy guest = new Copy(serverPort, lanPort, "frames 20", "click Online", "frames 5", "click Join game");
-		RunUntil(() => { guest.Send("click Refresh"); guest.Send("screen"); return guest.Said("Players: 1/4"); }, "the guest's list", guest);
-		guest.Send("click 127.0.0.1");
-		RunUntil(() => Multiplayer.players.Count(p => p.isConnected) == 2, "the guest", guest);
-		UIManager.ClickButton("Deathmatch");
-		RunUntil(() => guest.Said("Vote: Host for 1"), "the guest's lobby", guest);
-		guest.Send("click Deathmatch");
+		using Copy guest = GuestVotingInTheOnlineLobby(serverPort, lanPort);
 		RunUntil(() => Application.loadedLevelName == MultiplayerScenes.Deathmatch && Object.FindObjectsOfType<Player>().Length == 2, "the deathmatch", guest);
 		Player mine = Object.FindObjectsOfType<Player>().Single(p => !p.isNetworkClone);
 		Player theirs = Object.FindObjectsOfType<Player>().Single(p => p.isNetworkClone);
@@ -349,19 +364,14 @@ public class MultiplayerJobsTests : EngineTest
 	public void AtItsFragLimitTheHostLoadsTheMainMenuOnce()
 	{
 		UseFreePorts(out int serverPort, out int lanPort);
+		PlayerPrefs.SetString("Player_name", "Host");
 		Engine.Boot(MenuScenes.MainMenu);
 		Engine.Run(20);
 		MenuManagerFactory.instance.GetMenuManager(0).multiplayerMenuController.fragLimit = 1;
 		UIManager.ClickButton("Online");
 		Engine.Run(5);
 		UIManager.ClickButton("Host lobby");
-		using Copy guest = new Copy(serverPort, lanPort, "frames 20", "click Online", "frames 5", "click Join game");
-		RunUntil(() => { guest.Send("click Refresh"); guest.Send("screen"); return guest.Said("Players: 1/4"); }, "the guest's list", guest);
-		guest.Send("click 127.0.0.1");
-		RunUntil(() => Multiplayer.players.Count(p => p.isConnected) == 2, "the guest", guest);
-		UIManager.ClickButton("Deathmatch");
-		RunUntil(() => guest.Said("Vote: Anonymous for 1"), "the guest's lobby", guest);
-		guest.Send("click Deathmatch");
+		using Copy guest = GuestVotingInTheOnlineLobby(serverPort, lanPort);
 		RunUntil(() => Object.FindObjectsOfType<Player>().Length == 2 && guest.Said("NetworkPlayer(Clone) has been instantiated"), "the deathmatch", guest);
 		Player mine = Object.FindObjectsOfType<Player>().Single(p => !p.isNetworkClone);
 		Player theirs = Object.FindObjectsOfType<Player>().Single(p => p.isNetworkClone);
