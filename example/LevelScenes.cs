@@ -131,12 +131,16 @@ public static class LevelScenes
 
 		AddCommon();
 
-		// the floor, the entrance elevator with its door and the spawn point inside
+		// the floor, the entrance elevator with its door and the spawn point inside; the door's leaf holds
+		// the players in until the entrance sequence opens it (the leaf goes as the door's display does),
+		// and its trigger lies beyond the leaf, so that the players waiting inside do not open it
 		Box("Floor", root, new Vector3(0f, -0.5f, 0f), new Vector3(200f, 1f, 200f), false, "World");
 		GameObject spawn = new GameObject("SpawnPoint");
 		spawn.tag = "SpawnPoint";
 		spawn.transform.parent = root;
-		AddDoor(root, "EntranceDoor", new Vector3(0f, 1f, 4f), false).gameObject.tag = "Entrance";
+		Door entrance = AddDoor(root, "EntranceDoor", new Vector3(0f, 1f, 6.5f), false);
+		entrance.gameObject.tag = "Entrance";
+		Scenes.Set(entrance, "_displayObject", Box("EntranceLeaf", entrance.transform, new Vector3(0.75f, 3f, 4f), new Vector3(8f, 6f, 0.5f), false, "Door"));
 
 		// a corridor door, the end switch and its locked doors and sirens, the exit
 		AddDoor(root, "Door", new Vector3(0f, 1f, 20f), false);

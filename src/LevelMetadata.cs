@@ -56,8 +56,8 @@ public class LevelMetadata : ScriptableObjectSingleton<LevelMetadata>
 	public Episode[] episodes = {
 		new Episode { levels = new[] {
 			new LevelDetails { sceneName = "Level1", musicName = "Game" },
-			new LevelDetails { sceneName = "Level2", fullversionLevel = true, levelIntroDialog = "DLG_LEVEL2_INTRO", dialogCharacter = NSDialogSystem.Character.Agent },
-			new LevelDetails { sceneName = "Level3", fullversionLevel = true, levelIntroDialog = "DLG_LEVEL3_INTRO", dialogCharacter = NSDialogSystem.Character.Agent }
+			new LevelDetails { sceneName = "Level2", fullversionLevel = true, musicName = "Game", levelIntroDialog = "DLG_LEVEL2_INTRO", dialogCharacter = NSDialogSystem.Character.Agent },
+			new LevelDetails { sceneName = "Level3", fullversionLevel = true, musicName = "Game", levelIntroDialog = "DLG_LEVEL3_INTRO", dialogCharacter = NSDialogSystem.Character.Agent }
 		} }
 	};
 

@@ -225,19 +225,24 @@ public class LevelJobsTests : EngineTest
 		Assert.False(Shows(Language.Get("TUT_ESCAPE")));
 	}
 
-	// The tutorial lists the players before the entrance opens, so one who walks straight into the look
-	// room hears its line; the next level, which has no tutorial, opens with its own intro line.
+	// The entrance holds a player who walks at once until the tutorial has listed the players, so he
+	// hears the look room's line; the next level, which has no tutorial, opens with its own intro line
+	// and plays its music.
 	[Fact]
 	public void NoTutorialLineIsLostAndTheNextLevelSaysItsIntro()
 	{
+		Engine.SetJoystickNames("Pad 1");
+		Engine.SetAxis(JoystickGamepadBackend.GetAxisName(Gamepad.AnalogStick.LeftAnalog, 0, true), -1f);
 		Engine.Boot("Level1");
-		Assert.True(RunUntil(() => GameObject.FindWithTag("Entrance").GetComponent<Door>().isOpen));
-		Player().transform.position = GameObject.Find("LookRoomReachedTrigger").transform.position - Vector3.up;
-		Assert.True(RunUntil(() => Shows(Language.Get("DLG_TUT_TOUCH_LOOK"))));
+		Assert.True(RunUntil(() => PlayerManager.instance.GetPlayerObjects().Count > 0 && Player().transform.position.z > 11.5f));
+		Engine.SetAxis(JoystickGamepadBackend.GetAxisName(Gamepad.AnalogStick.LeftAnalog, 0, true), 0f);
+		Assert.True(RunUntil(() => Shows(Language.Get("DLG_TUT_CONTROLLER_LOOK"))));
+		Assert.True(RunUntil(() => Shows(Language.Get("TUT_CONTROLLER_LOOK"))));
 
 		Application.LoadLevel("Level2");
 		Assert.True(RunUntil(() => Shows(Language.Get("DLG_LEVEL2_INTRO"))));
 		Assert.Null(Object.FindObjectOfType<Tutorial>());
+		Assert.True(Playing("GameMusic"));
 	}
 
 	[Fact]
