@@ -86,10 +86,18 @@ public class MultiplayerJobsTests : EngineTest
 		}
 	}
 
-	// Another copy's Online join menu lists the game hosted here from the master server and joins
-	// it; this host ("Host") and then the guest vote for the free map.
-	static Copy GuestVotingInTheOnlineLobby(int serverPort, int lanPort)
+	// This copy hosts an Online lobby as "Host"; another copy's Online join menu lists the game from
+	// the master server and joins it; the host and then the guest vote for the free map.
+	static Copy HostingAnOnlineLobbyWithAVotingGuest()
 	{
+		UseFreePorts(out int serverPort, out int lanPort);
+		PlayerPrefs.SetString("Player_name", "Host");
+		Engine.Boot(MenuScenes.MainMenu);
+		Engine.Run(20);
+		UIManager.ClickButton("Online");
+		Engine.Run(5);
+		UIManager.ClickButton("Host lobby");
+		RunUntil(() => Multiplayer.isConnected, "the host");
 		Copy guest = new Copy(serverPort, lanPort, "frames 20", "click Online", "frames 5", "click Join game");
 		try
 		{
@@ -321,18 +329,9 @@ public class MultiplayerJobsTests : EngineTest
 	[Fact]
 	public void AnOnlineGameIsListedByTheMasterServerItsDeadComeBackItsScoresShowAndALeaverTakesHisPlayer()
 	{
-		UseFreePorts(out int serverPort, out int lanPort);
-		PlayerPrefs.SetString("Player_name", "Host");
-		Engine.Boot(MenuScenes.MainMenu);
-		Engine.Run(20);
-		UIManager.ClickButton("Online");
-		Engine.Run(5);
-		UIManager.ClickButton("Host lobby");
-		RunUntil(() => Multiplayer.isConnected, "the host");
+		using Copy guest = HostingAnOnlineLobbyWithAVotingGuest();
 		UnityMultiplayerBackend backend = Object.FindObjectOfType<UnityMultiplayerBackend>();
 		Assert.True(backend.useMasterServer && !backend.useLANMatchmaker);
-
-		using Copy guest = GuestVotingInTheOnlineLobby(serverPort, lanPort);
 		RunUntil(() => Application.loadedLevelName == MultiplayerScenes.Deathmatch && Object.FindObjectsOfType<Player>().Length == 2, "the deathmatch", guest);
 		Player mine = Object.FindObjectsOfType<Player>().Single(p => !p.isNetworkClone);
 		Player theirs = Object.FindObjectsOfType<Player>().Single(p => p.isNetworkClone);
@@ -363,15 +362,9 @@ public class MultiplayerJobsTests : EngineTest
 	[Fact]
 	public void AtItsFragLimitTheHostLoadsTheMainMenuOnce()
 	{
-		UseFreePorts(out int serverPort, out int lanPort);
-		PlayerPrefs.SetString("Player_name", "Host");
-		Engine.Boot(MenuScenes.MainMenu);
-		Engine.Run(20);
+		using Copy guest = HostingAnOnlineLobbyWithAVotingGuest();
+		// read once every vote is in, which this copy takes in with its next frame
 		MenuManagerFactory.instance.GetMenuManager(0).multiplayerMenuController.fragLimit = 1;
-		UIManager.ClickButton("Online");
-		Engine.Run(5);
-		UIManager.ClickButton("Host lobby");
-		using Copy guest = GuestVotingInTheOnlineLobby(serverPort, lanPort);
 		RunUntil(() => Object.FindObjectsOfType<Player>().Length == 2 && guest.Said("NetworkPlayer(Clone) has been instantiated"), "the deathmatch", guest);
 		Player mine = Object.FindObjectsOfType<Player>().Single(p => !p.isNetworkClone);
 		Player theirs = Object.FindObjectsOfType<Player>().Single(p => p.isNetworkClone);
