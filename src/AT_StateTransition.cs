@@ -221,9 +221,9 @@ using UnityEngine;
 		
 		public void SendRequest(string request)
 		{
-			// Requests reach request conditions only while the from-state is Transitioning; at
-			// other times they are dropped.
-			if (m_fromState != null && m_fromState.Transitioning)
+			// Requests reach request conditions only while the from-state is current; at other
+			// times, its fade-out among them, they are dropped.
+			if (m_fromState != null && m_fromState.Current)
 			{
 				foreach (AT_TransitionCondition condition in m_conditions)
 				{

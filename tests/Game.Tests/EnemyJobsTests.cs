@@ -54,7 +54,11 @@ public class EnemyJobsTests : EngineTest
 		float idleSince = Time.time;
 		Assert.True(RunUntil(() => state() == "Fidget", 300));
 		Assert.InRange(Time.time - idleSince, 3f, 5f);
+		// a walk request while Idle fades out is dropped, not kept for Idle's return
+		robot.SendMessage("SendExternalRequest", "walk");
 		Assert.True(RunUntil(() => state() == "Idle", 35));
+		Engine.Run(2);
+		Assert.Equal("Idle", state());
 	}
 
 	// A room holding a level's objects (as the example's levels have them), a baked node map and these
