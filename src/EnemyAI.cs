@@ -217,9 +217,12 @@ public class EnemyAI : AIBase
 
 	private IEnumerator IdleUpdate()
 	{
-		rigidbody.velocity = Vector3.zero;
-		rigidbody.angularVelocity = Vector3.zero;
-		rigidbody.Sleep();
+		if (rigidbody != null)
+		{
+			rigidbody.velocity = Vector3.zero;
+			rigidbody.angularVelocity = Vector3.zero;
+			rigidbody.Sleep();
+		}
 
 		if (currentTarget == null)
 		{

@@ -128,6 +128,19 @@ public class EnemyJobsTests : EngineTest
 	}
 
 	[Fact]
+	public void AnEnemyMovedByACharacterControllerWithNoRigidbodyNoticesAPlayer()
+	{
+		GameObject grunt = null;
+		Player player = Arena(new Vector3(0f, 0f, 12f), room =>
+		{
+			grunt = EnemyScenes.Place(EnemyScenes.gruntPrefab, room, new Vector3(15f, 0f, 12f));
+			Object.Destroy(grunt.rigidbody);
+			grunt.AddComponent<CharacterController>();
+		});
+		Assert.True(RunUntil(() => grunt.GetComponent<EnemyAI>().currentTarget == player, 30));
+	}
+
+	[Fact]
 	public void TurretOpensAimsItsLaserAtThePlayerAndFires()
 	{
 		GameObject turret = null;
