@@ -111,6 +111,7 @@ public class EnemySpawner : MonoBehaviour
 		if (_activator == null)
 		{
 			_activated = false;
+			StartCoroutine(CheckForTargets());
 			return;
 		}
 

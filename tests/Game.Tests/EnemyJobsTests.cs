@@ -205,6 +205,21 @@ public class EnemyJobsTests : EngineTest
 		Assert.All(spawned, e => Assert.Same(player, e.currentTarget));
 	}
 
+	[Fact]
+	public void ASpawnPointWhosePlayerIsGoneWakesForAnotherInSight()
+	{
+		// two players (the session kept from a first scene)
+		Engine.RegisterScene("Session", () => SessionScenes.AddSession());
+		Engine.Boot("Session");
+		GameSession.instance.numLocalPlayers = 2;
+		EnemySpawner spawner = null;
+		Arena(new Vector3(0f, 0f, 12f), room => spawner = EnemyScenes.Spawner(room, new Vector3(15f, 0f, 12f), EnemyScenes.gruntPrefab, 2).GetComponent<EnemySpawner>());
+		Assert.True(RunUntil(() => spawner.numToSpawn == 1, 150));
+		// the player it woke for leaves the game
+		Object.Destroy(((EnemyAI)Object.FindObjectOfType(typeof(EnemyAI))).currentTarget.gameObject);
+		Assert.True(RunUntil(() => spawner.numToSpawn == 0, 150));
+	}
+
 	// the states a machine enters from now on
 	internal static List<T> Record<T>(FSM<T> fsm)
 	{
