@@ -39,8 +39,8 @@ public class ActorSound : MonoBehaviour
 			if(Time.deltaTime > 0f) speed = _movement.actualVelocity.magnitude / Time.deltaTime;
 			_speed = Mathf.Lerp(_speed,speed,Time.deltaTime);
 			
-			_actor.audioSource.pitch =  Mathf.Lerp(_movingSoundPitch.x,_movingSoundPitch.y,speed/_maxMoveSpeed);
-			_actor.audioSource.volume = Mathf.Lerp(_movingSoundVolume.x,_movingSoundVolume.y,speed/_maxMoveSpeed);
+			_actor.audioSource.pitch =  Mathf.Lerp(_movingSoundPitch.x,_movingSoundPitch.y,_speed/_maxMoveSpeed);
+			_actor.audioSource.volume = Mathf.Lerp(_movingSoundVolume.x,_movingSoundVolume.y,_speed/_maxMoveSpeed);
 		}
 	}
 	
