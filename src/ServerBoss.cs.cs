@@ -283,7 +283,7 @@ public class ServerBoss : DamageReceiver
 		float targetVolume = enable ? 1 : 0;
 		float targetPitch = enable ? 1 : 0;
 		
-		while (_forcefieldSound.volume != targetVolume && _forcefieldSound.pitch != targetPitch)
+		while (_forcefieldSound.volume != targetVolume || _forcefieldSound.pitch != targetPitch)
 		{
 			_forcefieldSound.volume = Mathf.Lerp (_forcefieldSound.volume, targetVolume, Time.deltaTime * 2f);
 			if (Mathf.Abs (_forcefieldSound.volume - targetVolume) < 0.01f)
