@@ -159,7 +159,10 @@ public class Turret : MonoBehaviour
 		case State.Active:
 		{
 			// Stop firing.
-			_enemy.weapon.isTriggerPulled = false;
+			if(_enemy.weapon != null)
+			{
+				_enemy.weapon.isTriggerPulled = false;
+			}
 			break;
 		}
 
@@ -517,7 +520,7 @@ public class Turret : MonoBehaviour
 		_laserSight.enabled = false;
 		_isActivated = _didStartActivated;
 		collider.enabled = false;
-		_health.enabled = true;
+		_health.enabled = false;
 		_animation.Play("closed");
 		currentTarget = null;
 		stateMachine.state = _isActivated ? State.Idle : State.Off;
