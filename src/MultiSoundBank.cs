@@ -1,6 +1,6 @@
 /*
- * A bank of clips for one kind of sound (a door opening, a ricochet): each GetClip gives the next
- * of its clips, in turn, as SoundBank deals them.
+ * A bank of clips for one kind of sound (a door opening, a ricochet): each GetClip gives one of
+ * its clips at random, as SoundBank deals them.
  */
 using System;
 using UnityEngine;

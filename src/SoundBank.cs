@@ -28,10 +28,10 @@ public class SoundBank
 		
 		if(_soundsList.Count > 0)
 		{
-			// Taking the head rather than a random element means clips cycle in array order: with
-			// three clips the calls return 0, 1, 2, 0, and so on.
-			AudioClip clip = _soundsList[ 0 ];
-			_soundsList.RemoveAt( 0 );
+			// A random clip of those not yet dealt, so each clip plays once before any repeats.
+			int index = UnityEngine.Random.Range( 0, _soundsList.Count );
+			AudioClip clip = _soundsList[ index ];
+			_soundsList.RemoveAt( index );
 			
 			return clip;
 		}
