@@ -8,6 +8,7 @@
  */
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class TypingText : MonoBehaviour
 {	
@@ -135,7 +136,7 @@ public class TypingText : MonoBehaviour
 	/// </summary>
 	string ColorToTag( Color col)
 	{
-		return "RGBA(" + col.r + "," + col.g + "," + col.b + "," + col.a + ")";
+		return string.Format(CultureInfo.InvariantCulture, "RGBA({0},{1},{2},{3})", col.r, col.g, col.b, col.a);
 	}
 	
 	
