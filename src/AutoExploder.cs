@@ -28,7 +28,8 @@ public class AutoExploder : MonoBehaviour
 	
 	void OnTriggerExit(Collider other)
 	{
-		if(other.gameObject.tag == "Player")
+		// A restart zeroes the count while a player may be inside: his exit then leaves it at zero.
+		if(other.gameObject.tag == "Player" && _playersInside > 0)
 		{
 			--_playersInside;
 			

@@ -122,6 +122,16 @@ public class SceneHelperJobsTests : EngineTest
 		player.Move(new Vector3(10f, 0f, 0f));
 		Engine.Run(60);
 		Assert.Equal(3, Count("Boom(Clone)"));
+
+		// a restart while he is inside forgets him: out and back in, he sets it off again
+		player.Move(new Vector3(-10f, 0f, 0f));
+		Engine.Run(2);
+		GameObject.Find("Exploder").SendMessage("OnRestartLevel");
+		player.Move(new Vector3(10f, 0f, 0f));
+		Engine.Run(2);
+		player.Move(new Vector3(-10f, 0f, 0f));
+		Engine.Run(2);
+		Assert.Equal(5, Count("Boom(Clone)"));
 	}
 
 	static GameObject Sparks(float ownDuration, float childDuration)
