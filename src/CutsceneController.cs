@@ -178,7 +178,7 @@ public class CutsceneController : SingletonBehaviour<CutsceneController> {
 	}
 
 	private void Continue() {
-		if (_currentShot.waitForContinue) {
+		if (_running && _currentShot.waitForContinue) {
 			NextShot();
 		}
 	}
