@@ -139,6 +139,10 @@ public class Door : MonoBehaviour
             animation.Play("Door close");
 
             isOpen = false;
+            if (isLocked && _blockedNode != null)
+            {
+                _blockedNode.closed = true;
+            }
             if (_audioSource != null && _closeSound != null)
             {
                 _audioSource.PlayOneShot(_closeSound);
@@ -170,6 +174,10 @@ public class Door : MonoBehaviour
 	    animation.Sample();
 		animation.Stop();
 		isOpen = false;
+		if (isLocked && _blockedNode != null)
+		{
+			_blockedNode.closed = true;
+		}
 
 		if(_displayObject != null)
 		{
