@@ -25,6 +25,10 @@ public class RandomizeMaterials : MonoBehaviour
             bool hasChanges = false;
 
             for ( int i = 0; i < materials.Length; i++ ) {
+                // An empty material slot is left as it is
+                if ( materials[i] == null ) {
+                    continue;
+                }
                 if ( materialReplacements.ContainsKey( materials[i] ) ) {
                     // Reuse the replacement already chosen for this material
                     materials[i] = materialReplacements[materials[i]];
