@@ -60,6 +60,11 @@ public class Lightning : MonoBehaviour
 		CreateStrobes ();
 	}
 
+	private void OnDestroy ()
+	{
+		Destroy( _strobeMaterial );
+	}
+
 	private void CreateStrobes ()
 	{
 		_strobes = new List<Strobe>();
