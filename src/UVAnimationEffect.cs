@@ -1,8 +1,8 @@
 /*
  * Registers _targetMaterial with UVAnimationManager, which returns the animated copy. Every
  * Renderer that uses the target material is then switched to that copy. The swap runs at Start and
- * again after each level load, so newly loaded renderers are covered. On destroy the copy is
- * removed from the manager, if one still exists.
+ * again after each level load, so newly loaded renderers are covered; the copy is registered again
+ * only when the manager no longer holds it, so the one removal on destroy balances it.
  */
 using UnityEngine;
 
@@ -41,12 +41,13 @@ public class UVAnimationEffect : MonoBehaviour
 
 	private void ReplaceSceneMaterials()
 	{
-		// Create a unique copy of the material
-		_replacementMaterial = AutoSingletonBehaviour<UVAnimationManager>.instance.Add(
-			_targetMaterial, 
-			_animationType,
-			_frameOffset,
-			_frameDuration);
+		// Create a unique copy of the material, counted once for this effect while its manager keeps it
+		if(_replacementMaterial == null || AutoSingletonBehaviour<UVAnimationManager>.instance.GetAnimatedMaterial(_replacementMaterial) == null)
+			_replacementMaterial = AutoSingletonBehaviour<UVAnimationManager>.instance.Add(
+				_targetMaterial, 
+				_animationType,
+				_frameOffset,
+				_frameDuration);
 
 		// Replace any scene materials that reference the target material
 		Renderer[] renderers = FindObjectsOfType(typeof(Renderer)) as Renderer[];
