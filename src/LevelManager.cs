@@ -180,8 +180,11 @@ public class LevelManager : SingletonBehaviour<LevelManager> {
 
                 for (int i = 0; i < 4; i++) {
                     float castAngle = i * 90;
-                    if (Physics.Raycast(castOrigin, Quaternion.AngleAxis(castAngle, Vector3.up) * Vector3.forward,
-                        out hit, float.PositiveInfinity, mask) && hit.distance > bestMagnitude)
+                    // A direction with nothing in it is the longest of all
+                    if (!Physics.Raycast(castOrigin, Quaternion.AngleAxis(castAngle, Vector3.up) * Vector3.forward,
+                        out hit, float.PositiveInfinity, mask))
+                        hit.distance = float.PositiveInfinity;
+                    if (hit.distance > bestMagnitude)
                     {
                         bestAngle = castAngle;
                         bestMagnitude = hit.distance;
