@@ -51,6 +51,13 @@ public class ScreenMelt : MonoBehaviour
         _capturedScreen = null;
     }
     
+    void OnDestroy()
+    {
+        // Destroying the texture releases it
+        Destroy(_capturedScreen);
+        Destroy(_screenMeltMaterial);
+    }
+    
     #endregion
     
     #region Camera Image Editing
