@@ -58,13 +58,18 @@ namespace Framework
             if (byteNum >= _buffer.Count)
             {
                 // Writing moves one bit at a time, so at most one byte is ever missing; the new
-                // byte is zero, so false bits need no change.
+                // byte is zero.
                 _buffer.Add(0);
             }
             if (bit)
             {
                 int bitNum = (int)(_bitLocation % 8);
                 _buffer[byteNum] |= (byte)(1 << bitNum);
+            }
+            else
+            {
+                // A bit rewritten after seeking back may have been set before.
+                _buffer[byteNum] &= (byte)~(1 << (int)(_bitLocation % 8));
             }
 			
 			_bitLocation++;

@@ -45,6 +45,12 @@ public class FrameworkTests
 		Assert.Equal(2, buffer.seekPosition);
 		buffer.Seek(8);
 		Assert.Equal(new byte[] { 0x81 }, buffer.Read(8));
+
+		// a rewrite clears the bits that were set
+		buffer.Seek(8);
+		buffer.Write((byte)0x01, 8);
+		buffer.Seek(8);
+		Assert.Equal(new byte[] { 0x01 }, buffer.Read(8));
 	}
 
 	[Fact]
