@@ -611,6 +611,12 @@ public class MultiplayerView : MonoBehaviour
 					buffer.Serialize(ref arg);
 					arguments.Add(arg);
 				}
+				else if (param.ParameterType == typeof(MultiplayerBuffer)) 
+				{
+					MultiplayerBuffer arg = null;
+					buffer.Serialize(ref arg);
+					arguments.Add(arg);
+				}
 				else 
 				{
 					DebugUtils.LogError("RPC Error: Parameter type " + param.ParameterType + " unsupported");
@@ -659,7 +665,7 @@ public class MultiplayerView : MonoBehaviour
             }
             else
             {
-                int deltaFrame = frame - _currentFrame;
+                int deltaFrame = (sbyte)(frame - _currentFrame); // the frame byte wraps round
                 if (deltaFrame <= 0 && deltaFrame > -128)
                 {
                     DebugUtils.LogWarning("Out of order frame: " + _currentFrame + " -> " + frame + " = " + deltaFrame);
