@@ -41,7 +41,7 @@ public class MenuHeading : Menu
 	public void ShowLogo(Action onFinish)
 	{
 		DebugUtils.Log(new object[3] { "ShowLogo (_logoBroughtIn = ", _logoBroughtIn, ")" });
-		// If the logo is already in, nothing runs, including onFinish.
+		// If the logo is already in, only onFinish runs.
 		if (!_logoBroughtIn)
 		{
 			// The heading must finish leaving before the logo animates in.
@@ -55,6 +55,10 @@ public class MenuHeading : Menu
 			}
 			_headingBroughtIn = false;
 			BringInLogo(onFinish);
+		}
+		else if (onFinish != null)
+		{
+			onFinish();
 		}
 	}
 
@@ -139,7 +143,7 @@ public class MenuHeading : Menu
 	public void DismissAll(Action onFinish = null)
 	{
 		// When both flags are set, the heading leaves first and then the logo, chained so onFinish
-		// runs once at the end. When neither is set, nothing runs, including onFinish.
+		// runs once at the end. When neither is set, only onFinish runs.
 		if (_logoBroughtIn && _headingBroughtIn)
 		{
 			DebugUtils.LogError(new object[1] { "Heading AND logo being dismissed, should only be one or the other" });
@@ -155,6 +159,10 @@ public class MenuHeading : Menu
 		else if (_headingBroughtIn)
 		{
 			DismissHeading(onFinish);
+		}
+		else if (onFinish != null)
+		{
+			onFinish();
 		}
 	}
 
