@@ -149,6 +149,14 @@ public class MenuJobsTests : EngineTest
 		Tap(KeyCode.Escape);
 		Assert.True(heading.isLogoActive);
 		Assert.False(heading.isHeadingActive);
+
+		// the logo asked for again, and a dismissal with nothing in, still finish
+		int finished = 0;
+		heading.SetHeadingText(string.Empty, () => finished++);
+		heading.DismissAll(() => finished++);
+		Engine.Run(30);
+		heading.DismissAll(() => finished++);
+		Assert.Equal(3, finished);
 	}
 
 	[Fact]
