@@ -10,6 +10,7 @@ public class PlayerManager : SingletonBehaviour<PlayerManager>
     private List<PlayerInfo> _connectedPlayers;
     private PlayerInfo[] _localPlayerInfo;
     private MultiplayerView _multiplayerView;
+    private PlayerInfo _spawningPlayer; //The local player or bot whose object NetworkInstantiate is making
 
     public Player GetLocalPlayer(int index)
     {
@@ -121,7 +122,9 @@ public class PlayerManager : SingletonBehaviour<PlayerManager>
 
                 if (GameSession.instance.connectivity != GameSession.Connectivity.Offline)
                 {
+                    _spawningPlayer = player;
                     newPlayerObject = Multiplayer.NetworkInstantiate(_playerPrefab, spawnPosition, spawnRotation);
+                    _spawningPlayer = null;
                 }
                 else
                 {
@@ -203,6 +206,12 @@ public class PlayerManager : SingletonBehaviour<PlayerManager>
 
     public PlayerInfo GetPlayerInfo(MultiplayerPlayer player)
     {
+        //Local players and bots share one multiplayer player: the one being spawned is meant
+        if (_spawningPlayer != null && _spawningPlayer.multiplayerPlayer == player)
+        {
+            return _spawningPlayer;
+        }
+
         foreach (PlayerInfo info in _connectedPlayers)
         {
             if(info.multiplayerPlayer == player)
