@@ -104,9 +104,14 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker>
 		if(!Network.isServer)
 			yield break;
 
+		Socket socket = null;
 		try
 		{
-			_broadcastListenSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+			// A registration ended but still waiting in its loop holds the port: its socket is closed
+			// here, and its loop ends once the field holds another socket.
+			if (_broadcastListenSocket != null)
+				_broadcastListenSocket.Close();
+			_broadcastListenSocket = socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 			_broadcastListenSocket.Bind(new IPEndPoint(IPAddress.Any, broadcastPort));
 		}
 		catch 
@@ -121,7 +126,7 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker>
 		
 		_hostRegistered = true;
 
-		while (Network.isServer && _hostRegistered)
+		while (Network.isServer && _hostRegistered && _broadcastListenSocket == socket)
 		{
 			if (IsSocketUseable(_broadcastListenSocket, true, 1000))
 			{
@@ -167,11 +172,14 @@ public class UnityLANMatchmaker : AutoSingletonBehaviour<UnityLANMatchmaker>
 				yield return null;
 		}
 		
-		_broadcastListenSocket.Close();
+		socket.Close();
 		
-		_broadcastListenSocket = null;
-		
-		_hostRegistered = false;
+		if (_broadcastListenSocket == socket)
+		{
+			_broadcastListenSocket = null;
+			
+			_hostRegistered = false;
+		}
 		
 		Debug.Log("Stopped searching for clients");
 	}
