@@ -147,6 +147,8 @@ public class MultiplayerJobsTests : EngineTest
 		public List<string> calls = new List<string>();
 
 		[RPC] void Hit(int damage, MultiplayerPlayer by) { calls.Add(damage + " by " + by.name); }
+
+		[RPC] void Take(MultiplayerBuffer data) { bool flag = false; data.Serialize(ref flag); calls.Add("took " + flag); }
 	}
 
 	static RecordingBackend Seat(int local, params MultiplayerPlayer.ConnectionState[] states)
@@ -183,6 +185,16 @@ public class MultiplayerJobsTests : EngineTest
 		Assert.Equal(5, viewID);
 		MultiplayerView.Find(viewID).OnPacketReceived(packet);
 		Assert.Equal(new[] { "30 by P2", "40 by P2" }, go.GetComponent<Target>().calls);
+
+		// a buffer argument reaches the receiver too
+		MultiplayerBuffer data = new MultiplayerBuffer();
+		bool set = true;
+		data.Serialize(ref set);
+		view.RPC("Take", RPCMode.Others, data);
+		packet = new MultiplayerBuffer(backend.packets[4]);
+		packet.Serialize(ref viewID);
+		view.OnPacketReceived(packet);
+		Assert.Equal("took True", go.GetComponent<Target>().calls.Last());
 	}
 
 	[Fact]
@@ -411,6 +423,24 @@ public class MultiplayerJobsTests : EngineTest
 		RunUntil(() => Multiplayer.players.Count(p => p.isConnected) == 2, "the other to join", other);
 	}
 
+	// The debug session menu joins with two players on this machine: each gets his own player.
+	[Fact]
+	public void TwoPlayersOfOneMachineJoiningAGameEachGetTheirOwnPlayer()
+	{
+		UseFreePorts(out int serverPort, out int lanPort);
+		using Copy host = new Copy(serverPort, lanPort, "frames 20", "click LAN", "frames 5", "click Host game", "frames 10", "click Unity backend", "frames 5", "click Start Server");
+		RunUntil(() => host.Said("Started searching for clients"), "the host", host);
+		Engine.Boot("playertest");
+		Engine.Step();
+		Engine.ClickGui("Advanced stuff");
+		Engine.Step();
+		Engine.ClickGui("2");
+		Engine.Step();
+		Engine.ClickGui("Connect");
+		RunUntil(() => PlayerManager.hasInstance && PlayerManager.instance.GetLocalPlayer(1) != null, "the second player", host);
+		Assert.NotSame(PlayerManager.instance.GetLocalPlayer(0), PlayerManager.instance.GetLocalPlayer(1));
+	}
+
 	[Fact]
 	public void AutomatchHostsWhenNoGameIsFoundAndJoinsTheOneFoundTheDebugMenuConnectsByAddress()
 	{
@@ -499,6 +529,11 @@ public class MultiplayerJobsTests : EngineTest
 		UIManager.ClickButton("OK");
 		Engine.Run(10);
 		Assert.Equal("Main menu", MenuManagerFactory.instance.GetMenuManager(0).currentMenu.name);
+
+		// a game hosted again while the last one's LAN answering still waits is advertised too
+		UnityMultiplayerBackend backend = Object.FindObjectOfType<UnityMultiplayerBackend>();
+		string log = Output(() => { backend.StartServer(); Engine.Run(5); backend.Disconnect(); backend.StartServer(); Engine.Run(5); });
+		Assert.DoesNotContain("can't be advertised", log);
 	}
 
 	[Fact]
