@@ -94,8 +94,8 @@ namespace Framework
 		public SerializeAsFixed(int bits)
 		{
 			numBits = bits;
-			min = (1<<bits) - 1;
-			max = -max;
+			max = (1<<bits) - 1;
+			min = -max;
 		}
 	}
 }
