@@ -96,7 +96,7 @@ public abstract class MenuElementBase : MonoBehaviour
 		{
 			if (menuContainer == null)
 			{
-				return this;
+				return null;
 			}
 
 			return menuContainer.GetPreviousElementBase( this );
