@@ -209,7 +209,11 @@ public class DebugMenu : MonoBehaviour
         }
 
         if(sceneRequest.error != null)
+        {
             Debug.Log(sceneRequest.error);
+            _loadingScene = false;
+            yield break;
+        }
 
         AssetBundleCreateRequest bundleRequest = AssetBundle.CreateFromMemory(sceneRequest.bytes);
 
