@@ -159,6 +159,21 @@ public class MenuJobsTests : EngineTest
 		Assert.Equal(3, finished);
 	}
 
+	// A layout that searches deep for its container finds the layout above it, not itself.
+	[Fact]
+	public void ANestedLayoutSearchingDeepRegistersWithTheLayoutAboveIt()
+	{
+		GameObject outer = new GameObject("Outer");
+		outer.transform.parent = new GameObject("Menus").transform;
+		MenuListLayout container = outer.AddComponent<MenuListLayout>();
+		GameObject inner = new GameObject("Inner");
+		inner.SetActive(false);
+		inner.transform.parent = outer.transform;
+		Scenes.Set(inner.AddComponent<MenuListLayout>(), "doDeepSearchForParentContainer", true);
+		inner.SetActive(true);
+		Assert.Same(container, inner.GetComponent<MenuListLayout>().menuContainer);
+	}
+
 	[Fact]
 	public void ChoosingADifficultyHighlightsItsButtonAndNightmareAsksFirst()
 	{
