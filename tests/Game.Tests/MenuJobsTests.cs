@@ -159,6 +159,17 @@ public class MenuJobsTests : EngineTest
 		Assert.Equal(3, finished);
 	}
 
+	// The heading's first change, before the menus ask for one, finishes once.
+	[Fact]
+	public void TheHeadingsFirstChangeFinishesOnce()
+	{
+		Engine.Boot(MenuScenes.MainMenu);
+		int finished = 0;
+		Find<MenuHeading>("Heading").SetHeadingText("Settings", () => finished++);
+		Engine.Run(30);
+		Assert.Equal(1, finished);
+	}
+
 	// A layout that searches deep for its container finds the layout above it, not itself.
 	[Fact]
 	public void ANestedLayoutSearchingDeepRegistersWithTheLayoutAboveIt()
