@@ -149,6 +149,40 @@ public class MenuJobsTests : EngineTest
 		Tap(KeyCode.Escape);
 		Assert.True(heading.isLogoActive);
 		Assert.False(heading.isHeadingActive);
+
+		// the logo asked for again, and a dismissal with nothing in, still finish
+		int finished = 0;
+		heading.SetHeadingText(string.Empty, () => finished++);
+		heading.DismissAll(() => finished++);
+		Engine.Run(30);
+		heading.DismissAll(() => finished++);
+		Assert.Equal(3, finished);
+	}
+
+	// The heading's first change, before the menus ask for one, finishes once.
+	[Fact]
+	public void TheHeadingsFirstChangeFinishesOnce()
+	{
+		Engine.Boot(MenuScenes.MainMenu);
+		int finished = 0;
+		Find<MenuHeading>("Heading").SetHeadingText("Settings", () => finished++);
+		Engine.Run(30);
+		Assert.Equal(1, finished);
+	}
+
+	// A layout that searches deep for its container finds the layout above it, not itself.
+	[Fact]
+	public void ANestedLayoutSearchingDeepRegistersWithTheLayoutAboveIt()
+	{
+		GameObject outer = new GameObject("Outer");
+		outer.transform.parent = new GameObject("Menus").transform;
+		MenuListLayout container = outer.AddComponent<MenuListLayout>();
+		GameObject inner = new GameObject("Inner");
+		inner.SetActive(false);
+		inner.transform.parent = outer.transform;
+		Scenes.Set(inner.AddComponent<MenuListLayout>(), "doDeepSearchForParentContainer", true);
+		inner.SetActive(true);
+		Assert.Same(container, inner.GetComponent<MenuListLayout>().menuContainer);
 	}
 
 	[Fact]
