@@ -99,9 +99,6 @@ public class DamageIndicator : MonoBehaviour
         if (Vector3.Angle(lookVector, hitVector) <= 45.0f)
         {
             EnableIndicator(_topIndicator, indicatorAlpha);
-            EnableIndicator(_leftIndicator, indicatorAlpha);
-            EnableIndicator(_rightIndicator, indicatorAlpha);
-            EnableIndicator(_bottomIndicator, indicatorAlpha);
         }
         if (Vector3.Angle(lookVector, -hitVector) <= 45.0f)
         {

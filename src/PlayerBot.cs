@@ -252,7 +252,7 @@ public class PlayerBot : MonoBehaviour
             currentNode = SingletonBehaviour<AINodeMap>.instance.GetClosestNode(transform.position);
         }
 
-        LookAtPosition(_currentTarget.autoTargetPosition.position);
+        LookAtPosition(_currentTarget.autoTargetPosition != null ? _currentTarget.autoTargetPosition.position : _currentTarget.transform.position + Vector3.up);
 
         isTriggerPulled = IsAimingAtTarget(_currentTarget) && (Time.frameCount % 2) == 0;
 

@@ -114,7 +114,7 @@ public class PlayerInventory : MonoBehaviour
 	{
 		int currentIndex = GetWeaponIndex(_playerWeapon.selectedWeapon);
 
-		for(int i = currentIndex + direction; i != currentIndex; i+=direction)
+		for(int i = currentIndex + direction; i != currentIndex; i = (i + direction + _selectableWeapons.Length) % _selectableWeapons.Length)
 		{
 			if(i >= _selectableWeapons.Length)
 			{

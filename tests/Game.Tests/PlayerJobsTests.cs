@@ -6,6 +6,7 @@
  * queries, and the player's part of a save.
  */
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -140,6 +141,9 @@ public class PlayerJobsTests : EngineTest
 		StartRange();
 		Hurt(10f);
 		Engine.Run(1);
+		// hit from ahead: only the top indicator lights
+		foreach (string side in new[] { "_topIndicator", "_bottomIndicator", "_leftIndicator", "_rightIndicator" })
+			Assert.Equal(side == "_topIndicator", GameObject.Find(side).renderer.enabled);
 		float afterOneHit = player.actorHealth.health;
 		Assert.True(afterOneHit < 100f);
 		Assert.Contains(Mathf.FloorToInt(afterOneHit + 0.999f).ToString(), Screen());
@@ -169,6 +173,12 @@ public class PlayerJobsTests : EngineTest
 		Hold(Gamepad.Button.DPadRight, false);
 		Engine.Run(1);
 		Assert.Equal("Blaster", player.currentWeapon.name);
+		// No ammo anywhere: the first weapon stays, the search ends.
+		player.inventory.SetAmmoCount(player.currentWeapon, 0);
+		player.inventory.SetAmmoCount(launcher, 0);
+		Task<Weapon> next = Task.Run(() => player.inventory.GetNextWeapon());
+		Assert.True(next.Wait(5000));
+		Assert.Equal("Blaster", next.Result.name);
 	}
 
 	[Fact]
@@ -384,6 +394,8 @@ public class PlayerJobsTests : EngineTest
 	public void ABotFightsTheTargetFollowsThePathAndPressesTheEndSwitch()
 	{
 		StartRange("PlayerCourse");
+		// a target with no auto-target transform: the bot aims at its body
+		GameObject.Find("Target").GetComponent<Actor>().autoTargetPosition = null;
 		Engine.SetKey(KeyCode.Z, true);
 		Engine.Run(1);
 		Engine.SetKey(KeyCode.Z, false);
