@@ -92,7 +92,7 @@ public class Lightning : MonoBehaviour
 				Actor actor = col.GetComponent<Actor>();
 				if ( actor != null && actor != owner.owner )
 				{
-					Vector3 direction = actor.autoTargetPosition.position - transform.position;
+					Vector3 direction = ( actor.autoTargetPosition != null ? actor.autoTargetPosition.position : actor.transform.position + Vector3.up ) - transform.position;
 					if ( !Physics.Raycast( transform.position,
 					                      direction.normalized,
 					                      direction.magnitude,
@@ -118,7 +118,7 @@ public class Lightning : MonoBehaviour
 				
 				if ( strobe.target != null )
 				{
-					strobe.lineRenderer.SetPosition( 1, strobe.target.autoTargetPosition.position );
+					strobe.lineRenderer.SetPosition( 1, strobe.target.autoTargetPosition != null ? strobe.target.autoTargetPosition.position : strobe.target.transform.position + Vector3.up );
 				}
                 else
 				{

@@ -458,6 +458,8 @@ public class PlayerJobsTests : EngineTest
 	{
 		StartRange();
 		Equip(3, 5);
+		// a target with no auto-target transform: the lightning aims at its body
+		GameObject.Find("Target").GetComponent<Actor>().autoTargetPosition = null;
 		Engine.Run(30);
 		player.transform.Rotate(0f, -14f, 0f);
 		Hold(Gamepad.Button.RightTrigger, true);
