@@ -25,6 +25,7 @@ public class NavigationArrow : MonoBehaviour
             if (buddyPlayer != null && buddyPlayer.health.isDowned)
             {
                 _currentWaypoint = buddyPlayer.GetClosestNode();
+                _currentPlayerNode = null;
             }
             else if (levelPath != null)
             {
