@@ -505,7 +505,7 @@ public class PlayerBot : MonoBehaviour
                 score -= 50f * Mathf.Max(0f, 1f - timeElapsed / 45f);
             }
 
-            foreach (var visibleIndex in node.visibleNodes)
+            foreach (var visibleIndex in neighbour.visibleNodes)
             {
                 if (_wanderSightTime.ContainsKey(visibleIndex))
                 {
