@@ -188,6 +188,11 @@ public class PlayerMovement : MonoBehaviour
             preVelocityDelta += _gravityMultiplier * Physics.gravity * Time.fixedDeltaTime;
             Vector3 preDeltaPos = (_predictedVelocity + preVelocityDelta) * Time.fixedDeltaTime;
             collisionFlags = _predictedCharacterPosition.Move(preDeltaPos);
+            _predictedVelocity += preVelocityDelta;
+            if ((collisionFlags & CollisionFlags.Below) != 0)
+            {
+                _predictedVelocity.y = 0;
+            }
 
             //character controller true movement to manipulate transform
             Vector3 hermitePoint = Vector3.ClampMagnitude((_predictedCharacterPosition.transform.position - transform.position) / _networkInterpolationFactor, _moveSpeed * 1.1f);
