@@ -58,7 +58,7 @@ public class Projectile : MonoBehaviour
 		set {
 			_damage = value;
 			if (_scaleToDamage ) {
-				_scale = Mathf.Lerp(_minScale, 1, Mathf.Clamp01((_damage - _minDamage) / (_maxDamage - _minDamage)));
+				_scale = Mathf.Lerp(_minScale, 1, Mathf.Clamp01(_maxDamage > _minDamage ? (_damage - _minDamage) / (_maxDamage - _minDamage) : 1f));
 				DebugUtils.Log("Damage: ", _damage, " min: ", _minDamage, " max: ", _maxDamage, " scale: ", _scale);
 				transform.localScale = Vector3.one * _scale;
             }
@@ -240,7 +240,7 @@ public class Projectile : MonoBehaviour
         }
 
         // Bounce
-        if ( hit.layer == LayerPresets.World && UnityEngine.Random.Range( 0f, 1f ) < _bounceProbability ) {
+        if ( hit.layer == LayerPresets.World && rigidbody != null && UnityEngine.Random.Range( 0f, 1f ) < _bounceProbability ) {
             rigidbody.position = hitInfo.point + ( hitInfo.normal * ( _projectileRadius + .01f ) );
             rigidbody.velocity = _bounceFactor * Vector3.Reflect( rigidbody.velocity, hitInfo.normal );
 
