@@ -138,9 +138,9 @@ public class SaveGameManager : SingletonBehaviour<SaveGameManager>
 
 	public void LoadGlobal()
 	{
-		if (Framework.SaveSystem.SaveSlotUsed(59))
+		if (Framework.SaveSystem.SaveSlotUsed(globalSaveSlot))
 		{
-			globalSaveData[0] = Framework.SaveSystem.LoadGameData<GlobalSaveData>(59);
+			globalSaveData[0] = Framework.SaveSystem.LoadGameData<GlobalSaveData>(globalSaveSlot);
 		}
 		else
 		{
@@ -245,8 +245,8 @@ public class SaveGameManager : SingletonBehaviour<SaveGameManager>
 	{
 		if (slotIndex >= 0 && slotIndex < _numSaveSlots)
 		{
-			int num = (isCoop ? _numSaveSlots : 0);
-			return 60 + num + slotIndex;
+			int coopOffset = isCoop ? _numSaveSlots : 0;
+			return internalSaveSlot + coopOffset + slotIndex;
 		}
 		return -1;
 	}
@@ -259,7 +259,7 @@ public class SaveGameManager : SingletonBehaviour<SaveGameManager>
 
 	public void SaveGlobalData()
 	{
-		Framework.SaveSystem.SaveGameData<GlobalSaveData>(59, globalSaveData[0]);
+		Framework.SaveSystem.SaveGameData(globalSaveSlot, globalSaveData[0]);
 	}
 
 	public void Save(LevelMetadata.LevelDetails level)
