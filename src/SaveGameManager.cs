@@ -33,7 +33,7 @@ public class SaveGameManager : SingletonBehaviour<SaveGameManager>
 	{
 		get
 		{
-			if (SingletonBehaviour<GameSession>.hasInstance && SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Coop)
+			if (GameSession.hasInstance && GameSession.instance.gameMode == GameSession.GameMode.Coop)
 			{
 				return currentMultiplayerSave;
 			}
@@ -90,16 +90,16 @@ public class SaveGameManager : SingletonBehaviour<SaveGameManager>
 		// 0 when none is valid, and stores that choice in PlayerPrefs.
 		if (currentSave == null)
 		{
-			int num = 0;
+			int firstValidSlot = 0;
 			for (int i = 0; i < _numSaveSlots; i++)
 			{
 				if (GetSingleplayerSaveGame(i) != null)
 				{
-					num = i;
+					firstValidSlot = i;
 					break;
 				}
 			}
-			SelectSlot(false, num);
+			SelectSlot(false, firstValidSlot);
 		}
 	}
 
@@ -253,8 +253,8 @@ public class SaveGameManager : SingletonBehaviour<SaveGameManager>
 
 	public void SaveCurrentSlot()
 	{
-		int slotIndex = ((SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Coop) ? _currentMultiplayerSlot : _currentSingleplayerSlot);
-		Framework.SaveSystem.SaveGameData<SaveGame>(GetSaveSlotIndex(SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Coop, slotIndex), currentSave);
+		int slotIndex = GameSession.instance.gameMode == GameSession.GameMode.Coop ? _currentMultiplayerSlot : _currentSingleplayerSlot;
+		Framework.SaveSystem.SaveGameData(GetSaveSlotIndex(GameSession.instance.gameMode == GameSession.GameMode.Coop, slotIndex), currentSave);
 	}
 
 	public void SaveGlobalData()
@@ -269,19 +269,19 @@ public class SaveGameManager : SingletonBehaviour<SaveGameManager>
 			DebugUtils.LogError("Level or player not valid, cannot save");
 			return;
 		}
-		int num = ((SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Coop) ? _currentMultiplayerSlot : _currentSingleplayerSlot);
-		if (num >= 0 && num < _numSaveSlots)
+		int slotIndex = GameSession.instance.gameMode == GameSession.GameMode.Coop ? _currentMultiplayerSlot : _currentSingleplayerSlot;
+		if (slotIndex >= 0 && slotIndex < _numSaveSlots)
 		{
 			SaveGame saveGame = new SaveGame();
-			saveGame.difficulty = SingletonBehaviour<GameSession>.instance.difficulty;
+			saveGame.difficulty = GameSession.instance.difficulty;
 			saveGame.currentLevel = level.sceneName;
 			// There are always two entries, but only the first numLocalPlayers are filled;
 			// single-player validation checks only the first.
 			saveGame.players = new SaveGame.PlayerSave[2];
-			for (int i = 0; i < SingletonBehaviour<GameSession>.instance.numLocalPlayers; i++)
+			for (int i = 0; i < GameSession.instance.numLocalPlayers; i++)
 			{
 				saveGame.players[i] = new SaveGame.PlayerSave();
-				Player localPlayer = SingletonBehaviour<PlayerManager>.instance.GetLocalPlayer(i);
+				Player localPlayer = PlayerManager.instance.GetLocalPlayer(i);
 				// If no local player exists, the PlayerSave keeps a null inventory and zero
 				// health, so IsSaveValid later rejects it.
 				if (localPlayer != null)
@@ -289,7 +289,7 @@ public class SaveGameManager : SingletonBehaviour<SaveGameManager>
 					localPlayer.PopulateSaveData(saveGame.players[i]);
 				}
 			}
-			if (SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Coop)
+			if (GameSession.instance.gameMode == GameSession.GameMode.Coop)
 			{
 				// Updates the cache as well as storage, so currentSave returns the new save
 				// without a reload.
