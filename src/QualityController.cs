@@ -138,7 +138,7 @@ public class QualityController : SingletonBehaviour<QualityController>
     private bool FindBestQualityLevel(int qualityOffset = 0)
     {
         // Get the quality preference
-        int quality = SingletonBehaviour<SaveGameManager>.instance.globalSaveData[0].quality + 1; // Save data has negative indexes
+        int quality = SaveGameManager.instance.globalSaveData[0].quality + 1; // Save data has negative indexes
 
         // Make sure a value has actually been saved to the quality preference
         if(quality != -1)
