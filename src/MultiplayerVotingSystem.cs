@@ -47,7 +47,7 @@ public class MultiplayerVotingSystem : SingletonBehaviour<MultiplayerVotingSyste
 	void SetOptions()
 	{
 		List<string> options = new List<string>();
-		for (int i = 0; i < 3 && i < ScriptableObjectSingleton<LevelMetadata>.instance.multiplayerMaps.Length; i++)
+		for (int i = 0; i < 3 && i < LevelMetadata.instance.multiplayerMaps.Length; i++)
 			options.Add(i.ToString());
 		OptionsSet(string.Join(",", options.ToArray()));
 	}
@@ -75,7 +75,7 @@ public class MultiplayerVotingSystem : SingletonBehaviour<MultiplayerVotingSyste
 	public string GetStatusString()
 	{
 		if (_result >= 0)
-			return "Next map: " + ScriptableObjectSingleton<LevelMetadata>.instance.multiplayerMaps[_options[_result]].displayName;
+			return "Next map: " + LevelMetadata.instance.multiplayerMaps[_options[_result]].displayName;
 		return "Votes: " + _votes.Count + "/" + Multiplayer.players.FindAll(p => p.isConnected).Count;
 	}
 
