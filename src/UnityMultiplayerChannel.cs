@@ -147,7 +147,7 @@ public class UnityMultiplayerChannel : MonoBehaviour
 
 								if(sender != null)
 								{
-									remainingMask &= 0xFF ^ (1 << (sender.playerIndex & 0x1F));
+									remainingMask &= 0xFF ^ (1 << sender.playerIndex);
 									_backend.Send(remainingMask, packet, networkView.stateSynchronization == NetworkStateSynchronization.ReliableDeltaCompressed);
 								}
 							}
