@@ -7,7 +7,6 @@
  * ends.
  */
 using System;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public class MenuHeading : Menu
@@ -34,13 +33,13 @@ public class MenuHeading : Menu
 	/// <summary>
 	/// True only when the element and all of its parents are active.
 	/// </summary>
-	public bool isLogoActive => ((Component)_logoElement).gameObject.activeSelf && ((Component)_logoElement).gameObject.activeInHierarchy;
+	public bool isLogoActive => _logoElement.gameObject.activeSelf && _logoElement.gameObject.activeInHierarchy;
 
-	public bool isHeadingActive => ((Component)_headingElement).gameObject.activeSelf && ((Component)_headingElement).gameObject.activeInHierarchy;
+	public bool isHeadingActive => _headingElement.gameObject.activeSelf && _headingElement.gameObject.activeInHierarchy;
 
 	public void ShowLogo(Action onFinish)
 	{
-		DebugUtils.Log(new object[3] { "ShowLogo (_logoBroughtIn = ", _logoBroughtIn, ")" });
+		DebugUtils.Log("ShowLogo (_logoBroughtIn = ", _logoBroughtIn, ")");
 		// If the logo is already in, only onFinish runs.
 		if (!_logoBroughtIn)
 		{
@@ -64,35 +63,35 @@ public class MenuHeading : Menu
 
 	private void BringInLogo(Action onFinish)
 	{
-		DebugUtils.Log(new object[1] { "BringInLogo" });
+		DebugUtils.Log("BringInLogo");
 		// The flags change before the animation starts, so a call made mid-animation already sees
 		// the new state.
 		_logoBroughtIn = true;
 		_headingBroughtIn = false;
-		((Component)_headingElement).gameObject.SetActive(false);
-		((Component)_logoElement).gameObject.SetActive(true);
+		_headingElement.gameObject.SetActive(false);
+		_logoElement.gameObject.SetActive(true);
 		_logoElement.BringIn(onFinish);
 	}
 
 	private void BringInHeading(Action onFinish)
 	{
-		DebugUtils.Log(new object[1] { "BringInHeading" });
+		DebugUtils.Log("BringInHeading");
 		_headingBroughtIn = true;
 		_logoBroughtIn = false;
-		((Component)_headingElement).gameObject.SetActive(true);
-		((Component)_logoElement).gameObject.SetActive(false);
+		_headingElement.gameObject.SetActive(true);
+		_logoElement.gameObject.SetActive(false);
 		_headingElement.BringIn(onFinish);
 	}
 
 	private void DismissLogo(Action onFinish = null)
 	{
-		DebugUtils.Log(new object[1] { "DismissLogo" });
+		DebugUtils.Log("DismissLogo");
 		_logoBroughtIn = false;
 		// The object is deactivated only in the dismissal callback, so the exit animation stays
 		// visible.
 		_logoElement.Dismiss(delegate
 		{
-			((Component)_logoElement).gameObject.SetActive(false);
+			_logoElement.gameObject.SetActive(false);
 			if (onFinish != null)
 			{
 				onFinish();
@@ -102,11 +101,11 @@ public class MenuHeading : Menu
 
 	private void DismissHeading(Action onFinish)
 	{
-		DebugUtils.Log(new object[1] { "DismissHeading" });
+		DebugUtils.Log("DismissHeading");
 		_headingBroughtIn = false;
 		_headingElement.Dismiss(delegate
 		{
-			((Component)_headingElement).gameObject.SetActive(false);
+			_headingElement.gameObject.SetActive(false);
 			if (onFinish != null)
 			{
 				onFinish();
@@ -116,7 +115,7 @@ public class MenuHeading : Menu
 
 	public override void BringIn(Action onFinish)
 	{
-		((Component)this).gameObject.SetActive(true);
+		gameObject.SetActive(true);
 		// The heading content is chosen only after the panel's own entrance finishes.
 		base.BringIn(delegate
 		{
@@ -126,7 +125,7 @@ public class MenuHeading : Menu
 
 	public void SetHeadingTextForMenu(Action onFinish)
 	{
-		if ((UnityEngine.Object)menuManager.beingBroughtInMenu == (UnityEngine.Object)null)
+		if (menuManager.beingBroughtInMenu == null)
 		{
 			DismissAll(onFinish);
 		}
@@ -146,7 +145,7 @@ public class MenuHeading : Menu
 		// runs once at the end. When neither is set, only onFinish runs.
 		if (_logoBroughtIn && _headingBroughtIn)
 		{
-			DebugUtils.LogError(new object[1] { "Heading AND logo being dismissed, should only be one or the other" });
+			DebugUtils.LogError("Heading AND logo being dismissed, should only be one or the other");
 			DismissHeading(delegate
 			{
 				DismissLogo(onFinish);
@@ -173,7 +172,7 @@ public class MenuHeading : Menu
 			_headingElement.DismissImmediate();
 		}
 		_atStart = false;
-		DebugUtils.Log(new object[3] { "Setting heading to \"", newHeadingText, "\"" });
+		DebugUtils.Log("Setting heading to \"", newHeadingText, "\"");
 		// An empty menu name means the screen shows the logo.
 		if (newHeadingText == string.Empty)
 		{
