@@ -200,16 +200,16 @@ public class MenuHeading : Menu
 		// Compares against the tag when the text is localized, otherwise against the displayed
 		// text. For example, a heading showing "Shop" that is asked for "Shop" just calls
 		// onFinish; asked for "Options", it is dismissed, given the new text and brought back in.
-		bool flag = false;
+		bool textChanged = false;
 		if (_headingElement.text.localized)
 		{
-			flag = _headingElement.text.LocalizedTag != newHeadingText;
+			textChanged = _headingElement.text.LocalizedTag != newHeadingText;
 		}
 		else
 		{
-			flag = _headingElement.text.Text != newHeadingText;
+			textChanged = _headingElement.text.Text != newHeadingText;
 		}
-		if (flag)
+		if (textChanged)
 		{
 			Action action = delegate
 			{
