@@ -294,7 +294,7 @@ public abstract class MenuElementBase : MonoBehaviour
 
 		if (_panelBase == null && transitionTemplatePrefab != null)
 		{
-			GameObject obj = Instantiate( transitionTemplatePrefab.gameObject ) as GameObject;
+			GameObject obj = Instantiate( transitionTemplatePrefab.gameObject );
 			obj.name = name + " (panel)";
 			_panelBase = obj.GetComponent<UIPanelBase>();
 			_panelBase.transform.parent = transform.parent;
