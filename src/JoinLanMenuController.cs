@@ -190,7 +190,7 @@ public class JoinLanMenuController : MonoBehaviour
 		string[] fields = text.Split( '.' );
 		string dotPad = text[text.Length - 1] == '.' ? "." : string.Empty;
 
-		int[] ns = new int[4] {-1, -1, -1, -1};
+		int[] octets = new int[4] {-1, -1, -1, -1};
 
 		for (int i = 0; i < fields.Length; i++)
 		{
@@ -213,11 +213,11 @@ public class JoinLanMenuController : MonoBehaviour
 				break;
 			}
 
-			ns[i] = int.Parse( number );
+			octets[i] = int.Parse( number );
 
-			while (ns[i] > 255)
+			while (octets[i] > 255)
 			{
-				ns[i] = ns[i] / 10;
+				octets[i] = octets[i] / 10;
 			}
 		}
 
@@ -225,7 +225,7 @@ public class JoinLanMenuController : MonoBehaviour
 
 		for (int i = 0; i < 4; i++)
 		{
-			if (ns[i] == -1)
+			if (octets[i] == -1)
 			{
 				break;
 			}
@@ -235,10 +235,10 @@ public class JoinLanMenuController : MonoBehaviour
 				ipAddress += '.';
 			}
 
-			ipAddress += ns[i];
+			ipAddress += octets[i];
 		}
 
-		if (ns[3] != -1)
+		if (octets[3] != -1)
 		{
 			dotPad = string.Empty;
 		}
