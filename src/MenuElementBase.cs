@@ -294,9 +294,9 @@ public abstract class MenuElementBase : MonoBehaviour
 
 		if (_panelBase == null && transitionTemplatePrefab != null)
 		{
-			GameObject obj = Instantiate( transitionTemplatePrefab.gameObject );
-			obj.name = name + " (panel)";
-			_panelBase = obj.GetComponent<UIPanelBase>();
+			GameObject panelObject = Instantiate( transitionTemplatePrefab.gameObject );
+			panelObject.name = name + " (panel)";
+			_panelBase = panelObject.GetComponent<UIPanelBase>();
 			_panelBase.transform.parent = transform.parent;
 			_panelBase.transform.localPosition = Vector3.zero;
 			_panelBase.transform.localRotation = Quaternion.identity;
