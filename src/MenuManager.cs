@@ -215,10 +215,10 @@ public class MenuManager : MonoBehaviour
 		}
 	}
 
-	// Forgets the menus shown after m; null forgets them all.
-	public void ClearHistory(Menu m)
+	// Forgets the menus shown after menu; null forgets them all.
+	public void ClearHistory(Menu menu)
 	{
-		int keep = m == null ? 0 : _history.LastIndexOf(m) + 1;
+		int keep = menu == null ? 0 : _history.LastIndexOf(menu) + 1;
 		_history.RemoveRange(keep, _history.Count - keep);
 	}
 
