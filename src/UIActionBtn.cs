@@ -78,4 +78,4 @@ public class UIActionBtn : UIButton
 
         return btn;
     }
-} // class UIActionButton
+} // class UIActionBtn
