@@ -294,7 +294,7 @@ public abstract class MenuElementBase : MonoBehaviour
 
 		if (_panelBase == null && transitionTemplatePrefab != null)
 		{
-			GameObject panelObject = Instantiate( transitionTemplatePrefab.gameObject );
+			GameObject panelObject = Instantiate( transitionTemplatePrefab.gameObject ) as GameObject;
 			panelObject.name = name + " (panel)";
 			_panelBase = panelObject.GetComponent<UIPanelBase>();
 			_panelBase.transform.parent = transform.parent;

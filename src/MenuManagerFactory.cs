@@ -52,7 +52,7 @@ public class MenuManagerFactory : SingletonBehaviour<MenuManagerFactory>
 		}
 		while (_menuManagers.Count < count)
 		{
-			MenuManager manager = Instantiate(_menuManagerPrefab);
+			MenuManager manager = (MenuManager)Instantiate(_menuManagerPrefab);
 			manager.name = _menuManagerPrefab.name + " " + _menuManagers.Count;
 			manager.transform.parent = transform;
 			manager.playerIndex = _menuManagers.Count;

@@ -178,7 +178,7 @@ public class VotingMenuController : MonoBehaviour
                 if (!_playerToTickObject.ContainsKey(playerIndex))
                 {
                     GameObject prefab = (playerIndex == Multiplayer.player.playerIndex) ? _playerTickPrefab : _tickPrefab;
-                    _playerToTickObject[playerIndex] = Instantiate(prefab);
+                    _playerToTickObject[playerIndex] = Instantiate(prefab) as GameObject;
                 }
                 DebugUtils.Log(playerIndex, " placed under ", mapIndex);
                 _playerToTickObject[playerIndex].transform.parent = _tickTransformsOnMap[mapIndex];
