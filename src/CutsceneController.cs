@@ -17,15 +17,15 @@ public class CutsceneController : SingletonBehaviour<CutsceneController> {
 
 		public void Load() {
 			if (cutscene == null) {
-				Cutscene obj = Resources.Load("Cutscenes/" + name, typeof(Cutscene)) as Cutscene;
-				cutscene = UnityEngine.Object.Instantiate(obj) as Cutscene;
-				cutscene.gameObject.SetActive(value: false);
+				Cutscene prefab = Resources.Load("Cutscenes/" + name, typeof(Cutscene)) as Cutscene;
+				cutscene = UnityEngine.Object.Instantiate(prefab) as Cutscene;
+				cutscene.gameObject.SetActive(false);
 			}
 		}
 
 		public void Play() {
 			if (cutscene != null) {
-				cutscene.gameObject.SetActive(value: true);
+				cutscene.gameObject.SetActive(true);
 			}
 		}
 
@@ -75,9 +75,9 @@ public class CutsceneController : SingletonBehaviour<CutsceneController> {
 			SoundController.instance.AddLibraries(_cutsceneSoundLibrary);
 		}
 		UIManager.instance.AddCamera(_camera, LayerPresets.UIMask);
-		GameObject gameObject = GameObject.FindGameObjectWithTag("LevelCommon");
-		if (gameObject != null) {
-			UnityEngine.Object.Destroy(gameObject);
+		GameObject levelCommon = GameObject.FindGameObjectWithTag("LevelCommon");
+		if (levelCommon != null) {
+			UnityEngine.Object.Destroy(levelCommon);
 		}
 		if (MusicManager.hasInstance) {
 			MusicManager.instance.StopMusic();
@@ -121,7 +121,7 @@ public class CutsceneController : SingletonBehaviour<CutsceneController> {
 	private void FinishedCutscene() {
 		if (_running) {
 			if (_skipButton != null) {
-				_skipButton.gameObject.SetActive(value: false);
+				_skipButton.gameObject.SetActive(false);
 			}
 			_running = false;
 			UIManager.instance.RemoveCamera(0);
@@ -198,8 +198,7 @@ public class CutsceneController : SingletonBehaviour<CutsceneController> {
 	}
 
 	public void StartSoundLoop(string loopName) {
-		int value = SoundController.FireEvent(loopName + "_Start");
-		_soundLoops[loopName] = value;
+		_soundLoops[loopName] = SoundController.FireEvent(loopName + "_Start");
 	}
 
 	public void StopSoundLoop(string loopName) {
