@@ -43,16 +43,16 @@ public class DecalManager : SingletonBehaviour<DecalManager>
 
         Quaternion rotation = Quaternion.AngleAxis( Random.Range( 0, 360 ), Vector3.forward );
 
-        Quaternion quaternion = ( Quaternion.LookRotation( hitInfo.normal ) ) * rotation;
+        Quaternion decalRotation = ( Quaternion.LookRotation( hitInfo.normal ) ) * rotation;
 
         for ( int h = -1; h <= 1; h += 2 ) {
             for ( int v = -1; v <= 1; v += 2 ) {
-                Vector3 corner = raystart + quaternion * new Vector3( h * sprite.width * 0.5f, v * sprite.height * 0.5f, 0f );
-                RaycastHit hitInfo2;
-                hit = Physics.Raycast( corner, -hitInfo.normal, out hitInfo2, _decalHoverDistance * 2f, _decalSurfaceMask );
+                Vector3 corner = raystart + decalRotation * new Vector3( h * sprite.width * 0.5f, v * sprite.height * 0.5f, 0f );
+                RaycastHit cornerHit;
+                hit = Physics.Raycast( corner, -hitInfo.normal, out cornerHit, _decalHoverDistance * 2f, _decalSurfaceMask );
 
                 if ( hit ) {
-                    float angleDif = Vector3.Angle( hitInfo2.normal, hitInfo.normal );
+                    float angleDif = Vector3.Angle( cornerHit.normal, hitInfo.normal );
                     if ( angleDif > 0.1f ) {
                         return null;
                     }
@@ -63,13 +63,13 @@ public class DecalManager : SingletonBehaviour<DecalManager>
             }
         }
 
-        GameObject go = GameObject.Instantiate( prefab, hitInfo.point + hitInfo.normal * _decalHoverDistance, quaternion ) as GameObject;
-        go.transform.parent = transform;
+        GameObject newDecal = GameObject.Instantiate( prefab, hitInfo.point + hitInfo.normal * _decalHoverDistance, decalRotation ) as GameObject;
+        newDecal.transform.parent = transform;
 
         List<GameObject> overlappingDecals = new List<GameObject>();
 
         foreach ( GameObject decal in _decalList ) {
-            if ( ( decal.transform.position - go.transform.position ).magnitude < _minDecalDistance ) {
+            if ( ( decal.transform.position - newDecal.transform.position ).magnitude < _minDecalDistance ) {
                 overlappingDecals.Add( decal );
             }
         }
@@ -104,9 +104,9 @@ public class DecalManager : SingletonBehaviour<DecalManager>
             GameObject.Destroy( endDecal );
         }
 
-        _decalList.Add( go );
+        _decalList.Add( newDecal );
 
-        return go;
+        return newDecal;
     }
     #endregion Creation
 
