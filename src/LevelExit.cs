@@ -5,8 +5,6 @@ public class LevelExit : MonoBehaviour
 {
 	private List<Player> _playersInExit;
 
-	public LevelExit() { }
-
 	private void Awake() 
 	{
 		_playersInExit = new List<Player>();
@@ -37,9 +35,9 @@ public class LevelExit : MonoBehaviour
 	private void CheckForAllPlayers() 
 	{
 		bool allPlayers = true;
-		foreach (GameObject player in SingletonBehaviour<PlayerManager>.instance.GetPlayerObjects()) {
-			Player pl = player.GetComponent<Player>();
-			if (pl != null && !_playersInExit.Contains(pl)) {
+		foreach (GameObject playerObject in SingletonBehaviour<PlayerManager>.instance.GetPlayerObjects()) {
+			Player player = playerObject.GetComponent<Player>();
+			if (player != null && !_playersInExit.Contains(player)) {
 				allPlayers = false;
 				break;
 			}
