@@ -31,8 +31,8 @@ public class EndSwitch : DamageReceiver {
         if (_explosionEffect != null) {
             _explosionEffect.Play();
         }
-        foreach (GameObject obj in _objectsToDisable) {
-            obj.SetActive(false);
+        foreach (GameObject objectToDisable in _objectsToDisable) {
+            objectToDisable.SetActive(false);
         }
         foreach (MeshRenderer renderer in _renderersToRemoveIllum) {
             renderer.material.SetTexture("_Illum", null);
@@ -56,8 +56,8 @@ public class EndSwitch : DamageReceiver {
         if (_pressed) {
             _pressed = false;
             StopCoroutine("PressRoutine");
-            foreach (GameObject obj in _objectsToDisable) {
-                obj.SetActive(true);
+            foreach (GameObject objectToDisable in _objectsToDisable) {
+                objectToDisable.SetActive(true);
             }
             if (_explosionEffect != null) {
                 _explosionEffect.Stop();
