@@ -290,19 +290,19 @@ public class LevelManager : SingletonBehaviour<LevelManager> {
                 !PlayerUtils.IsNearToPlayers(position, 5) &&
                 !_lastPlayerSpawnPoints.ContainsValue(spawnPoint.transform))
 			{
-                bool value = true;
+                bool isValid = true;
                 foreach (int index in _lastPlayerSpawnPoints.Keys) {
                     // If the spawn point is seen by a player other than via their recent positions,
                     // then we're not valid
                     if (index != playerIndex && _lastPlayerSpawnPoints[index] != null)
                     {
                         if (PlayerUtils.IsVisible(position, _lastPlayerSpawnPoints[index].position + Vector3.up)) {
-                            value = false;
+                            isValid = false;
                             break;
                         }
                     }
                 }
-                if (value) {
+                if (isValid) {
                     candidateSpawnPoints.Add(spawnPoint.transform);
                 }
 			}
@@ -356,9 +356,9 @@ public class LevelManager : SingletonBehaviour<LevelManager> {
         if (!isAlarmTriggered) {
             isAlarmTriggered = true;
 			
-			foreach (Door d in FindObjectsOfType(typeof(Door))) {
-				if (d.isLocked) {
-					d.Open(false);
+			foreach (Door door in FindObjectsOfType(typeof(Door))) {
+				if (door.isLocked) {
+					door.Open(false);
 				}
 			}
 			
