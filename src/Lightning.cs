@@ -187,7 +187,7 @@ public class Lightning : MonoBehaviour
 		}
 	}
 
-	private void InflictDamage ( Lightning.Strobe strobe, GameObject hit )
+	private void InflictDamage ( Strobe strobe, GameObject hit )
 	{
 		if ( owner.isNetworkClone )
 		{
