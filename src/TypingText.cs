@@ -278,7 +278,7 @@ public class TypingText : MonoBehaviour
 					tempString = tempString.Insert(caretPos, _transparentColorStr);
 					// For example, a caret of 4.6 with last position 4 gives alpha 0.6 to
 					// character 3, while characters from 4 on stay transparent.
-					float fraction = _caretPosition - (float)_lastCaretPosition;
+					float fraction = _caretPosition - _lastCaretPosition;
 					_halfTransparentColorStr = ColorToTag( new Color(1.0f, 1.0f, 1.0f, fraction));
 					if (caretPos != 0)
 						tempString = tempString.Insert(caretPos - 1, _halfTransparentColorStr);
