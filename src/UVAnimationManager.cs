@@ -88,10 +88,10 @@ public class UVAnimationManager : AutoSingletonBehaviour<UVAnimationManager>
         // Check if it exists
         if(!_animatedMaterials.ContainsKey(material))
         {
-            AnimatedMaterial mat = new AnimatedMaterial(material, animationType);
-            mat.frameDuration = frameDuration;
-            mat.frameOffset= frameOffset;
-            _animatedMaterials[material] = mat;
+            AnimatedMaterial animatedMaterial = new AnimatedMaterial(material, animationType);
+            animatedMaterial.frameDuration = frameDuration;
+            animatedMaterial.frameOffset= frameOffset;
+            _animatedMaterials[material] = animatedMaterial;
         }
         else
         {
@@ -115,8 +115,8 @@ public class UVAnimationManager : AutoSingletonBehaviour<UVAnimationManager>
         // Check if it exists
         if(!_animatedMaterials.ContainsKey(material))
         {
-            AnimatedMaterial mat = new AnimatedMaterial(material, animationType);
-            _animatedMaterials[material] = mat;
+            AnimatedMaterial animatedMaterial = new AnimatedMaterial(material, animationType);
+            _animatedMaterials[material] = animatedMaterial;
         }
         else if(_animatedMaterials[material].animationType != animationType)
         {
