@@ -32,10 +32,10 @@ public static class PlayerUtils
 
     public static bool InViewCone(Vector3 eyePosition, Vector3 lookVector, float coneAngle, Vector3 target)
     {
-        var distance = target - eyePosition;
-        var dotProduct = Vector3.Angle(distance, lookVector);
+        var toTarget = target - eyePosition;
+        var angle = Vector3.Angle(toTarget, lookVector);
 
-        return dotProduct < coneAngle;
+        return angle < coneAngle;
     }
 
     public static bool IsVisibleToPlayers(Vector3 point)
