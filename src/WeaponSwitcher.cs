@@ -48,25 +48,25 @@ public class WeaponSwitcher : MonoBehaviour
             case POINTER_INFO.INPUT_EVENT.DRAG:
                 if (_isPressing)
                 {
-                    float deltaY = ptr.devicePos.x - ptr.origPos.x;
+                    float swipeDelta = ptr.devicePos.x - ptr.origPos.x;
                     if (GameSession.instance.isTabletSplitScreen)
                     {
                         if (_playerHUD.playerIndex == 0)
                         {
-                            deltaY = ptr.devicePos.y - ptr.origPos.y;
+                            swipeDelta = ptr.devicePos.y - ptr.origPos.y;
                         }
                         else
                         {
-                            deltaY = ptr.origPos.y - ptr.devicePos.y;
+                            swipeDelta = ptr.origPos.y - ptr.devicePos.y;
                         }
                     }
                     
-                    if (deltaY > 10.0f)
+                    if (swipeDelta > 10.0f)
                     {
                         _playerHUD.touchScreenInput.weaponSelectionDelta = 1;
                         _isPressing = false;
                     }
-                    else if (deltaY < -10.0f)
+                    else if (swipeDelta < -10.0f)
                     {
                         _playerHUD.touchScreenInput.weaponSelectionDelta = -1;
                         _isPressing = false;
