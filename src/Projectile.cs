@@ -206,8 +206,7 @@ public class Projectile : MonoBehaviour
 
     [RPC] void OnRemoteHitWall( Vector3 point, Vector3 normal )
     {
-        RaycastHit hitInfo;
-        hitInfo = new RaycastHit();
+        RaycastHit hitInfo = new RaycastHit();
         hitInfo.point = point;
         hitInfo.normal = normal;
 
@@ -225,7 +224,7 @@ public class Projectile : MonoBehaviour
         GameObject hit = hitInfo.collider.gameObject;
 
         // Disable hit if it has the same collider as the projectile
-        if ( hit.collider == base.collider ) {
+        if ( hit.collider == collider ) {
             return;
         }
 
@@ -309,8 +308,8 @@ public class Projectile : MonoBehaviour
     {
         float randomValue = UnityEngine.Random.value;
         if ( randomValue <= _ricochetProbability ) {
-            float sky = UnityEngine.Random.Range( 20, 40 );
-            SingletonBehaviour<MultiAudioManager>.instance.PlayOneShot( _ricochetSound, position, sky, 0.0f );
+            float maxDistance = UnityEngine.Random.Range( 20, 40 );
+            SingletonBehaviour<MultiAudioManager>.instance.PlayOneShot( _ricochetSound, position, maxDistance, 0.0f );
         }
     }
 
@@ -318,7 +317,7 @@ public class Projectile : MonoBehaviour
     {
         DamageReceiver receiver = DamageReceiver.GetDamageReceiver( hit );
         if ( receiver != null ) {
-            DamageInfo info = new DamageInfo( hit.collider, owner, damage, base.transform.position, base.transform.position, base.transform.forward, false, _shouldInstaGib, weaponIndex );
+            DamageInfo info = new DamageInfo( hit.collider, owner, damage, transform.position, transform.position, transform.forward, false, _shouldInstaGib, weaponIndex );
             receiver.InflictDamage( info );
         }
     }
