@@ -85,7 +85,7 @@ public class Explosion : MonoBehaviour
 							{
 								damageAmount *= 0.2f;
 							}
-							DamageInfo damageInfo = new DamageInfo(c, owner, damageAmount, transform.position, damageReceiver.transform.position, (damageReceiver.transform.position - transform.position).normalized, /*isDirect:*/true, _shouldInstaGib, weaponIndex);
+							DamageInfo damageInfo = new DamageInfo(c, owner, damageAmount, transform.position, damageReceiver.transform.position, (damageReceiver.transform.position - transform.position).normalized, /*isExplosion:*/true, _shouldInstaGib, weaponIndex);
 							damageReceiver.InflictDamage(damageInfo);
 						}
 						else if (c.rigidbody != null && c.gameObject.layer == LayerPresets.Prop)
