@@ -47,7 +47,7 @@ public class OuyaControllerFilter
             // Only the magnitude is bucketed; a raw value of exactly zero takes sign -1 and still
             // comes back as zero.
             float sign = rawValue > 0 ? 1 : -1;
-            float layout_value = rawValue * sign;
+            float magnitude = rawValue * sign;
             
             Bucket previous = null;
             Bucket bucket = mBuckets;
@@ -61,7 +61,7 @@ public class OuyaControllerFilter
             {
                 if (bucket == null)
                 {
-                    Bucket bucketNew = new Bucket(layout_value);
+                    Bucket bucketNew = new Bucket(magnitude);
                     if (previous != null)
                     {
                         previous.next = bucketNew;
@@ -74,9 +74,9 @@ public class OuyaControllerFilter
                     break;
                 }
                 else
-                if (layout_value < bucket.mMinVal)
+                if (magnitude < bucket.mMinVal)
                 {
-                    Bucket bucketNew = new Bucket(layout_value);
+                    Bucket bucketNew = new Bucket(magnitude);
                     if (previous != null)
                     {
                         previous.next = bucketNew;
@@ -90,7 +90,7 @@ public class OuyaControllerFilter
                     break;
                 }
                 else
-                if ((layout_value >= bucket.mMinVal) && (layout_value <= bucket.mMaxVal))
+                if ((magnitude >= bucket.mMinVal) && (magnitude <= bucket.mMaxVal))
                 {
                     break;
                 }
@@ -102,18 +102,18 @@ public class OuyaControllerFilter
             if (added)
             {
                 // reclassify the buckets
-                Bucket count = mBuckets;
-                while (count != null)
+                Bucket cursor = mBuckets;
+                while (cursor != null)
                 {
                     // any buckets less than 5% absolute value are considered to be the same
-                    if ((count.next != null) && ((count.next.mMinVal - count.mMaxVal) < 0.05))
+                    if ((cursor.next != null) && ((cursor.next.mMinVal - cursor.mMaxVal) < 0.05))
                     {
-                        count.mMaxVal = count.next.mMaxVal;
-                        count.next = count.next.next;
+                        cursor.mMaxVal = cursor.next.mMaxVal;
+                        cursor.next = cursor.next.next;
                     }
                     else
                     {
-                        count = count.next;
+                        cursor = cursor.next;
                     }
                 }
                 
@@ -123,7 +123,7 @@ public class OuyaControllerFilter
                 // found again by taking the first bucket whose max reaches it.
                 while (bucket != null)
                 {
-                    if (bucket.mMaxVal >= layout_value)
+                    if (bucket.mMaxVal >= magnitude)
                     {
                         break;
                     }
@@ -147,15 +147,15 @@ public class OuyaControllerFilter
                 // value snaps to the bucket's minimum.
                 if (bucket.mMaxVal == bucket.mMinVal || bucket.mMaxVal < 0.001f)
                 {
-                    layout_value = bucket.mMinVal;
+                    magnitude = bucket.mMinVal;
                 }
                 else
                 {
-                    layout_value = bucket.mMinVal + (layout_value - bucket.mMinVal) * (bucket.next.mMinVal - bucket.mMinVal) / (bucket.mMaxVal - bucket.mMinVal);
+                    magnitude = bucket.mMinVal + (magnitude - bucket.mMinVal) * (bucket.next.mMinVal - bucket.mMinVal) / (bucket.mMaxVal - bucket.mMinVal);
                 }
             }
 
-            return layout_value * sign;
+            return magnitude * sign;
         }
     }
 
