@@ -21,19 +21,19 @@ public partial class PlayerControls
   {
     if (input.x != 0 && input.y != 0)
     {
-      float input_m;
-      float atan_analog = Mathf.Atan2(input.y, input.x);
+      float scale;
+      float angle = Mathf.Atan2(input.y, input.x);
       if (Mathf.Abs(input.x) > Mathf.Abs(input.y))
       {
-        input_m = Mathf.Abs(1 / Mathf.Cos(atan_analog));
+        scale = Mathf.Abs(1 / Mathf.Cos(angle));
       }
       else
       {
-        input_m = Mathf.Abs(1 / Mathf.Sin(atan_analog));
+        scale = Mathf.Abs(1 / Mathf.Sin(angle));
       }
-      if (input_m >= 1 && input_m < 2)
+      if (scale >= 1 && scale < 2)
       {
-        input *= input_m;
+        input *= scale;
       }
     }
     return input;

@@ -81,13 +81,13 @@ public partial class PlayerControls : MonoBehaviour
   {
     if (isTriggerPulled && _currentTarget && _currentTarget.health && !_currentTarget.health.isDead || (_currentTarget is Player && SingletonBehaviour<GameSession>.instance.gameMode == GameSession.GameMode.Coop && _currentTarget.health.isDowned))
     {            
-        Vector3 dif = (_currentTarget.autoTargetPosition ? _currentTarget.autoTargetPosition.position : _currentTarget.transform.position) - _player.eyePosition.position;
+        Vector3 toTarget = (_currentTarget.autoTargetPosition ? _currentTarget.autoTargetPosition.position : _currentTarget.transform.position) - _player.eyePosition.position;
 
-        float length = dif.magnitude;
-        dif /= length;
+        float length = toTarget.magnitude;
+        toTarget /= length;
 
-        if (Vector3.Dot(dif, _player.eyePosition.forward) > 0.9f &&
-            !Physics.Raycast(_player.eyePosition.position, dif, length, _worldLayers))
+        if (Vector3.Dot(toTarget, _player.eyePosition.forward) > 0.9f &&
+            !Physics.Raycast(_player.eyePosition.position, toTarget, length, _worldLayers))
         {
             return _currentTarget;
         }                              
@@ -99,13 +99,12 @@ public partial class PlayerControls : MonoBehaviour
         Actor actor = hit.collider.GetComponent<Actor>();
         if (actor)
         {
-            float max = hit.distance;
-            if (max > 0.1f)
+            if (hit.distance > 0.1f)
             {
-                Vector3 dif2 = (actor.autoTargetPosition ? actor.autoTargetPosition.position : actor.transform.position) - _player.eyePosition.position;
-                float distance = dif2.magnitude;
+                Vector3 toActor = (actor.autoTargetPosition ? actor.autoTargetPosition.position : actor.transform.position) - _player.eyePosition.position;
+                float distance = toActor.magnitude;
 
-                if (!Physics.Raycast(_player.eyePosition.position, dif2 / distance, distance, _worldLayers))
+                if (!Physics.Raycast(_player.eyePosition.position, toActor / distance, distance, _worldLayers))
                     return actor;
             }
         }
