@@ -47,7 +47,7 @@ public class CameraController : SingletonBehaviour<CameraController>
 
       _playerCameras.Add(playerCam);
 
-      HUD playerHUDInstance = (Instantiate(_HUDprefab)) as HUD;
+      HUD playerHUDInstance = Instantiate(_HUDprefab) as HUD;
       playerHUDInstance.transform.parent = this.transform;
       playerHUDInstance.transform.position = new Vector3(5000 * i, 0, 0);
       playerHUDInstance.playerIndex = i;
@@ -150,10 +150,9 @@ public class CameraController : SingletonBehaviour<CameraController>
     cam.aspect = Screen.height / (Screen.width * .5f);
 
     cam.ResetProjectionMatrix();
-    Matrix4x4 proj2 = cam.projectionMatrix;
+    Matrix4x4 projection = cam.projectionMatrix;
 
-    Matrix4x4 matrix;
-    matrix = new Matrix4x4();
+    Matrix4x4 matrix = new Matrix4x4();
     matrix.SetRow(0, new Vector4(0, 1, 0, 0));
     matrix.SetRow(1, new Vector4(-1, 0, 0, 0));
     matrix.SetRow(2, new Vector4(0, 0, 1, 0));
@@ -164,9 +163,9 @@ public class CameraController : SingletonBehaviour<CameraController>
       matrix = matrix.inverse;
     }
 
-    proj2 = matrix * proj2;
+    projection = matrix * projection;
 
-    cam.projectionMatrix = proj2;
+    cam.projectionMatrix = projection;
   }
   #endregion
 
