@@ -344,13 +344,13 @@ public class AINodeMap : SingletonBehaviour<AINodeMap>
         int worldLayerMask = LayerPresets.WorldMask | LayerPresets.PropMask;
 
         // Just to make sure the ground is out of the way
-        Vector3 a0 = a.position + Vector3.up * 0.5f * _spacing;
-        Vector3 b0 = b.position + Vector3.up * 0.5f * _spacing;
+        Vector3 aCentre = a.position + Vector3.up * 0.5f * _spacing;
+        Vector3 bCentre = b.position + Vector3.up * 0.5f * _spacing;
         
         if (fineDetail == false)
         {
-            RaycastHit s0;
-            return !Physics.SphereCast(a0, 0.1f, (b0 - a0).normalized, out s0, (b0 - a0).magnitude, worldLayerMask);
+            RaycastHit hit;
+            return !Physics.SphereCast(aCentre, 0.1f, (bCentre - aCentre).normalized, out hit, (bCentre - aCentre).magnitude, worldLayerMask);
         }
 
         // If it passes within the vision check, that counts as clear too
