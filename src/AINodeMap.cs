@@ -187,11 +187,11 @@ public class AINodeMap : SingletonBehaviour<AINodeMap>
         foreach (AINode node in _nodes)
         {
             int nodeZ = Mathf.RoundToInt(node.index / _width);
-            int nodeY = node.index - nodeZ * _width;
+            int nodeX = node.index - nodeZ * _width;
             if (node.index < 0)
             {
                 //--custom node - use its own position
-                nodeY = Mathf.RoundToInt(node.position.x / _spacing);
+                nodeX = Mathf.RoundToInt(node.position.x / _spacing);
                 nodeZ = Mathf.RoundToInt(node.position.z / _spacing);
             }
 
@@ -207,13 +207,13 @@ public class AINodeMap : SingletonBehaviour<AINodeMap>
                 for(int j = -i; j <= i; ++j)
                 {
                     // Top and bottom - we can see this
-                    AINode newNode = GetNode(nodeY + j, nodeZ - i);
+                    AINode newNode = GetNode(nodeX + j, nodeZ - i);
                     if (IsClearPathRaycast(node, newNode))
                     {
                         visibleNodes.Add(newNode.index);
                     }
                     
-                    AINode newNode2 = GetNode(nodeY + j, nodeZ + i);
+                    AINode newNode2 = GetNode(nodeX + j, nodeZ + i);
                     if (IsClearPathRaycast(node, newNode2))
                     {
                         visibleNodes.Add(newNode2.index);
@@ -224,13 +224,13 @@ public class AINodeMap : SingletonBehaviour<AINodeMap>
                     if(j > -i && j < i)
                     {
                         // Left and right
-                        AINode newNode3 = GetNode(nodeY - i, nodeZ + j);
+                        AINode newNode3 = GetNode(nodeX - i, nodeZ + j);
                         if (IsClearPathRaycast(node, newNode3))
                         {
                             visibleNodes.Add(newNode3.index);
                         }
 
-                        AINode newNode4 = GetNode(nodeY + i, nodeZ + j);
+                        AINode newNode4 = GetNode(nodeX + i, nodeZ + j);
                         if (IsClearPathRaycast(node, newNode4))
                         {
                             visibleNodes.Add(newNode4.index);
@@ -515,22 +515,22 @@ public class AINodeMap : SingletonBehaviour<AINodeMap>
         List<AINode> neighbours = new List<AINode>();
 
         int nodeZ = Mathf.RoundToInt(node.index / _width);
-        int nodeY = node.index - nodeZ * _width;
+        int nodeX = node.index - nodeZ * _width;
         if(node.index < 0)
         {
-            nodeY = Mathf.RoundToInt(node.position.x / _spacing);
+            nodeX = Mathf.RoundToInt(node.position.x / _spacing);
             nodeZ = Mathf.RoundToInt(node.position.z / _spacing);
         }
         
         for (int i = -1; i <= 1; ++i)
         {
             // Top and bottom - we can see this
-            AINode newNode = GetNode(nodeY + i, nodeZ - 1);
+            AINode newNode = GetNode(nodeX + i, nodeZ - 1);
             if(newNode != null)
             {
                 neighbours.Add(newNode);
             }
-            AINode newNode2 = GetNode(nodeY + i, nodeZ + 1);
+            AINode newNode2 = GetNode(nodeX + i, nodeZ + 1);
             if(newNode2 != null)
             {
                 neighbours.Add(newNode2);
@@ -540,12 +540,12 @@ public class AINodeMap : SingletonBehaviour<AINodeMap>
             if (i > -1 && i < 1)
             {
                 // Left and right
-                AINode newNode3 = GetNode(nodeY - 1, nodeZ + i);
+                AINode newNode3 = GetNode(nodeX - 1, nodeZ + i);
                 if(newNode3 != null)
                 {
                     neighbours.Add(newNode3);
                 }
-                AINode newNode4 = GetNode(nodeY + 1, nodeZ - i);
+                AINode newNode4 = GetNode(nodeX + 1, nodeZ - i);
                 if (newNode4 != null)
                 {
                     neighbours.Add(newNode4);
