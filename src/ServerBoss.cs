@@ -580,7 +580,7 @@ public class ServerBoss : DamageReceiver
 			yield return new WaitForSeconds(0.2f);
 		}
 		
-		while(Mathf.Abs ((float)(_rotationSpeed - _targetRotationSpeed)) > 100)
+		while(Mathf.Abs (_rotationSpeed - _targetRotationSpeed) > 100)
 		{
 			yield return null;
 		}
@@ -656,7 +656,7 @@ public class ServerBoss : DamageReceiver
     {
 		_targetRotationSpeed = _spawningRotationSpeed;
 		
-		while(Mathf.Abs ((float)(_rotationSpeed - _targetRotationSpeed)) > 10)
+		while(Mathf.Abs (_rotationSpeed - _targetRotationSpeed) > 10)
 		{
 			yield break;
 		}
@@ -791,10 +791,10 @@ public class ServerBoss : DamageReceiver
         {
             useSpeed = _spinDownSpeed;
         }
-        _rotationSpeed = Mathf.Lerp ((float)_rotationSpeed, (float)_targetRotationSpeed, Time.deltaTime * useSpeed);
-        _rotateSound.volume = Mathf.Min(1f, (float)_rotationSpeed / _spawningRotationSpeed +0.5f);
-        _rotateSound.pitch = Mathf.Min(1f, (float)_rotationSpeed / _spawningRotationSpeed) * 2f;
-        _shellPiece.Rotate(0, (float)_rotationSpeed*Time.deltaTime, 0, Space.World);
+        _rotationSpeed = Mathf.Lerp (_rotationSpeed, _targetRotationSpeed, Time.deltaTime * useSpeed);
+        _rotateSound.volume = Mathf.Min(1f, _rotationSpeed / _spawningRotationSpeed +0.5f);
+        _rotateSound.pitch = Mathf.Min(1f, _rotationSpeed / _spawningRotationSpeed) * 2f;
+        _shellPiece.Rotate(0, _rotationSpeed*Time.deltaTime, 0, Space.World);
 
         if (_activatingPlayer != null)
         {
