@@ -1,24 +1,25 @@
+using UnityEngine;
 
-public class CrawlerAnimation : UnityEngine.MonoBehaviour
+public class CrawlerAnimation : MonoBehaviour
 {
-  [UnityEngine.SerializeField]
-  private UnityEngine.Transform _modelRoot;
-  [UnityEngine.SerializeField]
-  private UnityEngine.Animation _animation;
-  [UnityEngine.SerializeField]
-  private UnityEngine.Renderer _tazerEffect;
+  [SerializeField]
+  private Transform _modelRoot;
+  [SerializeField]
+  private Animation _animation;
+  [SerializeField]
+  private Renderer _tazerEffect;
 
   private EnemyMovement _enemyMovement;
   private EnemyAI _enemyAI;
 
-  [UnityEngine.SerializeField]
+  [SerializeField]
   private float _attackModeBlendDuration = 1;
-  [UnityEngine.SerializeField]
+  [SerializeField]
   private float _bankBlendDuration = 0.5f;
 
-  [UnityEngine.SerializeField]
+  [SerializeField]
   private float _moveSpeed = 3;
-  [UnityEngine.SerializeField]
+  [SerializeField]
   private float _runSpeed = 6;
 
   void Awake()
@@ -70,10 +71,10 @@ public class CrawlerAnimation : UnityEngine.MonoBehaviour
 
   void Update()
   {
-    if (UnityEngine.Time.deltaTime == 0)
+    if (Time.deltaTime == 0)
       return;
     
-    if (UnityEngine.Mathf.Abs(_enemyMovement.inputTurn) > 0.5f)
+    if (Mathf.Abs(_enemyMovement.inputTurn) > 0.5f)
     {
       // one side
       if (_enemyMovement.inputTurn > 0)
@@ -85,7 +86,7 @@ public class CrawlerAnimation : UnityEngine.MonoBehaviour
         _animation.Blend("bankleft", 1, _bankBlendDuration);
       }
     }
-    else if (UnityEngine.Mathf.Abs(_enemyMovement.inputTurn) < 0.25f)
+    else if (Mathf.Abs(_enemyMovement.inputTurn) < 0.25f)
     {
       _animation.Blend("bankleft", 0, _bankBlendDuration);
       _animation.Blend("bankright", 0, _bankBlendDuration);
@@ -98,9 +99,9 @@ public class CrawlerAnimation : UnityEngine.MonoBehaviour
 
       _enemyMovement.moveSpeed = _moveSpeed;
 
-      if (distance < 12 && UnityEngine.Vector3.Angle(toTarget, transform.forward) < 45)
+      if (distance < 12 && Vector3.Angle(toTarget, transform.forward) < 45)
       {
-        if (UnityEngine.Vector3.Angle(toTarget, transform.forward) < 30)
+        if (Vector3.Angle(toTarget, transform.forward) < 30)
         {
           _enemyMovement.moveSpeed = _runSpeed;
         }
