@@ -17,9 +17,9 @@ using UnityEngine;
 	
 		override public void Process(float timeDelta)
 		{
-			float cheat = UnityEngine.Random.Range(0f, 1f);
+			float roll = UnityEngine.Random.Range(0f, 1f);
 			// A probability of 0 never meets, and a miss does not clear an earlier success.
-			if (cheat < m_probability)
+			if (roll < m_probability)
 				m_conditionMet = true;
 		}
 	}
