@@ -26,7 +26,7 @@ using UnityEngine;
 		public void SendRequest(string request)
 		{
 			if (debug)
-				DebugUtils.Log(("request received: " + request + " - desired: " + m_request));
+				DebugUtils.Log("request received: " + request + " - desired: " + m_request);
 			
 			if (request == m_request)
 			{
