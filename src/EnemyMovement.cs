@@ -110,8 +110,7 @@ public class EnemyMovement : MonoBehaviour
 		{
 			rigidbody.MovePosition(rigidbody.position + actualVelocity * Time.fixedDeltaTime);
 
-			Vector3 velocity = (rigidbody.position - _lastPosition) / Time.fixedDeltaTime;
-			this.velocity = velocity;
+			velocity = (rigidbody.position - _lastPosition) / Time.fixedDeltaTime;
 		}
 		if(Mathf.Abs(inputTurn) > 0.1f)
 		{
